@@ -1,0 +1,4 @@
+namespace Draroro.Sage200.API.Common {
+	internal class System {
+	}
+}

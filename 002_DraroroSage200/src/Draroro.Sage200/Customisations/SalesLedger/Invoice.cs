@@ -1,0 +1,12 @@
+using Draroro.Sage200.Customisations.Trading;
+
+namespace Draroro.Sage200.Customisations.SalesLedger
+{
+    public class Invoice : ShowURNAfterPosting
+    {
+        public Invoice(Sage.Common.Amendability.AmendableForm Form) : base(Form, ShowURNsEnum.SalesLedgerInvoice)
+        {
+
+        }
+    }
+}

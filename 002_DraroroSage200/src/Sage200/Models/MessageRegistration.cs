@@ -1,0 +1,17 @@
+namespace Draroro.Sage200.Models
+{
+    #region Using Directives
+
+    using Sage.ObjectStore;
+    using Sage.ObjectStore.Messages;
+
+    using Sage.Common.Syndicated;
+
+
+    #endregion
+
+    public interface IMessageRegistration
+    {
+        void SubscribeToMessages();
+    }
+}
