@@ -159,7 +159,7 @@ internal sealed class SetupForm : Form
             new WelcomePage(session),
             new ChecksPage(session),
             new SqlPage(session, SqlPage.Mode.Install),
-            new AccountPage(session, allowSigningInAccount: false),
+            new AccountPage(session, changing: false),
             new SitePage(session),
             new ReadyPage(session),
             new ProgressPage(session, "Install", "Installing the Web API",

@@ -16,8 +16,7 @@ public static partial class WebApiDatabase
         new("40d125f0-9ba7-4cd0-ae22-50e40c6dbc6b", "Draroro Sage 200 API"),
     ];
 
-    [GeneratedRegex(@"^[A-Za-z0-9_]{1,100}$")]
-    private static partial Regex DatabaseNamePattern();
+    private static Regex DatabaseNamePattern() => new(@"^[A-Za-z0-9_]{1,100}$");
 
     /// <summary>A SQL identifier the SQL script can take: the name is spliced into it.</summary>
     public static bool IsValidDatabaseName(string name) =>

@@ -57,7 +57,7 @@ internal sealed class CheckPage : WizardPage
         NotifyChanged();
         try
         {
-            Session.LastCheck = await Session.Backend.CheckSiteAsync();
+            Session.LastCheck = await Session.Backend.CheckSiteAsync(CancellationToken.None);
             Show(Session.LastCheck);
         }
         catch (Exception ex)

@@ -32,7 +32,7 @@ internal sealed class SitePage : WizardPage
         AddRow(grid, "Application pool", pool);
         Add(grid, 16);
 
-        AddText("API users", Theme.BodyBold, gap: 4);
+        AddText("API users", Theme.BodyBold, spaceAfter: 4);
         AddText("Other systems sign in with an API user name and password (POST /oauth/token) for a token. " +
             "Setup can create the first one; its password is generated and shown once, at the end. " +
             "More users are added from the Sage desktop (Draroro Sage 200 API, Users).");

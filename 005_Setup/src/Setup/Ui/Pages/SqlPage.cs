@@ -141,7 +141,7 @@ internal sealed class SqlPage : WizardPage
             if (mode == Mode.Install)
             {
                 foreach (var state in check.AddOns)
-                    Finding(state.Installed ? CheckOutcome.Pass : CheckOutcome.Warn,
+                    Finding(state.Installed ? CheckOutcome.Pass : CheckOutcome.Warning,
                         state.Installed ? $"Sage add-on {state.AddOn.Name}: installed ({state.Title} {state.Version})."
                         : $"Sage add-on {state.AddOn.Name}: NOT installed. The Web API loads its routes from it: " +
                             "install it in Sage 200 System Administration (Add-ons), then Connect again.");
@@ -150,7 +150,7 @@ internal sealed class SqlPage : WizardPage
                         (check.IdentityTablesPresent ? " with its sign-in tables" : "") +
                         (check.IdentityTablesPresent ? ": Setup keeps it and its API users." : ": Setup keeps it and adds the tables."));
                 else
-                    Finding(check.CanCreateDatabase ? CheckOutcome.Pass : CheckOutcome.Warn,
+                    Finding(check.CanCreateDatabase ? CheckOutcome.Pass : CheckOutcome.Warning,
                         check.CanCreateDatabase
                             ? $"The database {database.Text.Trim()} will be created on {check.Server}."
                             : $"{check.SignedInAs} cannot create databases on {check.Server} (needs sysadmin or dbcreator). Sign in as an administrator.");
@@ -192,7 +192,7 @@ internal sealed class UninstallPage : WizardPage
         {
             $"The IIS application /{installed.App} under {installed.Site}.",
             "The application pool " + installed.Pool + ", unless another application uses it.",
-            "The database " + (installed.Database ?? "ZendeRen") + " is kept: it holds the API users, and a reinstall uses it again.",
+            "The database " + (installed.Database ?? "DraroroWebAPI") + " is kept: it holds the API users, and a reinstall uses it again.",
         });
         files = Add(new CheckBox
         {

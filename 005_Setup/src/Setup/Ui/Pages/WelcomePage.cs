@@ -12,7 +12,7 @@ internal sealed class WelcomePage : WizardPage
         AddText("Setup installs the Draroro Sage 200 Web API on this server, the Sage 200 server. It is the web " +
             "service your other systems use to read and update Sage: stock, customers and orders for the API add-on, " +
             "and the routes of Draroro Channels, Carriers and the other Draroro add-ons you have installed in Sage.");
-        AddText("Before you start, have to hand:", Theme.BodyBold, gap: 4);
+        AddText("Before you start, have to hand:", Theme.BodyBold, spaceAfter: 4);
         AddBullets(new[]
         {
             "A Windows account for the web service to run as, with its password. It must be a Sage 200 user with " +

@@ -1,0 +1,21 @@
+using Draroro.Sage200.WebAPI.Setup.Core;
+using Draroro.Sage200.WebAPI.Setup.Ui;
+
+namespace Draroro.Sage200.WebAPI.Setup;
+
+internal static class Program
+{
+    public static string Version => typeof(Program).Assembly.GetName().Version!.ToString();
+
+    /// <summary>Setup [-Package &lt;site package zip&gt;]: without one, the package built in or beside Setup.</summary>
+    [STAThread]
+    private static void Main(string[] args)
+    {
+        int at = Array.FindIndex(args, a => string.Equals(a, "-Package", StringComparison.OrdinalIgnoreCase));
+        string? explicitPath = at >= 0 && at + 1 < args.Length ? args[at + 1] : null;
+
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.Run(new SetupForm(new Installer(SitePackage.Find(explicitPath, AppContext.BaseDirectory)!)));
+    }
+}
