@@ -170,20 +170,4 @@ namespace Draroro.Sage200.WebAPI.Models
 			return filters.Where(f => !(f.Instance is AuthorizeAttribute)).ToList();
 		}
 	}
-
-	public sealed class AuthStatus
-	{
-		public bool Enabled { get; set; }
-		public List<string> EnableFor { get; set; }
-		public List<string> DisableFor { get; set; }
-		public List<AuthDecision> Controllers { get; set; }
-	}
-
-	public sealed class AuthDecision
-	{
-		public string Type { get; set; }
-		public string Assembly { get; set; }
-		public bool Enforced { get; set; }
-		public string Reason { get; set; }
-	}
 }

@@ -17,6 +17,9 @@ namespace Draroro.Sage200.WebAPI {
 
 			config.Services.ReplaceRange(typeof(IFilterProvider), filterProviders);
 
+			// Bearer tokens from /oauth/token.
+			config.MessageHandlers.Add(new BearerTokenHandler());
+
 			// Web API 2 attribute routing.
 			config.MapHttpAttributeRoutes();
 

@@ -1,5 +1,20 @@
+using System.Collections.Generic;
+
 namespace Draroro.Sage200.WebAPI.Models
 {
+    /// <summary>What the host resolves Sage against: SageAssemblyResolver.GetStatus().</summary>
+    public sealed class SageStatus
+    {
+        public string Root { get; set; }
+        public string RootSource { get; set; }
+        public string Folder { get; set; }
+        public string Consistency { get; set; }
+        public string ExecutablePaths { get; set; }
+        public List<SageCandidate> DiscoveredCandidates { get; set; }
+        public List<SageLoadedAssembly> Loaded { get; set; }
+        public List<string> StaleInBin { get; set; }
+    }
+
     /// <summary>One discovered Sage bin folder.</summary>
     public sealed class SageCandidate
     {

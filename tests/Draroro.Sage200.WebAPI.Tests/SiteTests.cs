@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Draroro.Sage200.WebAPI.Tests
+{
+    public class SiteTests : IClassFixture<SiteFixture>
+    {
+        private readonly SiteFixture _site;
+
+        public SiteTests(SiteFixture site)
+        {
+            _site = site;
+        }
+
+        private HttpResponseMessage Send(HttpMethod method, string path, string key = null, string token = null, HttpContent content = null)
+        {
+            var request = new HttpRequestMessage(method, path) { Content = content };
+            if (key != null) request.Headers.Add("X-Plugins-Key", key);
+            if (token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return _site.Http.SendAsync(request).Result;
+        }
+
+        private static string Body(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
+
+        private JObject Status()
+        {
+            var response = Send(HttpMethod.Get, "v1/host/plugins", SiteFixture.Key);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return JObject.Parse(Body(response));
+        }
+
+        [Fact]
+        public void HostPluginsReportsThePluginLoadedFromBinPluginsOnlyWithTheKey()
+        {
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "v1/host/plugins").StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "v1/host/plugins", "wrong").StatusCode);
+
+            var status = Status();
+            Assert.Equal("Bin", (string)status["Source"]);
+            Assert.Contains("Draroro.Sage200.WebAPI.Tests", status["Loaded"].Select(p => (string)p["Name"]));
+            Assert.NotNull(status["Sage"]["Consistency"]);
+        }
+
+        [Fact]
+        public void SweepSubscribesThePluginsMessageRegistrationsAndLogsToTheSiteLogs()
+        {
+            Status();
+            string log = File.ReadAllText(Path.Combine(_site.Site, "Logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
+            Assert.Contains("Subscribed to 'Draroro.Sage200.WebAPI.Tests.Subscriber'", log);
+        }
+
+        [Fact]
+        public void DisabledAndBrokenControllersAreLeftOutOfRouting()
+        {
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "v1/acme/hidden").StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "v1/acme/broken/1").StatusCode);
+
+            var status = Status();
+            Assert.Contains("Draroro.Sage200.WebAPI.Tests.hiddenController", status["DisabledControllers"].Select(d => (string)d["Type"]));
+            Assert.Contains(status["Warnings"].Select(w => (string)w), w => w.Contains("brokenController left out"));
+        }
+
+        [Fact]
+        public void TokenFromOAuthTokenOpensAuthorizedControllers()
+        {
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "v1/acme/ping").StatusCode);
+
+            var wrong = _site.Http.PostAsync("oauth/token", new FormUrlEncodedContent(new Dictionary<string, string> {
+                { "grant_type", "password" }, { "username", SiteFixture.User }, { "password", "nope" } })).Result;
+            Assert.Equal(HttpStatusCode.BadRequest, wrong.StatusCode);
+
+            var granted = _site.Http.PostAsync("oauth/token", new FormUrlEncodedContent(new Dictionary<string, string> {
+                { "grant_type", "password" }, { "username", SiteFixture.User }, { "password", SiteFixture.Password } })).Result;
+            Assert.Equal(HttpStatusCode.OK, granted.StatusCode);
+            string token = (string)JObject.Parse(Body(granted))["access_token"];
+
+            var ping = Send(HttpMethod.Get, "v1/acme/ping", token: token);
+            Assert.Equal(HttpStatusCode.OK, ping.StatusCode);
+            Assert.Equal("\"acme\"", Body(ping));
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "v1/acme/ping", token: token + "x").StatusCode);
+        }
+
+        [Fact]
+        public void AuthDisableForSwitchesAuthorizeOffForTheNamedController()
+        {
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "v1/acme/open").StatusCode);
+
+            var decision = Status()["Auth"]["Controllers"].Single(c => (string)c["Type"] == "Draroro.Sage200.WebAPI.Tests.openController");
+            Assert.Equal("DisableFor", (string)decision["Reason"]);
+        }
+
+        [Fact]
+        public void NakedBodyBindsTheRawRequestBody()
+        {
+            var echo = Send(HttpMethod.Post, "v1/acme/echo", content: new StringContent("<raw> \"text\"", Encoding.UTF8, "text/plain"));
+            Assert.Equal(HttpStatusCode.OK, echo.StatusCode);
+            Assert.Equal("<raw> \"text\"", (string)JToken.Parse(Body(echo)));
+        }
+
+        [Fact]
+        public void SwaggerDocumentListsTheRoutesAndTheTokenEndpoint()
+        {
+            var doc = JObject.Parse(Body(Send(HttpMethod.Get, "swagger/docs/v1")));
+            var paths = ((JObject)doc["paths"]).Properties().Select(p => p.Name).ToList();
+            Assert.Contains("/oauth/token", paths);
+            Assert.Contains("/v1/{company}/ping", paths);
+            Assert.Contains(doc["paths"]["/v1/host/plugins"]["get"]["parameters"], p => (string)p["name"] == "X-Plugins-Key");
+        }
+    }
+}
