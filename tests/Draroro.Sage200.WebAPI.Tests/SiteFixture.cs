@@ -51,6 +51,8 @@ namespace Draroro.Sage200.WebAPI.Tests
             Set("Plugins:RefreshKey", Key);
             Set("Plugins:DisableControllers", "*.hiddenController");
             Set("Auth:DisableFor", "Draroro.Sage200.WebAPI.Tests.openController");
+            config.Root.Element("connectionStrings").Element("add").SetAttributeValue("connectionString", "Data Source=|DataDirectory|/DraroroWebAPI.db");
+            config.Root.Element("connectionStrings").Element("add").SetAttributeValue("providerName", "Mono.Data.Sqlite");
             config.Save(Path.Combine(Site, "Web.config"));
 
             using (var db = new SqliteConnection("Data Source=" + Path.Combine(Site, "App_Data", "DraroroWebAPI.db")))

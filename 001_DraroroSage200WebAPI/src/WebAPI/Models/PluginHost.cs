@@ -247,7 +247,7 @@ namespace Draroro.Sage200.WebAPI.Models
         {
             string bin = FileVersion(Path.Combine(Settings.BinFolder, name));
             string plugin = PluginDirectory == null ? null : FileVersion(Path.Combine(PluginDirectory, name));
-            return new HostBinEntry { Name = name, BinVersion = bin, PluginVersion = plugin, InSync = bin == plugin };
+            return new HostBinEntry { Name = name, BinVersion = bin, PluginVersion = plugin, InSync = plugin == null || bin == plugin };
         }
 
         private static IEnumerable<string> PluginFiles(string folder)
