@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
-internal static partial class JsonUtility
+internal static partial class JsonWrapper
 {
     public static string? Serialize(object? value, bool ignoreNulls)
       => JsonConvert.SerializeObject(value, Formatting.None, ignoreNulls ? IgnoreNullsSettings : IncludeNullsSettings);
@@ -206,5 +206,12 @@ internal static partial class JsonUtility
 
         public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
             => throw new NotSupportedException();
+
+        public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
+        {
+            if (value is null) { writer.WriteNull(); return; }
+            DateTime date = value is DateTimeOffset offset ? offset.UtcDateTime : ((DateTime)value).ToUniversalTime();
+            writer.WriteValue(date.ToString(DateFormat, CultureInfo.InvariantCulture));
+        }
     }
 }

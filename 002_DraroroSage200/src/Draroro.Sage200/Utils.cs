@@ -25,7 +25,7 @@ namespace Draroro.Sage200
 
         public static IntPtr SageEnviornmentWindowHandle { get; set; }
 
-        public static void Alert(Exception ex)
+        public static void Alert(this Exception ex)
         {
             if (ex is DataException || ex is LicenseException)
             {

@@ -58,6 +58,10 @@ namespace Draroro.Sage200
 			CancelToken.ThrowIfCancellationRequested( );
 		}
 
+		public static string Reverse( this DateTime Date ) {
+			return Date.ToString( "yyyyMMdd" );
+		}
+
 		public static Control? FindChildControl( this Control ParentCntl, string Name ) {
 			return FindChildControl( ParentCntl, Name, false );
 		}

@@ -233,7 +233,7 @@ namespace Draroro.Sage200
         {
             if(LicenseType == LicenseTypeEnum.ElneTia)
             {
-                return Draroro.Utils.GetDescription(LicenseType);
+                return Draroro.Sage200.Utils.GetDescription(LicenseType);
             }
             return Enum.GetName(typeof(LicenseTypeEnum), LicenseType);
         }
