@@ -13,7 +13,7 @@ using Mono.Data.Sqlite;
 namespace Draroro.Sage200.WebAPI.Tests
 {
     /// <summary>A copy of the site in a temp folder, this assembly as its plugin, one API user, served by WebHost.exe.</summary>
-    public sealed class SiteFixture : IDisposable
+    public class SiteFixture : IDisposable
     {
         public const string Key = "test-refresh-key";
         public const string User = "api";
@@ -24,7 +24,12 @@ namespace Draroro.Sage200.WebAPI.Tests
         public string Site { get; }
         public HttpClient Http { get; }
 
-        public SiteFixture()
+        public SiteFixture() : this(new string[0])
+        {
+        }
+
+        /// <param name="appSettings">More appSettings: key, value, key, value...</param>
+        protected SiteFixture(params string[] appSettings)
         {
             string here = Path.GetDirectoryName(typeof(SiteFixture).Assembly.Location);
             string repo = here;
@@ -51,6 +56,7 @@ namespace Draroro.Sage200.WebAPI.Tests
             Set("Plugins:RefreshKey", Key);
             Set("Plugins:DisableControllers", "*.hiddenController");
             Set("Auth:DisableFor", "Draroro.Sage200.WebAPI.Tests.openController");
+            for (int i = 0; i < appSettings.Length; i += 2) Set(appSettings[i], appSettings[i + 1].Replace("{site}", Site));
             config.Root.Element("connectionStrings").Element("add").SetAttributeValue("connectionString", "Data Source=|DataDirectory|/DraroroWebAPI.db");
             config.Root.Element("connectionStrings").Element("add").SetAttributeValue("providerName", "Mono.Data.Sqlite");
             config.Save(Path.Combine(Site, "Web.config"));
