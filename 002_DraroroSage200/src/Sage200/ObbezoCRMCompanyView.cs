@@ -54,4 +54,20 @@ namespace Draroro.Sage200.Views
             }
         }
     }
+
+	[PersistentObjectAttribute(TableName = @"ANALYSIS_CODE4")]
+	public class ObbezoCRMCompanyView : Sage.ObjectStore.PersistentObject
+	{
+		public const string FIELD_COMPANYTYPENUMBER = "CompanyTypeNumber";
+		protected Sage.ObjectStore.Field _CompanyTypeNumber;
+
+		[MetaDataFieldAttribute(TableName = @"ANALYSIS_CODE4", ColumnName = @"CompanyTypeNumber", FieldPropertyName = @"_CompanyTypeNumber", DbType = System.Data.DbType.Int32)]
+		public int CompanyTypeNumber
+		{
+			get
+			{
+				return _CompanyTypeNumber.GetInt32();
+			}
+		}
+	}
 }

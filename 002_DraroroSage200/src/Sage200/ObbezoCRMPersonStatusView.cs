@@ -37,6 +37,8 @@ namespace Draroro.Sage200.Views
 		}
 	}
 	
+	// The entity is built from the fuller Draroro.Sage200/ObbezoCRMPersonStatusView.cs; this partial copy stays out.
+#if OBBEZO_PERSON_STATUS_PARTIAL
 	[PersistentObjectAttribute(TableName = @"ObbezoCRMPersonStatus")]
 	public partial class ObbezoCRMPersonStatusView : Sage.ObjectStore.PersistentObject
 	{
@@ -98,4 +100,5 @@ namespace Draroro.Sage200.Views
 			}
 		}
 	}
+#endif
 }

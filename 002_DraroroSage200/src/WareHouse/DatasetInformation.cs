@@ -108,8 +108,8 @@ namespace Draroro.Sage200.Views
 			if(string.IsNullOrEmpty(DefaultLabelPrinter))
 			{
 				ObbezoBespokeTypeViews views = new ObbezoBespokeTypeViews();
-				views.Query.Filters.Add(new Sage.ObjectStore.Filter(ObbezoBespokeTypeView.FIELD_INTERFTYPINTERFNOISO, "PRINTERS"));
-				views.Query.Filters.Add(new Sage.ObjectStore.Filter(ObbezoBespokeTypeView.FIELD_INTERFTYPDESCRIPTION, PrinterType));
+				views.Query.Filters.Add(new Sage.ObjectStore.Filter(ObbezoBespokeTypeView.FIELD_TYPEKEY, "PRINTERS"));
+				views.Query.Filters.Add(new Sage.ObjectStore.Filter(ObbezoBespokeTypeView.FIELD_DESCRIPTION, PrinterType));
 				views.Find();
 
 				ObbezoBespokeTypeView view = views.First;

@@ -70,18 +70,18 @@ namespace Draroro.Sage200
             locMov.SecondReference = this.QUAVONEXStockTransfer.Reference2;
             locMov.StockItem = this.StockItem;
 
-            if (this.QUAVONEXStockTransfer.TransferStatus == (int)StockTransferStatusEnum.New)
+            if (this.QUAVONEXStockTransfer.TransferStatus == (int)StockTransferStatusEnum.Created)
             {
                 locMov.LocationFrom = this.SourceBinItem;
             }
-            else if (this.QUAVONEXStockTransfer.TransferStatus == (int)StockTransferStatusEnum.Picked)
+            else if (this.QUAVONEXStockTransfer.TransferStatus == (int)StockTransferStatusEnum.Transit)
             { 
                 locMov.LocationFrom = this.TransferBinItem;
             }
 
             if (this.QUAVONEXStockTransfer.UseTransferLocation)
             {
-                if (this.QUAVONEXStockTransfer.TransferStatus == (int)StockTransferStatusEnum.New)
+                if (this.QUAVONEXStockTransfer.TransferStatus == (int)StockTransferStatusEnum.Created)
 		        {
 			        locMov.LocationTo = this.TransferBinItem;
 		        }

@@ -73,13 +73,13 @@ namespace Draroro.Sage200.Controls.Obbezo
                 return;
             }
             Sage.ObjectStore.Controls.ListColumn column1 = new Sage.ObjectStore.Controls.ListColumn();
-            column1.DisplayMember = "Description";
+            column1.DisplayMember = "PersonStatusDescription";
             column1.Caption = "Description";
             base.Columns.Add(column1);
             if (Sage.Accounting.Application.IsConnected)
             {
                 ObbezoCRMPersonStatusViews views1 = new ObbezoCRMPersonStatusViews();
-                views1.Query.Filters.Add(new Filter("Disabled", false));
+                views1.Query.Filters.Add(new Filter("Deleted", false));
                 this.DataSource = views1;
             }
             base.PopupItemSelected += new PopupItemSelectedEventHandler(this.ItemSelected);

@@ -29,11 +29,11 @@ namespace Draroro.Sage200
         {
             Filters FiltersOut = new Filters();
             QUAVONEXAnalysisCodeFilters CodeFilters = new QUAVONEXAnalysisCodeFilters();
-            CodeFilters.Query.Filters.Add(new Filter("MatchEntity", MatchEntity));
+            CodeFilters.Query.Filters.Add(new Filter("EntityDbKey", MatchEntity));
             CodeFilters.Query.Filters.Add(new Filter("EntityType", EntityType));
-            CodeFilters.Query.Filters.Add(new Filter("ClassName", (int)ClassName));
+            CodeFilters.Query.Filters.Add(new Filter("ClassDbKey", (int)ClassName));
             CodeFilters.Find();
-            foreach (var Code in CodeFilters)
+            foreach (QUAVONEXAnalysisCodeFilter Code in CodeFilters)
             {
                 if (string.IsNullOrEmpty(Code.Value))
                 {
@@ -48,7 +48,7 @@ namespace Draroro.Sage200
                     }
                     var InFilters = new Filters();
                     InFilters.LogicalOperator = Sage.Common.Data.LogicalOperator.Or;
-                    foreach (var FilterIn in FilterIns)
+                    foreach (QUAVONEXAnalysisCodeInFilter FilterIn in FilterIns)
                     {
                         InFilters.Add(new Filter(string.Format("AnalysisCode{0}", Code.SlotIndex), FilterIn.Value));
                     }
@@ -94,7 +94,7 @@ namespace Draroro.Sage200
 
             QUAVONEXAnalysisCodeFilters Filters = new QUAVONEXAnalysisCodeFilters();
             Filters.Query.Filters.Add(new Filter("EntityType", EntityType));
-            Filters.Query.Filters.Add(new Filter("ClassName", (int)ClassName));
+            Filters.Query.Filters.Add(new Filter("ClassDbKey", (int)ClassName));
             if(SpecificEntityFilterDbKey != null)
             {
                 Filters.Query.Filters.Add(new Filter("QUAVONEXAnalysisCodeFilter", SpecificEntityFilterDbKey));
@@ -102,7 +102,7 @@ namespace Draroro.Sage200
             }
             Filters.Find();
             var FilterGrouping = new Dictionary<long, List<QUAVONEXAnalysisCodeFilter>>();
-            foreach (var Filter in Filters)
+            foreach (QUAVONEXAnalysisCodeFilter Filter in Filters)
             {
                 if (!FilterGrouping.ContainsKey(Filter.EntityDbKey))
                 {
@@ -129,7 +129,7 @@ namespace Draroro.Sage200
                             QUAVONEXAnalysisCodeInFilters FilterIns = new QUAVONEXAnalysisCodeInFilters();
                             FilterIns.Query.Filters.Add(new Filter("QUAVONEXAnalysisCodeFilter", FilterCode));
                             FilterIns.Find();
-                            foreach (var FilterIn in FilterIns)
+                            foreach (QUAVONEXAnalysisCodeInFilter FilterIn in FilterIns)
                             {
                                 if (Value.ToString() == FilterIn.Value)
                                 {
@@ -184,11 +184,11 @@ namespace Draroro.Sage200
         public static bool AnyFilters(PersistentObject MatchEntity, string EntityType, AnalysisCodeMappingFriendlyClassNameEnum ClassName)
         {
             QUAVONEXAnalysisCodeFilters Filters = new QUAVONEXAnalysisCodeFilters();
-            Filters.Query.Filters.Add(new Filter("MatchEntity", MatchEntity));
+            Filters.Query.Filters.Add(new Filter("EntityDbKey", MatchEntity));
             Filters.Query.Filters.Add(new Filter("EntityType", EntityType));
             if (ClassName != AnalysisCodeMappingFriendlyClassNameEnum.All)
             {
-                Filters.Query.Filters.Add(new Filter("ClassName", (int)ClassName));
+                Filters.Query.Filters.Add(new Filter("ClassDbKey", (int)ClassName));
 
             }
             Filters.Find();
@@ -201,7 +201,7 @@ namespace Draroro.Sage200
         {
             using (PersistentObjectTransaction Transaction = new PersistentObjectTransaction())
             {
-                foreach (var Item in this)
+                foreach (QUAVONEXAnalysisCodeFilter Item in this)
                 {
                     QUAVONEXAnalysisCodeFilter NewItem = new QUAVONEXAnalysisCodeFilter()
                     {
@@ -212,7 +212,7 @@ namespace Draroro.Sage200
                         Value = Item.Value
                     };
                     NewItem.Update();
-                    foreach (var InItem in Item.QUAVONEXAnalysisCodeInFilters)
+                    foreach (PersistentQUAVONEXAnalysisCodeInFilter InItem in Item.QUAVONEXAnalysisCodeInFilters)
                     {
                         new QUAVONEXAnalysisCodeInFilter()
                         {
@@ -232,7 +232,7 @@ namespace Draroro.Sage200
             Filters.Find();
             using (PersistentObjectTransaction Transaction = new PersistentObjectTransaction())
             {
-                foreach (var Item in Filters)
+                foreach (QUAVONEXAnalysisCodeFilter Item in Filters)
                 {
                     QUAVONEXAnalysisCodeFilter NewItem = new QUAVONEXAnalysisCodeFilter();
                     NewItem.Read(Item.QUAVONEXAnalysisCodeFilter);

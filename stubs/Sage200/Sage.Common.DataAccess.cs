@@ -1,0 +1,21 @@
+// Stands in for Sage 200's Sage.Common.DataAccess: read-only views over joined tables, and the business-object base.
+using Sage.ObjectStore;
+
+namespace Sage.Common.DataAccess
+{
+    /// <summary>A collection over a view: its Owner's fields may come from the tables its <see cref="Joins"/> bring in.</summary>
+    public class ViewCollection : PersistentObjectCollection
+    {
+        /// <summary>The joins of the view; derived views add theirs on first use.</summary>
+        public virtual Joins Joins { get { return Query.Joins; } set { Query.Joins = value; } }
+
+        internal override Joins QueryJoins => Joins;
+    }
+
+    /// <summary>Base of Sage's business objects: a persistent object.</summary>
+    public class BusinessObject : PersistentObject
+    {
+        public BusinessObject() { }
+        public BusinessObject(ConnectionData connectionData, System.Type metaDataType) : base(connectionData, metaDataType) { }
+    }
+}
