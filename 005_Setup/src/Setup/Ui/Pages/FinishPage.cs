@@ -22,7 +22,7 @@ internal sealed class FinishPage : WizardPage
     public override Task OnShownAsync()
     {
         var result = Session.Result;
-        if (result is null || Body.Controls.Count > 2)
+        if (result is null)
             return Task.CompletedTask;
 
         ShowCheck(findings, result.Check);

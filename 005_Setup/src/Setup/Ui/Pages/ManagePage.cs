@@ -18,18 +18,18 @@ internal sealed class ManagePage : WizardPage
         AddText("");
 
         string build = session.Backend.PackageInfo?.Display ?? "";
-        Action(form, "Upgrade to build " + build, "Replaces the site's files, keeping its Web.config settings.",
+        AddAction("Upgrade to build " + build, "Replaces the site's files, keeping its Web.config settings.",
             () => form.RunManageFlow([Job(session, "Upgrade", "Upgrading the Web API", (log, ct) => session.Backend.UpgradeAsync(log, ct)), new CheckPage(session, runCheck: false)]));
-        Action(form, "Repair", "Puts the pool, the application and the files back in order, then checks the site.",
+        AddAction("Repair", "Puts the pool, the application and the files back in order, then checks the site.",
             () => form.RunManageFlow([Job(session, "Repair", "Repairing the Web API", (log, ct) => session.Backend.RepairAsync(log, ct)), new CheckPage(session, runCheck: false)]));
-        Action(form, "Change the account or password", "The Windows account the web service runs as.",
+        AddAction("Change the account or password", "The Windows account the web service runs as.",
             () => form.RunManageFlow([new SqlPage(session, SqlPage.Mode.SignInOnly), new AccountPage(session, changing: true),
-                Job(session, "Change", "Changing the account", (log, ct) => session.Backend.ChangeAccountAsync(session.Account!, session.Sql!, log, ct)),
+                Job(session, "Change", "Changing the account", (log, ct) => session.Backend.ChangeAccountAsync(session.Account!, session.Sql, log, ct)),
                 new CheckPage(session, runCheck: false)]));
-        Action(form, "Check", "Asks the site how it is and signs in to Sage as its account.",
+        AddAction("Check", "Asks the site how it is and signs in to Sage as its account.",
             () => form.RunManageFlow([new CheckPage(session, runCheck: true)]));
         var uninstall = new UninstallPage(session);
-        Action(form, "Uninstall", "Removes the Web API from IIS; its database is kept.",
+        AddAction("Uninstall", "Removes the Web API from IIS; its database is kept.",
             () => form.RunManageFlow([uninstall, new ProgressPage(session, "Removing", "Removing the Web API", "",
                 (log, ct) => session.Backend.UninstallAsync(uninstall.RemoveFiles, log, ct), "Close")], closeAfter: true));
     }
@@ -43,7 +43,7 @@ internal sealed class ManagePage : WizardPage
     private static ProgressPage Job(SetupSession session, string step, string heading, Func<IProgress<string>, CancellationToken, Task<SiteCheck>> job) =>
         new(session, step, heading, "", async (log, ct) => session.LastCheck = await job(log, ct), "Next");
 
-    private void Action(SetupForm form, string text, string detail, Action run)
+    private void AddAction(string text, string detail, Action run)
     {
         Add(MakeButton(text, (_, _) => run(), primary: true), 2);
         AddText(detail, color: Theme.Quiet);
