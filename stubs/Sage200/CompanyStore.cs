@@ -23,6 +23,7 @@ namespace Sage.ObjectStore
     internal class FieldMap
     {
         public string Name;              // property name (the FIELD_ constants)
+        public List<string> Aliases = new List<string>();   // other properties mapped onto the same member
         public string Member;            // the Field member behind it
         public List<FieldInfo> Members = new List<FieldInfo>();
         public MetaDataFieldAttribute Meta;
@@ -57,7 +58,11 @@ namespace Sage.ObjectStore
                     var meta = (MetaDataFieldAttribute)property.GetCustomAttributes(typeof(MetaDataFieldAttribute), false).FirstOrDefault();
                     if (meta == null) continue;
                     string member = meta.FieldPropertyName ?? "_" + property.Name;
-                    if (byMember.ContainsKey(member)) continue;
+                    if (byMember.TryGetValue(member, out FieldMap mapped))
+                    {
+                        mapped.Aliases.Add(property.Name);
+                        continue;
+                    }
                     bool stored = !meta.IsTransient && meta.DbType != DbType.Object;
                     byMember[member] = new FieldMap
                     {
@@ -89,6 +94,7 @@ namespace Sage.ObjectStore
             var candidates = new[]
             {
                 Fields.FirstOrDefault(f => f.Name == name),
+                Fields.FirstOrDefault(f => f.Aliases.Contains(name)),
                 Fields.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)),
                 Fields.FirstOrDefault(f => f.Stored && string.Equals(f.Column, name, StringComparison.OrdinalIgnoreCase)),
                 Fields.FirstOrDefault(f => f.Member == name),
@@ -98,7 +104,7 @@ namespace Sage.ObjectStore
             {
                 FieldMap field = candidate;
                 for (int hop = 0; !field.Stored && field.Meta?.LinkedFieldName != null && hop < 3; hop++)
-                    field = Fields.FirstOrDefault(f => f.Name == field.Meta.LinkedFieldName) ?? field;
+                    field = Fields.FirstOrDefault(f => f.Name == field.Meta.LinkedFieldName || f.Aliases.Contains(field.Meta.LinkedFieldName)) ?? field;
                 if (field.Stored || !storedOnly) return field;
             }
             return null;

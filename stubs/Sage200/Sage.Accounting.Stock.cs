@@ -46,16 +46,24 @@ namespace Sage.Accounting
     {
         protected Field _WarehouseItem;
         protected Field _Warehouse;
+        protected Field _WarehouseObject;
         protected Field _Item;
+        protected Field _ItemObject;
 
         [MetaDataField(FieldPropertyName = "_WarehouseItem", ColumnName = "WarehouseItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey WarehouseItem => _WarehouseItem.GetDbKey();
 
-        [MetaDataField(ColumnName = "WarehouseID", DbType = DbType.Int64)]
-        public virtual DbKey Warehouse { get { return _Warehouse.GetDbKey(); } set { _Warehouse.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_Warehouse", ColumnName = "WarehouseID", DbType = DbType.Int64, LinkedFieldName = "Warehouse")]
+        public virtual DbKey WarehouseDbKey { get { return _Warehouse.GetDbKey(); } set { _WarehouseObject.Value = null; _Warehouse.Value = value; } }
 
-        [MetaDataField(ColumnName = "ItemID", DbType = DbType.Int64)]
-        public virtual DbKey Item { get { return _Item.GetDbKey(); } set { _Item.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_WarehouseObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "WarehouseDbKey")]
+        public virtual PersistentWarehouse Warehouse => (PersistentWarehouse)(_WarehouseObject.IsNull ? _WarehouseObject.ValueRaw = GetForeignObject(new Stock.Warehouse(), WarehouseDbKey) : _WarehouseObject.Value);
+
+        [MetaDataField(FieldPropertyName = "_Item", ColumnName = "ItemID", DbType = DbType.Int64, LinkedFieldName = "Item")]
+        public virtual DbKey ItemDbKey { get { return _Item.GetDbKey(); } set { _ItemObject.Value = null; _Item.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_ItemObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "ItemDbKey")]
+        public virtual PersistentStockItem Item => (PersistentStockItem)(_ItemObject.IsNull ? _ItemObject.ValueRaw = GetForeignObject(new Stock.StockItem(), ItemDbKey) : _ItemObject.Value);
     }
 
     /// <summary>A bin of an item's holding in a warehouse, with the quantity in it.</summary>
@@ -119,7 +127,7 @@ namespace Sage.Accounting.Stock
                 WarehouseItem holding = holdings.First;
                 if (holding == null)
                 {
-                    holding = new WarehouseItem { Warehouse = warehouse.Warehouse, Item = Item };
+                    holding = new WarehouseItem { WarehouseDbKey = warehouse.Warehouse, ItemDbKey = Item };
                     holding.Update();
                 }
                 BinItem bin = new BinItem { WarehouseItemDbKey = holding.WarehouseItem, BinName = binName };
@@ -149,14 +157,11 @@ namespace Sage.Accounting.Stock
     /// <summary>An item's holding in a warehouse (its parent), with the bins that hold it.</summary>
     public class WarehouseItem : PersistentWarehouseItem
     {
-        protected Field _ParentObject;
-        protected Field _StockItemObject;
+        [MetaDataField(FieldPropertyName = "_WarehouseObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "WarehouseDbKey")]
+        public virtual Warehouse Parent => (Warehouse)Warehouse;
 
-        [MetaDataField(FieldPropertyName = "_ParentObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "Warehouse")]
-        public virtual Warehouse Parent => (Warehouse)(_ParentObject.IsNull ? _ParentObject.ValueRaw = GetForeignObject(new Warehouse(), Warehouse) : _ParentObject.Value);
-
-        [MetaDataField(FieldPropertyName = "_StockItemObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "Item")]
-        public virtual StockItem StockItem => (StockItem)(_StockItemObject.IsNull ? _StockItemObject.ValueRaw = GetForeignObject(new StockItem(), Item) : _StockItemObject.Value);
+        [MetaDataField(FieldPropertyName = "_ItemObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "ItemDbKey")]
+        public virtual StockItem StockItem => (StockItem)Item;
 
         /// <summary>The holding's bins.</summary>
         public BinItems Bins => (BinItems)GetForeignObjects(new BinItems(), "WarehouseItemDbKey", "WarehouseItem");

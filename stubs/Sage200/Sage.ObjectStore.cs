@@ -53,6 +53,9 @@ namespace Sage.ObjectStore
 
         public bool IsNull => _value == null || _value is DBNull;
 
+        /// <summary>The value as the database holds it.</summary>
+        public object DbValue => CompanyStore.ToDb(_value);
+
         internal void Load(object value) { _value = value; IsDirty = false; }
 
         private object Normalise(object value)
@@ -244,6 +247,17 @@ namespace Sage.ObjectStore
         public new PersistentObject First => (PersistentObject)base.First;
 
         internal virtual Joins QueryJoins => Query.Joins;
+
+        /// <summary>Fills the collection with the objects that <paramref name="query"/> selects.</summary>
+        public virtual void Find(Query query)
+        {
+            foreach (IExpression filter in query.Filters) Query.Filters.Add(filter);
+            foreach (Sort sort in query.Sorts) Query.Sorts.Add(sort);
+            foreach (Join join in query.Joins) Query.Joins.Add(join);
+            Query.Max = query.Max;
+            Query.FilterText = query.FilterText;
+            Find();
+        }
 
         /// <summary>Fills the collection with the objects the query selects.</summary>
         public virtual void Find()
