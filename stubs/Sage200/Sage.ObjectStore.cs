@@ -30,7 +30,19 @@ namespace Sage.ObjectStore
         internal Field(FieldMap map)
         {
             Map = map;
-            _value = map.Meta?.DefaultValue;
+            _value = map.Meta?.DefaultValue ?? (map.Stored && !map.Meta.IsNullable && !map.Meta.IsPrimaryKey ? Default(map.DbType) : null);
+        }
+
+        /// <summary>The value a NOT NULL column starts with when its metadata gives none (as SQL Server's defaults do).</summary>
+        private static object Default(DbType type)
+        {
+            switch (type)
+            {
+                case DbType.Boolean: return false;
+                case DbType.String: case DbType.AnsiString: case DbType.StringFixedLength: case DbType.AnsiStringFixedLength: return string.Empty;
+                case DbType.Byte: case DbType.Int16: case DbType.Int32: case DbType.Int64: case DbType.Decimal: case DbType.Double: case DbType.Currency: return 0;
+                default: return null;
+            }
         }
 
         internal FieldMap Map { get; }
@@ -163,7 +175,7 @@ namespace Sage.ObjectStore
             using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
             {
                 List<FieldMap> columns = Map.Fields.Where(f => f.Stored && f.Table == Map.Table).ToList();
-                if (PrimaryKey.IsNull)
+                if (PrimaryKey.GetDbKey().IsNull)
                 {
                     PrimaryKey.ValueRaw = CompanyStore.NextKey(Map);
                     CompanyStore.Insert(Map, columns, columns.Select(c => FieldFor(c).Value).ToList());
@@ -181,7 +193,7 @@ namespace Sage.ObjectStore
         public virtual void Delete()
         {
             if (Map.Key == null) throw new InvalidOperationException(Map.Type.Name + " is a read-only view.");
-            if (PrimaryKey.IsNull) return;
+            if (PrimaryKey.GetDbKey().IsNull) return;
             using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
             {
                 foreach (var child in Map.Type.GetCustomAttributes(typeof(Builder.ChildRelationshipAttribute), true).Cast<Builder.ChildRelationshipAttribute>())
