@@ -43,6 +43,7 @@ namespace Draroro.Sage200.Tests
         {
             application.Disconnect();
             Environment.SetEnvironmentVariable("SAGE200_DATA", null);
+            Directory.Delete(Folder, true);
         }
     }
 }
