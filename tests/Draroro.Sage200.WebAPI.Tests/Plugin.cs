@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Web.Http;
+using NLog;
 using Draroro.Sage200.Models;
 using Draroro.Sage200.WebAPI.Models;
 
@@ -40,6 +42,23 @@ namespace Draroro.Sage200.WebAPI.Tests
     public class ThrowingAttribute : Attribute
     {
         public ThrowingAttribute() => throw new InvalidOperationException("broken on purpose");
+    }
+
+    // Logs an entity event in the company, as the plug-in's coordinators do once connected.
+    public class entitylogController : ApiController
+    {
+        public void Post(string company, string id)
+        {
+            var application = new Sage.Accounting.Application();
+            application.Connect();
+            application.ActiveCompany = application.Companies.Single(c => c.Name == company);
+
+            var entry = new LogEventInfo(LogLevel.Info, "Plugin", "order " + id + " created");
+            entry.Properties["Module"] = "SOP";
+            entry.Properties["Entity"] = "SOPOrder";
+            entry.Properties["Key"] = id;
+            LogManager.GetLogger("Plugin").Log(entry);
+        }
     }
 
     public class Subscriber : IMessageRegistration

@@ -22,6 +22,7 @@ namespace Draroro.Sage200.WebAPI.Tests
         private readonly Process _host;
 
         public string Site { get; }
+        public string SageData { get; }
         public HttpClient Http { get; }
 
         public SiteFixture() : this(new string[0])
@@ -73,8 +74,15 @@ namespace Draroro.Sage200.WebAPI.Tests
                 }
             }
 
+            // One empty stand-in Sage company.
+            SageData = Path.Combine(Site, "Sage200Data");
+            Directory.CreateDirectory(SageData);
+            File.WriteAllBytes(Path.Combine(SageData, "Acme.db"), new byte[0]);
+
             int port = FreePort();
-            _host = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(here, "WebHost.exe") + "\" \"" + Site + "\" " + port) { UseShellExecute = false });
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(here, "WebHost.exe") + "\" \"" + Site + "\" " + port) { UseShellExecute = false };
+            start.EnvironmentVariables["SAGE200_DATA"] = SageData;
+            _host = Process.Start(start);
             Http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port + "/"), Timeout = TimeSpan.FromMinutes(2) };
 
             for (var started = DateTime.UtcNow; ; Thread.Sleep(500))

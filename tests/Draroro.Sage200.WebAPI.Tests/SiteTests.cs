@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -103,6 +104,24 @@ namespace Draroro.Sage200.WebAPI.Tests
             var echo = Send(HttpMethod.Post, "v1/acme/echo", content: new StringContent("<raw> \"text\"", Encoding.UTF8, "text/plain"));
             Assert.Equal(HttpStatusCode.OK, echo.StatusCode);
             Assert.Equal("<raw> \"text\"", (string)JToken.Parse(Body(echo)));
+        }
+
+        [Fact]
+        public void EntityLogEventsAreWrittenToTheCompanysQuavonexEntityLog()
+        {
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Post, "v1/Acme/entitylog/42").StatusCode);
+
+            using (var db = new SqliteConnection("Data Source=" + Path.Combine(_site.SageData, "Acme.db")))
+            using (var command = db.CreateCommand())
+            {
+                db.Open();
+                command.CommandText = "SELECT Module, Entity, EntityKey, Message FROM QUAVONEXEntityLog";
+                using (var row = command.ExecuteReader())
+                {
+                    Assert.True(row.Read());
+                    Assert.Equal("SOP|SOPOrder|42|order 42 created", row.GetString(0) + "|" + row.GetString(1) + "|" + row.GetInt64(2) + "|" + row.GetString(3));
+                }
+            }
         }
 
         [Fact]
