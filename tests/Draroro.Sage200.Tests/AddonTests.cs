@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+using Draroro.Sage200.Coordinators.Addons;
+using Draroro.Sage200.Models;
+using Xunit;
+
+namespace Draroro.Sage200.Tests
+{
+    /// <summary>Updating add-ons from a folder of .sdbx packages, through the Sage administration service stand-in.</summary>
+    public class AddonTests
+    {
+        private const string WidgetsGuid = "6f1d2a34-0000-4000-8000-000000000001";
+        private const string GadgetsGuid = "6f1d2a34-0000-4000-8000-000000000002";
+
+        /// <summary>Writes a .sdbx: one component holding the add-on's manifest and its numbered SQL scripts.</summary>
+        private static void Package(string path, string name, string guid, string version, params string[] scripts)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
+            {
+                string files = "";
+                for (int i = 0; i < scripts.Length; i++)
+                {
+                    files += "<DBScript Type=\"DBScript\" Path=\"Scripts/" + (i + 1) + ".sql\" Version=\"" + (i + 1) + "\" />";
+                    using (var writer = new StreamWriter(zip.CreateEntry(name + "/Scripts/" + (i + 1) + ".sql").Open()))
+                        writer.Write(scripts[i]);
+                }
+                using (var writer = new StreamWriter(zip.CreateEntry(name + "/Manifest.xml").Open()))
+                    writer.Write("<Manifest><Name>" + name + "</Name><Version>" + version + "</Version><Guid>" + guid +
+                        "</Guid><CreationDate>2026-01-02T03:04:05</CreationDate><Files>" + files + "</Files></Manifest>");
+            }
+        }
+
+        private static List<AddonUpdateCandidate> Candidates(AddonUpdateCoordinator coordinator, string folder) =>
+            coordinator.Compare(coordinator.GetInstalledAddons(), coordinator.Scan(folder, true, CancellationToken.None));
+
+        [Fact]
+        public void A_folder_of_packages_lists_installs_and_updates_the_company_database()
+        {
+            using (var company = new Company())
+            {
+                var coordinator = new AddonUpdateCoordinator(null);
+                string before = Path.Combine(company.Folder, "before");
+                Package(Path.Combine(before, "Widgets.sdbx"), "Widgets", WidgetsGuid, "1.0.0.0", "CREATE TABLE Widget (Name TEXT)");
+                coordinator.Install(Candidates(coordinator, before).Single());
+
+                string folder = Path.Combine(company.Folder, "packages");
+                Package(Path.Combine(folder, "Widgets 2.sdbx"), "Widgets", WidgetsGuid, "2.0.0.0",
+                    "CREATE TABLE Widget (Name TEXT)", "ALTER TABLE Widget ADD Colour TEXT");
+                Package(Path.Combine(folder, "new", "Gadgets.sdbx"), "Gadgets", GadgetsGuid, "1.0.0.0", "CREATE TABLE Gadget (Name TEXT)");
+
+                List<AddonUpdateCandidate> candidates = Candidates(coordinator, folder);
+                Assert.Equal(new[] { "Gadgets", "Widgets" }, candidates.Select(c => c.Name));
+                Assert.True(candidates[0].IsNew);
+                Assert.Equal(new[] { "", "1.0.0.0" }, candidates.Select(c => c.CurrentVersion));
+                Assert.Equal(new[] { "1.0.0.0", "2.0.0.0" }, candidates.Select(c => c.FoundVersion));
+                Assert.True(candidates[1].IsNewer && candidates[1].NeedsDatabaseUpdate);
+
+                candidates.ForEach(coordinator.Install);
+                Assert.Equal(new[] { "Gadgets 1.0.0.0", "Widgets 2.0.0.0" }, coordinator.GetInstalledAddons().Select(a => a.Name + " " + a.Version));
+
+                coordinator.UpdateDatabase(coordinator.GetCompanies().Single(c => c.Name == "Test"));
+                company.Sql("INSERT INTO Widget (Name, Colour) VALUES ('a', 'red'); INSERT INTO Gadget (Name) VALUES ('b')");
+                using (DbConnection connection = Sage.ObjectStore.DbConnectionFactory.CreateNew())
+                using (DbCommand command = connection.CreateCommand())
+                {
+                    connection.Open();
+                    command.CommandText = "SELECT AddOnTitle || ' ' || AddOnVersion || ' v' || ScriptVersion FROM AddOnDatabaseVersion ORDER BY AddOnTitle";
+                    var versions = new List<string>();
+                    using (DbDataReader reader = command.ExecuteReader())
+                        while (reader.Read()) versions.Add(reader.GetString(0));
+                    Assert.Equal(new[] { "Gadgets 1.0.0.0 v1", "Widgets 2.0.0.0 v2" }, versions);
+                }
+            }
+        }
+
+        [Fact]
+        public void Installing_the_installed_version_again_fails_with_the_reason()
+        {
+            using (var company = new Company())
+            {
+                var coordinator = new AddonUpdateCoordinator(null);
+                Package(Path.Combine(company.Folder, "packages", "Widgets.sdbx"), "Widgets", WidgetsGuid, "1.0.0.0");
+                AddonUpdateCandidate candidate = Candidates(coordinator, Path.Combine(company.Folder, "packages")).Single();
+                coordinator.Install(candidate);
+
+                var error = Assert.Throws<DataException>(() => coordinator.Install(candidate));
+                Assert.Equal("Widgets is already installed at this version.", error.Message);
+            }
+        }
+    }
+}
