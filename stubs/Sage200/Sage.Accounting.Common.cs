@@ -16,6 +16,8 @@ namespace Sage.Accounting.Common
 
         public void DeleteAll() => _allowed.Clear();
 
+        public void DeleteAll(object source) => _allowed.RemoveAll(p => ReferenceEquals(p.Key, source));
+
         /// <summary>Whether <paramref name="source"/> may pass over the warning <paramref name="warning"/>.</summary>
         public bool Allows(object source, Type warning) => _allowed.Any(p => ReferenceEquals(p.Key, source) && p.Value.IsAssignableFrom(warning));
     }

@@ -17,4 +17,24 @@ namespace Sage.Accounting.Exceptions
     {
         public StockItemHoldingExceedsMaximumException() : base("The stock item holding would exceed its maximum level.") { }
     }
+
+    public class StockLevelBelowZeroException : Exception
+    {
+        public StockLevelBelowZeroException() : base("The stock level would fall below zero.") { }
+    }
+
+    public class InsufficientFreeStockException : Exception
+    {
+        public InsufficientFreeStockException() : base("There is not enough free stock.") { }
+    }
+
+    public class StockItemHoldingInsufficientDUPEException : Exception
+    {
+        public StockItemHoldingInsufficientDUPEException() : base("The stock item holding is insufficient.") { }
+    }
+
+    public class IdenticalCreditDebitCodesException : Exception
+    {
+        public IdenticalCreditDebitCodesException() : base("The credit and debit nominal codes are the same.") { }
+    }
 }

@@ -13,8 +13,10 @@ namespace Sage.Common.DataAccess
     }
 
     /// <summary>Base of Sage's business objects: a persistent object.</summary>
-    public class BusinessObject : PersistentObject
+    public class BusinessObject : PersistentObject, System.IDisposable
     {
+        public void Dispose() { }
+
         public BusinessObject() { }
         public BusinessObject(ConnectionData connectionData, System.Type metaDataType) : base(connectionData, metaDataType) { }
     }

@@ -243,6 +243,7 @@ namespace Sage.ObjectStore
         public int IndexOf(MetaDataObject item) => Items.IndexOf(item);
         public virtual void Clear() => Items.Clear();
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
+        public void Dispose() { }
     }
 
     /// <summary>A list of persistent objects filled by <see cref="Find"/> from its <see cref="Query"/>.</summary>
