@@ -1,4 +1,5 @@
-// Stands in for Sage 200's Sage.Accounting.Common: the warnings a caller allows a business object to pass over.
+// Stands in for Sage 200's Sage.Accounting.Common: the warnings a caller allows a business object to pass over, and
+// the base of the instruments (documents) that post to the ledgers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,5 +21,12 @@ namespace Sage.Accounting.Common
 
         /// <summary>Whether <paramref name="source"/> may pass over the warning <paramref name="warning"/>.</summary>
         public bool Allows(object source, Type warning) => _allowed.Any(p => ReferenceEquals(p.Key, source) && p.Value.IsAssignableFrom(warning));
+    }
+
+    /// <summary>A document that posts to a ledger when it is updated.</summary>
+    public abstract class Instrument
+    {
+        public virtual void Validate() { }
+        public abstract void Update();
     }
 }

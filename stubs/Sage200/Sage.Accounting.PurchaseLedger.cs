@@ -1,5 +1,6 @@
 // Stands in for Sage 200's purchase ledger (Sage.Accounting.PurchaseLedger): supplier accounts, stored in the
-// company's PLSupplierAccount table. Only what the add-on calls.
+// company's PLSupplierAccount table; the entries posted to them (PLPostedSupplierTran) and bank payments and
+// receipts. Only what the add-on calls.
 using System.Data;
 using Sage.Accounting.TradeLedger;
 using Sage.Common.Data;
@@ -62,5 +63,84 @@ namespace Sage.Accounting.PurchaseLedger
     {
         public static SuppliersFactory Factory { get; } = new SuppliersFactory();
         public Suppliers CreateNew() => new Suppliers();
+    }
+}
+
+namespace Sage.Accounting
+{
+    [PersistentObject(TableName = "PLPostedSupplierTran")]
+    public class PersistentPLPostedSupplierTran : PostedTradingAccountEntry
+    {
+        protected Field _PLPostedSupplierTran;
+        protected Field _Supplier;
+        protected Field _SupplierObject;
+
+        [MetaDataField(FieldPropertyName = "_PLPostedSupplierTran", ColumnName = "PLPostedSupplierTranID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey PostedPurchaseAccountEntry => _PLPostedSupplierTran.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_Supplier", ColumnName = "PLSupplierAccountID", DbType = DbType.Int64, LinkedFieldName = "Supplier")]
+        public virtual DbKey SupplierDbKey { get { return _Supplier.GetDbKey(); } set { _SupplierObject.Value = null; _Supplier.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_SupplierObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "SupplierDbKey")]
+        public virtual PurchaseLedger.Supplier Supplier => (PurchaseLedger.Supplier)(_SupplierObject.IsNull ? _SupplierObject.ValueRaw = GetForeignObject(new PurchaseLedger.Supplier(), SupplierDbKey) : _SupplierObject.Value);
+
+        public override DbKey TraderDbKey { get { return SupplierDbKey; } set { SupplierDbKey = value; } }
+
+        protected override bool Credits(TradingAccountEntryTypeEnum type) => type == TradingAccountEntryTypeEnum.tatCreditNote || type == TradingAccountEntryTypeEnum.tatPayment;
+    }
+}
+
+namespace Sage.Accounting.PurchaseLedger
+{
+    public class PostedPurchaseAccountEntry : PersistentPLPostedSupplierTran { }
+
+    public class PostedPurchaseAccountEntries : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new PostedPurchaseAccountEntry());
+        public new PostedPurchaseAccountEntry First => (PostedPurchaseAccountEntry)base.First;
+    }
+
+    public class PostedPurchaseAccountEntryFactory
+    {
+        public static PostedPurchaseAccountEntryFactory Factory { get; } = new PostedPurchaseAccountEntryFactory();
+
+        /// <summary>The entry with this unique reference number, or null.</summary>
+        public PostedPurchaseAccountEntry FetchByURN(long urn)
+        {
+            PostedPurchaseAccountEntries entries = new PostedPurchaseAccountEntries();
+            entries.Query.Filters.Add(new Filter("URN", urn));
+            entries.Find();
+            return entries.First;
+        }
+    }
+
+    public class PostedPurchaseAccountEntriesFactory
+    {
+        public static PostedPurchaseAccountEntriesFactory Factory { get; } = new PostedPurchaseAccountEntriesFactory();
+        public PostedPurchaseAccountEntries CreateNew() => new PostedPurchaseAccountEntries();
+    }
+
+    public class PurchaseBankPaymentInstrument : TradingBankInstrument
+    {
+        public PurchaseBankPaymentInstrument() : base(TradingAccountEntryTypeEnum.tatPayment) { }
+        protected override PostedTradingAccountEntry NewEntry() => new PostedPurchaseAccountEntry();
+    }
+
+    public class PurchaseBankReceiptInstrument : TradingBankInstrument
+    {
+        public PurchaseBankReceiptInstrument() : base(TradingAccountEntryTypeEnum.tatReceipt) { }
+        protected override PostedTradingAccountEntry NewEntry() => new PostedPurchaseAccountEntry();
+    }
+
+    public class PurchaseBankPaymentInstrumentFactory
+    {
+        public static PurchaseBankPaymentInstrumentFactory Factory { get; } = new PurchaseBankPaymentInstrumentFactory();
+        public PurchaseBankPaymentInstrument CreateNew() => new PurchaseBankPaymentInstrument();
+    }
+
+    public class PurchaseBankReceiptInstrumentFactory
+    {
+        public static PurchaseBankReceiptInstrumentFactory Factory { get; } = new PurchaseBankReceiptInstrumentFactory();
+        public PurchaseBankReceiptInstrument CreateNew() => new PurchaseBankReceiptInstrument();
     }
 }

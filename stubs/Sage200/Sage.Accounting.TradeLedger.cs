@@ -1,7 +1,11 @@
 // Stands in for Sage 200's Sage.Accounting.TradeLedger: the trader (customer or supplier account) that both ledgers
-// share, its main address, and the types of trading account (ledger) entries, whose values are the
+// share, its main address, the entries posted to its account (with the bank instruments that post receipts and
+// payments, and the reversal of an entry), and the types of trading account (ledger) entries, whose values are the
 // SYSTraderTranTypeID of posted ledger transactions.
+using System;
 using System.Data;
+using Sage.Accounting.CashBook;
+using Sage.Accounting.Common;
 using Sage.Accounting.SystemManager;
 using Sage.Accounting.TaxModule;
 using Sage.Common.Data;
@@ -103,6 +107,176 @@ namespace Sage.Accounting.TradeLedger
         public string PostCode { get { return _trader.PostCode; } set { _trader.PostCode = value; } }
         public string Country { get { return _trader.Country; } set { _trader.Country = value; } }
         public CountryCode CountryCode { get { return _trader.CountryCode; } set { _trader.CountryCode = value; } }
+    }
+
+    /// <summary>
+    /// An entry posted to a trader's account. Values are signed: entries that credit the account are negative (sales
+    /// ledger credit notes and receipts, purchase ledger credit notes and payments). Each ledger maps it onto its
+    /// own posted-transaction table.
+    /// </summary>
+    public abstract class PostedTradingAccountEntry : BusinessObject
+    {
+        protected Field _URN;
+        protected Field _EntryType;
+        protected Field _TransactionOrigin;
+        protected Field _InstrumentNo;
+        protected Field _SecondReferenceNo;
+        protected Field _InstrumentDate;
+        protected Field _DueDate;
+        protected Field _PostedDate;
+        protected Field _DocumentNetValue;
+        protected Field _DocumentTaxValue;
+        protected Field _DocumentGrossValue;
+        protected Field _DocumentOutstandingValue;
+
+        /// <summary>The entry's own key.</summary>
+        public DbKey AccountEntryID => PrimaryKey.GetDbKey();
+        public abstract DbKey TraderDbKey { get; set; }
+        /// <summary>Whether an entry of this type credits the account in this ledger.</summary>
+        protected abstract bool Credits(Sage.Accounting.TradingAccountEntryTypeEnum type);
+
+        [MetaDataField(FieldPropertyName = "_URN", ColumnName = "UniqueReferenceNumber", DbType = DbType.Int64)]
+        public virtual long URN { get { return _URN.GetInt64(); } set { _URN.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_EntryType", ColumnName = "SYSTraderTranTypeID", DbType = DbType.Int64)]
+        public virtual Sage.Accounting.TradingAccountEntryTypeEnum EntryType { get { return (Sage.Accounting.TradingAccountEntryTypeEnum)_EntryType.GetInt32(); } set { _EntryType.Value = value; } }
+
+        public string EntryTypeString => EntryType.ToString();
+
+        [MetaDataField(DbType = DbType.Int64)]
+        public virtual Sage.Accounting.SalesLedger.TransactionOrigin TransactionOrigin { get { return (Sage.Accounting.SalesLedger.TransactionOrigin)_TransactionOrigin.GetInt32(); } set { _TransactionOrigin.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_InstrumentNo", ColumnName = "TransactionReference", DbType = DbType.String)]
+        public virtual string InstrumentNo { get { return _InstrumentNo.GetString(); } set { _InstrumentNo.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_InstrumentNo", ColumnName = "TransactionReference", DbType = DbType.String)]
+        public virtual string DocumentNo => InstrumentNo;
+
+        [MetaDataField(FieldPropertyName = "_SecondReferenceNo", ColumnName = "SecondReference", DbType = DbType.String)]
+        public virtual string SecondReferenceNo { get { return _SecondReferenceNo.GetString(); } set { _SecondReferenceNo.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_InstrumentDate", ColumnName = "TransactionDate", DbType = DbType.DateTime)]
+        public virtual DateTime InstrumentDate { get { return _InstrumentDate.GetDateTime(); } set { _InstrumentDate.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_InstrumentDate", ColumnName = "TransactionDate", DbType = DbType.DateTime)]
+        public virtual DateTime TransactionDate => InstrumentDate;
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime DueDate { get { return _DueDate.GetDateTime(); } set { _DueDate.Value = value; } }
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime PostedDate { get { return _PostedDate.GetDateTime(); } set { _PostedDate.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_DocumentNetValue", ColumnName = "DocumentGoodsValue", DbType = DbType.Decimal)]
+        public virtual decimal DocumentNetValue { get { return _DocumentNetValue.GetDecimal(); } set { _DocumentNetValue.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal DocumentTaxValue { get { return _DocumentTaxValue.GetDecimal(); } set { _DocumentTaxValue.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal DocumentGrossValue { get { return _DocumentGrossValue.GetDecimal(); } set { _DocumentGrossValue.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal DocumentOutstandingValue { get { return _DocumentOutstandingValue.GetDecimal(); } set { _DocumentOutstandingValue.Value = value; } }
+
+        /// <summary>Posts this (new) entry to the trader's account with the next URN of the ledger.</summary>
+        internal void Post(DbKey trader, Sage.Accounting.TradingAccountEntryTypeEnum type, string reference, string secondReference, DateTime date, decimal net, decimal tax)
+        {
+            using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
+            {
+                decimal sign = Credits(type) ? -1 : 1;
+                TraderDbKey = trader;
+                EntryType = type;
+                TransactionOrigin = (Sage.Accounting.SalesLedger.TransactionOrigin)type;
+                URN = Convert.ToInt64(CompanyStore.Rows("SELECT COALESCE(MAX([UniqueReferenceNumber]), 0) + 1 FROM [" + Map.Table + "]")[0][0]);
+                InstrumentNo = reference;
+                SecondReferenceNo = secondReference;
+                InstrumentDate = date;
+                DueDate = date;
+                PostedDate = Sage.Common.Clock.Today;
+                DocumentNetValue = sign * Math.Abs(net);
+                DocumentTaxValue = sign * Math.Abs(tax);
+                DocumentGrossValue = DocumentOutstandingValue = DocumentNetValue + DocumentTaxValue;
+                Update();
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>Takes an allocated amount off the entry's outstanding value.</summary>
+        internal void Allocate(decimal amount)
+        {
+            decimal left = Math.Abs(DocumentOutstandingValue) - Math.Abs(amount);
+            if (left < 0) throw new InvalidOperationException("Entry " + URN + " has only " + Math.Abs(DocumentOutstandingValue) + " outstanding to allocate.");
+            DocumentOutstandingValue = Math.Sign(DocumentOutstandingValue) * left;
+            Update();
+        }
+
+        /// <summary>An instrument that posts the opposite of a receipt or payment and allocates the two together.</summary>
+        public Instrument CreateReverseBankSettlementInstrument() => new ReversalInstrument(this);
+
+        /// <summary>An instrument that posts the opposite of an invoice or credit note and allocates the two together.</summary>
+        public Instrument CreateReverseNotificationInstrument() => new ReversalInstrument(this);
+
+        private class ReversalInstrument : Instrument
+        {
+            private readonly PostedTradingAccountEntry _entry;
+            public ReversalInstrument(PostedTradingAccountEntry entry) { _entry = entry; }
+
+            public override void Update()
+            {
+                Sage.Accounting.TradingAccountEntryTypeEnum type;
+                switch (_entry.EntryType)
+                {
+                    case Sage.Accounting.TradingAccountEntryTypeEnum.tatInvoice: type = Sage.Accounting.TradingAccountEntryTypeEnum.tatCreditNote; break;
+                    case Sage.Accounting.TradingAccountEntryTypeEnum.tatCreditNote: type = Sage.Accounting.TradingAccountEntryTypeEnum.tatInvoice; break;
+                    case Sage.Accounting.TradingAccountEntryTypeEnum.tatReceipt: type = Sage.Accounting.TradingAccountEntryTypeEnum.tatPayment; break;
+                    case Sage.Accounting.TradingAccountEntryTypeEnum.tatPayment: type = Sage.Accounting.TradingAccountEntryTypeEnum.tatReceipt; break;
+                    default: throw new InvalidOperationException("Entry " + _entry.URN + " is not an invoice, credit note, receipt or payment.");
+                }
+                using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
+                {
+                    PostedTradingAccountEntry reversal = (PostedTradingAccountEntry)Activator.CreateInstance(_entry.GetType());
+                    reversal.Post(_entry.TraderDbKey, type, _entry.InstrumentNo, "Reversal of " + _entry.URN, Sage.Common.Clock.Today, _entry.DocumentNetValue, _entry.DocumentTaxValue);
+                    decimal amount = Math.Min(Math.Abs(_entry.DocumentOutstandingValue), Math.Abs(reversal.DocumentOutstandingValue));
+                    _entry.Allocate(amount);
+                    reversal.Allocate(amount);
+                    transaction.Commit();
+                }
+            }
+        }
+    }
+
+    /// <summary>A receipt or payment through a bank, posted to the trader's account by <see cref="Update"/>.</summary>
+    public abstract class TradingBankInstrument : Instrument
+    {
+        private readonly Sage.Accounting.TradingAccountEntryTypeEnum _type;
+        protected TradingBankInstrument(Sage.Accounting.TradingAccountEntryTypeEnum type) { _type = type; }
+
+        public Trader Trader { get; set; }
+        public Bank Bank { get; set; }
+        public string InstrumentNo { get; set; }
+        public string SecondReferenceNo { get; set; }
+        public DateTime InstrumentDate { get; set; }
+        public decimal NetValue { get; set; }
+
+        /// <summary>The entry the instrument posted.</summary>
+        public PostedTradingAccountEntry ActualPostedAccountEntry { get; private set; }
+
+        protected abstract PostedTradingAccountEntry NewEntry();
+
+        public override void Validate()
+        {
+            if (Trader == null || Trader.TradingAccountID.IsNull) throw new InvalidOperationException("The account to post to is needed.");
+            if (Bank == null || Bank.CBBankAccountID.IsNull) throw new InvalidOperationException("The bank account to post to is needed.");
+        }
+
+        public override void Update()
+        {
+            Validate();
+            PostedTradingAccountEntry entry = NewEntry();
+            entry.Post(Trader.TradingAccountID, _type, InstrumentNo, SecondReferenceNo, InstrumentDate, NetValue, 0);
+            ActualPostedAccountEntry = entry;
+        }
     }
 }
 

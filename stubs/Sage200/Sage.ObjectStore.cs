@@ -246,8 +246,11 @@ namespace Sage.ObjectStore
         public void Dispose() { }
     }
 
+    /// <summary>What every persistent object collection is.</summary>
+    public interface IPersistentObjectCollection : IEnumerable { }
+
     /// <summary>A list of persistent objects filled by <see cref="Find"/> from its <see cref="Query"/>.</summary>
-    public class PersistentObjectCollection : MetaDataObjectCollection
+    public class PersistentObjectCollection : MetaDataObjectCollection, IPersistentObjectCollection
     {
         private Query _query;
 
