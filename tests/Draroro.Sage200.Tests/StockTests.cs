@@ -51,5 +51,44 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(4, Level(item, "South"));
             }
         }
+
+        [Fact]
+        public void Transfer_GoesThroughTransit_AndIsFinished()
+        {
+            using (new Company())
+            {
+                var from = NewWarehouse("Depot");
+                var transit = NewWarehouse("Van");
+                var to = NewWarehouse("Shop");
+                var item = NewItem("NUT");
+                Helpers.Stock.AddStock(from, item, "GRN", "", 5, 1m, default);
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.CreateTransferBinsOnTheFly = true;
+                settings.TransferLocation = transit;
+                settings.Update();
+
+                var transfer = new QUAVONEXStockTransfer { TransferNumber = settings.GetNextTransferNumber(), Reference2 = "R", TransferDate = DateTime.Today, UseTransferLocation = true };
+                transfer.SourceLocation = from;
+                transfer.TransferLocation = transit;
+                transfer.DestinationLocation = to;
+                transfer.Update();
+                var line = new QUAVONEXStockTransferItem { Quantity = 2 };
+                line.QUAVONEXStockTransfer = transfer;
+                line.StockItem = item;
+                line.SourceBinItem = item.Warehouses.Cast<WarehouseItem>().Single().Bins.First;
+                line.Update();
+
+                transfer.Validate();
+                transfer.Transfer();
+                Assert.Equal((int)StockTransferStatusEnum.Transit, transfer.TransferStatus);
+                Assert.Equal(3, Level(item, "Depot"));
+                Assert.Equal(2, Level(item, "Van"));
+
+                transfer.Transfer();
+                Assert.Equal((int)StockTransferStatusEnum.Complete, transfer.TransferStatus);
+                Assert.Equal(0, Level(item, "Van"));
+                Assert.Equal(2, Level(item, "Shop"));
+            }
+        }
     }
 }
