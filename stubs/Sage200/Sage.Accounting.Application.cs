@@ -68,6 +68,14 @@ namespace Sage.Accounting
 
         public void Disconnect() => ActiveCompany = null;
 
+        /// <summary>Locks the record for the active user until the returned lock is disposed.</summary>
+        public static Sage.Accounting.Common.ActiveLock Lock(PersistentObject record)
+        {
+            var activeLock = new Sage.Accounting.Common.ActiveLock { TableName = record.Map.Table, RecordID = record.PrimaryKey.GetInt64(), UserName = ActiveUserName, LockTime = DateTime.Now };
+            activeLock.Update();
+            return activeLock;
+        }
+
         public void Dispose() { }
 
         // Called by the automation console by reflection before it works; there is no registration to check here.
