@@ -264,6 +264,23 @@ namespace Sage.ObjectStore
 
         internal virtual Joins QueryJoins => Query.Joins;
 
+        private readonly List<PersistentObject> _cleared = new List<PersistentObject>();
+
+        /// <summary>Empties the collection; the next <see cref="Update"/> deletes what it held.</summary>
+        public override void Clear()
+        {
+            foreach (MetaDataObject item in Items) _cleared.Add((PersistentObject)item);
+            base.Clear();
+        }
+
+        /// <summary>Deletes what was cleared and saves what the collection holds.</summary>
+        public virtual void Update()
+        {
+            foreach (PersistentObject item in _cleared) item.Delete();
+            _cleared.Clear();
+            foreach (PersistentObject item in Items) item.Update();
+        }
+
         /// <summary>Fills the collection with the objects that <paramref name="query"/> selects.</summary>
         public virtual void Find(Query query)
         {
