@@ -357,6 +357,16 @@ namespace Sage.Accounting.Stock
 
         /// <summary>The stock the holding holds.</summary>
         public WarehouseItem Holding => this;
+
+        // The names Sage's stock lists filter and show the holding by.
+        [MetaDataField(FieldPropertyName = "_Warehouse", ColumnName = "WarehouseID", DbType = DbType.Int64)]
+        public virtual DbKey Holding_WarehouseID => WarehouseDbKey;
+
+        [MetaDataField(FieldPropertyName = "_ConfirmedQtyInStock", ColumnName = "ConfirmedQtyInStock", DbType = DbType.Decimal)]
+        public virtual decimal StockLevel => ConfirmedQtyInStock;
+
+        [MetaDataField(FieldPropertyName = "_FreeStockAvailable", ColumnName = "FreeStockAvailable", DbType = DbType.Decimal)]
+        public virtual decimal Holder_FreeStockAvailable => FreeStockAvailable;
     }
 
     public class WarehouseItems : PersistentObjectCollection

@@ -90,5 +90,72 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(2, Level(item, "Shop"));
             }
         }
+
+        [Fact]
+        public void NewBins_FromCsv_AreCreated_WithTheStockMoved()
+        {
+            using (var company = new Company())
+            {
+                var main = NewWarehouse("Main");
+                var item = NewItem("WASHER");
+                Helpers.Stock.AddStock(main, item, "GRN", "", 6, 1m, default);
+                string file = System.IO.Path.Combine(company.Folder, "bins.csv");
+                System.IO.File.WriteAllLines(file, new[] { "WASHER,A-01", "UNKNOWN,B-01" });
+
+                var bins = new Models.StockTransferBins();
+                var views = new Views.StockItemBinViews();
+                var filter = new Sage.ObjectStore.Filter("Code", null);
+                views.Query.Filters.Add(filter);
+                foreach (string line in System.IO.File.ReadAllLines(file))
+                {
+                    filter.Value = line.Split(',')[0];
+                    views.Find();
+                    foreach (Views.StockItemBinView bin in views)
+                        if (bin.BinName != line.Split(',')[1]) bins.Add(new Models.StockTransferBin(bin, line.Split(',')[1]));
+                }
+                Assert.Single(bins);
+                bins[0].Process();
+
+                var holding = item.Warehouses.Cast<WarehouseItem>().Single();
+                var moved = holding.Bins.Cast<BinItem>().Single(b => b.BinName == "A-01");
+                Assert.Equal(6, moved.ConfirmedQtyInStock);
+                Assert.Equal(6, holding.ConfirmedQtyInStock);
+            }
+        }
+
+        [Fact]
+        public void WarehouseFreeStock_IsWrittenOff()
+        {
+            using (new Company())
+            {
+                var main = NewWarehouse("Main");
+                var other = NewWarehouse("Other");
+                var bolt = NewItem("BOLT");
+                var nut = NewItem("NUT");
+                var category = new WriteOffCategory { Name = "Damaged" };
+                category.Update();
+                Helpers.Stock.AddStock(main, bolt, "GRN", "", 4, 1m, default);
+                Helpers.Stock.AddStock(main, nut, "GRN", "", 3, 1m, default);
+                Helpers.Stock.AddStock(other, nut, "GRN", "", 9, 1m, default);
+                Helpers.Stock.AddStockItemToWarehouse(NewItem("EMPTY").Item, main.Warehouse, 0, 0, 0);
+
+                // The warehouse's holdings with free stock, as the write-off screen lists them
+                var holdings = new WarehouseItems();
+                holdings.Query.Filters.Add(new Sage.ObjectStore.Filter("Holding_WarehouseID", main));
+                var filters = new Sage.ObjectStore.Filters();
+                filters.Add(new Sage.ObjectStore.Filter("StockLevel", Sage.Common.Data.FilterOperator.NotEqual, 0));
+                filters.Add(new Sage.ObjectStore.Filter("Holder_FreeStockAvailable", Sage.Common.Data.FilterOperator.NotEqual, 0));
+                holdings.Query.Filters.Add(filters);
+                holdings.Find();
+                Assert.Equal(2, holdings.Count);
+
+                foreach (WarehouseItem holding in holdings)
+                    Helpers.Stock.StockWriteOff(holding, holding.Holding.FreeStockAvailable, "CLEAR", "", category);
+
+                Assert.Equal(0, Level(bolt, "Main"));
+                Assert.Equal(0, Level(nut, "Main"));
+                Assert.Equal(9, Level(nut, "Other"));
+            }
+        }
     }
 }

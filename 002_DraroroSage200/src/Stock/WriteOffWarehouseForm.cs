@@ -29,10 +29,10 @@ namespace Draroro.Sage200.Forms.Stock
         {
             InitializeComponent();
 
-            grid.AddTextColumn("Holder_AddressID_Primary_FlatNumber", "Primary Flat Number");
-            grid.AddTextColumn("Holder_AddressID_Primary_BuildingName", "Primary Building Name", true);
-            grid.AddNumericColumn("StockLevel", "Stock Level");
-            grid.AddNumericColumn("Holder_FreeStockAvailable", "Free Stock Available");
+            grid.AddTextColumn("Primary Flat Number", "Holder_AddressID_Primary_FlatNumber");
+            grid.AddTextColumn("Primary Building Name", "Holder_AddressID_Primary_BuildingName", true);
+            grid.AddNumericColumn("Stock Level", "StockLevel");
+            grid.AddNumericColumn("Free Stock Available", "Holder_FreeStockAvailable");
         }
 
         private void Form_Warehouse_Changed(object sender, EventArgs e)

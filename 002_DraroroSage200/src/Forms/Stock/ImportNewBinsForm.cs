@@ -89,7 +89,7 @@ namespace Draroro.Sage200.Forms.Stock
 						p.Show(lines.Length, Labels.Loading_Serial_Lot_Bin_Information);
 						/* Create a generic view for the stock item bin. */
 						var views = new StockItemBinViews();
-						var filter = new Filter("StockCode", null);
+						var filter = new Filter("Code", null);
 						views.Query.Filters.Add(filter);
 						/* Loop and process one single item at a time. */
 						foreach (var line in lines)

@@ -76,7 +76,7 @@ namespace Draroro.Sage200.Forms.Stock
                     throw new ApplicationException("You must specify a warehouse");
 
                 Warehouse warehouse = this.warehousesLookup.Warehouse;
-                CreateWarehouseItemsCoordinator coordinator = new CreateWarehouseItemsCoordinator(warehouse.Warehouse, this.numberTextBoxMinStock.AsDecimal(), this.numberTextBoxMaxStock.AsDecimal(), this.numberTextBoxReorderLevel.AsDecimal());
+                CreateWarehouseItemsCoordinator coordinator = new CreateWarehouseItemsCoordinator(warehouse.Warehouse, this.numberTextBoxReorderLevel.AsDecimal(), this.numberTextBoxMinStock.AsDecimal(), this.numberTextBoxMaxStock.AsDecimal());
                 string inputMethod = "";
                 if (this.radioButtonProductGroup.Checked)
                 {

@@ -49,7 +49,7 @@ namespace Draroro.Sage200.Forms.Stock
         {
             this.list_transfer.DataSource = null;
             _stockTransferList = new QUAVONEXStockTransfers();
-            _stockTransferList.Query.Filters.Add(new Filter("CurrentStatus", StockTransferStatusEnum.Transit));
+            _stockTransferList.Query.Filters.Add(new Filter("TransferStatus", StockTransferStatusEnum.Transit));
             _stockTransferList.Find();
             this.list_transfer.DataSource = _stockTransferList;
         }
