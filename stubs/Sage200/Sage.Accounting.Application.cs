@@ -55,20 +55,26 @@ namespace Sage.Accounting
 
         public List<Company> Companies { get; private set; } = new List<Company>();
 
-        /// <summary>The company the session works in; setting it opens that company's file and records the session there.</summary>
+        /// <summary>The company the session works in; setting it opens that company's file.</summary>
         public Company ActiveCompany
         {
             get { return _activeCompany; }
             set
             {
-                if (_activeCompany != null) Security.UserLogin.Close();
                 _activeCompany = value;
                 CompanyStore.FilePath = value == null ? null : Path.Combine(DataFolder, value.Name + ".db");
-                if (value != null) Security.UserLogin.Open();
             }
         }
 
         public void Disconnect() => ActiveCompany = null;
+
+        /// <summary>Locks the record for the active user until the returned lock is disposed.</summary>
+        public static Sage.Accounting.Common.ActiveLock Lock(PersistentObject record)
+        {
+            var activeLock = new Sage.Accounting.Common.ActiveLock { TableName = record.Map.Table, RecordID = record.PrimaryKey.GetInt64(), UserName = ActiveUserName, LockTime = DateTime.Now };
+            activeLock.Update();
+            return activeLock;
+        }
 
         public void Dispose() { }
 

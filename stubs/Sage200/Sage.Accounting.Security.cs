@@ -1,10 +1,9 @@
-// Stands in for Sage 200's user sessions (Sage.Accounting.Security): each program's connection to a company is a row
-// of the company's UserLogin table, added when the session picks the company and removed when it leaves it. A session
-// whose program has stopped without leaving (same machine, process gone) is Disconnected.
+// Stands in for Sage 200's record locks and user logins: the active locks (Sage.Accounting.Common.ActiveLock, held in
+// the "Active LocksSys" table as Sage holds them) that Application.Lock takes on a record, and the users' login
+// sessions (Sage.Accounting.Security, in the UserLogin table) that System Manager lists and logs out.
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using Sage.Common.Data;
 using Sage.Common.DataAccess;
 using Sage.ObjectStore;
@@ -14,106 +13,99 @@ namespace Sage.Accounting
 {
     public enum UserLoginStatusEnum { Connected, Disconnected }
 
+    [PersistentObject(TableName = "Active LocksSys")]
+    public class PersistentActiveLock : BusinessObject
+    {
+        protected Field _ActiveLock;
+        protected Field _TableName;
+        protected Field _RecordID;
+        protected Field _UserName;
+        protected Field _LockTime;
+
+        [MetaDataField(FieldPropertyName = "_ActiveLock", ColumnName = "ActiveLockID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey ActiveLock => _ActiveLock.GetDbKey();
+
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string TableName { get { return _TableName.GetString(); } set { _TableName.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Int64)]
+        public virtual long RecordID { get { return _RecordID.GetInt64(); } set { _RecordID.Value = value; } }
+
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string UserName { get { return _UserName.GetString(); } set { _UserName.Value = value; } }
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime LockTime { get { return _LockTime.GetDateTime(); } set { _LockTime.Value = value; } }
+    }
+
     [PersistentObject(TableName = "UserLogin")]
     public class PersistentUserLogin : BusinessObject
     {
         protected Field _UserLogin;
         protected Field _UserName;
-        protected Field _MachineName;
-        protected Field _ProcessID;
+        protected Field _LoginStatus;
         protected Field _LoginTime;
 
         [MetaDataField(FieldPropertyName = "_UserLogin", ColumnName = "UserLoginID", IsPrimaryKey = true, DbType = DbType.Int64)]
-        public virtual DbKey UserLogin => _UserLogin.GetDbKey();
+        public virtual DbKey UserLoginID => _UserLogin.GetDbKey();
 
         [MetaDataField(DbType = DbType.String)]
         public virtual string UserName { get { return _UserName.GetString(); } set { _UserName.Value = value; } }
 
-        [MetaDataField(DbType = DbType.String)]
-        public virtual string MachineName { get { return _MachineName.GetString(); } set { _MachineName.Value = value; } }
-
         [MetaDataField(DbType = DbType.Int32)]
-        public virtual int ProcessID { get { return _ProcessID.GetInt32(); } set { _ProcessID.Value = value; } }
+        public virtual UserLoginStatusEnum LoginStatus { get { return (UserLoginStatusEnum)_LoginStatus.GetInt32(); } set { _LoginStatus.Value = value; } }
 
         [MetaDataField(DbType = DbType.DateTime)]
         public virtual DateTime LoginTime { get { return _LoginTime.GetDateTime(); } set { _LoginTime.Value = value; } }
     }
 }
 
+namespace Sage.Accounting.Common
+{
+    /// <summary>A lock on a record; disposing it releases the lock.</summary>
+    public class ActiveLock : PersistentActiveLock, IDisposable
+    {
+        public void Dispose() => Delete();
+    }
+
+    public class ActiveLocks : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new ActiveLock());
+    }
+}
+
 namespace Sage.Accounting.Security
 {
-    public class UserLogin : PersistentUserLogin
+    public class UserLogin : PersistentUserLogin { }
+
+    /// <summary>A login session as the login details list it.</summary>
+    public class UserLoginStatus : PersistentUserLogin { }
+
+    public class UserLoginStatuses : PersistentObjectCollection
     {
-        private static UserLogin _current;
-
-        /// <summary>Connected while its program runs; a session of another machine cannot be checked from here and counts as connected.</summary>
-        public UserLoginStatusEnum LoginStatus
-        {
-            get
-            {
-                if (MachineName != Environment.MachineName) return UserLoginStatusEnum.Connected;
-                try
-                {
-                    return Process.GetProcessById(ProcessID).HasExited ? UserLoginStatusEnum.Disconnected : UserLoginStatusEnum.Connected;
-                }
-                catch (ArgumentException)
-                {
-                    return UserLoginStatusEnum.Disconnected;
-                }
-            }
-        }
-
-        /// <summary>Records this program's session in the company just picked.</summary>
-        internal static void Open()
-        {
-            _current = new UserLogin { UserName = Application.ActiveUserName, MachineName = Environment.MachineName, ProcessID = Process.GetCurrentProcess().Id, LoginTime = DateTime.Now };
-            _current.Update();
-        }
-
-        /// <summary>Removes this program's session from the company it leaves.</summary>
-        internal static void Close()
-        {
-            _current?.Delete();
-            _current = null;
-        }
-    }
-
-    public class UserLogins : PersistentObjectCollection
-    {
-        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new UserLogin());
-        public new UserLogin First => (UserLogin)base.First;
-    }
-
-    public class UserLoginStatus
-    {
-        public DbKey UserLoginID { get; set; }
-        public UserLoginStatusEnum LoginStatus { get; set; }
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new UserLoginStatus());
     }
 
     public class UserLoginDetails
     {
-        public List<UserLoginStatus> SessionStatuses { get; } = new List<UserLoginStatus>();
+        public UserLoginStatuses SessionStatuses { get; } = new UserLoginStatuses();
     }
 
+    /// <summary>Reads the login sessions of the company.</summary>
     public class UserLoginDetailsCoordinator
     {
-        public UserLoginDetails LoginDetails { get; } = new UserLoginDetails();
+        public UserLoginDetails LoginDetails { get; private set; } = new UserLoginDetails();
 
-        /// <summary>Reads the company's sessions and the status of each.</summary>
         public void Refresh()
         {
-            LoginDetails.SessionStatuses.Clear();
-            UserLogins logins = new UserLogins();
-            logins.Find();
-            foreach (UserLogin login in logins)
-                LoginDetails.SessionStatuses.Add(new UserLoginStatus { UserLoginID = login.UserLogin, LoginStatus = login.LoginStatus });
+            LoginDetails = new UserLoginDetails();
+            LoginDetails.SessionStatuses.Find();
         }
     }
 
     public class UserLoginDetailsCoordinatorFactory
     {
         public static UserLoginDetailsCoordinatorFactory Factory { get; } = new UserLoginDetailsCoordinatorFactory();
-
         public UserLoginDetailsCoordinator CreateNew() => new UserLoginDetailsCoordinator();
     }
 
@@ -121,19 +113,17 @@ namespace Sage.Accounting.Security
     {
         public static UserLoginFactory Factory { get; } = new UserLoginFactory();
 
-        /// <summary>The session of this key, or null when it has gone.</summary>
-        public UserLogin Fetch(DbKey UserLoginID, UserLoginStatus Status)
+        /// <summary>The login of this session, or null when it has ended.</summary>
+        public UserLogin Fetch(DbKey userLoginID, UserLoginStatus status)
         {
-            UserLogins logins = new UserLogins();
-            logins.Query.Filters.Add(new Filter("UserLogin", UserLoginID));
-            logins.Find();
-            return logins.First;
+            UserLogin login = new UserLogin();
+            return login.Read(userLoginID) ? login : null;
         }
     }
 
     public static class LoginCoordinator
     {
-        /// <summary>Ends the session: its row goes.</summary>
-        public static void LogoutUser(UserLogin Login) => Login.Delete();
+        /// <summary>Ends the user's login session.</summary>
+        public static void LogoutUser(UserLogin login) => login.Delete();
     }
 }
