@@ -11,7 +11,7 @@ using Sage.ObjectStore.Builder;
 
 namespace Sage.Accounting
 {
-    public class Application : IDisposable
+    public partial class Application : IDisposable
     {
         private static Company _activeCompany;
 
