@@ -1,5 +1,6 @@
 // Stands in for Sage 200's nominal ledger objects (Sage.Accounting.NominalLedger), stored in the company's
-// NLNominalAccount table. Only what the add-on calls so far.
+// NLNominalAccount table, and an account's number / cost centre / department (Sage.Accounting.Common.NominalSpecification).
+// Only what the add-on calls so far.
 using System.Data;
 using Sage.Common.Data;
 using Sage.Common.DataAccess;
@@ -27,5 +28,37 @@ namespace Sage.Accounting.NominalLedger
 
         [MetaDataField(DbType = DbType.String)]
         public virtual string Name { get { return _Name.GetString(); } set { _Name.Value = value; } }
+
+        public virtual Common.NominalSpecification NominalSpecification => new Common.NominalSpecification(Reference, CostCentre, Department);
+    }
+
+    public class NominalCodes : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new NominalCode());
+        public new NominalCode First => (NominalCode)base.First;
+    }
+
+    public class NominalCodesFactory
+    {
+        public static NominalCodesFactory Factory { get; } = new NominalCodesFactory();
+
+        public NominalCodes CreateNew() => new NominalCodes();
+    }
+}
+
+namespace Sage.Accounting.Common
+{
+    public class NominalSpecification
+    {
+        public NominalSpecification(string accountNumber, string costCentre, string department)
+        {
+            AccountNumber = accountNumber;
+            CostCentre = costCentre;
+            Department = department;
+        }
+
+        public string AccountNumber { get; set; }
+        public string CostCentre { get; set; }
+        public string Department { get; set; }
     }
 }

@@ -38,3 +38,12 @@ namespace Sage.Accounting.SOP
 {
     public class SOPOrderReturnLine : PersistentSOPOrderReturnLine { }
 }
+
+namespace Sage.Accounting.SOP
+{
+    /// <summary>A sales document; only its analysis code mappings so far.</summary>
+    public class SOPReturn
+    {
+        public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For("SOP Document");
+    }
+}

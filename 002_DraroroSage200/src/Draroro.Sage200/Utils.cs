@@ -10,7 +10,6 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
-using Draroro.Sage200.Authentication;
 using Draroro.Sage200.Licensing;
 
 namespace Draroro.Sage200

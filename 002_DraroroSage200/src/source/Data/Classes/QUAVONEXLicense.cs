@@ -12,6 +12,7 @@ using Draroro.Sage200.Licensing;
 using Draroro.Models;
 using System.IO;
 using System.Net;
+using LicenseException = Draroro.Sage200.Licensing.LicenseException;
 
 namespace Draroro.Sage200
 {
@@ -267,7 +268,7 @@ namespace Draroro.Sage200
             try
             {
                 LicenseRecord.LastRefreshAttempt = Sage.Common.Clock.Now;
-                LicenseApiResponse Response = LicenseApi.Get(QUAVONEXLicense.SerialNumber, "Sage 200 UK");
+                LicenseApiResponse Response = LicenseApi.Get(SerialNumber);
                 if (Response.IsSuccessful)
                 {
                     Sage200License Sage200License = Response.License;

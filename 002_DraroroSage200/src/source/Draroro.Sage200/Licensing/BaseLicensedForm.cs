@@ -51,6 +51,12 @@ namespace Draroro.Sage200.Licensing
 
     internal LicenseTypeEnum RequiredLicenseType => licenseType;
 
+    internal LicenseTypeEnum License => licenseType;
+
+    internal bool IsSettingsForm => HasSettingsOverride;
+
+    internal bool LicenseCheckComplete { get; private set; }
+
     protected OperationRunner Runner => runner ?? (runner = new OperationRunner(this, new Action<bool>(SetBusy)));
 
     protected virtual void SetBusy(bool busy)
@@ -134,6 +140,7 @@ namespace Draroro.Sage200.Licensing
       {
         if (Process.GetCurrentProcess().ProcessName != EncodedStrings.Get(11897))
           QUAVONEXLicense.Licensed(licenseType, false);
+        LicenseCheckComplete = true;
       }
       catch (ApplicationException ex)
       {

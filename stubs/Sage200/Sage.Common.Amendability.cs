@@ -1,0 +1,50 @@
+// Stands in for Sage 200's form amendment framework (Sage.Common.Amendability): an AmendableForm wraps a Sage form for an
+// add-on, which finds the form's controls by name. Opened is raised when the desktop loads a form (Sage.MMS.BaseForm),
+// with the form wrapped as the sender; the add-on's FormController listens to it.
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Sage.Common.Amendability
+{
+    public class AmendableForm
+    {
+        public AmendableForm(Form form)
+        {
+            UnderlyingControl = form;
+        }
+
+        /// <summary>Raised when the desktop opens a form; sender is the form as an AmendableForm.</summary>
+        public static event EventHandler Opened;
+
+        public static void RaiseOpened(Form form) => Opened?.Invoke(new AmendableForm(form), EventArgs.Empty);
+
+        public Form UnderlyingControl { get; }
+
+        public string Name => UnderlyingControl.Name;
+
+        public string Text { get { return UnderlyingControl.Text; } set { UnderlyingControl.Text = value; } }
+
+        /// <summary>The control of the form with this name, at any depth; null when there is none.</summary>
+        public AmendableControl FindControlByName(string name)
+        {
+            Control[] found = UnderlyingControl.Controls.Find(name, true);
+            return found.Length == 0 ? null : new AmendableControl(found[0]);
+        }
+    }
+
+    public class AmendableControl
+    {
+        public AmendableControl(Control control)
+        {
+            UnderlyingControl = control;
+        }
+
+        public Control UnderlyingControl { get; }
+
+        public string Text { get { return UnderlyingControl.Text; } set { UnderlyingControl.Text = value; } }
+        public Font Font { get { return UnderlyingControl.Font; } set { UnderlyingControl.Font = value; } }
+        public Color ForeColor { get { return UnderlyingControl.ForeColor; } set { UnderlyingControl.ForeColor = value; } }
+        public bool Visible { get { return UnderlyingControl.Visible; } set { UnderlyingControl.Visible = value; } }
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Draroro.Sage200.Forms;
+using Draroro.Sage200.Licensing;
+using Draroro.Sage200.Models.MessageTypes;
+using Sage.Common.Amendability;
+using Xunit;
+
+namespace Draroro.Sage200.Tests
+{
+    /// <summary>The add-on's start in the desktop: screen registrations, the messaging hub, the licence gate.</summary>
+    public class StartTests
+    {
+        [Fact]
+        public void OpeningARegisteredSageScreenCallsItsHandler()
+        {
+            AmendableForm amended = null;
+            FormController.Register(typeof(Sage.MMS.SOP.ArchiveSOPHistoryForm), (o, e) => amended = (AmendableForm)o);
+
+            using (var screen = new Sage.MMS.SOP.ArchiveSOPHistoryForm())
+            {
+                screen.Show();
+                Assert.Same(screen, amended?.UnderlyingControl);
+            }
+        }
+
+        [Fact]
+        public void MessagingHubHandsAMessageToItsSubscribers()
+        {
+            Assert.Null(SalesLineRestrictionMessage.Ask(this, new SalesLineRestrictionEventArgs { StockItemCode = "A" }));
+
+            Draroro.Sage200.Messaging.Subscribe(typeof(SalesLineRestrictionMessage),
+                new Action<SalesLineRestrictionMessage>(m => m.EventArgs.Cancel = m.EventArgs.StockItemCode == "BANNED"));
+
+            Assert.False(SalesLineRestrictionMessage.Ask(this, new SalesLineRestrictionEventArgs { StockItemCode = "A" }).Refused);
+            Assert.True(SalesLineRestrictionMessage.Ask(this, new SalesLineRestrictionEventArgs { StockItemCode = "BANNED" }).Refused);
+        }
+
+        [Fact]
+        public void LicenceCheckRefusesWhenNoLicenceIsStored()
+        {
+            using (new Company())
+            {
+                var refusal = Assert.Throws<Draroro.Sage200.Licensing.LicenseException>(() => Licensing.Licensing.Licensed(LicenseTypeEnum.BatchStockTransfer));
+                Assert.Contains("not licensed", refusal.Message);
+            }
+        }
+
+        [Fact]
+        public void LicensedFormClosesWithTheRefusal()
+        {
+            using (new Company())
+            using (var form = new BaseLicensedForm(LicenseTypeEnum.BatchStockTransfer))
+            {
+                string shown = null;
+                var dismiss = new Timer { Interval = 200 };
+                dismiss.Tick += (o, e) =>
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
+                    if (box == null)
+                        return;
+                    shown = box.Text;
+                    box.Close();
+                };
+                dismiss.Start();
+                form.Show();
+                dismiss.Stop();
+
+                Assert.Equal("Draroro License", shown);
+                Assert.False(form.Visible);
+            }
+        }
+    }
+}
