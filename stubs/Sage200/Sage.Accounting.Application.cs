@@ -11,7 +11,7 @@ using Sage.ObjectStore.Builder;
 
 namespace Sage.Accounting
 {
-    public partial class Application : IDisposable
+    public class Application : IDisposable
     {
         private static Company _activeCompany;
 

@@ -1,7 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using Draroro.Sage200.Coordinators;
+using Sage.Accounting;
 using Sage.Accounting.Security;
 using Xunit;
 
@@ -15,17 +15,14 @@ namespace Draroro.Sage200.Tests
         {
             using (new Company())
             {
-                Process stopped = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false });
-                stopped.WaitForExit();
-                new UserLogin { UserName = "gone", MachineName = Environment.MachineName, ProcessID = stopped.Id }.Update();
-                new UserLogin { UserName = "here", MachineName = Environment.MachineName, ProcessID = Process.GetCurrentProcess().Id }.Update();
+                new UserLogin { UserName = "gone", LoginStatus = UserLoginStatusEnum.Disconnected }.Update();
+                new UserLogin { UserName = "here", LoginStatus = UserLoginStatusEnum.Connected }.Update();
 
                 new ClearDisconnectedLoginsCoordinator().Start(new[] { "sessions" });
 
-                UserLogins left = new UserLogins();
+                UserLoginStatuses left = new UserLoginStatuses();
                 left.Find();
-                Assert.DoesNotContain("gone", left.Cast<UserLogin>().Select(s => s.UserName));
-                Assert.Contains("here", left.Cast<UserLogin>().Select(s => s.UserName));
+                Assert.Equal(new[] { "here" }, left.Cast<UserLoginStatus>().Select(s => s.UserName));
             }
         }
 
