@@ -73,7 +73,7 @@ namespace Sage.Accounting
         protected Field _Item;
         protected Field _ItemObject;
         protected Field _ReorderLevel, _MinimumLevel, _MaximumLevel, _FreeStockAvailable;
-        protected Field _ConfirmedQtyInStock, _UnconfirmedQtyInStock, _QuantityAllocatedSOP, _QuantityAllocatedStock, _QuantityAllocatedBOM, _QuantityReserved;
+        protected Field _ConfirmedQtyInStock, _UnconfirmedQtyInStock, _QuantityAllocatedSOP, _QuantityAllocatedStock, _QuantityAllocatedBOM, _QuantityReserved, _QuantityOnPOPOrder;
 
         [MetaDataField(FieldPropertyName = "_WarehouseItem", ColumnName = "WarehouseItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey WarehouseItem => _WarehouseItem.GetDbKey();
@@ -127,6 +127,9 @@ namespace Sage.Accounting
 
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal QuantityReserved { get { return _QuantityReserved.GetDecimal(); } set { _QuantityReserved.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal QuantityOnPOPOrder { get { return _QuantityOnPOPOrder.GetDecimal(); } set { _QuantityOnPOPOrder.Value = value; } }
 
         /// <summary>Stock level less what is allocated or reserved (kept as a column so that lists can filter on it).</summary>
         [MetaDataField(DbType = DbType.Decimal)]
@@ -373,6 +376,14 @@ namespace Sage.Accounting.Stock
     {
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new WarehouseItem());
         public new WarehouseItem First => (WarehouseItem)base.First;
+
+        /// <summary>Finds; a "Parent" filter given a stock item (rather than a warehouse) means the holding's item.</summary>
+        public override void Find()
+        {
+            foreach (Filter filter in Query.Filters.OfType<Filter>())
+                if (filter.FieldName == "Parent" && filter.Value is PersistentStockItem) filter.FieldName = "Item";
+            base.Find();
+        }
     }
 
     public class StocktakeCountSheetItem : PersistentStocktakeCountSheetItem { }
