@@ -188,10 +188,74 @@ namespace Sage.Accounting
     [PersistentObject(TableName = "StocktakeCountSheetItem")]
     public class PersistentStocktakeCountSheetItem : BusinessObject
     {
-        protected Field _StocktakeCountSheetItem;
+        protected Field _StocktakeCountSheetItem, _Stocktake, _BinItem, _ExpectedQuantity, _ActualQuantityInStock;
 
         [MetaDataField(FieldPropertyName = "_StocktakeCountSheetItem", ColumnName = "StocktakeCountSheetItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey StocktakeCountSheetItem => _StocktakeCountSheetItem.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_StocktakeCountSheetItem", ColumnName = "StocktakeCountSheetItemID", DbType = DbType.Int64)]
+        public virtual DbKey StocktakeCountShtItem => _StocktakeCountSheetItem.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_Stocktake", ColumnName = "StocktakeID", DbType = DbType.Int64)]
+        public virtual DbKey StocktakeDbKey { get { return _Stocktake.GetDbKey(); } set { _Stocktake.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_BinItem", ColumnName = "BinItemID", DbType = DbType.Int64)]
+        public virtual DbKey BinItemDbKey { get { return _BinItem.GetDbKey(); } set { _BinItem.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal ExpectedQuantity { get { return _ExpectedQuantity.GetDecimal(); } set { _ExpectedQuantity.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal ActualQuantityInStock { get { return _ActualQuantityInStock.GetDecimal(); } set { _ActualQuantityInStock.Value = value; } }
+
+        public Stock.Stocktake Stocktake => (Stock.Stocktake)GetForeignObject(new Stock.Stocktake(), StocktakeDbKey);
+
+        public Stock.BinItem BinItem => (Stock.BinItem)GetForeignObject(new Stock.BinItem(), BinItemDbKey);
+    }
+
+    [PersistentObject(TableName = "Stocktake")]
+    public class PersistentStocktake : BusinessObject
+    {
+        protected Field _Stocktake, _StocktakeName, _Warehouse;
+
+        [MetaDataField(FieldPropertyName = "_Stocktake", ColumnName = "StocktakeID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey Stocktake => _Stocktake.GetDbKey();
+
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string StocktakeName { get { return _StocktakeName.GetString(); } set { _StocktakeName.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_Warehouse", ColumnName = "WarehouseID", DbType = DbType.Int64)]
+        public virtual DbKey WarehouseDbKey { get { return _Warehouse.GetDbKey(); } set { _Warehouse.Value = value; } }
+
+        public Stock.Warehouse Warehouse => (Stock.Warehouse)GetForeignObject(new Stock.Warehouse(), WarehouseDbKey);
+    }
+
+    /// <summary>A bin brought into a stocktake by one of its items (Sage's live bin list).</summary>
+    [PersistentObject(TableName = "StocktakeLiveBinItem")]
+    public class PersistentStocktakeLiveBinItem : BusinessObject
+    {
+        protected Field _StocktakeLiveBinItem, _Stocktake, _StocktakeItem, _BinItem;
+
+        [MetaDataField(FieldPropertyName = "_StocktakeLiveBinItem", ColumnName = "StocktakeLiveBinItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey StocktakeLiveBinItem => _StocktakeLiveBinItem.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_Stocktake", ColumnName = "StocktakeID", DbType = DbType.Int64)]
+        public virtual DbKey StocktakeDbKey { get { return _Stocktake.GetDbKey(); } set { _Stocktake.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_StocktakeItem", ColumnName = "StocktakeItemID", DbType = DbType.Int64)]
+        public virtual DbKey StocktakeItemDbKey { get { return _StocktakeItem.GetDbKey(); } set { _StocktakeItem.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_BinItem", ColumnName = "BinItemID", DbType = DbType.Int64)]
+        public virtual DbKey BinItem { get { return _BinItem.GetDbKey(); } set { _BinItem.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_BinItem", ColumnName = "BinItemID", DbType = DbType.Int64)]
+        public virtual DbKey BinItemDbKey => _BinItem.GetDbKey();
+    }
+
+    public class PersistentStocktakeLiveBinItems : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new PersistentStocktakeLiveBinItem());
+        public new PersistentStocktakeLiveBinItem First => (PersistentStocktakeLiveBinItem)base.First;
     }
 
     [PersistentObject(TableName = "TraceableItem")]
@@ -387,6 +451,73 @@ namespace Sage.Accounting.Stock
     }
 
     public class StocktakeCountSheetItem : PersistentStocktakeCountSheetItem { }
+
+    public class StocktakeCountSheetItems : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new StocktakeCountSheetItem());
+        public new StocktakeCountSheetItem First => (StocktakeCountSheetItem)base.First;
+    }
+
+    public class Stocktake : PersistentStocktake
+    {
+        /// <summary>Gives each bin brought into the stocktake a count sheet line expecting the bin's stock.</summary>
+        public void BuildCountSheetItems()
+        {
+            using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
+            {
+                PersistentStocktakeLiveBinItems bins = new PersistentStocktakeLiveBinItems();
+                bins.Query.Filters.Add(new Filter("StocktakeDbKey", Stocktake));
+                bins.Find();
+                foreach (PersistentStocktakeLiveBinItem bin in bins)
+                {
+                    StocktakeCountSheetItems lines = new StocktakeCountSheetItems();
+                    lines.Query.Filters.Add(new Filter("StocktakeDbKey", Stocktake));
+                    lines.Query.Filters.Add(new Filter("BinItemDbKey", bin.BinItem));
+                    lines.Find();
+                    if (lines.First != null) continue;
+                    new StocktakeCountSheetItem { StocktakeDbKey = Stocktake, BinItemDbKey = bin.BinItem, ExpectedQuantity = BinItem.Find(bin.BinItem)?.ConfirmedQtyInStock ?? 0 }.Update();
+                }
+                transaction.Commit();
+            }
+        }
+    }
+
+    public class StocktakeItem : PersistentStocktakeItem { }
+
+    [PersistentObject(TableName = "StocktakeItem")]
+    public class PersistentStocktakeItem : BusinessObject
+    {
+        protected Field _StocktakeItem, _Stocktake, _Details, _Selected;
+
+        [MetaDataField(FieldPropertyName = "_StocktakeItem", ColumnName = "StocktakeItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey StocktakeItem => _StocktakeItem.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_Stocktake", ColumnName = "StocktakeID", DbType = DbType.Int64)]
+        public virtual DbKey StocktakeDbKey { get { return _Stocktake.GetDbKey(); } set { _Stocktake.Value = value; } }
+
+        public Stocktake Stocktake { get { return (Stocktake)GetForeignObject(new Stocktake(), StocktakeDbKey); } set { _Stocktake.Value = value; } }
+
+        /// <summary>What the line counts: here a bin name.</summary>
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string Details { get { return _Details.GetString(); } set { _Details.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Boolean)]
+        public virtual bool Selected { get { return _Selected.GetBoolean(); } set { _Selected.Value = value; } }
+    }
+
+    public class StocktakeItems : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new StocktakeItem());
+        public new StocktakeItem First => (StocktakeItem)base.First;
+
+        /// <summary>Finds; "BinItem.Details" (the bin the line counts) is the line's Details.</summary>
+        public override void Find()
+        {
+            foreach (Filter filter in Query.Filters.OfType<Filter>())
+                if (filter.FieldName == "BinItem.Details") filter.FieldName = "Details";
+            base.Find();
+        }
+    }
 
     public class TraceableItem : PersistentTraceableItem
     {
@@ -741,6 +872,43 @@ namespace Sage.Accounting.Stock
 
 namespace Sage.Accounting.Stock.Views
 {
+    /// <summary>A stocktake count sheet line with its bin's item.</summary>
+    [PersistentObject(TableName = "StocktakeCountSheetItem")]
+    public class StocktakeCountSheetView : BusinessObject
+    {
+        protected Field _StocktakeCountSheetItem, _Stocktake, _BinItem, _Item, _ActualQuantityInStock;
+
+        [MetaDataField(FieldPropertyName = "_StocktakeCountSheetItem", ColumnName = "StocktakeCountSheetItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey StocktakeCountSheetItemDbKey => _StocktakeCountSheetItem.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_Stocktake", ColumnName = "StocktakeID", DbType = DbType.Int64)]
+        public virtual DbKey StocktakeDbKey => _Stocktake.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_BinItem", ColumnName = "BinItemID", DbType = DbType.Int64)]
+        public virtual DbKey BinItemDbKey => _BinItem.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_Item", TableName = "BinItem", ColumnName = "ItemID", DbType = DbType.Int64)]
+        public virtual DbKey StockItemDbKey => _Item.GetDbKey();
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal ActualQuantityInStock { get { return _ActualQuantityInStock.GetDecimal(); } set { _ActualQuantityInStock.Value = value; } }
+
+        public BinItem BinItem => (BinItem)GetForeignObject(new BinItem(), BinItemDbKey);
+    }
+
+    public class StocktakeCountSheetViews : ViewCollection
+    {
+        public StocktakeCountSheetViews()
+        {
+            Joins.Add(new Join("StocktakeCountSheetItem", "BinItem", "BinItemID", "BinItemID"));
+        }
+
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new StocktakeCountSheetView());
+        public new StocktakeCountSheetView First => (StocktakeCountSheetView)base.First;
+
+        public void Refresh() => Find();
+    }
+
     /// <summary>Bins with their holding's warehouse (alias Warehouse1) and item (alias Warehouse2), as Sage's view names them.</summary>
     [PersistentObject(TableName = "BinItem")]
     public class BinItemWarehouseView : BusinessObject
