@@ -19,6 +19,22 @@ namespace Sage.Common.Amendability
 
         public static void RaiseOpened(Form form) => Opened?.Invoke(new AmendableForm(form), EventArgs.Empty);
 
+        /// <summary>The form's availability extenders, by name.</summary>
+        public System.Collections.Hashtable GetAvailabilityExtenders() => Extenders(UnderlyingControl);
+
+        /// <summary>The availability extenders of the form's control of this name, by name.</summary>
+        public System.Collections.Hashtable GetAvailabilityExtenders(string controlName) => Extenders(FindControlByName(controlName)?.UnderlyingControl);
+
+        private static System.Collections.Hashtable Extenders(Control owner)
+        {
+            var extenders = new System.Collections.Hashtable();
+            for (Type type = owner?.GetType(); type != null && type != typeof(Control); type = type.BaseType)
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    if (typeof(Sage.Common.Controls.AvailabilityExtender).IsAssignableFrom(field.FieldType) && field.GetValue(owner) != null)
+                        extenders[field.Name] = field.GetValue(owner);
+            return extenders;
+        }
+
         public Form UnderlyingControl { get; }
 
         public string Name => UnderlyingControl.Name;

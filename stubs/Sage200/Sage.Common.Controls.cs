@@ -65,6 +65,57 @@ namespace Sage.Common.Controls
         {
             View = View.Details;
             FullRowSelect = true;
+            Columns.ListChanged += (s, e) =>
+            {
+                base.Columns.Clear();
+                foreach (ColumnHeader column in Columns) base.Columns.Add(column);
+            };
+        }
+
+        /// <summary>The list's columns (<see cref="ListColumn"/>s), shown as the list view's columns.</summary>
+        public new Sage.Common.Collections.Generic.BindingArrayList<object> Columns { get; } = new Sage.Common.Collections.Generic.BindingArrayList<object>();
+    }
+
+    public enum CaptionAlignment { Left, Right, Center }
+
+    public enum ColumnFormatting { Text, Number, Date, YesNo, YesBlank }
+
+    public enum DisplayMemberType { Property, ItemString }
+
+    public class TabControl : System.Windows.Forms.TabControl { }
+
+    /// <summary>Sage's date box: a date picker whose <see cref="Date"/> is the day picked.</summary>
+    public class DatePicker : DateTimePicker
+    {
+        public DatePicker() { Format = DateTimePickerFormat.Short; }
+
+        public System.DateTime Date { get { return Value.Date; } set { Value = value.Date; } }
+    }
+
+    public enum AvailabilityState { Available, Disabled, ReadOnly, Unavailable }
+
+    /// <summary>Decides which of a form's controls are available; the add-on re-indicates its state.</summary>
+    public class AvailabilityExtender : Component
+    {
+        private readonly System.Collections.Generic.Dictionary<Control, bool> _determines = new System.Collections.Generic.Dictionary<Control, bool>();
+
+        public AvailabilityState StateOfExtender { get; set; }
+
+        public void SetDetermineAvailability(Control control, bool value) => _determines[control] = value;
+
+        public void IndicateAvailable() => Indicate(true, false);
+        public void IndicateDisabled() => Indicate(false, false);
+        public void IndicateReadOnly() => Indicate(true, true);
+        public void IndicateUnavailable() => Indicate(false, false);
+
+        private void Indicate(bool enabled, bool readOnly)
+        {
+            foreach (var entry in _determines)
+            {
+                if (!entry.Value) continue;
+                entry.Key.Enabled = enabled;
+                if (entry.Key is TextBoxBase box) box.ReadOnly = readOnly;
+            }
         }
     }
 

@@ -27,6 +27,23 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
+        public void Clearing_active_locks_counts_them_and_fails_without_SQL_Server()
+        {
+            using (new Company())
+            {
+                var customer = new Sage.Accounting.SalesLedger.Customer { Reference = "ABC001" };
+                customer.Update();
+                using (Application.Lock(customer))
+                {
+                    Assert.Equal(1, ClearActiveLocksCoordinator.ActiveLockCount());
+                    Assert.ThrowsAny<InvalidOperationException>(() => ClearActiveLocksCoordinator.ClearActiveLocks());
+                    Assert.Equal(1, ClearActiveLocksCoordinator.ActiveLockCount());
+                }
+                Assert.Equal(0, ClearActiveLocksCoordinator.ActiveLockCount());
+            }
+        }
+
+        [Fact]
         public void Clearing_logins_needs_a_known_command()
         {
             using (new Company())

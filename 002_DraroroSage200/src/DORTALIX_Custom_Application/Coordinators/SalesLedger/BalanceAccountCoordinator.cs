@@ -50,8 +50,8 @@ namespace Draroro.Sage200.Coordinators.SalesLedger
 
       if( !Options.All )
       {
-        postedSalesAccountEntries.Query.Filters.Add(new Sage.ObjectStore.Filter("TransactionDate", FilterOperator.GreaterThanOrEqualTo, Options.FromURN));
-        postedSalesAccountEntries.Query.Filters.Add(new Sage.ObjectStore.Filter("TransactionDate", FilterOperator.LessThanOrEqualTo, Options.ToURN));
+        postedSalesAccountEntries.Query.Filters.Add(new Sage.ObjectStore.Filter("URN", FilterOperator.GreaterThanOrEqualTo, Options.FromURN));
+        postedSalesAccountEntries.Query.Filters.Add(new Sage.ObjectStore.Filter("URN", FilterOperator.LessThanOrEqualTo, Options.ToURN));
       }
 
       postedSalesAccountEntries.Find();

@@ -55,7 +55,7 @@ namespace Draroro.Sage200.Forms
 
         /// <summary>Returns the per-form runner (creating it on first use) and wires
         /// the parent to cancel + block close while a background operation runs.</summary>
-        public static OperationRunner For(Form Owner, Action<bool> SetBusy)
+        public static OperationRunner For(Form Owner, Action<bool> SetBusy = null)
         {
             if (Owner == null) throw new ArgumentNullException(nameof(Owner));
             if (RunnersByForm.TryGetValue(Owner, out var existing))
