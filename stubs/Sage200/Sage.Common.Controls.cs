@@ -20,13 +20,17 @@ namespace Sage.Common.Controls
         public ButtonType Type { get; set; }
         public ButtonAlignmentInContainer Alignment { get; set; }
         public ControlAlignmentInContainer ControlAlignment { get; set; }
+        public string ToolTipText { get; set; }
     }
 
     public class Label : System.Windows.Forms.Label { }
 
     public class LinkLabel : System.Windows.Forms.LinkLabel { }
 
-    public class GroupBox : System.Windows.Forms.GroupBox { }
+    public class GroupBox : System.Windows.Forms.GroupBox
+    {
+        public bool IgnoreTextFormatting { get; set; }
+    }
 
     public class CheckBox : System.Windows.Forms.CheckBox { }
 

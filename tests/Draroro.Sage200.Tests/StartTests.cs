@@ -42,6 +42,7 @@ namespace Draroro.Sage200.Tests
         {
             using (new Company())
             {
+                QUAVONEXLicense.Refresh();
                 var refusal = Assert.Throws<Draroro.Sage200.Licensing.LicenseException>(() => Licensing.Licensing.Licensed(LicenseTypeEnum.BatchStockTransfer));
                 Assert.Contains("not licensed", refusal.Message);
             }
@@ -53,6 +54,7 @@ namespace Draroro.Sage200.Tests
             using (new Company())
             using (var form = new BaseLicensedForm(LicenseTypeEnum.BatchStockTransfer))
             {
+                QUAVONEXLicense.Refresh();
                 string shown = null;
                 var dismiss = new Timer { Interval = 200 };
                 dismiss.Tick += (o, e) =>
@@ -69,6 +71,23 @@ namespace Draroro.Sage200.Tests
 
                 Assert.Equal("Draroro License", shown);
                 Assert.False(form.Visible);
+            }
+        }
+
+        [Fact]
+        public void EnteredLicenceIsStoredAndStillChecked()
+        {
+            using (new Company())
+            using (var form = new EnterLicenseForm())
+            {
+                form.Show();
+                form.Controls.Find("licenseBox", true)[0].Text = "not-a-licence";
+                ((Button)form.Controls.Find("btnOk", true)[0]).PerformClick();
+
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+                Assert.Equal("not-a-licence", QUAVONEXLicenses.Fetch().License);
+                QUAVONEXLicense.Refresh();
+                Assert.Throws<Draroro.Sage200.Licensing.LicenseException>(() => Licensing.Licensing.Licensed(LicenseTypeEnum.BatchStockTransfer));
             }
         }
     }
