@@ -14,9 +14,20 @@ namespace Sage.Accounting
     {
         protected Field _AnalysisCode;
         protected Field _Name;
+        protected Field _AllowNewOnEntry;
+        protected Field _AllowOvertype;
 
         [MetaDataField(FieldPropertyName = "_AnalysisCode", ColumnName = "AnalysisCodeID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey AnalysisCode => _AnalysisCode.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_AnalysisCode", ColumnName = "AnalysisCodeID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey AnalysisCodeDbKey => _AnalysisCode.GetDbKey();
+
+        [MetaDataField(DbType = DbType.Boolean)]
+        public virtual bool AllowNewOnEntry { get { return _AllowNewOnEntry.GetBoolean(); } set { _AllowNewOnEntry.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Boolean)]
+        public virtual bool AllowOvertype { get { return _AllowOvertype.GetBoolean(); } set { _AllowOvertype.Value = value; } }
 
         [MetaDataField(DbType = DbType.String)]
         public virtual string Name { get { return _Name.GetString(); } set { _Name.Value = value; } }
@@ -28,12 +39,26 @@ namespace Sage.Accounting
         protected Field _AnalysisCodeValue;
         protected Field _AnalysisCode;
         protected Field _Value;
+        protected Field _IsDefault;
 
         [MetaDataField(FieldPropertyName = "_AnalysisCodeValue", ColumnName = "AnalysisCodeValueID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey AnalysisCodeValue => _AnalysisCodeValue.GetDbKey();
 
+        [MetaDataField(FieldPropertyName = "_AnalysisCodeValue", ColumnName = "AnalysisCodeValueID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey AnalysisCodeValueDbKey => _AnalysisCodeValue.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_AnalysisCodeValue", ColumnName = "AnalysisCodeValueID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey AnalysisCodeValueKey => _AnalysisCodeValue.GetDbKey();
+
         [MetaDataField(FieldPropertyName = "_AnalysisCode", ColumnName = "AnalysisCodeID", DbType = DbType.Int64)]
         public virtual DbKey AnalysisCodeDbKey { get { return _AnalysisCode.GetDbKey(); } set { _AnalysisCode.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_AnalysisCode", ColumnName = "AnalysisCodeID", DbType = DbType.Int64)]
+        public virtual DbKey AnalysisCodeKey => _AnalysisCode.GetDbKey();
+
+        /// <summary>The value a new record of the code starts with.</summary>
+        [MetaDataField(DbType = DbType.Boolean)]
+        public virtual bool IsDefault { get { return _IsDefault.GetBoolean(); } set { _IsDefault.Value = value; } }
 
         [MetaDataField(DbType = DbType.String)]
         public virtual string Value { get { return _Value.GetString(); } set { _Value.Value = value; } }
@@ -45,8 +70,17 @@ namespace Sage.Accounting
         protected Field _AnalysisCodeMapping;
         protected Field _FriendlyClassName;
         protected Field _SlotIndex;
+        protected Field _PropertyName;
+        protected Field _FriendlyPropertyName;
         protected Field _AnalysisCode;
         protected Field _AnalysisCodeObject;
+
+        /// <summary>The property of the business object that holds the code's value (blank: the slot's TLGLAnalysis field).</summary>
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string PropertyName { get { return _PropertyName.GetString(); } set { _PropertyName.Value = value; } }
+
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string FriendlyPropertyName { get { return _FriendlyPropertyName.GetString(); } set { _FriendlyPropertyName.Value = value; } }
 
         [MetaDataField(FieldPropertyName = "_AnalysisCodeMapping", ColumnName = "AnalysisCodeMappingID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey AnalysisCodeMappingDbKey => _AnalysisCodeMapping.GetDbKey();
@@ -82,7 +116,35 @@ namespace Sage.Accounting.Common
         }
     }
 
-    public class AnalysisCodeValue : PersistentAnalysisCodeValue { }
+    public class AnalysisCodeValue : PersistentAnalysisCodeValue
+    {
+        /// <summary>Refuses to delete a value that a mapped record of the company holds.</summary>
+        public void ValidateDelete()
+        {
+            foreach (AnalysisCodeMapping mapping in AnalysisCodeMappingCollection.ForCode(AnalysisCodeDbKey))
+            {
+                string column = string.IsNullOrEmpty(mapping.PropertyName) ? "TLGLAnalysis" + mapping.SlotIndex : mapping.PropertyName;
+                foreach (object[] table in CompanyStore.Rows("SELECT name FROM sqlite_master WHERE type = 'table'"))
+                {
+                    bool has = CompanyStore.Rows("PRAGMA table_info([" + table[0] + "])").Exists(c => string.Equals((string)c[1], column, System.StringComparison.OrdinalIgnoreCase));
+                    if (has && CompanyStore.Rows("SELECT 1 FROM [" + table[0] + "] WHERE [" + column + "] = @p0 LIMIT 1", new object[] { Value }).Count > 0)
+                        throw new System.InvalidOperationException("The analysis code value '" + Value + "' is in use and cannot be deleted.");
+                }
+            }
+        }
+    }
+
+    public class AnalysisCodeCollection : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new AnalysisCode());
+        public new AnalysisCode First => (AnalysisCode)base.First;
+    }
+
+    /// <summary>A record with analysis codes: the mappings of its class, read and written by property name.</summary>
+    public interface IAnalysisCodedEntity
+    {
+        AnalysisCodeMappingCollection AnalysisCodeMappings { get; }
+    }
 
     public class AnalysisCodeValueCollection : PersistentObjectCollection
     {
@@ -105,5 +167,70 @@ namespace Sage.Accounting.Common
             mappings.Find();
             return mappings;
         }
+
+        internal static AnalysisCodeMappingCollection ForCode(DbKey code)
+        {
+            var mappings = new AnalysisCodeMappingCollection();
+            mappings.Query.Filters.Add(new Filter("AnalysisCodeDbKey", code));
+            mappings.Find();
+            return mappings;
+        }
+    }
+}
+
+namespace Sage.Accounting.Common.Extensions
+{
+    /// <summary>Reads and writes an analysis value of a record by the name of the property (or field) holding it.</summary>
+    public static class AnalysisCodedEntityExtensions
+    {
+        public static string GetAnalysisValueByPropertyName(this IAnalysisCodedEntity entity, string property) => (string)entity.GetType().GetProperty(property).GetValue(entity);
+
+        public static void SetAnalysisValueByPropertyName(this IAnalysisCodedEntity entity, string property, string value) => entity.GetType().GetProperty(property).SetValue(entity, value);
+
+        public static string GetAnalysisFieldValueByPropertyName(this IAnalysisCodedEntity entity, string property) => ((PersistentObject)entity).Fields[property]?.GetString();
+
+        public static void SetAnalysisFieldValueByPropertyName(this IAnalysisCodedEntity entity, string property, string value) => ((PersistentObject)entity).Fields[property].Value = value;
+    }
+}
+
+namespace Sage.Accounting.Common.Factories
+{
+    public class AnalysisCodeFactory
+    {
+        public static AnalysisCodeFactory Factory { get; } = new AnalysisCodeFactory();
+        public AnalysisCode CreateNew() => new AnalysisCode();
+
+        public AnalysisCode Fetch(DbKey key)
+        {
+            AnalysisCode code = new AnalysisCode();
+            return code.Read(key) ? code : null;
+        }
+    }
+
+    public class AnalysisCodeCollectionFactory
+    {
+        public static AnalysisCodeCollectionFactory Factory { get; } = new AnalysisCodeCollectionFactory();
+        public AnalysisCodeCollection CreateNew() => new AnalysisCodeCollection();
+    }
+
+    public class AnalysisCodeValueFactory
+    {
+        public static AnalysisCodeValueFactory Factory { get; } = new AnalysisCodeValueFactory();
+        public AnalysisCodeValue CreateNew() => new AnalysisCodeValue();
+    }
+
+    public class AnalysisCodeValueCollectionFactory
+    {
+        public static AnalysisCodeValueCollectionFactory Factory { get; } = new AnalysisCodeValueCollectionFactory();
+        public AnalysisCodeValueCollection CreateNew() => new AnalysisCodeValueCollection();
+    }
+
+    public class AnalysisCodeMappingCollectionFactory
+    {
+        public static AnalysisCodeMappingCollectionFactory Factory { get; } = new AnalysisCodeMappingCollectionFactory();
+        public AnalysisCodeMappingCollection CreateNew() => new AnalysisCodeMappingCollection();
+
+        /// <summary>The mappings of a class of business object, in slot order.</summary>
+        public AnalysisCodeMappingCollection FetchForClass(string friendlyClassName) => AnalysisCodeMappingCollection.For(friendlyClassName);
     }
 }

@@ -273,6 +273,21 @@ namespace Sage.ObjectStore
             base.Clear();
         }
 
+        /// <summary>Takes the object out of the collection; the next <see cref="Update"/> deletes it.</summary>
+        public override void Remove(MetaDataObject item)
+        {
+            if (item is PersistentObject persistent) _cleared.Add(persistent);
+            base.Remove(item);
+        }
+
+        /// <summary>Adds a new (unsaved) object of the type listed.</summary>
+        public virtual PersistentObject AddNew()
+        {
+            PersistentObject item = (PersistentObject)Activator.CreateInstance(Owner.GetType());
+            Items.Add(item);
+            return item;
+        }
+
         /// <summary>Deletes what was cleared and saves what the collection holds.</summary>
         public virtual void Update()
         {

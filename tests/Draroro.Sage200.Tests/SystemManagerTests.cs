@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.IO;
 using Draroro.Sage200.Coordinators;
+using Draroro.Sage200.Coordinators.SystemManager;
+using Sage.Accounting.Common;
 using Sage.Accounting;
 using Sage.Accounting.Security;
 using Xunit;
@@ -42,6 +45,46 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(0, ClearActiveLocksCoordinator.ActiveLockCount());
             }
         }
+
+        [Fact]
+        public void Importing_analysis_code_values_from_CSV_syncs_existing_codes_and_creates_missing_ones()
+        {
+            using (Company company = new Company())
+            {
+                var region = new AnalysisCode { Name = "Region" };
+                region.Update();
+                new AnalysisCodeValue { AnalysisCodeDbKey = region.AnalysisCodeDbKey, Value = "East" }.Update();
+                new AnalysisCodeValue { AnalysisCodeDbKey = region.AnalysisCodeDbKey, Value = "North" }.Update();
+                string file = Path.Combine(company.Folder, "values.csv");
+                File.WriteAllLines(file, new[] { "Code Name,Value", "Region,North", "Region,South", "Colour,Red", "Colour, Red " });
+
+                var coordinator = new ImportAnalysisCodeValuesCoordinator(file, true, true);
+                Assert.Empty(coordinator.Process());
+
+                Assert.True(coordinator.Applied);
+                Assert.Equal(new[] { "North", "South" }, Values("Region"));
+                Assert.Equal(new[] { "Red" }, Values("Colour"));
+                Assert.Equal("Imported 4 row(s) over 2 code(s): 1 code(s) created, 2 value(s) added, 1 value(s) deleted, 1 unchanged.", coordinator.Summary);
+            }
+        }
+
+        [Fact]
+        public void Importing_values_of_an_unknown_code_is_refused_unless_missing_codes_are_created()
+        {
+            using (Company company = new Company())
+            {
+                string file = Path.Combine(company.Folder, "values.csv");
+                File.WriteAllLines(file, new[] { "Colour,Red" });
+
+                var errors = new ImportAnalysisCodeValuesCoordinator(file, false, false).Process();
+
+                Assert.Equal("Colour", Assert.Single(errors).Reference);
+                Assert.Empty(ImportAnalysisCodeValuesCoordinator.FetchCodes());
+            }
+        }
+
+        private static string[] Values(string code) =>
+            ImportAnalysisCodeValuesCoordinator.FetchCode(code).Values.Cast<AnalysisCodeValue>().Select(v => v.Value).OrderBy(v => v).ToArray();
 
         [Fact]
         public void Clearing_logins_needs_a_known_command()

@@ -163,7 +163,7 @@ namespace Draroro.Sage200.Coordinators.Stock
             // handled up front rather than failed a row at a time within the transaction
             var byCode = new Dictionary<string, Item>(StringComparer.OrdinalIgnoreCase);
 
-            foreach (var pair in ImportAnalysisCodeValuesCoordinator.ParseFile(Filename, Errors))
+            foreach (var pair in ImportAnalysisCodeValuesCoordinator.ReadRecords(Filename, Errors))
             {
                 int Row = pair.Key;
                 var Fields = pair.Value;

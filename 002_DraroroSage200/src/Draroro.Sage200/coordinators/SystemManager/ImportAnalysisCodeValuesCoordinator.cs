@@ -10,6 +10,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Draroro.Sage200.Models;
+using AnalysisCode = Sage.Accounting.Common.AnalysisCode;
+using AnalysisCodeValue = Sage.Accounting.Common.AnalysisCodeValue;
 
 namespace Draroro.Sage200.Coordinators.SystemManager
 {
