@@ -307,6 +307,48 @@ namespace Sage.Accounting
         [MetaDataField(DbType = DbType.String)]
         public virtual string Name { get { return _Name.GetString(); } set { _Name.Value = value; } }
     }
+
+    /// <summary>What a bin holds of one serial/batch number.</summary>
+    [PersistentObject(TableName = "TraceableBinItem")]
+    public class PersistentTraceableBinItem : BusinessObject
+    {
+        protected Field _TraceableBinItem, _TraceableItem, _BinItem, _WarehouseItem, _GoodsInQuantity, _GoodsOutQuantity, _AllocatedQuantity, _QuantityReserved;
+
+        [MetaDataField(FieldPropertyName = "_TraceableBinItem", ColumnName = "TraceableBinItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey TraceableBinItemDbKey => _TraceableBinItem.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_TraceableBinItem", ColumnName = "TraceableBinItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey TraceableBinItem => _TraceableBinItem.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_TraceableItem", ColumnName = "TraceableItemID", DbType = DbType.Int64)]
+        public virtual DbKey TraceableItemDbKey { get { return _TraceableItem.GetDbKey(); } set { _TraceableItem.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_BinItem", ColumnName = "BinItemID", DbType = DbType.Int64)]
+        public virtual DbKey BinItemDbKey { get { return _BinItem.GetDbKey(); } set { _BinItem.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_WarehouseItem", ColumnName = "WarehouseItemID", DbType = DbType.Int64)]
+        public virtual DbKey WarehouseItemDbKey { get { return _WarehouseItem.GetDbKey(); } set { _WarehouseItem.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal GoodsInQuantity { get { return _GoodsInQuantity.GetDecimal(); } set { _GoodsInQuantity.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal GoodsOutQuantity { get { return _GoodsOutQuantity.GetDecimal(); } set { _GoodsOutQuantity.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal AllocatedQuantity { get { return _AllocatedQuantity.GetDecimal(); } set { _AllocatedQuantity.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal QuantityReserved { get { return _QuantityReserved.GetDecimal(); } set { _QuantityReserved.Value = value; } }
+
+        public decimal FreeStockAvailable => GoodsInQuantity - (GoodsOutQuantity + AllocatedQuantity + QuantityReserved);
+
+        public Stock.TraceableItem TraceableItem => (Stock.TraceableItem)GetForeignObject(new Stock.TraceableItem(), TraceableItemDbKey);
+
+        public Stock.BinItem BinItem => (Stock.BinItem)GetForeignObject(new Stock.BinItem(), BinItemDbKey);
+
+        public string BinName => BinItem.BinName;
+    }
 }
 
 namespace Sage.Accounting.Stock
@@ -534,41 +576,14 @@ namespace Sage.Accounting.Stock
         public new TraceableItem First => (TraceableItem)base.First;
     }
 
-    /// <summary>What a bin holds of one serial/batch number.</summary>
-    [PersistentObject(TableName = "TraceableBinItem")]
-    public class TraceableBinItem : BusinessObject
+    public class TraceableBinItem : PersistentTraceableBinItem
     {
-        protected Field _TraceableBinItem, _TraceableItem, _BinItem, _WarehouseItem, _GoodsInQuantity, _GoodsOutQuantity, _AllocatedQuantity, _QuantityReserved;
-
-        [MetaDataField(FieldPropertyName = "_TraceableBinItem", ColumnName = "TraceableBinItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
-        public virtual DbKey TraceableBinItemDbKey => _TraceableBinItem.GetDbKey();
-
-        [MetaDataField(FieldPropertyName = "_TraceableItem", ColumnName = "TraceableItemID", DbType = DbType.Int64)]
-        public virtual DbKey TraceableItemDbKey { get { return _TraceableItem.GetDbKey(); } set { _TraceableItem.Value = value; } }
-
-        [MetaDataField(FieldPropertyName = "_BinItem", ColumnName = "BinItemID", DbType = DbType.Int64)]
-        public virtual DbKey BinItemDbKey { get { return _BinItem.GetDbKey(); } set { _BinItem.Value = value; } }
-
-        [MetaDataField(FieldPropertyName = "_WarehouseItem", ColumnName = "WarehouseItemID", DbType = DbType.Int64)]
-        public virtual DbKey WarehouseItemDbKey { get { return _WarehouseItem.GetDbKey(); } set { _WarehouseItem.Value = value; } }
-
-        [MetaDataField(DbType = DbType.Decimal)]
-        public virtual decimal GoodsInQuantity { get { return _GoodsInQuantity.GetDecimal(); } set { _GoodsInQuantity.Value = value; } }
-
-        [MetaDataField(DbType = DbType.Decimal)]
-        public virtual decimal GoodsOutQuantity { get { return _GoodsOutQuantity.GetDecimal(); } set { _GoodsOutQuantity.Value = value; } }
-
-        [MetaDataField(DbType = DbType.Decimal)]
-        public virtual decimal AllocatedQuantity { get { return _AllocatedQuantity.GetDecimal(); } set { _AllocatedQuantity.Value = value; } }
-
-        [MetaDataField(DbType = DbType.Decimal)]
-        public virtual decimal QuantityReserved { get { return _QuantityReserved.GetDecimal(); } set { _QuantityReserved.Value = value; } }
-
-        public decimal FreeStockAvailable => GoodsInQuantity - (GoodsOutQuantity + AllocatedQuantity + QuantityReserved);
-
-        public TraceableItem TraceableItem => (TraceableItem)GetForeignObject(new TraceableItem(), TraceableItemDbKey);
-
-        public BinItem BinItem => (BinItem)GetForeignObject(new BinItem(), BinItemDbKey);
+        /// <summary>Deletes the item and raises the stock ledger's TraceableBinItemDeletedSource with it.</summary>
+        public override void Delete()
+        {
+            base.Delete();
+            StockLedgerMessageSource.TraceableBinItemDeletedSource.Raise(this, Sage.Common.Messaging.MessageArgs.Empty);
+        }
     }
 
     public class TraceableBinItems : ViewCollection
