@@ -90,5 +90,20 @@ namespace Draroro.Sage200.Tests
                 Assert.Throws<Draroro.Sage200.Licensing.LicenseException>(() => Licensing.Licensing.Licensed(LicenseTypeEnum.BatchStockTransfer));
             }
         }
+
+        [Fact]
+        public void LicenceRefreshIsRefusedRecordedAndNotRetriedWithinSixHours()
+        {
+            using (new Company())
+            {
+                var refusal = Assert.Throws<System.Data.DataException>(() => QUAVONEXLicense.CheckDownloadNewLicense());
+
+                QUAVONEXLicense record = QUAVONEXLicenses.Fetch();
+                Assert.Equal(refusal.Message, record.LastRefreshResponse);
+                Assert.True((DateTime.Now - record.LastRefreshAttempt).TotalMinutes < 1);
+
+                QUAVONEXLicense.CheckDownloadNewLicense();
+            }
+        }
     }
 }
