@@ -23,7 +23,11 @@ namespace Sage.Common.Controls
         public string ToolTipText { get; set; }
     }
 
-    public class Label : System.Windows.Forms.Label { }
+    public class Label : System.Windows.Forms.Label
+    {
+        public bool IgnoreTextFormatting { get; set; }
+        public string ToolTip { get; set; }
+    }
 
     public class LinkLabel : System.Windows.Forms.LinkLabel { }
 
@@ -128,12 +132,26 @@ namespace Sage.Common.Controls
         public string Caption { get { return Text; } set { Text = value; } }
     }
 
-    public class ListItem : ListViewItem { }
+    /// <summary>A row of a list; DataSource is the object it shows.</summary>
+    public class ListItem : ListViewItem
+    {
+        public object DataSource { get { return Tag; } set { Tag = value; } }
+    }
 
-    /// <summary>Lets the owner format the value shown in a cell of item <see cref="Item"/>.</summary>
+    /// <summary>Names the row (index) of a list an event is about.</summary>
+    public class ListItemEventArgs : System.EventArgs
+    {
+        public ListItemEventArgs(int item) { Item = item; }
+        public int Item { get; }
+    }
+
+    public delegate void ItemActivateEventHandler(object sender, ListItemEventArgs e);
+
+    /// <summary>Lets the owner format the value shown in cell <see cref="SubItem"/> of item <see cref="Item"/>.</summary>
     public class ListItemFormatEventArgs : CancelEventArgs
     {
         public int Item { get; set; }
+        public int SubItem { get; set; }
         public object Value { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace Sage.ObjectStore.Controls
 
         public List()
         {
-            Columns.ListChanged += (s, e) => Fill();
+            base.Columns.ListChanged += (s, e) => Fill();
         }
 
         public object DataSource { get { return _dataSource; } set { _dataSource = value; Fill(); } }
@@ -39,26 +39,78 @@ namespace Sage.ObjectStore.Controls
         public void BeginInit() { }
         public void EndInit() { }
 
-        /// <summary>The text a column shows for an object: its DisplayMember's value.</summary>
-        private static string Cell(object item, ListColumn column)
+        /// <summary>The row with the focus (or the first selected), as a list item.</summary>
+        public new ListItem FocusedItem => (ListItem)(base.FocusedItem ?? (SelectedItems.Count > 0 ? SelectedItems[0] : null));
+
+        /// <summary>The columns, as list columns.</summary>
+        public new ListColumns Columns => new ListColumns(base.Columns);
+
+        /// <summary>The rows, as list items.</summary>
+        public new ListItems Items => new ListItems(base.Items);
+
+        /// <summary>Lets the owner change the value a cell shows.</summary>
+        public event EventHandler<ListItemFormatEventArgs> Format;
+
+        public bool AllowTabNavigation { get; set; }
+        public bool FixedSize { get; set; }
+        public bool IsEmptyOnAnySubItem { get; set; }
+        public bool ShowCheckBoxes { get { return CheckBoxes; } set { CheckBoxes = value; } }
+        public bool ShowContextMenuAdvancedOptions { get; set; }
+
+        /// <summary>The text a column shows for an object: the value at its DisplayMember (a property path), as formatted.</summary>
+        private string Cell(object item, int row, int index, ListColumn column)
         {
-            if (item == null || string.IsNullOrEmpty(column?.DisplayMember)) return string.Empty;
-            object value = (object)item.GetType().GetProperty(column.DisplayMember)?.GetValue(item) ?? item.GetType().GetField(column.DisplayMember)?.GetValue(item);
+            object value = item;
+            foreach (string name in (column?.DisplayMember ?? "").Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
+                value = value == null ? null : (object)value.GetType().GetProperty(name)?.GetValue(value) ?? value.GetType().GetField(name)?.GetValue(value);
+            if (string.IsNullOrEmpty(column?.DisplayMember)) value = null;
+            var e = new ListItemFormatEventArgs { Item = row, SubItem = index, Value = value };
+            Format?.Invoke(this, e);
+            value = e.Value;
             if (value is bool b) return column.Formatting == ColumnFormatting.YesNo ? (b ? "Yes" : "No") : column.Formatting == ColumnFormatting.YesBlank ? (b ? "Yes" : "") : b.ToString();
             return value is IFormattable f && column.FormatString != null ? f.ToString(column.FormatString, null) : Convert.ToString(value);
         }
 
+        /// <summary>Shows a row per object of the DataSource; a persistent collection not yet searched is searched first.</summary>
         private void Fill()
         {
-            Items.Clear();
+            base.Items.Clear();
             if (!(_dataSource is IEnumerable items)) return;
+            if (_dataSource is PersistentObjectCollection collection && collection.Count == 0) collection.Find();
             var columns = Columns.Cast<object>().Select(c => c as ListColumn).ToList();
+            int row = 0;
             foreach (object item in items)
             {
-                ListViewItem row = new ListViewItem(columns.Select(c => Cell(item, c)).DefaultIfEmpty(Convert.ToString(item)).ToArray()) { Tag = item };
-                Items.Add(row);
+                ListItem listItem = new ListItem { DataSource = item };
+                string[] cells = columns.Select((c, i) => Cell(item, row, i, c)).DefaultIfEmpty(Convert.ToString(item)).ToArray();
+                listItem.Text = cells[0];
+                foreach (string cell in cells.Skip(1)) listItem.SubItems.Add(cell);
+                base.Items.Add(listItem);
+                row++;
             }
         }
+    }
+
+    public class ListColumns : IEnumerable
+    {
+        private readonly Sage.Common.Collections.Generic.BindingArrayList<object> _columns;
+        internal ListColumns(Sage.Common.Collections.Generic.BindingArrayList<object> columns) { _columns = columns; }
+
+        public int Count => _columns.Count;
+        public ListColumn this[int index] => (ListColumn)_columns[index];
+        public void Add(ListColumn column) => _columns.Add(column);
+        public void Insert(int index, ListColumn column) => _columns.Insert(index, column);
+        public IEnumerator GetEnumerator() => _columns.GetEnumerator();
+    }
+
+    public class ListItems : IEnumerable
+    {
+        private readonly ListView.ListViewItemCollection _items;
+        internal ListItems(ListView.ListViewItemCollection items) { _items = items; }
+
+        public int Count => _items.Count;
+        public ListItem this[int index] => (ListItem)_items[index];
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public class ListColumn : Sage.Common.Controls.ListColumn
@@ -77,7 +129,16 @@ namespace Sage.ObjectStore.Controls
     }
 
     /// <summary>An editable list: each column may carry the control that edits its cells.</summary>
-    public class Grid : List { }
+    public class Grid : List
+    {
+        public new event ItemActivateEventHandler ItemActivate;
+
+        protected override void OnItemActivate(EventArgs e)
+        {
+            base.OnItemActivate(e);
+            ItemActivate?.Invoke(this, new ListItemEventArgs(FocusedItem?.Index ?? -1));
+        }
+    }
 
     public class GridColumn : ListColumn
     {
@@ -97,7 +158,19 @@ namespace Sage.ObjectStore.Controls
 
     public class CheckBox : Sage.Common.Controls.CheckBox { }
 
-    public class DatePicker : Sage.Common.Controls.DatePicker { }
+    /// <summary>Sage's date box; it may be empty (Date and Value DateTime.MinValue).</summary>
+    public class DatePicker : Sage.Common.Controls.DatePicker
+    {
+        private bool _empty;
+
+        public new DateTime Date { get { return _empty ? DateTime.MinValue : base.Date; } set { _empty = value < MinDate; if (!_empty) base.Date = value; } }
+        public new DateTime Value { get { return Date; } set { Date = value; } }
+        public BorderStyle BorderStyle { get; set; }
+        public CharacterCasing CharacterCasing { get; set; }
+        public FlatStyle FlatStyle { get; set; }
+        public int MaxLength { get; set; }
+        public string Tooltip { get; set; }
+    }
 
     /// <summary>A drop-down of the names of the enum named by <see cref="Source"/> (loaded when the box gets its handle).</summary>
     public class EnumComboBox : Sage.Common.Controls.ComboBox
