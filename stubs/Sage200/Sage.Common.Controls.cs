@@ -38,7 +38,11 @@ namespace Sage.Common.Controls
 
     public class CheckBox : System.Windows.Forms.CheckBox { }
 
-    public class RadioButton : System.Windows.Forms.RadioButton { }
+    public class RadioButton : System.Windows.Forms.RadioButton
+    {
+        /// <summary>The value the option stands for.</summary>
+        public object Value { get; set; }
+    }
 
     public class ComboBox : System.Windows.Forms.ComboBox { }
 
@@ -92,12 +96,24 @@ namespace Sage.Common.Controls
 
     public class TabControl : System.Windows.Forms.TabControl { }
 
-    /// <summary>Sage's date box: a date picker whose <see cref="Date"/> is the day picked.</summary>
-    public class DatePicker : DateTimePicker
+    /// <summary>A text box with a drop-down part, holding a <see cref="Value"/>.</summary>
+    public class PopupTextBox : TextBox
     {
-        public DatePicker() { Format = DateTimePickerFormat.Short; }
+        public FlatStyle FlatStyle { get; set; }
+        public string Tooltip { get; set; }
+        public virtual object Value { get { return Text; } set { Text = System.Convert.ToString(value); } }
+    }
 
-        public System.DateTime Date { get { return Value.Date; } set { Value = value.Date; } }
+    /// <summary>Sage's date box: the date typed (or set) as <see cref="Date"/>; blank is DateTime.MinValue.</summary>
+    public class DatePicker : PopupTextBox
+    {
+        public System.DateTime Date
+        {
+            get { return System.DateTime.TryParse(Text, out System.DateTime date) ? date.Date : System.DateTime.MinValue; }
+            set { Text = value == System.DateTime.MinValue ? string.Empty : value.ToShortDateString(); }
+        }
+
+        public override object Value { get { return Date; } set { Date = value is System.DateTime date ? date : System.DateTime.MinValue; } }
     }
 
     public enum AvailabilityState { Available, Disabled, ReadOnly, Unavailable }

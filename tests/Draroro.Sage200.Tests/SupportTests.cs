@@ -1,13 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Draroro.Sage200.Forms;
+using Draroro.Sage200.Forms.SystemManager;
+using Draroro.Sage200.Models;
 using Xunit;
 
 namespace Draroro.Sage200.Tests
 {
-    /// <summary>The add-on's support pieces: reports, logs, options, progress.</summary>
+    /// <summary>The add-on's support screens and pieces: reports, logs, options, progress, error list.</summary>
     public class SupportTests
     {
+        private static object Call(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+
+        private static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
         [Fact]
         public void Report_exporter_writes_the_export_file_with_its_criteria()
         {
@@ -22,6 +35,122 @@ namespace Draroro.Sage200.Tests
                 string written = File.ReadAllText(pdf);
                 Assert.StartsWith("%PDF", written);
                 Assert.Contains("Customer: ABC001", written);
+            }
+        }
+
+        [Fact]
+        public void Screens_open_and_licensed_ones_refuse_without_a_licence()
+        {
+            using (new Company())
+            {
+                var open = new Form[] { new LogViewerForm("Log"), new GenericErrorListForm(new List<GenericError>()), new ProgressForm("Working") };
+                var licensed = new Form[] { new PurgeLogsForm(), new OptionsForm(), new ImportAnalysisCodeValuesForm(), new AnalysisCodeOptionsForm(), new Draroro.Sage200.Forms.SalesLedger.BalanceLedgerForm() };
+                var refusals = new List<string>();
+                var dismiss = new System.Windows.Forms.Timer { Interval = 100 };
+                dismiss.Tick += (o, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !open.Contains(f) && !licensed.Contains(f)).ToList())
+                    {
+                        refusals.Add(box.Text);
+                        box.Close();
+                    }
+                };
+                dismiss.Start();
+                foreach (Form form in open.Concat(licensed))
+                    form.Show();
+                dismiss.Stop();
+
+                Assert.All(open, f => Assert.True(f.Visible));
+                Assert.All(licensed, f => Assert.False(f.Visible));
+                Assert.Equal(licensed.Length, refusals.Count);
+                foreach (Form form in open.Concat(licensed))
+                    form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void Error_list_shows_each_error_reference_as_its_code()
+        {
+            using (var form = new GenericErrorListForm("Errors", new List<GenericError> { new GenericError("INV10", "Could not find transaction") }))
+            {
+                ListViewItem row = Field<ListView>(form, "mErrorList").Items.Cast<ListViewItem>().Single();
+                Assert.Equal(new[] { "INV10", "Could not find transaction" }, row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
+            }
+        }
+
+        [Fact]
+        public void Purging_logs_deletes_the_dated_folders_and_legacy_files_before_the_date()
+        {
+            using (Company company = new Company())
+            using (var form = new PurgeLogsForm())
+            {
+                string root = Path.Combine(company.Folder, "Logs", "Test");
+                string app = Path.Combine(root, "Draroro.Sage200.Coordinator");
+                Directory.CreateDirectory(Path.Combine(app, "20200105"));
+                Directory.CreateDirectory(Path.Combine(app, "20991231"));
+                Directory.CreateDirectory(Path.Combine(root, "Legacy"));
+                File.WriteAllText(Path.Combine(root, "Legacy", "2020-01-05.log"), "old");
+                File.WriteAllText(Path.Combine(root, "Legacy", "2099-12-31.log"), "new");
+
+                Call(form, "PurgeLogs", root, new DateTime(2026, 1, 1), null, CancellationToken.None);
+
+                Assert.Equal(new[] { "20991231" }, Directory.GetDirectories(app).Select(Path.GetFileName));
+                Assert.Equal(new[] { "2099-12-31.log" }, Directory.GetFiles(Path.Combine(root, "Legacy")).Select(Path.GetFileName));
+            }
+        }
+
+        [Fact]
+        public void Options_are_saved_to_the_settings()
+        {
+            using (new Company())
+            {
+                using (var form = new OptionsForm())
+                {
+                    Field<TextBox>(form, "_tbLoggingFolder").Text = "/var/log/draroro";
+                    Field<TextBox>(form, "_tbSmtpServer").Text = "127.0.0.1";
+                    Field<TextBox>(form, "_tbSmtpPort").Text = "2525";
+                    Field<TextBox>(form, "_tbFromName").Text = "Draroro";
+                    Field<TextBox>(form, "_tbFromAddress").Text = "sage@example.com";
+                    Field<TextBox>(form, "_tbResultsAddress").Text = "results@example.com";
+                    Call(form, "Save");
+                }
+
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                Assert.Equal("/var/log/draroro", settings.LoggingFolder);
+                Assert.Equal("127.0.0.1", settings.EmailServer);
+                Assert.Equal(2525, settings.EmailPort);
+                Assert.Equal("\"Draroro\" <sage@example.com>", settings.EmailSender);
+                Assert.Equal("results@example.com", settings.AutomationErrorEmails);
+                using (var again = new OptionsForm())
+                    Assert.Equal("Draroro", Field<TextBox>(again, "_tbFromName").Text);
+            }
+        }
+
+        [Fact]
+        public void Analysis_code_options_switch_the_hierarchy_on()
+        {
+            using (new Company())
+            using (var form = new AnalysisCodeOptionsForm())
+            {
+                Field<CheckBox>(form, "checkBoxEnableHierarchy").Checked = true;
+                Call(form, "buttonOK_Click", form, EventArgs.Empty);
+
+                Assert.True(QUAVONEXSettings.Fetch().EnableAnalysisCodeHierarchy);
+            }
+        }
+
+        [Fact]
+        public void Log_viewer_lists_what_is_logged_and_counts_errors()
+        {
+            using (var form = new LogViewerForm("Log"))
+            {
+                form.Attach();
+                NLog.LogManager.GetLogger("SupportTests").Error("Posting failed");
+                NLog.LogManager.GetLogger("SupportTests").Warn("Slow");
+                form.Detach();
+
+                Assert.Equal(1, form.Errors);
+                Assert.Equal(1, form.Warnings);
             }
         }
     }

@@ -16,7 +16,7 @@ public class GenericErrorListForm : Sage.MMS.BaseForm
     {
         InitializeComponent();
         Icon = Draroro.Sage200.Properties.Resources.Draroro_32x32;
-        Extensions.AddTextColumn(mErrorList, "ErrorCode", "ErrorCode", false);
+        Extensions.AddTextColumn(mErrorList, "ErrorCode", "Reference", false);
         Extensions.AddTextColumn(mErrorList, "Message", "Message", true);
     }
 

@@ -10,11 +10,12 @@ using Sage.Accounting.Common;
 using Sage.Common.Controls;
 using Draroro.Sage200.Common.Extensions;
 using Draroro.Sage200.Coordinators.SystemManager;
-using Draroro.Sage200.Extensions;
+using static Draroro.Sage200.Extensions;
 using Draroro.Sage200.Licensing;
 using Draroro.Sage200.Models;
+using AnalysisCode = Sage.Accounting.Common.AnalysisCode;
 using TextBox = Sage.ObjectStore.Controls.MaskedTextBox;
-using Utils = Draroro.Sage200.Common.Utils.Utils;
+using Utils = Draroro.Sage200.Utils;
 using static Draroro.Sage200.Coordinators.SystemManager.ImportAnalysisCodeValuesCoordinator;
 
 namespace Draroro.Sage200.Forms.SystemManager

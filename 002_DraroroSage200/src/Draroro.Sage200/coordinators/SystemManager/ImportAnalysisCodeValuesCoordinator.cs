@@ -31,6 +31,8 @@ namespace Draroro.Sage200.Coordinators.SystemManager
     public class ImportAnalysisCodeValuesCoordinator : ProgressCoordinator
     {
         public const int MaxLength = 60;
+        public const string CsvFileExtension = "csv";
+        public const string CsvFileExtensionText = "CSV files";
 
         /// <summary>One parsed data row, with its 1-based file line for error reporting.</summary>
         public class Row
