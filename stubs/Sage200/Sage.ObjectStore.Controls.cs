@@ -161,15 +161,7 @@ namespace Sage.ObjectStore.Controls
     /// <summary>Sage's date box; it may be empty (Date and Value DateTime.MinValue).</summary>
     public class DatePicker : Sage.Common.Controls.DatePicker
     {
-        private bool _empty;
-
-        public new DateTime Date { get { return _empty ? DateTime.MinValue : base.Date; } set { _empty = value < MinDate; if (!_empty) base.Date = value; } }
         public new DateTime Value { get { return Date; } set { Date = value; } }
-        public BorderStyle BorderStyle { get; set; }
-        public CharacterCasing CharacterCasing { get; set; }
-        public FlatStyle FlatStyle { get; set; }
-        public int MaxLength { get; set; }
-        public string Tooltip { get; set; }
     }
 
     /// <summary>A drop-down of the names of the enum named by <see cref="Source"/> (loaded when the box gets its handle).</summary>
