@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using Draroro.Sage200.Forms;
+using Sage.Accounting.SOP;
+using Sage.Accounting.Stock;
+using Xunit;
+
+namespace Draroro.Sage200.Tests
+{
+    /// <summary>The add-on's start as the desktop runs it: MMS.exe executed in its own domain, so that it is the entry program.</summary>
+    public class InitiatorTests
+    {
+        private const string WaitsForInitiator = "The Initiator is out of the build until the customisations of Sage's screens come in.";
+
+        [Fact(Skip = WaitsForInitiator)]
+        public void DesktopStartRunsEveryStepOfTheInitiator()
+        {
+            using (var company = new Company())
+            {
+                string logs = Path.Combine(company.Folder, "Logs");
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.LoggingFolder = logs;
+                settings.Update();
+                var bin = new BinItem { BinName = "A1" };
+                bin.Update();
+                var serial = new TraceableItem { IdentificationNo = "SN1" };
+                serial.Update();
+                var held = new TraceableBinItem { TraceableItemDbKey = serial.TraceableItem, BinItemDbKey = bin.BinItem };
+                held.Update();
+                var despatch = new SOPDespatchReceipt { DocumentNo = "DN1" };
+                despatch.Update();
+                var line = new SOPDespatchReceiptLine { SOPDespatchReceiptDbKey = despatch.SOPDespatchReceipt, DespatchReceiptQuantity = 1, OrderReturnNo = "SO1" };
+                line.Update();
+                new TraceSOPDespRcptLine { SOPDespatchReceiptLineDbKey = line.SOPDespatchReceiptLine, TraceableBinItemDbKey = held.TraceableBinItem }.Update();
+
+                string folder = AppDomain.CurrentDomain.BaseDirectory;
+                AppDomain desktop = AppDomain.CreateDomain("MMS", null, new AppDomainSetup { ApplicationBase = folder });
+                try
+                {
+                    Assert.Equal(0, desktop.ExecuteAssembly(Path.Combine(folder, "MMS.exe"), new[] { "-db:Test" }));
+                    desktop.SetData("held", (long)held.TraceableBinItem);
+                    desktop.DoCallBack(InTheDesktop);
+                    Assert.True((bool)desktop.GetData("setup"));
+                }
+                finally
+                {
+                    AppDomain.Unload(desktop);
+                }
+
+                string log = File.ReadAllText(Directory.GetFiles(Path.Combine(logs, "Test"), "*.log").Single());
+                Assert.Contains("despatched on DN1 for order SO1", log);
+                Assert.DoesNotContain("FormController:", log);
+                Assert.Contains("Unable to contact license server", QUAVONEXLicenses.Fetch().LastRefreshResponse);
+                Assert.Contains(QUAVONEXLicenses.Fetch().LastRefreshResponse, log);
+                Assert.True(QUAVONEXSettings.Fetch().LinkedTransTypesUpdated);
+            }
+        }
+
+        /// <summary>Runs in MMS.exe's domain after the Initiator (MMS.exe logged off): its registrations, a traceable bin item deleted, a registered screen opened.</summary>
+        private static void InTheDesktop()
+        {
+            AppDomain.CurrentDomain.SetData("setup", FormController.SetupExists(LicenseTypeEnum.BatchStockTransfer));
+            var application = new Sage.Accounting.Application();
+            application.Connect();
+            application.ActiveCompany = application.Companies.Single(c => c.Name == "Test");
+            var held = new TraceableBinItem();
+            held.Read(new Sage.Common.Data.DbKey((long)AppDomain.CurrentDomain.GetData("held")));
+            held.Delete();
+            using (var screen = new Sage.MMS.SOP.AmendOrderDetailsForm())
+                screen.Show();
+        }
+    }
+}
