@@ -397,6 +397,19 @@ namespace Sage.Accounting.Stock
     {
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new StockItem());
         public new StockItem First => (StockItem)base.First;
+
+        /// <summary>Finds; "[Item!1].X", Sage's name for a field of the item itself, is the field X.</summary>
+        public override void Find()
+        {
+            foreach (InFilter filter in Query.Filters.OfType<InFilter>().Where(f => f.FieldName.StartsWith("[Item!1].")).ToList())
+            {
+                Query.Filters.Remove(filter);
+                Query.Filters.Add(InFilter.CreateNew(filter.FieldName.Substring("[Item!1].".Length), filter.Operator, filter.Values));
+            }
+            foreach (Filter filter in Query.Filters.OfType<Filter>().Where(f => f.FieldName.StartsWith("[Item!1].")))
+                filter.FieldName = filter.FieldName.Substring("[Item!1].".Length);
+            base.Find();
+        }
     }
 
     public class Warehouse : PersistentWarehouse { }

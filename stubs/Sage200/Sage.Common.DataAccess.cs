@@ -17,6 +17,9 @@ namespace Sage.Common.DataAccess
     {
         public void Dispose() { }
 
+        /// <summary>The optimistic-lock stamp Sage keeps per record; the stand-in keeps none.</summary>
+        public string OpLockValue { get; set; }
+
         public BusinessObject() { }
         public BusinessObject(ConnectionData connectionData, System.Type metaDataType) : base(connectionData, metaDataType) { }
     }

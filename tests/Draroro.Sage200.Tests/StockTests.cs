@@ -27,6 +27,36 @@ namespace Draroro.Sage200.Tests
             item.Warehouses.Cast<WarehouseItem>().Where(w => w.Warehouse.Name == warehouse).Sum(w => w.ConfirmedQtyInStock);
 
         [Fact]
+        public void WarehouseItems_AreCreated_FromAProductGroupAndAFile()
+        {
+            using (var company = new Company())
+            {
+                var main = NewWarehouse("Main");
+                var bolt = NewItem("BOLT");
+                var nut = NewItem("NUT");
+                nut.ProductGroup = bolt.ProductGroup;
+                nut.Update();
+                var washer = NewItem("WASHER");
+
+                var coordinator = new Coordinators.Stock.CreateWarehouseItemsCoordinator(main.Warehouse, 5, 2, 20);
+                coordinator.LoadProductGroup(bolt.ProductGroup);
+                Assert.Empty(coordinator.Process());
+                Assert.Equal(2, coordinator.Added);
+                var holding = bolt.Warehouses.Cast<WarehouseItem>().Single();
+                Assert.Equal(new[] { 5m, 2m, 20m }, new[] { holding.ReorderLevel, holding.MinimumLevel, holding.MaximumLevel });
+                Assert.Equal("Default", holding.Bins.First.BinName);
+
+                string file = System.IO.Path.Combine(company.Folder, "items.csv");
+                System.IO.File.WriteAllLines(file, new[] { "Item,Reorder", "WASHER,7", "NUT" });
+                coordinator.LoadFile(file);
+                Assert.Empty(coordinator.Process());
+                Assert.Equal(1, coordinator.Added);
+                Assert.Equal(1, coordinator.AlreadyInWarehouse);
+                Assert.Equal(7, washer.Warehouses.Cast<WarehouseItem>().Single().ReorderLevel);
+            }
+        }
+
+        [Fact]
         public void StockHelper_GoodsIn_WriteOff_Transfer_And_Levels()
         {
             using (new Company())
