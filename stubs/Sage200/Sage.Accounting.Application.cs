@@ -45,6 +45,8 @@ namespace Sage.Accounting
 
         public static Sage.Accounting.Common.AllowableWarnings AllowableWarnings { get; } = new Sage.Accounting.Common.AllowableWarnings();
 
+        public static Sage.Accounting.Reporting.ReportingService ReportingService { get; } = new Sage.Accounting.Reporting.ReportingService();
+
         /// <summary>Logs on: lists the companies of the data folder.</summary>
         public void Connect()
         {

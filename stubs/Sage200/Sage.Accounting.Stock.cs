@@ -353,7 +353,7 @@ namespace Sage.Accounting
 
 namespace Sage.Accounting.Stock
 {
-    public enum TraceableTypeEnum { TraceableTypeNone, TraceableTypeBatch, TraceableTypeSerial }
+    public enum TraceableTypeEnum { TraceableTypeNone, TraceableTypeBatch, TraceableTypeSerial, None = TraceableTypeNone, EnumTraceableTypeNone = TraceableTypeNone }
 
     public class ProductGroup : PersistentProductGroup { }
 
@@ -369,6 +369,10 @@ namespace Sage.Accounting.Stock
         public WarehouseItems Warehouses => (WarehouseItems)GetForeignObjects(new WarehouseItems(), "ItemDbKey", "Item");
 
         public bool IsItemTraceable => ProductGroup != null && ProductGroup.TraceableType != TraceableTypeEnum.TraceableTypeNone;
+
+        /// <summary>The unit the item is stocked (and by default sold and bought) in.</summary>
+        public StockItemUnitOfMeasure StockUnitOfMeasure => new StockItemUnitOfMeasure { StockItemUnit = new StockItemUnit { Item = this } };
+        public StockItemUnits Units => new StockItemUnits { StockUnitOfMeasure.StockItemUnit };
 
         /// <summary>Gives the item a bin of this name in the warehouse (making its holding there first when it has none).</summary>
         public BinItem AddLocation(string binName, PersistentWarehouse warehouse)

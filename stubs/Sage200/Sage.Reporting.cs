@@ -162,5 +162,14 @@ namespace Sage.Accounting.Reporting
         public object Values { get; set; }
     }
 
-    public class Criteria : List<Criterion> { }
+    public class Criteria : List<Criterion>
+    {
+        /// <summary>Adds a new, empty criterion.</summary>
+        public Criterion Add()
+        {
+            var criterion = new Criterion();
+            Add(criterion);
+            return criterion;
+        }
+    }
 }

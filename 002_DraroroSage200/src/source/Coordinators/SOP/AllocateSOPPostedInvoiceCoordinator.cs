@@ -10,7 +10,6 @@ using Sage.ObjectStore;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Draroro.Sage200.Coordinators.Invoicing;
 
 namespace Draroro.Sage200.Coordinators.SOP
 {

@@ -1,5 +1,4 @@
 using Sage.Accounting;
-using Sage.Accounting.Application;
 using Sage.Accounting.Common;
 using Sage.Accounting.Exceptions;
 using Sage.Accounting.Invoicing;
@@ -14,6 +13,8 @@ using Draroro.Sage200.Models;
 
 namespace Draroro.Sage200.Coordinators.SOP
 {
+    using static Sage.Accounting.Application;
+
     public class CompleteOutstandingOrdersCoordinator : ProgressCoordinator
     {
         #region Variables

@@ -1,4 +1,4 @@
-using Sage.Accounting.Application;
+using static Sage.Accounting.Application;
 using Sage.Accounting.Exceptions;
 using Sage.Accounting.OrderProcessing;
 using Sage.Accounting.SOP;
