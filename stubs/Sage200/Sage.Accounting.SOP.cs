@@ -381,6 +381,9 @@ namespace Sage.Accounting
         [MetaDataField(FieldPropertyName = "_SOPDespatchReceiptLine", ColumnName = "SOPDespatchReceiptLineID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey SOPDespatchReceiptLineID => _SOPDespatchReceiptLine.GetDbKey();
 
+        [MetaDataField(FieldPropertyName = "_SOPDespatchReceiptLine", ColumnName = "SOPDespatchReceiptLineID", DbType = DbType.Int64)]
+        public virtual DbKey SOPDespatchReceiptLine => SOPDespatchReceiptLineID;
+
         [MetaDataField(FieldPropertyName = "_SOPDespatchReceipt", ColumnName = "SOPDespatchReceiptID", DbType = DbType.Int64)]
         public virtual DbKey SOPDespatchReceiptDbKey { get { return _SOPDespatchReceipt.GetDbKey(); } set { _SOPDespatchReceipt.Value = value; } }
 
