@@ -70,7 +70,6 @@ namespace Sage.Common.Instrumentation { internal static class NamespaceMarker { 
 namespace Sage.Common.KnowledgeBase { internal static class NamespaceMarker { } }
 namespace Sage.Common.Licensing.Common { internal static class NamespaceMarker { } }
 namespace Sage.Common.Library { internal static class NamespaceMarker { } }
-namespace Sage.Common.Logging { internal static class NamespaceMarker { } }
 namespace Sage.Common.Messaging { internal static class NamespaceMarker { } }
 namespace Sage.Common.Model { internal static class NamespaceMarker { } }
 namespace Sage.Common.Reports { internal static class NamespaceMarker { } }

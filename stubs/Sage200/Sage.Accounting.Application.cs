@@ -87,6 +87,8 @@ namespace Sage.Accounting
     public class Company
     {
         public string Name { get; set; }
+        /// <summary>The company's database: its file, and its name as the catalogue.</summary>
+        public string ConnectString => "Data Source=" + Path.Combine(Application.DataFolder, Name + ".db") + ";Initial Catalog=" + Name;
         public override string ToString() => Name;
     }
 

@@ -48,6 +48,25 @@ namespace Sage.Common.Controls
 
     public class Panel : System.Windows.Forms.Panel { }
 
+    /// <summary>A text box with a button that pops up a picker (a date, a calculator).</summary>
+    public class PopupTextBox : System.Windows.Forms.TextBox { }
+
+    /// <summary>A button of the desktop header that never takes the focus, with the colour it shows under the mouse.</summary>
+    public class NonSelectableButton : System.Windows.Forms.Button
+    {
+        public NonSelectableButton() { SetStyle(ControlStyles.Selectable, false); }
+
+        public System.Drawing.Color HoverColor { get { return FlatAppearance.MouseOverBackColor; } set { FlatAppearance.MouseOverBackColor = value; } }
+    }
+
+    public enum ActiveTheme { Light, Dark }
+
+    /// <summary>The desktop's colour theme: light unless the desktop has switched it to dark.</summary>
+    public static class ThemeSupport
+    {
+        public static ActiveTheme ActiveTheme { get; set; }
+    }
+
     /// <summary>A panel laying out its controls in a row.</summary>
     public class ControlPanel : FlowLayoutPanel
     {

@@ -11,6 +11,7 @@ namespace Draroro.Sage200.Helpers
         public static void Install()
         {
             DesktopButtonInjection.Install();
+            Sage.Common.Amendability.AmendableForm.Opened += (sender, e) => BannerHost.Attach(((Sage.Common.Amendability.AmendableForm)sender).UnderlyingControl);
         }
     }
 }

@@ -19,8 +19,8 @@ namespace Draroro.Sage200.Assistant
 
         public IList<SettingsItem> Items { get { return items.AsReadOnly(); } }
 
-        internal void Add(SettingsItem item)        { items.Add(item); }
-        internal void Remove(SettingsItem item)     { items.Remove(item); }
+        internal void AddItem(SettingsItem item)    { items.Add(item); }
+        internal void RemoveItem(SettingsItem item) { items.Remove(item); }
         internal void RemoveLast(int count)         { items.RemoveRange(items.Count - count, count); }
 
         private readonly List<SettingsItem> items = new List<SettingsItem>();

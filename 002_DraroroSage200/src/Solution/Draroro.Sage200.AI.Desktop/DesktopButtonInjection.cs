@@ -256,7 +256,7 @@ internal static class DesktopButtonInjection
         var owner = (sender as Control)?.FindForm();
         try
         {
-            AssistantDialog.Open(owner, null, null);
+            ElneTia.Open(owner, null, null);
         }
         catch (Exception ex)
         {

@@ -114,7 +114,7 @@ namespace Draroro.Sage200.Assistant
 
         /// <summary>A reference to the native Sage desktop window, or null if it can't be found</summary>
         /// <returns>The Sage Desktop form</returns>
-        public static Form DesktopForm() => DesktopLocator.FindDesktop();
+        public static Form DesktopForm() => DesktopButtonInjection.FindDesktop();
 
         /// <summary>Shrink the supplied form so the native Sage desktop window is no longer completely
         /// hidden behind it</summary>

@@ -90,7 +90,7 @@ namespace Draroro.Sage200.Assistant
                 else
                 {
                     // Locate the Sage shell window, falling back to the owner form
-                    var Desktop = DesktopLocator.FindDesktop() ?? OwnerForm;
+                    var Desktop = DesktopButtonInjection.FindDesktop() ?? OwnerForm;
                     if (Desktop != null && (OpenInDesktop(Desktop, Context) || (SageShell.TryMakeRoom(Owner) && OpenInDesktop(Desktop, Context)))) 
                     {
                         if (AllowSite)
@@ -139,7 +139,7 @@ namespace Draroro.Sage200.Assistant
                 }
             }
 
-            return new LaunchContext(SiteUrls.StartPageUrl(Database, Value), Database, null, Value);
+            return new LaunchContext(CustomerPortalApi.Url(Database, Value), Database, null, Value);
         }
 
         /// <summary>Determine whether the text is a local file URL</summary>
@@ -212,7 +212,7 @@ namespace Draroro.Sage200.Assistant
 
             var Area = ForScreen(Owner).WorkingArea;
             var Width = Math.Min(DockPanelOpenWidth, Area.Width / 2);
-            var Argument = string.Format("--app=\"{0}\" --window-position={1},{2} --window-size={3},{4}", Url.Replace("\"", "%22"), Width, Area.Height, Area.Right - Width, Area.Top);
+            var Argument = string.Format("--app=\"{0}\" --window-position={1},{2} --window-size={3},{4}", Url.Replace("\"", "%22"), Area.Right - Width, Area.Top, Width, Area.Height);
             Process.Start(new ProcessStartInfo(Browser, Argument) { UseShellExecute = false });
         }
 
