@@ -48,9 +48,6 @@ namespace Sage.Common.Controls
 
     public class Panel : System.Windows.Forms.Panel { }
 
-    /// <summary>A text box with a button that pops up a picker (a date, a calculator).</summary>
-    public class PopupTextBox : System.Windows.Forms.TextBox { }
-
     /// <summary>A button of the desktop header that never takes the focus, with the colour it shows under the mouse.</summary>
     public class NonSelectableButton : System.Windows.Forms.Button
     {
