@@ -49,6 +49,7 @@ namespace Draroro.Sage200.Tests
                 }
 
                 string log = File.ReadAllText(Directory.GetFiles(Path.Combine(logs, "Test"), "*.log").Single());
+                Assert.Contains("traceable item SN1", log);
                 Assert.Contains("despatched on DN1 for order SO1", log);
                 Assert.DoesNotContain("FormController:", log);
                 Assert.Contains("Unable to contact license server", QUAVONEXLicenses.Fetch().LastRefreshResponse);

@@ -92,6 +92,7 @@ namespace Draroro.Sage200.Initiators
           Log.Info(string.Format(EncodedStrings.Get(13742), ((Sage.Accounting.PersistentTraceableBinItem) traceableBinItem).BinName, ((Sage.Accounting.PersistentTraceableBinItem) traceableBinItem).TraceableBinItem, Sage.Accounting.Application.ActiveUserName));
           Sage.ObjectStore.PersistentObjectCollection traceableItems = (Sage.ObjectStore.PersistentObjectCollection) new Sage.Accounting.Stock.TraceableItems();
           traceableItems.Query.Filters.Add(new Sage.ObjectStore.Filter(EncodedStrings.Get(14951), (object) ((Sage.Accounting.PersistentTraceableBinItem) traceableBinItem).TraceableItemDbKey));
+          traceableItems.Find();
           if (traceableItems.IsEmpty)
             Log.Info(string.Format(EncodedStrings.Get(14961), ((Sage.Accounting.PersistentTraceableBinItem) traceableBinItem).TraceableBinItem));
           foreach (Sage.Accounting.Stock.TraceableItem traceableItem in (IEnumerable) traceableItems)
