@@ -2,6 +2,7 @@
 // add-on, which finds the form's controls by name. Opened is raised when the desktop loads a form (Sage.MMS.BaseForm),
 // with the form wrapped as the sender; the add-on's FormController listens to it.
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -62,5 +63,28 @@ namespace Sage.Common.Amendability
         public Font Font { get { return UnderlyingControl.Font; } set { UnderlyingControl.Font = value; } }
         public Color ForeColor { get { return UnderlyingControl.ForeColor; } set { UnderlyingControl.ForeColor = value; } }
         public bool Visible { get { return UnderlyingControl.Visible; } set { UnderlyingControl.Visible = value; } }
+
+        /// <summary>The control's child controls; an add-on may add new ones by type name.</summary>
+        public AmendableControlCollection Controls => new AmendableControlCollection(UnderlyingControl);
+    }
+
+    public class AmendableControlCollection
+    {
+        private readonly Control _owner;
+        public AmendableControlCollection(Control owner) { _owner = owner; }
+
+        public AmendableControl this[int index] => new AmendableControl(_owner.Controls[index]);
+
+        /// <summary>Creates a control of the type named (a WinForms control's short name, or a full type name) and adds it; returns its index.</summary>
+        public int Add(string typeName, string name)
+        {
+            Type type = typeof(Control).Assembly.GetType("System.Windows.Forms." + typeName)
+                ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null)
+                ?? throw new ArgumentException("No control type " + typeName + ".");
+            Control control = (Control)Activator.CreateInstance(type);
+            control.Name = name;
+            _owner.Controls.Add(control);
+            return _owner.Controls.IndexOf(control);
+        }
     }
 }

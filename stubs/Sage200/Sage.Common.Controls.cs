@@ -74,6 +74,23 @@ namespace Sage.Common.Controls
         }
     }
 
+    /// <summary>A control that a ControlPanel places and aligns.</summary>
+    public interface IControlPanelSiteable
+    {
+        ControlAlignmentInContainer ControlAlignment { get; set; }
+        void SetParentInternal(ControlPanel owner);
+    }
+
+    public class PopupItemSelectedEventArgs : System.EventArgs
+    {
+        public PopupItemSelectedEventArgs(object dataSource) { DataSource = dataSource; }
+
+        /// <summary>The object chosen in the pop-up list.</summary>
+        public object DataSource { get; }
+    }
+
+    public delegate void PopupItemSelectedEventHandler(object sender, PopupItemSelectedEventArgs e);
+
     /// <summary>The button row at the foot of a Sage form.</summary>
     public class ButtonPanel : FlowLayoutPanel, ISupportInitialize
     {
@@ -100,6 +117,9 @@ namespace Sage.Common.Controls
             };
         }
 
+        /// <summary>The objects the list shows.</summary>
+        public virtual object DataSource { get; set; }
+
         /// <summary>The list's columns (<see cref="ListColumn"/>s), shown as the list view's columns.</summary>
         public new Sage.Common.Collections.Generic.BindingArrayList<object> Columns { get; } = new Sage.Common.Collections.Generic.BindingArrayList<object>();
     }
@@ -108,7 +128,7 @@ namespace Sage.Common.Controls
 
     public enum ColumnFormatting { Text, Number, Date, YesNo, YesBlank }
 
-    public enum DisplayMemberType { Property, ItemString }
+    public enum DisplayMemberType { Property, ItemString, EnumDescription }
 
     public class TabControl : System.Windows.Forms.TabControl { }
 

@@ -21,7 +21,7 @@ namespace Sage.ObjectStore.Controls
             base.Columns.ListChanged += (s, e) => Fill();
         }
 
-        public object DataSource { get { return _dataSource; } set { _dataSource = value; Fill(); } }
+        public override object DataSource { get { return _dataSource; } set { _dataSource = value; Fill(); } }
 
         public bool AllowSort { get; set; }
         public int CardWidth { get; set; }
@@ -144,6 +144,62 @@ namespace Sage.ObjectStore.Controls
     {
         public Control Control { get; set; }
         public string ControlMember { get; set; }
+    }
+
+    /// <summary>
+    /// A text box with a button that pops up a list of its DataSource's objects (one cell per column); choosing one
+    /// selects it (SelectedDataSource, shown by the first column's member) and raises PopupItemSelected.
+    /// </summary>
+    public class PopupListTextBox : Sage.Common.Controls.PopupTextBox
+    {
+        protected System.Windows.Forms.Button popupButton;
+        private object _selected;
+
+        public PopupListTextBox()
+        {
+            popupButton = new System.Windows.Forms.Button { Text = "…", Dock = DockStyle.Right, Width = 16, Cursor = Cursors.Default };
+            popupButton.Click += (s, e) => ShowPopup();
+            Controls.Add(popupButton);
+        }
+
+        public Sage.Common.Collections.Generic.BindingArrayList<object> Columns { get; } = new Sage.Common.Collections.Generic.BindingArrayList<object>();
+        public object DataSource { get; set; }
+        public bool UseImmediateWriteBack { get; set; }
+
+        public event PopupItemSelectedEventHandler PopupItemSelected;
+
+        /// <summary>The chosen object; setting it shows it.</summary>
+        public object SelectedDataSource
+        {
+            get { return _selected; }
+            set
+            {
+                _selected = value;
+                string member = (Columns.Count > 0 ? Columns[0] as ListColumn : null)?.DisplayMember;
+                base.Text = value == null || member == null ? string.Empty : Convert.ToString(value.GetType().GetProperty(member)?.GetValue(value));
+            }
+        }
+
+        /// <summary>Chooses an object as the pop-up list does.</summary>
+        public void SelectItem(object item)
+        {
+            SelectedDataSource = item;
+            PopupItemSelected?.Invoke(this, new PopupItemSelectedEventArgs(item));
+        }
+
+        private void ShowPopup()
+        {
+            var list = new List { Dock = DockStyle.Fill };
+            foreach (object column in Columns) list.Columns.Add(new ListColumn { Caption = ((ListColumn)column).Caption, DisplayMember = ((ListColumn)column).DisplayMember, Width = 150 });
+            list.DataSource = DataSource;
+            using (var popup = new Form { FormBorderStyle = FormBorderStyle.SizableToolWindow, StartPosition = FormStartPosition.Manual, Location = PointToScreen(new Point(0, Height)), Size = new Size(Math.Max(Width, 320), 240), ShowInTaskbar = false })
+            {
+                popup.Controls.Add(list);
+                list.ItemActivate += (s, e) => popup.DialogResult = DialogResult.OK;
+                if (popup.ShowDialog(FindForm()) == DialogResult.OK && list.SelectedItems.Count > 0)
+                    SelectItem(list.SelectedItems[0].Tag);
+            }
+        }
     }
 
     public class MaskedTextBox : TextBox
