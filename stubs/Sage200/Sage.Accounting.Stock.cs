@@ -1000,6 +1000,4 @@ namespace Sage.Accounting.Stock.Views
 namespace Sage.Accounting.Stock
 {
     public enum StockItemStatusEnum { EnumStockItemStatusTypeActive, EnumStockItemStatusTypeInactive }
-
-    public enum StockItemTypeEnum { EnumStockItemTypeStock, EnumStockItemTypeNonStock, EnumStockItemTypeService }
 }
