@@ -29,7 +29,11 @@ namespace Sage.Common.Controls
         public string ToolTip { get; set; }
     }
 
-    public class LinkLabel : System.Windows.Forms.LinkLabel { }
+    public class LinkLabel : System.Windows.Forms.LinkLabel, ISupportInitialize
+    {
+        public void BeginInit() { }
+        public void EndInit() { }
+    }
 
     public class GroupBox : System.Windows.Forms.GroupBox
     {
@@ -65,8 +69,11 @@ namespace Sage.Common.Controls
     }
 
     /// <summary>A panel laying out its controls in a row.</summary>
-    public class ControlPanel : FlowLayoutPanel
+    public class ControlPanel : FlowLayoutPanel, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(false);
+
         public ControlPanelOrientation Orientation
         {
             get { return FlowDirection == FlowDirection.TopDown ? ControlPanelOrientation.Vertical : ControlPanelOrientation.Horizontal; }
