@@ -187,5 +187,60 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(9, Level(nut, "Other"));
             }
         }
+
+        /// <summary>Runs <paramref name="open"/>, closing each window it brings up (message boxes included); their titles.</summary>
+        private static System.Collections.Generic.List<string> Dismissing(Action open)
+        {
+            var seen = new System.Collections.Generic.List<string>();
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (o, e) =>
+            {
+                foreach (var window in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
+                {
+                    seen.Add(window.GetType().Name + ": " + window.Text);
+                    window.Close();
+                }
+            };
+            timer.Start();
+            try { open(); } finally { timer.Stop(); }
+            return seen;
+        }
+
+        [Fact]
+        public void StockScreens_Open_AndCloseWithTheLicenceRefusal()
+        {
+            using (new Company())
+            {
+                foreach (var screen in new Licensing.BaseLicensedForm[] { new Forms.Stock.WriteOffWarehouseForm(), new Forms.Stock.ImportNewBinsForm(), new Forms.Stock.StockTransferForm(new QUAVONEXStockTransfer()),
+                    new Forms.Stock.StockTransferTransitListForm(), new Forms.Stock.StockTransferSettingsForm(), new Forms.Stock.CreateStockItemsInWarehouseForm() })
+                {
+                    using (screen)
+                    {
+                        var seen = Dismissing(screen.Show);
+                        Assert.Contains(seen, t => t.EndsWith(": Draroro License"));
+                        Assert.DoesNotContain(seen, t => t.Contains("Oops"));
+                        Assert.False(screen.Visible);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void TransitList_StartsANewTransfer_NumberedFromTheSettings()
+        {
+            using (new Company())
+            using (var list = new Forms.Stock.StockTransferTransitListForm())
+            {
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.NextTransferNumber = 41;
+                settings.Update();
+
+                var seen = Dismissing(() => typeof(Forms.Stock.StockTransferTransitListForm).GetMethod("btn_New_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(list, new object[] { null, EventArgs.Empty }));
+
+                Assert.Contains(seen, t => t.StartsWith("StockTransferForm"));
+                Assert.DoesNotContain(seen, t => t.Contains("Oops") || t.EndsWith(": Draroro"));
+                Assert.Equal(42, QUAVONEXSettings.Fetch().NextTransferNumber);
+            }
+        }
     }
 }

@@ -17,6 +17,7 @@ namespace Draroro.Sage200.Forms.Stock
         private Sage.Common.Controls.Button btn_openPrintDialog;
         private Sage.Common.Controls.Button button1;
         private Sage.Common.Controls.Button btn_Transfer;
+        private Sage.Common.Controls.Button btn_New;
         private Sage.ObjectStore.Controls.List list_transfer;
         private Sage.Common.Controls.GroupBox groupBox1;
 
@@ -24,11 +25,11 @@ namespace Draroro.Sage200.Forms.Stock
         {
             InitializeComponent();
 
-            list_transfer.AddTextColumn("Number", "StockTransfer", true);
-            list_transfer.AddTextColumn("Description", "Description");
-            list_transfer.AddTextColumn("FromLocation", "FromLocation.Code");
-            list_transfer.AddTextColumn("ToLocation", "ToLocation.Code");
-            list_transfer.AddTextColumn("Date", "StockTransfer");
+            list_transfer.AddTextColumn("Number", "TransferNumber", true);
+            list_transfer.AddTextColumn("Description", "Reference2");
+            list_transfer.AddTextColumn("FromLocation", "SourceLocation.Name");
+            list_transfer.AddTextColumn("ToLocation", "DestinationLocation.Name");
+            list_transfer.AddTextColumn("Date", "TransferDate");
             list_transfer.AddTextColumn("MANO", "MANumber");
 
             list_transfer.Format += List_Format;
@@ -106,6 +107,26 @@ namespace Draroro.Sage200.Forms.Stock
             }
         }
 
+        private void btn_New_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                QUAVONEXStockTransfer transfer = new QUAVONEXStockTransfer();
+                transfer.TransferStatus = (int)StockTransferStatusEnum.Created;
+                transfer.TransferNumber = QUAVONEXSettings.Fetch().GetNextTransferNumber();
+
+                using (StockTransferForm form = new StockTransferForm(transfer))
+                {
+                    if (form.ShowDialog() == DialogResult.OK)
+                        LoadData();
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.Alert(ex);
+            }
+        }
+
         private void btn_Transfer_Click(object sender, EventArgs e)
         {
             try
@@ -128,6 +149,7 @@ namespace Draroro.Sage200.Forms.Stock
         private void InitializeComponent()
         {
             this.btn_Transfer = new Sage.Common.Controls.Button();
+            this.btn_New = new Sage.Common.Controls.Button();
             this.button1 = new Sage.Common.Controls.Button();
             this.btn_openPrintDialog = new Sage.Common.Controls.Button();
             this.list_transfer = new Sage.ObjectStore.Controls.List();
@@ -142,6 +164,7 @@ namespace Draroro.Sage200.Forms.Stock
             // 
             // buttonPanel
             // 
+            this.buttonPanel.Controls.Add(this.btn_New);
             this.buttonPanel.Controls.Add(this.btn_Transfer);
             this.buttonPanel.Controls.Add(this.btn_openPrintDialog);
             this.buttonPanel.Controls.Add(this.button1);
@@ -174,6 +197,17 @@ namespace Draroro.Sage200.Forms.Stock
             this.btn_Transfer.Text = "Transfer";
             this.btn_Transfer.UseVisualStyleBackColor = true;
             this.btn_Transfer.Click += new System.EventHandler(this.btn_Transfer_Click);
+            // 
+            // btn_New
+            // 
+            this.btn_New.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.btn_New.Location = new System.Drawing.Point(160, 12);
+            this.btn_New.Name = "btn_New";
+            this.btn_New.Size = new System.Drawing.Size(65, 26);
+            this.btn_New.TabIndex = 4;
+            this.btn_New.Text = "New";
+            this.btn_New.UseVisualStyleBackColor = true;
+            this.btn_New.Click += new System.EventHandler(this.btn_New_Click);
             // 
             // button1
             // 
