@@ -79,10 +79,6 @@ namespace Sage.Common.Controls
             get { return FlowDirection == FlowDirection.TopDown ? ControlPanelOrientation.Vertical : ControlPanelOrientation.Horizontal; }
             set { FlowDirection = value == ControlPanelOrientation.Vertical ? FlowDirection.TopDown : FlowDirection.RightToLeft; }
         }
-
-        public void BeginInit() => SuspendLayout();
-
-        public void EndInit() => ResumeLayout(false);
     }
 
     /// <summary>A control that a ControlPanel places and aligns.</summary>
