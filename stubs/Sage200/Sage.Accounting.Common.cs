@@ -29,4 +29,42 @@ namespace Sage.Accounting.Common
         public virtual void Validate() { }
         public abstract void Update();
     }
+
+    /// <summary>A currency as a trading account uses it.</summary>
+    public class Currency
+    {
+        public bool ThisIsBaseCurrency { get; set; }
+        public bool ThisIsEuroCurrency { get; set; }
+    }
+
+    /// <summary>Exchange rates of a document to the base currency.</summary>
+    public class CurrencyRates
+    {
+        public decimal Rate { get; set; } = 1;
+        public void Copy(CurrencyRates rates) => Rate = rates.Rate;
+    }
+
+    /// <summary>Works out a document's rates from the rate defined for its currency.</summary>
+    public class CurrencyCoordinator
+    {
+        public decimal DefinedCurrencyToRate { get; set; }
+        public decimal DefinedCurrencyFromRate { get; set; }
+
+        public CurrencyRates CalculateCurrencyRates() => new CurrencyRates { Rate = DefinedCurrencyToRate != 0 ? DefinedCurrencyToRate : DefinedCurrencyFromRate != 0 ? 1 / DefinedCurrencyFromRate : 1 };
+    }
+
+    /// <summary>Sage's localised messages, by resource and number.</summary>
+    public static class Resource
+    {
+        private static readonly Dictionary<string, string> Messages = new Dictionary<string, string>
+        {
+            ["LocalizeLanguage5/3743"] = "{0} {1}",
+            ["GLPC00/357"] = "{0} {1} {2} {3}",
+            ["GLPC00/355"] = "The project cost item could not be found.",
+            ["GLPC00/120"] = "The project could not be found.",
+        };
+
+        public static string GetLocalizedMessageNoEx(string resource, int number) =>
+            Messages.TryGetValue(resource + "/" + number, out string message) ? message : resource + " " + number;
+    }
 }

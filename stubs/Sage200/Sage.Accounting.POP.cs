@@ -139,39 +139,8 @@ namespace Sage.Accounting.Common
     }
 }
 
-namespace Sage.Accounting.TradeLedger
-{
-    public class TaxAnalysisItem
-    {
-        public decimal TaxAmount { get; set; }
-        public bool CalculationFlag { get; set; }
-    }
-
-    public class TaxAnalysisItems : List<TaxAnalysisItem> { }
-
-    /// <summary>An invoice or credit note to post to a trader's account: goods value and tax (one tax analysis line).</summary>
-    public class TradingNotificationInstrument
-    {
-        private readonly TaxAnalysisItem _tax = new TaxAnalysisItem();
-        public TradingNotificationInstrument() { TaxAnalysisItems = new TaxAnalysisItems { _tax }; }
-
-        public string InstrumentNo { get; set; }
-        public string SecondReferenceNo { get; set; }
-        public string Queried { get; set; }
-        public DateTime InstrumentDate { get; set; }
-        public decimal GoodsValue { get; set; }
-        public decimal TaxValue { get { return TaxAnalysisItems.Sum(t => t.TaxAmount); } set { _tax.TaxAmount = value; } }
-        public TaxAnalysisItems TaxAnalysisItems { get; }
-    }
-}
-
 namespace Sage.Accounting.PurchaseLedger
 {
-    public class PurchaseInvoiceInstrument : TradeLedger.TradingNotificationInstrument
-    {
-        public Supplier Supplier { get; set; }
-    }
-
     public class PendingPurchaseInvoiceBatchItem
     {
         public PurchaseInvoiceInstrument Instrument { get; set; }
@@ -191,7 +160,6 @@ namespace Sage.Accounting.PurchaseLedger
                 {
                     PurchaseInvoiceInstrument invoice = item.Instrument;
                     var entry = new PostedPurchaseAccountEntry();
-                    CompanyStore.EnsureSchema(entry.Map, null);
                     entry.Post(invoice.Supplier.TradingAccountID, TradingAccountEntryTypeEnum.tatInvoice, invoice.InstrumentNo, invoice.SecondReferenceNo, invoice.InstrumentDate, invoice.GoodsValue, invoice.TaxValue);
                 }
                 Committed?.Invoke();

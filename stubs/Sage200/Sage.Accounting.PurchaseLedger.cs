@@ -120,6 +120,31 @@ namespace Sage.Accounting.PurchaseLedger
         public PostedPurchaseAccountEntries CreateNew() => new PostedPurchaseAccountEntries();
     }
 
+    public class PurchaseInvoiceInstrument : TradingNotificationInstrument
+    {
+        public PurchaseInvoiceInstrument() : base(TradingAccountEntryTypeEnum.tatInvoice) { }
+        public Supplier Supplier { get { return (Supplier)Trader; } set { Trader = value; } }
+        protected override PostedTradingAccountEntry NewEntry() => new PostedPurchaseAccountEntry();
+    }
+
+    public class PurchaseCreditNoteInstrument : TradingNotificationInstrument
+    {
+        public PurchaseCreditNoteInstrument() : base(TradingAccountEntryTypeEnum.tatCreditNote) { }
+        protected override PostedTradingAccountEntry NewEntry() => new PostedPurchaseAccountEntry();
+    }
+
+    public class PurchaseInvoiceInstrumentFactory
+    {
+        public static PurchaseInvoiceInstrumentFactory Factory { get; } = new PurchaseInvoiceInstrumentFactory();
+        public PurchaseInvoiceInstrument CreateNew() => new PurchaseInvoiceInstrument();
+    }
+
+    public class PurchaseCreditNoteInstrumentFactory
+    {
+        public static PurchaseCreditNoteInstrumentFactory Factory { get; } = new PurchaseCreditNoteInstrumentFactory();
+        public PurchaseCreditNoteInstrument CreateNew() => new PurchaseCreditNoteInstrument();
+    }
+
     public class PurchaseBankPaymentInstrument : TradingBankInstrument
     {
         public PurchaseBankPaymentInstrument() : base(TradingAccountEntryTypeEnum.tatPayment) { }

@@ -145,6 +145,30 @@ namespace Sage.Accounting.SalesLedger
         }
     }
 
+    public class SalesInvoiceInstrument : TradingNotificationInstrument
+    {
+        public SalesInvoiceInstrument() : base(TradingAccountEntryTypeEnum.tatInvoice) { }
+        protected override PostedTradingAccountEntry NewEntry() => new PostedSalesAccountEntry();
+    }
+
+    public class SalesCreditNoteInstrument : TradingNotificationInstrument
+    {
+        public SalesCreditNoteInstrument() : base(TradingAccountEntryTypeEnum.tatCreditNote) { }
+        protected override PostedTradingAccountEntry NewEntry() => new PostedSalesAccountEntry();
+    }
+
+    public class SalesInvoiceInstrumentFactory
+    {
+        public static SalesInvoiceInstrumentFactory Factory { get; } = new SalesInvoiceInstrumentFactory();
+        public SalesInvoiceInstrument CreateNew() => new SalesInvoiceInstrument();
+    }
+
+    public class SalesCreditNoteInstrumentFactory
+    {
+        public static SalesCreditNoteInstrumentFactory Factory { get; } = new SalesCreditNoteInstrumentFactory();
+        public SalesCreditNoteInstrument CreateNew() => new SalesCreditNoteInstrument();
+    }
+
     public class SalesBankReceiptInstrument : TradingBankInstrument
     {
         public SalesBankReceiptInstrument() : base(TradingAccountEntryTypeEnum.tatReceipt) { }

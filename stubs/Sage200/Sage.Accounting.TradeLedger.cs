@@ -88,8 +88,16 @@ namespace Sage.Accounting.TradeLedger
         [MetaDataField(DbType = DbType.String)]
         public virtual string Country { get { return _Country.GetString(); } set { _Country.Value = value; } }
 
+        /// <summary>The account's trading details; the stand-in's accounts all trade in the company's base currency.</summary>
+        public TradingAccount TradingAccount => new TradingAccount();
+
         /// <summary>The account's main address (its address fields).</summary>
         public TraderAddress MainAddress => new TraderAddress(this);
+    }
+
+    public class TradingAccount
+    {
+        public Currency Currency { get; } = new Currency { ThisIsBaseCurrency = true };
     }
 
     /// <summary>A trader's main address: reads and writes the trader's own address fields.</summary>
@@ -188,6 +196,7 @@ namespace Sage.Accounting.TradeLedger
                 TraderDbKey = trader;
                 EntryType = type;
                 TransactionOrigin = (Sage.Accounting.SalesLedger.TransactionOrigin)type;
+                CompanyStore.EnsureSchema(Map, null);
                 URN = Convert.ToInt64(CompanyStore.Rows("SELECT COALESCE(MAX([UniqueReferenceNumber]), 0) + 1 FROM [" + Map.Table + "]")[0][0]);
                 InstrumentNo = reference;
                 SecondReferenceNo = secondReference;
@@ -244,6 +253,117 @@ namespace Sage.Accounting.TradeLedger
                 }
             }
         }
+    }
+
+    /// <summary>A line of an instrument's nominal analysis: the account and the goods amount posted to it.</summary>
+    public class NominalAnalysisItem
+    {
+        public NominalSpecification NominalSpecification { get; set; }
+        public decimal Amount { get; set; }
+        public string Narrative { get; set; }
+    }
+
+    /// <summary>A line of an instrument's tax analysis: the goods under one tax code and the tax on them.</summary>
+    public class TaxAnalysisItem
+    {
+        public TaxCode TaxCode { get; set; }
+        public decimal Goods { get; set; }
+        public decimal TaxAmount { get; set; }
+        /// <summary>Set while the caller adjusts the tax amount itself (no recalculation from the goods).</summary>
+        public bool CalculationFlag { get; set; }
+    }
+
+    /// <summary>An instrument's analysis lines; a new instrument starts with one blank line.</summary>
+    public class AnalysisItems<T> : System.Collections.Generic.List<T> where T : new()
+    {
+        public AnalysisItems() { Add(new T()); }
+
+        public object AddNew()
+        {
+            T item = new T();
+            Add(item);
+            return item;
+        }
+    }
+
+    public class NominalAnalysisItems : AnalysisItems<NominalAnalysisItem> { }
+
+    public class TaxAnalysisItems : AnalysisItems<TaxAnalysisItem> { }
+
+    /// <summary>
+    /// An invoice or credit note to a trader's account: its nominal and tax analysis must add up to its net and tax
+    /// values, and updating it posts the entry (net and tax) to the account.
+    /// </summary>
+    public abstract class TradingInstrument : Instrument
+    {
+        private readonly Sage.Accounting.TradingAccountEntryTypeEnum _type;
+        protected TradingInstrument(Sage.Accounting.TradingAccountEntryTypeEnum type) { _type = type; }
+
+        public Trader Trader { get; set; }
+        public string InstrumentNo { get; set; }
+        public string SecondReferenceNo { get; set; }
+        public DateTime InstrumentDate { get; set; }
+        public DateTime DueDate { get; set; }
+        public decimal NetValue { get; set; }
+        /// <summary>The goods value: the net value.</summary>
+        public decimal GoodsValue { get { return NetValue; } set { NetValue = value; } }
+        public decimal TaxValue { get; set; }
+        /// <summary>Why the instrument is held in query, if it is.</summary>
+        public string Queried { get; set; }
+        public NominalAnalysisItems NominalAnalysisItems { get; } = new NominalAnalysisItems();
+        public TaxAnalysisItems TaxAnalysisItems { get; } = new TaxAnalysisItems();
+        public CurrencyCoordinator CurrencyCoordinator { get; } = new CurrencyCoordinator();
+        public CurrencyRates DocumentToBaseCurrencyRate { get; } = new CurrencyRates();
+
+        /// <summary>The entry the instrument posted.</summary>
+        public PostedTradingAccountEntry ActualPostedAccountEntry { get; private set; }
+
+        /// <summary>Project costing analysis posted with the instrument (purchase instruments).</summary>
+        internal Sage.Accounting.ProjectCosting.Integration.PCProjectPurchaseAnalysisCoordinator ProjectCoordinator { get; set; }
+
+        protected abstract PostedTradingAccountEntry NewEntry();
+
+        public override void Validate()
+        {
+            if (Trader == null || Trader.TradingAccountID.IsNull) throw new InvalidOperationException("The account to post to is needed.");
+            if (string.IsNullOrEmpty(InstrumentNo)) throw new InvalidOperationException("The reference is needed.");
+            decimal nominal = 0, goods = 0, tax = 0;
+            foreach (NominalAnalysisItem item in NominalAnalysisItems)
+            {
+                if (item.Amount != 0 && item.NominalSpecification == null) throw new InvalidOperationException("Each nominal analysis line needs a nominal account.");
+                nominal += item.Amount;
+            }
+            foreach (TaxAnalysisItem item in TaxAnalysisItems)
+            {
+                if ((item.Goods != 0 || item.TaxAmount != 0) && item.TaxCode == null) throw new InvalidOperationException("Each tax analysis line needs a tax code.");
+                goods += item.Goods;
+                tax += item.TaxAmount;
+            }
+            decimal projects = ProjectCoordinator != null && ProjectCoordinator.UseDetails ? ProjectCoordinator.GoodsValue : 0;
+            if (nominal + projects != NetValue) throw new InvalidOperationException("The nominal analysis (" + (nominal + projects) + ") does not match the net value (" + NetValue + ").");
+            if (goods != NetValue) throw new InvalidOperationException("The tax analysis goods (" + goods + ") do not match the net value (" + NetValue + ").");
+            if (tax != TaxValue) throw new InvalidOperationException("The tax analysis (" + tax + ") does not match the tax value (" + TaxValue + ").");
+        }
+
+        public override void Update()
+        {
+            Validate();
+            using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
+            {
+                PostedTradingAccountEntry entry = NewEntry();
+                entry.Post(Trader.TradingAccountID, _type, InstrumentNo, SecondReferenceNo, InstrumentDate, NetValue, TaxValue);
+                if (DueDate != DateTime.MinValue) { entry.DueDate = DueDate; entry.Update(); }
+                ProjectCoordinator?.Post(entry);
+                transaction.Commit();
+                ActualPostedAccountEntry = entry;
+            }
+        }
+    }
+
+    /// <summary>An invoice or credit note (as opposed to a bank instrument).</summary>
+    public abstract class TradingNotificationInstrument : TradingInstrument
+    {
+        protected TradingNotificationInstrument(Sage.Accounting.TradingAccountEntryTypeEnum type) : base(type) { }
     }
 
     /// <summary>A receipt or payment through a bank, posted to the trader's account by <see cref="Update"/>.</summary>

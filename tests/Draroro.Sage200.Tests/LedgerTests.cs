@@ -98,5 +98,80 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(TradingAccountEntryTypeEnum.tatCreditNote, entries.Cast<PostedPurchaseAccountEntry>().Last().EntryType);
             }
         }
+    
+        [Fact]
+        public void A_sales_invoice_posts_its_analysis_summed_by_tax_code()
+        {
+            using (new Company())
+            {
+                var customer = new Customer { Reference = "ABC001" };
+                customer.Update();
+                var standard = new Sage.Accounting.TaxModule.TaxCode { Code = 1, TaxRate = 20 };
+                standard.Update();
+                var zero = new Sage.Accounting.TaxModule.TaxCode { Code = 0, TaxRate = 0 };
+                zero.Update();
+                var sales = new Sage.Accounting.Common.NominalSpecification("4000", "", "");
+
+                var invoice = new Draroro.Sage200.Helpers.SalesLedgerInvoice(customer, "SI-1", "PO-9", new DateTime(2026, 11, 2));
+                invoice.Analysis.Add(new Draroro.Sage200.Helpers.InstrumentAnalysisItem { NominalSpecification = sales, TaxCode = standard, GoodsValue = 100m, TaxValue = 20m });
+                invoice.Analysis.Add(new Draroro.Sage200.Helpers.InstrumentAnalysisItem { NominalSpecification = sales, TaxCode = standard, GoodsValue = 50m, TaxValue = 10m });
+                invoice.Analysis.Add(new Draroro.Sage200.Helpers.InstrumentAnalysisItem { NominalSpecification = sales, TaxCode = zero, GoodsValue = 30m, TaxValue = 0m });
+                var entry = invoice.Post();
+
+                Assert.Equal(new[] { 150m, 30m }, invoice.Instrument.TaxAnalysisItems.Select(t => t.Goods));
+                Assert.Equal("Sales Invoice ABC001", invoice.Instrument.NominalAnalysisItems[0].Narrative);
+                var posted = PostedSalesAccountEntryFactory.Factory.FetchByURN(entry.URN);
+                Assert.Equal(TradingAccountEntryTypeEnum.tatInvoice, posted.EntryType);
+                Assert.Equal(new[] { 180m, 30m, 210m }, new[] { posted.DocumentNetValue, posted.DocumentTaxValue, posted.DocumentOutstandingValue });
+            }
+        }
+
+        [Fact]
+        public void A_purchase_invoice_charges_project_analysis_to_the_project()
+        {
+            using (new Company())
+            {
+                var supplier = new Supplier { Reference = "SUP001" };
+                supplier.Update();
+                var tax = new Sage.Accounting.TaxModule.TaxCode { Code = 1, TaxRate = 20 };
+                tax.Update();
+                var project = new Sage.Accounting.ProjectCosting.PCProjectItem { Code = "P1" };
+                project.Update();
+                var cost = new Sage.Accounting.ProjectCosting.PCProjectItem { Code = "LABOUR" };
+                cost.Update();
+
+                var invoice = new Draroro.Sage200.Helpers.PurchaseLedgerInvoice { Trader = supplier, InstrumentNo = "PI-1", InstrumentDate = new DateTime(2026, 11, 3) };
+                invoice.Analysis.Add(new Draroro.Sage200.Helpers.ProjectCostingInstrumentAnalysisItem { NominalSpecification = new Sage.Accounting.Common.NominalSpecification("5000", "", ""), TaxCode = tax, GoodsValue = 200m, TaxValue = 40m, ProjectItem = project, ProjectCostItem = cost, ProjectQuantity = 4, ProjectValue = 200m });
+                var entry = invoice.Post();
+
+                var charges = new Sage.Accounting.ProjectCosting.PCProjectTransactions();
+                charges.Find();
+                var charge = (Sage.Accounting.ProjectCosting.PCProjectTransaction)Assert.Single(charges.Cast<object>());
+                Assert.Equal(new[] { 200m, 40m, 4m }, new[] { charge.GoodsValue, charge.TaxAmount, charge.Quantity });
+                Assert.Equal(entry.URN, charge.URN);
+                Assert.Equal("Purchase Invoice SUP001 P1 LABOUR", charge.Narrative);
+            }
+        }
+
+        [Fact]
+        public void A_nominal_journal_posts_balanced_lines_under_one_URN_and_refuses_unbalanced_ones()
+        {
+            using (new Company())
+            {
+                var journal = new Draroro.Sage200.Helpers.NominalLedgerJournal { InstrumentNo = "JNL1", InstrumentDate = new DateTime(2026, 11, 30) };
+                journal.AnalysisItems.Add(new Draroro.Sage200.Helpers.JournalAnalysisItem { NominalSpecification = new Sage.Accounting.Common.NominalSpecification("7500", "", ""), Value = 75m });
+                journal.AnalysisItems.Add(new Draroro.Sage200.Helpers.JournalAnalysisItem { NominalSpecification = new Sage.Accounting.Common.NominalSpecification("1200", "", ""), Value = -75m });
+
+                long urn = journal.Post();
+
+                var posted = new Sage.Accounting.NominalLedger.PostedNominalEntries();
+                posted.Find();
+                Assert.Equal(new[] { "7500:75", "1200:-75" }, posted.Cast<Sage.Accounting.NominalLedger.PostedNominalEntry>().Select(e => e.AccountNumber + ":" + e.Value.ToString("0")));
+                Assert.All(posted.Cast<Sage.Accounting.NominalLedger.PostedNominalEntry>(), e => Assert.Equal(urn, e.URN));
+
+                journal.AnalysisItems[1].Value = -70m;
+                Assert.Throws<InvalidOperationException>(() => journal.Post());
+            }
+        }
     }
 }
