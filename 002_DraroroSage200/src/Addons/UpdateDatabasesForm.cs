@@ -22,9 +22,9 @@ namespace Draroro.Sage200.Forms.Addons
             _coordinator = coordinator;
             InitializeComponent();
 
-            listCompanies.AddTextColumn("DatabaseName", "Database").Width = 220;
+            listCompanies.AddTextColumn("Database", "Database").Width = 220;
             listCompanies.AddTextColumn("Name", "Name").Width = 150;
-            listCompanies.AddTextColumn("Path", "Path", true);
+            listCompanies.AddTextColumn("Server", "Server", true);
 
             listCompanies.DataSource = companies;
             listCompanies.CheckedIndexChanged += (_, __) => RefreshButtons();

@@ -44,19 +44,19 @@ namespace Draroro.Sage200.Forms.Addons
             InitializeComponent();
             groupBox.Text = "Addon folder: " + root;
 
-            list.AddTextColumn("File", nameof(AddonUpdateCandidate.FileName)).Width = 190;
+            list.AddTextColumn("Add-on", nameof(AddonUpdateCandidate.Name)).Width = 190;
             list.AddTextColumn("Status", nameof(AddonUpdateCandidate.Status)).Width = 70;
             statusColumn = list.Columns.Count - 1;
 
-            list.AddTextColumn("Version", nameof(AddonUpdateCandidate.LocalVersion)).Width = 100;
-            list.AddTextColumn("Disk date", nameof(AddonUpdateCandidate.LocalDate)).Width = 110;
+            list.AddTextColumn("Version", nameof(AddonUpdateCandidate.FoundVersion)).Width = 100;
+            list.AddTextColumn("Disk date", nameof(AddonUpdateCandidate.FoundBuild)).Width = 110;
 
-            list.AddTextColumn("Database", nameof(AddonUpdateCandidate.DbVersion)).Width = 100;
-            list.AddTextColumn("Database date", nameof(AddonUpdateCandidate.DbDate)).Width = 110;
+            list.AddTextColumn("Database", nameof(AddonUpdateCandidate.CurrentVersion)).Width = 100;
+            list.AddTextColumn("Database date", nameof(AddonUpdateCandidate.CurrentBuild)).Width = 110;
 
-            list.AddTextColumn("Built for", nameof(AddonUpdateCandidate.DbEptVersion)).Width = 110;
+            list.AddTextColumn("Database update", nameof(AddonUpdateCandidate.DatabaseUpdate)).Width = 110;
 
-            list.AddTextColumn("Author", nameof(AddonUpdateCandidate.DbAuthor), true);
+            list.AddTextColumn("File", nameof(AddonUpdateCandidate.RelativePath), true);
 
             list.DataSource = candidates;
 
