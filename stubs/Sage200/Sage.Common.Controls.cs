@@ -127,6 +127,22 @@ namespace Sage.Common.Controls
         /// <summary>The objects the list shows.</summary>
         public virtual object DataSource { get; set; }
 
+        /// <summary>Raised when an item is ticked or unticked.</summary>
+        public event System.EventHandler CheckedIndexChanged;
+
+        /// <summary>An item that does not allow checking keeps its tick as it is.</summary>
+        protected override void OnItemCheck(ItemCheckEventArgs e)
+        {
+            if (Items[e.Index] is ListItem item && !item.AllowCheck) e.NewValue = e.CurrentValue;
+            base.OnItemCheck(e);
+        }
+
+        protected override void OnItemChecked(ItemCheckedEventArgs e)
+        {
+            base.OnItemChecked(e);
+            CheckedIndexChanged?.Invoke(this, System.EventArgs.Empty);
+        }
+
         /// <summary>The list's columns (<see cref="ListColumn"/>s), shown as the list view's columns.</summary>
         public new Sage.Common.Collections.Generic.BindingArrayList<object> Columns { get; } = new Sage.Common.Collections.Generic.BindingArrayList<object>();
     }
@@ -195,6 +211,8 @@ namespace Sage.Common.Controls
     public class ListItem : ListViewItem
     {
         public object DataSource { get { return Tag; } set { Tag = value; } }
+
+        public bool AllowCheck { get; set; } = true;
     }
 
     /// <summary>Names the row (index) of a list an event is about.</summary>

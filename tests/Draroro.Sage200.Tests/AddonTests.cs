@@ -5,8 +5,11 @@ using System.Data.Common;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Threading;
 using Draroro.Sage200.Coordinators.Addons;
+using Draroro.Sage200.Forms.Addons;
 using Draroro.Sage200.Models;
 using Xunit;
 
@@ -40,8 +43,14 @@ namespace Draroro.Sage200.Tests
         private static List<AddonUpdateCandidate> Candidates(AddonUpdateCoordinator coordinator, string folder) =>
             coordinator.Compare(coordinator.GetInstalledAddons(), coordinator.Scan(folder, true, CancellationToken.None));
 
+        private static void Click(Form form, string handler) =>
+            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+
+        private static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
         [Fact]
-        public void A_folder_of_packages_lists_installs_and_updates_the_company_database()
+        public void A_folder_of_packages_is_listed_installed_and_updates_the_company_database_from_the_screens()
         {
             using (var company = new Company())
             {
@@ -55,17 +64,45 @@ namespace Draroro.Sage200.Tests
                     "CREATE TABLE Widget (Name TEXT)", "ALTER TABLE Widget ADD Colour TEXT");
                 Package(Path.Combine(folder, "new", "Gadgets.sdbx"), "Gadgets", GadgetsGuid, "1.0.0.0", "CREATE TABLE Gadget (Name TEXT)");
 
-                List<AddonUpdateCandidate> candidates = Candidates(coordinator, folder);
-                Assert.Equal(new[] { "Gadgets", "Widgets" }, candidates.Select(c => c.Name));
-                Assert.True(candidates[0].IsNew);
-                Assert.Equal(new[] { "", "1.0.0.0" }, candidates.Select(c => c.CurrentVersion));
-                Assert.Equal(new[] { "1.0.0.0", "2.0.0.0" }, candidates.Select(c => c.FoundVersion));
-                Assert.True(candidates[1].IsNewer && candidates[1].NeedsDatabaseUpdate);
+                // The licence check stands before the screens: their own handlers run here, answering each question with Yes
+                // (an error list would show up as one more dialog).
+                var answered = new List<string>();
+                var answer = new System.Windows.Forms.Timer { Interval = 100 };
+                answer.Tick += (o, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        answered.Add(box.Text);
+                        box.DialogResult = DialogResult.Yes;
+                    }
+                };
+                answer.Start();
+                try
+                {
+                    using (var form = new UpdateAddonsForm(coordinator, Candidates(coordinator, folder), folder))
+                    {
+                        var rows = Field<ListView>(form, "list").Items.Cast<ListViewItem>().ToList();
+                        Assert.Equal(new[] { "Gadgets|Not installed|1.0.0.0|", "Widgets|Newer build available|2.0.0.0|1.0.0.0" },
+                            rows.Select(r => string.Join("|", r.SubItems[0].Text, r.SubItems[1].Text, r.SubItems[2].Text, r.SubItems[4].Text)));
+                        Assert.All(rows, r => Assert.True(r.Checked));
 
-                candidates.ForEach(coordinator.Install);
-                Assert.Equal(new[] { "Gadgets 1.0.0.0", "Widgets 2.0.0.0" }, coordinator.GetInstalledAddons().Select(a => a.Name + " " + a.Version));
+                        Click(form, "UpdateButton_Click");
+                        Assert.Equal(2, form.Installed.Count);
+                    }
+                    Assert.Equal(new[] { "Gadgets 1.0.0.0", "Widgets 2.0.0.0" }, coordinator.GetInstalledAddons().Select(a => a.Name + " " + a.Version));
 
-                coordinator.UpdateDatabase(coordinator.GetCompanies().Single(c => c.Name == "Test"));
+                    using (var form = new UpdateDatabasesForm(coordinator, coordinator.GetCompanies()))
+                    {
+                        Click(form, "ButtonAll_Click");
+                        Click(form, "ButtonOk_Click");
+                        Assert.Equal("Test", form.Updated.Single().Name);
+                    }
+                }
+                finally
+                {
+                    answer.Stop();
+                }
+
                 company.Sql("INSERT INTO Widget (Name, Colour) VALUES ('a', 'red'); INSERT INTO Gadget (Name) VALUES ('b')");
                 using (DbConnection connection = Sage.ObjectStore.DbConnectionFactory.CreateNew())
                 using (DbCommand command = connection.CreateCommand())
@@ -77,6 +114,7 @@ namespace Draroro.Sage200.Tests
                         while (reader.Read()) versions.Add(reader.GetString(0));
                     Assert.Equal(new[] { "Gadgets 1.0.0.0 v1", "Widgets 2.0.0.0 v2" }, versions);
                 }
+                Assert.Equal(new[] { "Update addons", "Update" }, answered);
             }
         }
 
@@ -92,6 +130,35 @@ namespace Draroro.Sage200.Tests
 
                 var error = Assert.Throws<DataException>(() => coordinator.Install(candidate));
                 Assert.Equal("Widgets is already installed at this version.", error.Message);
+            }
+        }
+
+        [Fact]
+        public void Update_screens_open_and_refuse_without_a_licence()
+        {
+            using (new Company())
+            {
+                var coordinator = new AddonUpdateCoordinator(null);
+                var forms = new Form[] { new UpdateAddonsForm(coordinator, new List<AddonUpdateCandidate>(), "."), new UpdateDatabasesForm(coordinator, new List<AdminCompany>()) };
+                var refusals = new List<string>();
+                var dismiss = new System.Windows.Forms.Timer { Interval = 100 };
+                dismiss.Tick += (o, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !forms.Contains(f)).ToList())
+                    {
+                        refusals.Add(box.Text);
+                        box.Close();
+                    }
+                };
+                dismiss.Start();
+                foreach (Form form in forms)
+                    form.Show();
+                dismiss.Stop();
+
+                Assert.All(forms, f => Assert.False(f.Visible));
+                Assert.Equal(new[] { "Draroro License", "Draroro License" }, refusals);
+                foreach (Form form in forms)
+                    form.Dispose();
             }
         }
     }
