@@ -979,12 +979,13 @@ namespace Sage.Accounting.Stock.Views
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new BinItemWarehouseView());
         public new BinItemWarehouseView First => (BinItemWarehouseView)base.First;
 
-        /// <summary>Finds, with Sage's "Alias.Property" names (DbKey for the key; WarehouseDbKey for the warehouse) as columns.</summary>
+        /// <summary>Finds, with Sage's "Alias.Property" names (DbKey for the key, Details for a bin's name; WarehouseDbKey for the warehouse) as columns.</summary>
         public override void Find()
         {
             foreach (Filter filter in Query.Filters.OfType<Filter>())
             {
                 if (filter.FieldName == "WarehouseDbKey") filter.FieldName = "Warehouse1.DbKey";
+                if (filter.FieldName == "Details") filter.FieldName = "BinItem.Details";
                 int dot = filter.FieldName.IndexOf('.');
                 if (dot < 0 || !Aliases.TryGetValue(filter.FieldName.Substring(0, dot), out var prototype)) continue;
                 string property = filter.FieldName.Substring(dot + 1);

@@ -38,6 +38,16 @@ namespace Sage.Common.Amendability
 
         public Form UnderlyingControl { get; }
 
+        /// <summary>The objects the screen is bound to.</summary>
+        public System.Collections.IList BoundObjects => (UnderlyingControl as Sage.MMS.BaseForm)?.BoundObjects ?? new System.Collections.ArrayList();
+
+        /// <summary>Raised when the screen has finished saving; true when it saved.</summary>
+        public event Action<bool> EndSave
+        {
+            add { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.EndSave += value; }
+            remove { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.EndSave -= value; }
+        }
+
         public string Name => UnderlyingControl.Name;
 
         public string Text { get { return UnderlyingControl.Text; } set { UnderlyingControl.Text = value; } }
@@ -78,7 +88,8 @@ namespace Sage.Common.Amendability
         /// <summary>Creates a control of the type named (a WinForms control's short name, or a full type name) and adds it; returns its index.</summary>
         public int Add(string typeName, string name)
         {
-            Type type = typeof(Control).Assembly.GetType("System.Windows.Forms." + typeName)
+            Type type = typeof(AmendableControl).Assembly.GetType("Sage.Common.Controls." + typeName)
+                ?? typeof(Control).Assembly.GetType("System.Windows.Forms." + typeName)
                 ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null)
                 ?? throw new ArgumentException("No control type " + typeName + ".");
             Control control = (Control)Activator.CreateInstance(type);

@@ -34,6 +34,14 @@ namespace Sage.MMS
         protected Sage.Accounting.Common.Forms.DiscoverabilityPanel discoverabilityPanel;
         protected Sage.Common.Controls.AvailabilityExtender availabilityExtender = new Sage.Common.Controls.AvailabilityExtender();
 
+        /// <summary>The business objects the screen shows and saves (the first is its main object).</summary>
+        public System.Collections.ArrayList BoundObjects { get; } = new System.Collections.ArrayList();
+
+        /// <summary>Raised when the screen has finished saving; true when it saved.</summary>
+        public event Action<bool> EndSave;
+
+        protected void OnEndSave(bool saved) => EndSave?.Invoke(saved);
+
         public BaseForm()
         {
             discoverabilityPanel = new Sage.Accounting.Common.Forms.DiscoverabilityPanel();

@@ -242,5 +242,58 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(42, QUAVONEXSettings.Fetch().NextTransferNumber);
             }
         }
+
+        [Fact]
+        public void StockTake_AddsAnItemInANewBin_ToTheCountSheet()
+        {
+            using (new Company())
+            using (var screen = new System.Windows.Forms.Form())
+            {
+                var main = NewWarehouse("Main");
+                var bolt = NewItem("BOLT");
+                var nut = NewItem("NUT");
+                Helpers.Stock.AddStock(main, bolt, "GRN", "", 4, 1m, default);
+                var stocktake = new Stocktake { StocktakeName = "ST1", WarehouseDbKey = main.Warehouse };
+                stocktake.Update();
+                var counted = new StocktakeItem { Stocktake = stocktake, Details = "Default", Selected = true };
+                counted.Update();
+                new Sage.Accounting.PersistentStocktakeLiveBinItem { StocktakeDbKey = stocktake.Stocktake, StocktakeItemDbKey = counted.StocktakeItem, BinItem = bolt.Warehouses.Cast<WarehouseItem>().Single().Bins.First.BinItem }.Update();
+                stocktake.BuildCountSheetItems();
+
+                // Sage's Enter Stock Take Values screen: its explorer buttons and the count sheet grid
+                var sheet = new Sage.Accounting.Stock.Views.StocktakeCountSheetViews();
+                sheet.Query.Filters.Add(new Sage.ObjectStore.Filter("StocktakeDbKey", stocktake.Stocktake));
+                var grid = new Sage.ObjectStore.Controls.Grid { Name = "gridItemResults", DataSource = sheet };
+                screen.Controls.Add(new Sage.Common.Controls.ControlPanel { Name = "btnEnterValuesExplorers" });
+                screen.Controls.Add(grid);
+                new Customisations.Stock.EnterStockTakeValues(new Sage.Common.Amendability.AmendableForm(screen));
+                screen.Show();
+
+                var fill = new System.Windows.Forms.Timer { Interval = 100 };
+                fill.Tick += (o, e) =>
+                {
+                    var dialog = System.Windows.Forms.Application.OpenForms.OfType<Forms.StockTakeAddItemBinForm>().FirstOrDefault();
+                    if (dialog == null) return;
+                    ((Sage.MMS.Controls.WarehouseStockItemLookup)dialog.Controls.Find("stockItemLookup", true)[0]).StockItem = nut;
+                    dialog.Controls.Find("textBin", true)[0].Text = "B-2";
+                    ((System.Windows.Forms.Button)dialog.Controls.Find("buttonOK", true)[0]).PerformClick();
+                };
+                fill.Start();
+                ((System.Windows.Forms.Button)screen.Controls.Find("buttonAddItemBin", true)[0]).PerformClick();
+                fill.Stop();
+
+                var lines = sheet.Cast<Sage.Accounting.Stock.Views.StocktakeCountSheetView>().ToList();
+                Assert.Equal(2, lines.Count);
+                Assert.Contains(lines, l => l.BinItem.BinName == "B-2" && l.StockItemDbKey == nut.Item);
+                using (var traceable = new Forms.StockTakeTracebleItemsForm(lines[0]))
+                {
+                    traceable.Show();
+                    Assert.True(traceable.Visible);
+                }
+                var counts = new StocktakeItems();
+                counts.Find();
+                Assert.Equal(new[] { "Default", "B-2" }, counts.Cast<StocktakeItem>().Select(t => t.Details));
+            }
+        }
     }
 }
