@@ -314,8 +314,15 @@ namespace Sage.Accounting.POP
 
         public void CalculateValues() => LineTotalValue = Math.Round(LineQuantity * UnitBuyingPrice, 2);
 
-        public void Post() => Update();
-        public void Post(bool recordCancelledLines) => Update();
+        /// <summary>Saves the line; a line with no tax code takes the supplier's.</summary>
+        public void Post()
+        {
+            if (TaxCodeDbKey.IsNull) TaxCodeDbKey = POPOrderReturn?.Supplier?.DefaultTaxCodeDbKey;
+            CalculateValues();
+            Update();
+        }
+
+        public void Post(bool recordCancelledLines) => Post();
     }
 
     public class POPFreeTextLine : POPTradeLine

@@ -710,7 +710,7 @@ namespace Sage.Accounting.SOP
             LineTaxValue = Math.Round(LineTotalValue * (TaxCode?.TaxRate ?? 0) / 100, 2);
         }
 
-        /// <summary>Saves the line with its values recalculated.</summary>
+        /// <summary>Saves the line.</summary>
         public virtual void Post()
         {
             // The quantities allocated, despatched and invoiced are the allocation's, despatch's and invoice's to keep.
@@ -721,8 +721,14 @@ namespace Sage.Accounting.SOP
                 _DespatchReceiptQuantity.ValueRaw = held.DespatchReceiptQuantity;
                 _InvoiceCreditQuantity.ValueRaw = held.InvoiceCreditQuantity;
             }
-            if (LineType != LineTypeEnum.EnumLineTypeComment) RecalculateValues();
             Update();
+        }
+
+        /// <summary>Saves the line with its values recalculated (as Sage's line recalculates them when its quantity, price or tax code change).</summary>
+        public override void Update()
+        {
+            if (LineType != LineTypeEnum.EnumLineTypeComment) RecalculateValues();
+            base.Update();
         }
 
         /// <summary>Cancels what is outstanding: the allocation is released; a line with nothing despatched goes, else its quantity is cut to what was despatched.</summary>

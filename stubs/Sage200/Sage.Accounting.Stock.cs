@@ -421,7 +421,7 @@ namespace Sage.Accounting.Stock
     public class Warehouses : PersistentObjectCollection
     {
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new Warehouse());
-        public new Warehouse First => (Warehouse)base.First;
+        public new Warehouse First { get { if (IsEmpty) Find(); return (Warehouse)base.First; } }
     }
 
     public class BinItem : PersistentBinItem

@@ -213,6 +213,13 @@ namespace Sage.Common.Controls
         public object DataSource { get { return Tag; } set { Tag = value; } }
 
         public bool AllowCheck { get; set; } = true;
+
+        /// <summary>Reads the row's object again and redraws the row.</summary>
+        public void Refresh()
+        {
+            (DataSource as Sage.ObjectStore.PersistentObject)?.Read();
+            ListView?.Invalidate(Bounds);
+        }
     }
 
     /// <summary>Names the row (index) of a list an event is about.</summary>

@@ -51,3 +51,95 @@ namespace Sage.MMS.PurchaseLedger
     public class EnterNewSupplierAccountForm : Sage.MMS.BaseForm { public EnterNewSupplierAccountForm() { Text = "Enter New Supplier Account"; } }
     public class MaintainSupplierAccountForm : Sage.MMS.BaseForm { public MaintainSupplierAccountForm() { Text = "Maintain Supplier Account"; } }
 }
+
+namespace Sage.MMS.OrderProcessing
+{
+    public enum MultiSelect { Single, Multiple }
+}
+
+namespace Sage.MMS.SOP
+{
+    /// <summary>A box naming a SOP document by number.</summary>
+    public class SOPDocumentLookup : System.Windows.Forms.TextBox, System.ComponentModel.ISupportInitialize
+    {
+        public void BeginInit() { }
+        public void EndInit() { }
+    }
+
+    /// <summary>The orders the select screen lists: the live sales orders (and the complete ones when asked).</summary>
+    public class SelectOrderCoordinator
+    {
+        public bool ShowCompleted { get; set; }
+        public Sage.Accounting.SOP.SOPOrderItems OrderItems { get; } = new Sage.Accounting.SOP.SOPOrderItems();
+
+        public void Populate(string orderNo)
+        {
+            OrderItems.Clear();
+            OrderItems.Query.Filters.Clear();
+            OrderItems.Query.Filters.Add(new Sage.ObjectStore.Filter("DocumentType", Sage.Accounting.SOP.SOPDocumentTypeEnum.SaleOrder));
+            if (!ShowCompleted) OrderItems.Query.Filters.Add(new Sage.ObjectStore.Filter("DocumentStatus", Sage.Accounting.OrderProcessing.DocumentStatusEnum.Live));
+            if (!string.IsNullOrEmpty(orderNo)) OrderItems.Query.Filters.Add(new Sage.ObjectStore.Filter("DocumentNo", orderNo));
+            OrderItems.Find();
+        }
+    }
+
+    public class SelectOrderList : Sage.ObjectStore.Controls.List
+    {
+        public Sage.MMS.OrderProcessing.MultiSelect AllowMultiSelect { get { return MultiSelect ? Sage.MMS.OrderProcessing.MultiSelect.Multiple : Sage.MMS.OrderProcessing.MultiSelect.Single; } set { MultiSelect = value == Sage.MMS.OrderProcessing.MultiSelect.Multiple; } }
+    }
+
+    /// <summary>Sage's screen to pick sales orders: selection criteria (order or invoice number, show all) over a list of orders.</summary>
+    public class SelectOrderForm : Sage.MMS.BaseForm
+    {
+        protected Sage.Common.Controls.Panel selectPanel;
+        protected Sage.Common.Controls.GroupBox topGroupBox;
+        protected Sage.Common.Controls.Panel ordersPanel;
+        protected Sage.Common.Controls.GroupBox listGroupBox;
+        protected Sage.Common.Controls.Panel listPanel;
+        protected SelectOrderList list;
+        protected Sage.Common.Controls.Label invoiceNoLabel;
+        protected SOPDocumentLookup sopInvoiceLookup;
+        protected Sage.Common.Controls.Label orderNoLabel;
+        protected SOPDocumentLookup sopOrderLookup;
+        protected Sage.Common.Controls.Button showAllOrdersButton;
+        protected Sage.Common.Controls.AvailabilityExtender nonCustomerListDrivenAvailabilityExtender = new Sage.Common.Controls.AvailabilityExtender();
+        protected Sage.Common.Controls.AvailabilityExtender selectionCriteriaAvailabilityExtender = new Sage.Common.Controls.AvailabilityExtender();
+        protected SelectOrderCoordinator coordinator = new SelectOrderCoordinator();
+
+        public SelectOrderForm()
+        {
+            Text = "Select Order";
+            orderNoLabel = new Sage.Common.Controls.Label { Name = "orderNoLabel", Text = "Order no", Location = new System.Drawing.Point(10, 20), AutoSize = true };
+            sopOrderLookup = new SOPDocumentLookup { Name = "sopOrderLookup", Location = new System.Drawing.Point(90, 17), Width = 120 };
+            invoiceNoLabel = new Sage.Common.Controls.Label { Name = "invoiceNoLabel", Text = "Invoice no", Location = new System.Drawing.Point(10, 48), AutoSize = true };
+            sopInvoiceLookup = new SOPDocumentLookup { Name = "sopInvoiceLookup", Location = new System.Drawing.Point(90, 45), Width = 120 };
+            showAllOrdersButton = new Sage.Common.Controls.Button { Name = "showAllOrdersButton", Text = "Show", Location = new System.Drawing.Point(220, 16), Size = new System.Drawing.Size(90, 24) };
+            showAllOrdersButton.Click += (s, e) => ShowOrders();
+            topGroupBox = new Sage.Common.Controls.GroupBox { Name = "topGroupBox", Text = "Selection", Dock = System.Windows.Forms.DockStyle.Fill };
+            topGroupBox.Controls.AddRange(new System.Windows.Forms.Control[] { orderNoLabel, sopOrderLookup, invoiceNoLabel, sopInvoiceLookup, showAllOrdersButton });
+            selectPanel = new Sage.Common.Controls.Panel { Name = "selectPanel", Dock = System.Windows.Forms.DockStyle.Top, Height = GetSelectPanelBottom() };
+            selectPanel.Controls.Add(topGroupBox);
+            list = new SelectOrderList { Name = "list", Dock = System.Windows.Forms.DockStyle.Fill };
+            list.Columns.Add(new Sage.ObjectStore.Controls.ListColumn { Caption = "Order no", DisplayMember = "DocumentNo", Width = 120 });
+            list.Columns.Add(new Sage.ObjectStore.Controls.ListColumn { Caption = "Customer", DisplayMember = "Customer.Name", Width = 200 });
+            list.Columns.Add(new Sage.ObjectStore.Controls.ListColumn { Caption = "Status", DisplayMember = "DocumentStatus", Width = 100 });
+            listPanel = new Sage.Common.Controls.Panel { Name = "listPanel", Dock = System.Windows.Forms.DockStyle.Fill };
+            listPanel.Controls.Add(list);
+            listGroupBox = new Sage.Common.Controls.GroupBox { Name = "listGroupBox", Text = "Orders", Dock = System.Windows.Forms.DockStyle.Fill };
+            listGroupBox.Controls.Add(listPanel);
+            ordersPanel = new Sage.Common.Controls.Panel { Name = "ordersPanel", Dock = System.Windows.Forms.DockStyle.Fill };
+            ordersPanel.Controls.Add(listGroupBox);
+            mainPanel.Controls.Add(ordersPanel);
+            mainPanel.Controls.Add(selectPanel);
+        }
+
+        /// <summary>Lists the orders: the one numbered when an order number is given, else all.</summary>
+        protected virtual void ShowOrders()
+        {
+            coordinator.Populate(sopOrderLookup.Text.Trim());
+            list.DataSource = coordinator.OrderItems;
+        }
+
+        protected virtual int GetSelectPanelBottom() => 100;
+    }
+}

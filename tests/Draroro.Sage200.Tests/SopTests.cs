@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Sage.Accounting.SalesLedger;
 using Sage.Accounting.SOP;
 using Sage.Accounting.Stock;
 using Sage.Accounting.TaxModule;
 using Draroro.Sage200.Coordinators.SOP;
+using Draroro.Sage200.Forms.SOP;
 using Draroro.Sage200.Models.SOP;
 using Xunit;
 
@@ -123,5 +127,191 @@ namespace Draroro.Sage200.Tests
         }
 
         private const long DocumentPrintStatusEnumPrinted = 1;
+
+        private static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (field != null) return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        private static void Process(BaseMultipleOrdersForm form, SOPOrder order)
+        {
+            var items = new SOPOrderItems();
+            items.Query.Filters.Add(new Sage.ObjectStore.Filter("DocumentNo", order.DocumentNo));
+            items.Find();
+            form.ProcessItem(items.First, Reread(order));
+        }
+
+        [Fact]
+        public void ImportStockAllocations_AllocatesTheLinesOfTheFile()
+        {
+            using (var company = new Company())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var order = sales.Order((bolt, 5, 0));
+                var file = Path.Combine(company.Folder, "allocations.csv");
+                File.WriteAllLines(file, new[] { "Order,Item,Quantity", order.DocumentNo + ",BOLT,3", order.DocumentNo + ",NUT,1" });
+
+                var errors = new ImportStockAllocationsCoordinator(file).Process();
+
+                Assert.Equal(order.DocumentNo, errors.Single().Reference);
+                Assert.Equal(3, Line(order, "BOLT").AllocatedQuantity);
+                Assert.Equal(7, Free(bolt));
+            }
+        }
+
+        [Fact]
+        public void DeleteLines_CancelsOrCutsTheLinesOfTheFile()
+        {
+            using (var company = new Company())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var nut = sales.Item("NUT");
+                var order = sales.Order((bolt, 5, 5), (nut, 4, 0));
+                var all = Path.Combine(company.Folder, "deletions.csv");
+                File.WriteAllLines(all, new[] { "Order,Item", order.DocumentNo + ",BOLT" });
+                var some = Path.Combine(company.Folder, "reductions.csv");
+                File.WriteAllLines(some, new[] { "Order,Item,Quantity", order.DocumentNo + ",NUT,1" });
+
+                Assert.Empty(new DeleteLinesCoordinator(all, false).Process());
+                Assert.Empty(new DeleteLinesCoordinator(some, false).Process());
+
+                Assert.Null(Line(order, "BOLT"));
+                Assert.Equal(10, Free(bolt));
+                Assert.Equal(3, Line(order, "NUT").LineQuantity);
+                Assert.Equal(30, Reread(order).TotalNetValue);
+            }
+        }
+
+        [Fact]
+        public void RecalculateOrders_SetsPriceBandPrices()
+        {
+            using (new Company())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var band = new Sage.Accounting.PersistentPriceBand { Name = "Standard" };
+                band.Update();
+                new Sage.Accounting.PersistentStockItemPrice { ItemDbKey = bolt.Item, PriceBandDbKey = band.PriceBand, Price = 12 }.Update();
+                var order = sales.Order((bolt, 5, 0));
+
+                using (var form = new RecalculateMultipleOrdersForm())
+                {
+                    Field<CheckBox>(form, "includeInvoicedCheckBox").Checked = true;
+                    Process(form, order);
+                }
+
+                Assert.Equal(12, Line(order, "BOLT").UnitSellingPrice);
+                Assert.Equal(60, Line(order, "BOLT").LineTotalValue);
+                Assert.Equal(72, Reread(order).TotalGrossValue);
+            }
+        }
+
+        [Fact]
+        public void ResetLineVatCodes_GivesLinesTheCustomersCode()
+        {
+            using (new Company())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var order = sales.Order((bolt, 5, 0));
+                var zero = new TaxCode { Code = 0, Name = "Zero", TaxRate = 0 };
+                zero.Update();
+                var line = (SOPStandardItemLine)new SOPStandardItemLine();
+                line.Read(Line(order, "BOLT").SOPOrderReturnLine);
+                line.TaxCode = zero;
+                line.Post();
+                Assert.Equal(0, Line(order, "BOLT").LineTaxValue);
+
+                using (var form = new ResetLineVatCodesToCustomerVatCodesForm())
+                    Process(form, order);
+
+                Assert.Equal(sales.Vat.SYSTaxRate, Line(order, "BOLT").TaxCodeDbKey);
+                Assert.Equal(10, Line(order, "BOLT").LineTaxValue);
+                Assert.Equal(60, Reread(order).TotalGrossValue);
+            }
+        }
+
+        [Fact]
+        public void CancelOrders_ReversesDespatchesAndCancels()
+        {
+            using (new Company())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var order = sales.Order((bolt, 5, 5));
+                Helpers.SOP.DespatchOrder(order, new List<OrderLineToShip> { new OrderLineToShip { ItemCode = "BOLT", QuantityToShip = 2 } }, DateTime.Today, false);
+                Assert.Equal(8, bolt.Warehouses.Cast<WarehouseItem>().Sum(w => w.ConfirmedQtyInStock));
+
+                using (var form = new CancelMultipleOrdersForm())
+                    Process(form, order);
+
+                Assert.Empty(SOPOrderReturnLinesOf(order));
+                Assert.Equal(Sage.Accounting.OrderProcessing.DocumentStatusEnum.Cancelled, Reread(order).DocumentStatus);
+                Assert.Equal(10, Free(bolt));
+            }
+        }
+
+        [Fact]
+        public void AllocatePostedInvoice_AgainstTheOrdersLinkedTransaction()
+        {
+            using (new Company())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var order = sales.Order((bolt, 3, 3));
+                Helpers.SOP.DespatchOrder(order, new List<OrderLineToShip> { new OrderLineToShip { ItemCode = "BOLT", QuantityToShip = 3 } }, DateTime.Today, false);
+                Helpers.SOP.Invoice(order);
+                Helpers.SOP.Post(order, false);
+                var deposit = new PostedSalesAccountEntry { CustomerDbKey = sales.Customer.SLCustomerAccount, EntryType = Sage.Accounting.TradingAccountEntryTypeEnum.CreditDebitAdjustment, InstrumentNo = "DEP1", DocumentGrossValue = -36, DocumentOutstandingValue = -36 };
+                deposit.Update();
+                new TLTDSOPLinkedTransaction { SOPOrderReturn = order.SOPOrderReturn, LinkedTransaction = deposit.SLPostedCustomerTran }.Update();
+                var invoices = new SOPInvoiceCredits();
+                invoices.Find();
+
+                AllocateSOPPostedInvoiceCoordinator.Allocate(invoices.First);
+
+                var entries = new PostedSalesAccountEntries();
+                entries.Find();
+                Assert.Equal(2, entries.Count);
+                Assert.All(entries.Cast<PostedSalesAccountEntry>(), e => Assert.Equal(0, e.DocumentOutstandingValue));
+            }
+        }
+
+        [Fact]
+        public void Screens_open_and_licensed_ones_refuse_without_a_licence()
+        {
+            using (new Company())
+            {
+                var open = new Form[] { new RecalculateMultipleOrdersForm(), new ResetLineVatCodesToCustomerVatCodesForm(), new CancelMultipleOrdersForm(), new ClearAndRecalcuateOrderLinePricesForm() };
+                var licensed = new Form[] { new CompleteOutsandingSalesOrdersForm(), new ImportStockAllocationsForm(), new ImportSalesOrderLineDeletionsForm(), new Draroro.Sage200.Forms.POP.OptionsForm() };
+                var refusals = new List<string>();
+                var dismiss = new Timer { Interval = 100 };
+                dismiss.Tick += (o, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !open.Contains(f) && !licensed.Contains(f)).ToList())
+                    {
+                        refusals.Add(box.Text);
+                        box.Close();
+                    }
+                };
+                dismiss.Start();
+                foreach (Form form in open.Concat(licensed))
+                    form.Show();
+                dismiss.Stop();
+
+                Assert.All(open, f => Assert.True(f.Visible));
+                Assert.All(licensed, f => Assert.False(f.Visible));
+                Assert.Equal(licensed.Length, refusals.Count);
+                foreach (Form form in open.Concat(licensed))
+                    form.Dispose();
+            }
+        }
     }
 }

@@ -109,5 +109,32 @@ namespace Draroro.Sage200.Views
 			get { return _DeletedDateTime.GetDateTime(); }
 		}
 
+		public const string FIELD_SOPORDERRETURNLINE = "SOPOrderReturnLine";
+		protected Field _SOPOrderReturnLine;
+
+		[MetaDataField(TableName = "ObbezoPreallocation", ColumnName = "SOPOrderReturnLineID", FieldPropertyName = "_SOPOrderReturnLine", DbType = DbType.Int64)]
+		public DbKey SOPOrderReturnLine
+		{
+			get { return _SOPOrderReturnLine.GetDbKey(); }
+		}
+
+		public const string FIELD_ISPICKINGSLIP = "IsPickingSlip";
+		protected Field _IsPickingSlip;
+
+		[MetaDataField(TableName = "ObbezoPreallocation", ColumnName = "IsPickingSlip", FieldPropertyName = "_IsPickingSlip", DbType = DbType.Boolean)]
+		public bool IsPickingSlip
+		{
+			get { return _IsPickingSlip.GetBoolean(); }
+		}
+
+		public const string FIELD_ISISSUED = "IsIssued";
+		protected Field _IsIssued;
+
+		[MetaDataField(TableName = "ObbezoPreallocation", ColumnName = "IsIssued", FieldPropertyName = "_IsIssued", DbType = DbType.Boolean)]
+		public bool IsIssued
+		{
+			get { return _IsIssued.GetBoolean(); }
+		}
+
 	}
 }

@@ -58,9 +58,9 @@ namespace Draroro.Sage200.Coordinators.SOP
                         _results.Query.Filters.Add(new Filter("Customer", InvoiceCredit.CustomerDbKey));
 
                         if (InvoiceCredit.InvoiceCreditType == SOPInvoiceCreditTypeEnum.Standard)
-                            _results.Query.Filters.Add(new Filter("EntryType", TradingAccountEntryTypeEnum.SalesCredit));
-                        else
                             _results.Query.Filters.Add(new Filter("EntryType", TradingAccountEntryTypeEnum.SalesInvoice));
+                        else
+                            _results.Query.Filters.Add(new Filter("EntryType", TradingAccountEntryTypeEnum.SalesCredit));
 
                         _results.Query.Filters.Add(new Filter("DocumentNo", InvoiceCredit.DocumentNo));
                         _results.Find();

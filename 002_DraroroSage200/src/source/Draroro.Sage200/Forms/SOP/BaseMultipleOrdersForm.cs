@@ -108,6 +108,13 @@ namespace Draroro.Sage200.Forms.SOP
             }
         }
 
+        /// <summary>
+        /// Does this form's job on one checked order.
+        /// </summary>
+        public virtual void ProcessItem(SOPOrderItem item, SOPOrder order)
+        {
+        }
+
         protected virtual string ConfirmationAction
         {
             get

@@ -25,7 +25,7 @@ namespace Draroro.Sage200.Forms.POP
 			InitializeComponent();
 			Options = QUAVONEXSettings.Fetch();
 
-			this.OptionCheckBox.DataBindings.Add(new System.Windows.Forms.Binding("Checked", this.Options, ""));
+			this.OptionCheckBox.DataBindings.Add(new System.Windows.Forms.Binding("Checked", this.Options, "POPEnableLandedCosts"));
 		}
 
 		private void OKToolStripButton_Click(object sender, EventArgs e)
