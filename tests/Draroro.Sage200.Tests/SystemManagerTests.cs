@@ -83,6 +83,31 @@ namespace Draroro.Sage200.Tests
             }
         }
 
+        [Fact]
+        public void Analysis_code_hierarchy_offers_the_child_values_linked_to_the_parent_value()
+        {
+            using (new Company())
+            {
+                var region = new AnalysisCode { Name = "Region" };
+                region.Update();
+                var town = new AnalysisCode { Name = "Town" };
+                town.Update();
+                var north = new AnalysisCodeValue { AnalysisCodeDbKey = region.AnalysisCodeDbKey, Value = "North" };
+                north.Update();
+                var leeds = new AnalysisCodeValue { AnalysisCodeDbKey = town.AnalysisCodeDbKey, Value = "Leeds" };
+                leeds.Update();
+                new AnalysisCodeValue { AnalysisCodeDbKey = town.AnalysisCodeDbKey, Value = "Bristol" }.Update();
+
+                AnalysisCodeHierarchy.Reconcile(null,
+                    new System.Collections.Generic.Dictionary<AnalysisCode, AnalysisCode> { [town] = region },
+                    new System.Collections.Generic.Dictionary<AnalysisCodeValue, AnalysisCodeHierarchy.PendingValue> { [leeds] = new AnalysisCodeHierarchy.PendingValue { ParentSet = true, Parent = north } });
+
+                AnalysisCodeHierarchy hierarchy = AnalysisCodeHierarchy.Load();
+                Assert.Equal(AnalysisCodeHierarchy.Key(region), hierarchy.ParentCodeKey(AnalysisCodeHierarchy.Key(town)));
+                Assert.Equal(new[] { "Leeds" }, hierarchy.AllowedValues(town, AnalysisCodeHierarchy.Key(north)).Cast<AnalysisCodeValue>().Select(v => v.Value));
+            }
+        }
+
         private static string[] Values(string code) =>
             ImportAnalysisCodeValuesCoordinator.FetchCode(code).Values.Cast<AnalysisCodeValue>().Select(v => v.Value).OrderBy(v => v).ToArray();
 
