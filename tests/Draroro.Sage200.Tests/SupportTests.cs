@@ -153,5 +153,33 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(1, form.Warnings);
             }
         }
+    
+        [Fact]
+        public void Building_a_bill_of_materials_uses_up_the_components_and_stocks_the_built_item()
+        {
+            using (new Company())
+            {
+                var warehouse = new Sage.Accounting.Stock.Warehouse { Name = "Main" };
+                warehouse.Update();
+                var kit = new Sage.Accounting.Stock.StockItem { Code = "KIT", Name = "Kit" };
+                kit.Update();
+                var bolt = new Sage.Accounting.Stock.StockItem { Code = "BOLT", Name = "Bolt" };
+                bolt.Update();
+                var kitBin = kit.AddLocation("A1", warehouse);
+                var boltBin = bolt.AddLocation("B1", warehouse);
+                new Sage.Accounting.Stock.StockDiscoveryGoodsInMovementActivity { Location = boltBin, Quantity = 10 }.Update();
+                var bom = new Sage.Manufacturing.BusinessObjects.BillOfMaterials.BomRecord { Reference = "KIT", BomStateID = 1 };
+                bom.Update();
+                new Sage.Manufacturing.BusinessObjects.BillOfMaterials.BomComponentLine { BomRecordDbKey = bom.BomRecordDbKey, StockCode = "BOLT", Quantity = 2 }.Update();
+
+                Draroro.Sage200.Helpers.BOM.AllocateAndBuild(kitBin.WarehouseItem, 3);
+
+                boltBin.Read();
+                kitBin.Read();
+                Assert.Equal(new[] { 4m, 0m }, new[] { boltBin.ConfirmedQtyInStock, boltBin.QuantityAllocatedStock });
+                Assert.Equal(3m, kitBin.ConfirmedQtyInStock);
+                Assert.Throws<InvalidOperationException>(() => Draroro.Sage200.Helpers.BOM.AllocateAndBuild(kitBin.WarehouseItem, 3));
+            }
+        }
     }
 }
