@@ -125,6 +125,7 @@ namespace Draroro.Sage200.Tests
         public void NewBins_FromCsv_AreCreated_WithTheStockMoved()
         {
             using (var company = new Company())
+            using (var form = new Forms.Stock.ImportNewBinsForm())
             {
                 var main = NewWarehouse("Main");
                 var item = NewItem("WASHER");
@@ -132,23 +133,15 @@ namespace Draroro.Sage200.Tests
                 string file = System.IO.Path.Combine(company.Folder, "bins.csv");
                 System.IO.File.WriteAllLines(file, new[] { "WASHER,A-01", "UNKNOWN,B-01" });
 
-                var bins = new Models.StockTransferBins();
-                var views = new Views.StockItemBinViews();
-                var filter = new Sage.ObjectStore.Filter("Code", null);
-                views.Query.Filters.Add(filter);
-                foreach (string line in System.IO.File.ReadAllLines(file))
-                {
-                    filter.Value = line.Split(',')[0];
-                    views.Find();
-                    foreach (Views.StockItemBinView bin in views)
-                        if (bin.BinName != line.Split(',')[1]) bins.Add(new Models.StockTransferBin(bin, line.Split(',')[1]));
-                }
-                Assert.Single(bins);
-                bins[0].Process();
+                // The screen's own handlers, behind its licence check
+                form.Controls.Find("textBoxFileLocation", true)[0].Text = file;
+                Call(form, "Load");
+                Assert.Equal(1, ((Sage.ObjectStore.Controls.List)form.Controls.Find("listItems", true)[0]).Items.Count);
+                var answered = Answering(() => Call(form, "Add"));
 
+                Assert.Contains("All the Stock Transfer Bins were added successfully.", answered);
                 var holding = item.Warehouses.Cast<WarehouseItem>().Single();
-                var moved = holding.Bins.Cast<BinItem>().Single(b => b.BinName == "A-01");
-                Assert.Equal(6, moved.ConfirmedQtyInStock);
+                Assert.Equal(6, holding.Bins.Cast<BinItem>().Single(b => b.BinName == "A-01").ConfirmedQtyInStock);
                 Assert.Equal(6, holding.ConfirmedQtyInStock);
             }
         }
@@ -157,6 +150,7 @@ namespace Draroro.Sage200.Tests
         public void WarehouseFreeStock_IsWrittenOff()
         {
             using (new Company())
+            using (var form = new Forms.Stock.WriteOffWarehouseForm())
             {
                 var main = NewWarehouse("Main");
                 var other = NewWarehouse("Other");
@@ -169,19 +163,16 @@ namespace Draroro.Sage200.Tests
                 Helpers.Stock.AddStock(other, nut, "GRN", "", 9, 1m, default);
                 Helpers.Stock.AddStockItemToWarehouse(NewItem("EMPTY").Item, main.Warehouse, 0, 0, 0);
 
-                // The warehouse's holdings with free stock, as the write-off screen lists them
-                var holdings = new WarehouseItems();
-                holdings.Query.Filters.Add(new Sage.ObjectStore.Filter("Holding_WarehouseID", main));
-                var filters = new Sage.ObjectStore.Filters();
-                filters.Add(new Sage.ObjectStore.Filter("StockLevel", Sage.Common.Data.FilterOperator.NotEqual, 0));
-                filters.Add(new Sage.ObjectStore.Filter("Holder_FreeStockAvailable", Sage.Common.Data.FilterOperator.NotEqual, 0));
-                holdings.Query.Filters.Add(filters);
-                holdings.Find();
-                Assert.Equal(2, holdings.Count);
+                // The screen's own handlers, behind its licence check
+                ((Sage.MMS.Controls.WarehousesLookup)form.Controls.Find("warehouseLookup", true)[0]).Warehouse = main;
+                Call(form, "Form_Warehouse_Changed");
+                Assert.Equal(2, ((Sage.ObjectStore.Controls.Grid)form.Controls.Find("grid", true)[0]).Items.Count);
+                Call(form, "CheckAll_Click");
+                ((Sage.MMS.Controls.WriteOffCategoriesLookup)form.Controls.Find("writeOffCategoryLookup", true)[0]).WriteOffCategory = category;
+                form.Controls.Find("txtReference", true)[0].Text = "CLEAR";
+                var answered = Answering(() => Call(form, "OK_Click"));
 
-                foreach (WarehouseItem holding in holdings)
-                    Helpers.Stock.StockWriteOff(holding, holding.Holding.FreeStockAvailable, "CLEAR", "", category);
-
+                Assert.Contains(answered, t => t?.StartsWith("Successfully wrote-off 2 Stock Item(s)") == true);
                 Assert.Equal(0, Level(bolt, "Main"));
                 Assert.Equal(0, Level(nut, "Main"));
                 Assert.Equal(9, Level(nut, "Other"));
@@ -204,6 +195,29 @@ namespace Draroro.Sage200.Tests
             timer.Start();
             try { open(); } finally { timer.Stop(); }
             return seen;
+        }
+
+        private static void Call(object form, string handler) =>
+            form.GetType().GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+
+        /// <summary>Runs <paramref name="act"/>, answering Yes to each message box it shows (or closing it); their messages.</summary>
+        private static System.Collections.Generic.List<string> Answering(Action act)
+        {
+            var messages = new System.Collections.Generic.List<string>();
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (o, e) =>
+            {
+                foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    var controls = box.Controls.Cast<System.Windows.Forms.Control>().ToList();
+                    messages.Add((string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(box));
+                    var yes = controls.OfType<System.Windows.Forms.Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes");
+                    if (yes != null) yes.PerformClick(); else box.Close();
+                }
+            };
+            timer.Start();
+            try { act(); } finally { timer.Stop(); }
+            return messages;
         }
 
         [Fact]
