@@ -1231,6 +1231,9 @@ namespace Sage.Accounting.SOP
                 lines.Find();
                 foreach (SOPDespatchReceiptLine line in lines)
                 {
+                    // Only despatches not yet invoiced may be amended.
+                    var orderLine = new SOPOrderReturnLine();
+                    if (!orderLine.Read(line.SOPOrderReturnLine) || orderLine.DespatchReceiptQuantity - orderLine.InvoiceCreditQuantity < line.DespatchReceiptQuantity) continue;
                     var item = new SOPAmendDespatchOrderLineItem
                     {
                         SOPOrderReturnDbKey = order.SOPOrderReturn, OrderNumber = order.DocumentNo, DocumentDate = order.DocumentDate,
