@@ -16,6 +16,15 @@ namespace Sage.ObjectStore.Controls
     {
         private object _dataSource;
 
+        /// <summary>Raised when a row is activated (double-clicked or Enter), naming the row.</summary>
+        public new event ItemActivateEventHandler ItemActivate;
+
+        protected override void OnItemActivate(EventArgs e)
+        {
+            base.OnItemActivate(e);
+            ItemActivate?.Invoke(this, new ListItemEventArgs(FocusedItem?.Index ?? -1));
+        }
+
         public List()
         {
             base.Columns.ListChanged += (s, e) => Fill();
@@ -129,16 +138,7 @@ namespace Sage.ObjectStore.Controls
     }
 
     /// <summary>An editable list: each column may carry the control that edits its cells.</summary>
-    public class Grid : List
-    {
-        public new event ItemActivateEventHandler ItemActivate;
-
-        protected override void OnItemActivate(EventArgs e)
-        {
-            base.OnItemActivate(e);
-            ItemActivate?.Invoke(this, new ListItemEventArgs(FocusedItem?.Index ?? -1));
-        }
-    }
+    public class Grid : List { }
 
     public class GridColumn : ListColumn
     {
