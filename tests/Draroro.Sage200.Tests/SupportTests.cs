@@ -181,5 +181,26 @@ namespace Draroro.Sage200.Tests
                 Assert.Throws<InvalidOperationException>(() => Draroro.Sage200.Helpers.BOM.AllocateAndBuild(kitBin.WarehouseItem, 3));
             }
         }
+    
+        [Fact]
+        public void Inflater_decodes_a_fixed_code_block_with_a_back_reference()
+        {
+            var bits = new List<int>();
+            void Field(int value, int count) { for (int i = 0; i < count; i++) bits.Add((value >> i) & 1); }
+            void Code(int code, int length) { for (int i = length - 1; i >= 0; i--) bits.Add((code >> i) & 1); }
+            Field(1, 1);
+            Field(9, 4);                                  // last block, fixed codes
+            foreach (char c in "ABC") Code(0x30 + c, 8);  // literals
+            Code(1, 7);                                   // length 3 (symbol 257)
+            Code(2, 5);                                   // distance 3 (symbol 2)
+            Code(0, 7);                                   // end of block
+            byte[] packed = new byte[(bits.Count + 7) / 8];
+            for (int i = 0; i < bits.Count; i++) packed[i / 8] |= (byte)(bits[i] << (i % 8));
+
+            var output = new MemoryStream();
+            typeof(ReportExporter).Assembly.GetType("Inflater").GetMethod("Decompress").Invoke(null, new object[] { new MemoryStream(packed), output });
+
+            Assert.Equal("ABCABC", System.Text.Encoding.ASCII.GetString(output.ToArray()));
+        }
     }
 }
