@@ -17,6 +17,8 @@ namespace Sage.Common.Data
 
         public long Value => _value ?? 0;
 
+        public long ToInt64(IFormatProvider provider) => Value;
+
         public static implicit operator long(DbKey key) => key == null ? 0 : key.Value;
         public static implicit operator DbKey(long value) => new DbKey(value);
 
