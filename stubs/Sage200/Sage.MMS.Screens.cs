@@ -83,12 +83,28 @@ namespace Sage.MMS.SOP
         }
     }
 
+    /// <summary>The group box at the top right of the select screen: the controls in it are laid out in a row, wrapping.</summary>
+    public class SelectOrderGroupBox : Sage.Common.Controls.GroupBox
+    {
+        protected override void OnLayout(System.Windows.Forms.LayoutEventArgs levent)
+        {
+            int x = 8, y = 18;
+            foreach (System.Windows.Forms.Control control in Controls)
+            {
+                if (x + control.Width > ClientSize.Width - 8 && x > 8) { x = 8; y += control.Height + 6; }
+                control.Location = new System.Drawing.Point(x, y);
+                x += control.Width + 6;
+            }
+            base.OnLayout(levent);
+        }
+    }
+
     public class SelectOrderList : Sage.ObjectStore.Controls.List
     {
         public Sage.MMS.OrderProcessing.MultiSelect AllowMultiSelect { get { return MultiSelect ? Sage.MMS.OrderProcessing.MultiSelect.Multiple : Sage.MMS.OrderProcessing.MultiSelect.Single; } set { MultiSelect = value == Sage.MMS.OrderProcessing.MultiSelect.Multiple; } }
     }
 
-    /// <summary>Sage's screen to pick sales orders: selection criteria (order or invoice number, show all) over a list of orders.</summary>
+    /// <summary>Sage's screen to pick sales orders: selection criteria (order or invoice number, show) and a group box of actions over a list of orders.</summary>
     public class SelectOrderForm : Sage.MMS.BaseForm
     {
         protected Sage.Common.Controls.Panel selectPanel;
@@ -109,16 +125,15 @@ namespace Sage.MMS.SOP
         public SelectOrderForm()
         {
             Text = "Select Order";
-            orderNoLabel = new Sage.Common.Controls.Label { Name = "orderNoLabel", Text = "Order no", Location = new System.Drawing.Point(10, 20), AutoSize = true };
-            sopOrderLookup = new SOPDocumentLookup { Name = "sopOrderLookup", Location = new System.Drawing.Point(90, 17), Width = 120 };
-            invoiceNoLabel = new Sage.Common.Controls.Label { Name = "invoiceNoLabel", Text = "Invoice no", Location = new System.Drawing.Point(10, 48), AutoSize = true };
-            sopInvoiceLookup = new SOPDocumentLookup { Name = "sopInvoiceLookup", Location = new System.Drawing.Point(90, 45), Width = 120 };
-            showAllOrdersButton = new Sage.Common.Controls.Button { Name = "showAllOrdersButton", Text = "Show", Location = new System.Drawing.Point(220, 16), Size = new System.Drawing.Size(90, 24) };
+            orderNoLabel = new Sage.Common.Controls.Label { Name = "orderNoLabel", Text = "Order no", Location = new System.Drawing.Point(10, 9), AutoSize = true };
+            sopOrderLookup = new SOPDocumentLookup { Name = "sopOrderLookup", Location = new System.Drawing.Point(90, 6), Width = 220 };
+            invoiceNoLabel = new Sage.Common.Controls.Label { Name = "invoiceNoLabel", Text = "Invoice no", Location = new System.Drawing.Point(10, 33), AutoSize = true };
+            sopInvoiceLookup = new SOPDocumentLookup { Name = "sopInvoiceLookup", Location = new System.Drawing.Point(90, 30), Width = 110 };
+            showAllOrdersButton = new Sage.Common.Controls.Button { Name = "showAllOrdersButton", Text = "Show", Location = new System.Drawing.Point(210, 29), Size = new System.Drawing.Size(100, 24) };
             showAllOrdersButton.Click += (s, e) => ShowOrders();
-            topGroupBox = new Sage.Common.Controls.GroupBox { Name = "topGroupBox", Text = "Selection", Dock = System.Windows.Forms.DockStyle.Fill };
-            topGroupBox.Controls.AddRange(new System.Windows.Forms.Control[] { orderNoLabel, sopOrderLookup, invoiceNoLabel, sopInvoiceLookup, showAllOrdersButton });
+            topGroupBox = new SelectOrderGroupBox { Name = "topGroupBox", Location = new System.Drawing.Point(320, 0), Size = new System.Drawing.Size(460, 60) };
             selectPanel = new Sage.Common.Controls.Panel { Name = "selectPanel", Dock = System.Windows.Forms.DockStyle.Top, Height = GetSelectPanelBottom() };
-            selectPanel.Controls.Add(topGroupBox);
+            selectPanel.Controls.AddRange(new System.Windows.Forms.Control[] { topGroupBox, orderNoLabel, sopOrderLookup, invoiceNoLabel, sopInvoiceLookup, showAllOrdersButton });
             list = new SelectOrderList { Name = "list", Dock = System.Windows.Forms.DockStyle.Fill };
             list.Columns.Add(new Sage.ObjectStore.Controls.ListColumn { Caption = "Order no", DisplayMember = "DocumentNo", Width = 120 });
             list.Columns.Add(new Sage.ObjectStore.Controls.ListColumn { Caption = "Customer", DisplayMember = "Customer.Name", Width = 200 });

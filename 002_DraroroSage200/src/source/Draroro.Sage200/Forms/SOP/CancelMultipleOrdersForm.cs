@@ -26,11 +26,11 @@ namespace Draroro.Sage200.Forms.SOP
             _cbCancelUndespatched = selectPanelControl.Controls[selectPanelControl.Controls.Add("Sage.Common.Controls.CheckBox", "_cbCancelUndespatched")].UnderlyingControl as CheckBox;
             _cbCancelUndespatched.Text = "Cancel undespatched quantities only";
             _cbCancelUndespatched.Location = new Point(invoiceNoLabel.Left, showAllOrdersButton.Bottom + 6);
-            _cbCancelUndespatched.Width = showAllOrdersButton.Right - invoiceNoLabel.Left;
+            _cbCancelUndespatched.Size = new Size(showAllOrdersButton.Right - invoiceNoLabel.Left, 18);
             _cbNoReverse = selectPanelControl.Controls[selectPanelControl.Controls.Add("Sage.Common.Controls.CheckBox", "_cbNoReverse")].UnderlyingControl as CheckBox;
             _cbNoReverse.Text = "Do not reverse despatches";
             _cbNoReverse.Location = new Point(invoiceNoLabel.Left, _cbCancelUndespatched.Bottom + 2);
-            _cbNoReverse.Width = _cbCancelUndespatched.Width;
+            _cbNoReverse.Size = _cbCancelUndespatched.Size;
             _cbCancelUndespatched.BringToFront();
             _cbNoReverse.BringToFront();
         }
