@@ -20,9 +20,6 @@ using Draroro.Sage200.Customisations.BusinessCentral;
 using Draroro.Sage200.Customisations.PurchaseLedger;
 using Draroro.Sage200.Data_Access.PersistentObjects.Extensions;
 using Draroro.Sage200.Data_Access.Queries.Extensions;
-using Draroro.Sage200.Extensions.SalesLedger;
-using Draroro.Sage200.Extensions.StockControl;
-using Draroro.Sage200.Extensions.SystemManager;
 using Draroro.Sage200.Forms.SystemManager;
 using Draroro.Sage200.UI.Handlers.SystemManager;
 using Draroro.Sage200.UI.Handlers.SystemManager.Mapping;
@@ -399,11 +396,11 @@ namespace Draroro.Sage200.Customisations.SystemManager
 			if (Editor != null)
 			{
 				((Control)Grid).Controls.Add(Editor);
-				((Sage.Common.Controls.GridColumn)gridColumn).Control = Editor;
-				((Sage.Common.Controls.GridColumn)gridColumn).ControlMember = ma.egt(127727);
+				gridColumn.Control = Editor;
+				gridColumn.ControlMember = ma.egt(127727);
 				if (Editor is Sage.Common.Controls.ComboBox)
 				{
-					((Sage.Common.Controls.GridColumn)gridColumn).ContainedControlMember = ma.egt(127727);
+					gridColumn.ContainedControlMember = ma.egt(127727);
 				}
 			}
 			return gridColumn;

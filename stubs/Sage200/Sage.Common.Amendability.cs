@@ -8,11 +8,13 @@ using System.Windows.Forms;
 
 namespace Sage.Common.Amendability
 {
-    public class AmendableForm
+    /// <summary>Called when a screen has finished saving; true when it saved.</summary>
+    public delegate void EndSaveHandler(bool success);
+
+    public class AmendableForm : AmendableControl
     {
-        public AmendableForm(Form form)
+        public AmendableForm(Form form) : base(form)
         {
-            UnderlyingControl = form;
         }
 
         /// <summary>Raised when the desktop opens a form; sender is the form as an AmendableForm.</summary>
@@ -36,21 +38,28 @@ namespace Sage.Common.Amendability
             return extenders;
         }
 
-        public Form UnderlyingControl { get; }
+        public new Form UnderlyingControl => (Form)base.UnderlyingControl;
 
         /// <summary>The objects the screen is bound to.</summary>
-        public System.Collections.IList BoundObjects => (UnderlyingControl as Sage.MMS.BaseForm)?.BoundObjects ?? new System.Collections.ArrayList();
+        public System.Collections.IList BoundObjects => (UnderlyingControl as Sage.MMS.BaseForm)?.BoundObjects ?? new Sage.Common.Collections.BoundObjectCollection();
 
         /// <summary>Raised when the screen has finished saving; true when it saved.</summary>
-        public event Action<bool> EndSave
+        public event EndSaveHandler EndSave
         {
             add { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.EndSave += value; }
             remove { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.EndSave -= value; }
         }
 
-        public string Name => UnderlyingControl.Name;
+        /// <summary>Raised before the screen saves its bound objects; cancelling stops the save.</summary>
+        public event System.ComponentModel.CancelEventHandler BeginSave
+        {
+            add { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.BeginSave += value; }
+            remove { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.BeginSave -= value; }
+        }
 
-        public string Text { get { return UnderlyingControl.Text; } set { UnderlyingControl.Text = value; } }
+        public event EventHandler Resize { add { UnderlyingControl.Resize += value; } remove { UnderlyingControl.Resize -= value; } }
+
+        public string Name => UnderlyingControl.Name;
 
         /// <summary>The control of the form with this name, at any depth; null when there is none.</summary>
         public AmendableControl FindControlByName(string name)
@@ -73,6 +82,9 @@ namespace Sage.Common.Amendability
         public Font Font { get { return UnderlyingControl.Font; } set { UnderlyingControl.Font = value; } }
         public Color ForeColor { get { return UnderlyingControl.ForeColor; } set { UnderlyingControl.ForeColor = value; } }
         public bool Visible { get { return UnderlyingControl.Visible; } set { UnderlyingControl.Visible = value; } }
+        public int Width { get { return UnderlyingControl.Width; } set { UnderlyingControl.Width = value; } }
+        public DockStyle Dock { get { return UnderlyingControl.Dock; } set { UnderlyingControl.Dock = value; } }
+        public void BringToFront() => UnderlyingControl.BringToFront();
 
         /// <summary>The control's child controls; an add-on may add new ones by type name.</summary>
         public AmendableControlCollection Controls => new AmendableControlCollection(UnderlyingControl);

@@ -21,6 +21,16 @@ namespace Sage.Common.Controls
         public ButtonAlignmentInContainer Alignment { get; set; }
         public ControlAlignmentInContainer ControlAlignment { get; set; }
         public string ToolTipText { get; set; }
+
+        /// <summary>Raised before the button's Click; cancelling stops the click.</summary>
+        public event CancelEventHandler BeforeClick;
+
+        protected override void OnClick(System.EventArgs e)
+        {
+            var before = new CancelEventArgs();
+            BeforeClick?.Invoke(this, before);
+            if (!before.Cancel) base.OnClick(e);
+        }
     }
 
     public class Label : System.Windows.Forms.Label
@@ -105,6 +115,8 @@ namespace Sage.Common.Controls
 
         public ButtonPanelOrientation Orientation { get; set; }
 
+        public ControlCollection Buttons => Controls;
+
         public void BeginInit() => SuspendLayout();
 
         public void EndInit() => ResumeLayout(false);
@@ -126,6 +138,12 @@ namespace Sage.Common.Controls
 
         /// <summary>The objects the list shows.</summary>
         public virtual object DataSource { get; set; }
+
+        /// <summary>The rows, as list items.</summary>
+        public new Sage.ObjectStore.Controls.ListItems Items => new Sage.ObjectStore.Controls.ListItems(base.Items);
+
+        /// <summary>Shows the DataSource's objects again.</summary>
+        public virtual void RefreshContents() { }
 
         /// <summary>Raised when an item is ticked or unticked.</summary>
         public event System.EventHandler CheckedIndexChanged;
@@ -202,9 +220,28 @@ namespace Sage.Common.Controls
         }
     }
 
-    public class ListColumn : ColumnHeader
+    public class HeaderItem : ColumnHeader
     {
         public string Caption { get { return Text; } set { Text = value; } }
+        public CaptionAlignment Alignment { get; set; }
+    }
+
+    /// <summary>A column of a list: the member of each row's object it shows, as formatted.</summary>
+    public class ListColumn : HeaderItem
+    {
+        public string DisplayMember { get; set; }
+        public string ValueMember { get; set; }
+        public bool AutoSize { get; set; }
+        public bool Sortable { get; set; } = true;
+        public System.Drawing.ContentAlignment ContentAlignment { get; set; }
+        public ColumnFormatting Formatting { get; set; }
+        public string SavedMementoName { get; set; }
+        /// <summary>The column's cells are links (shown where the cell's HyperlinkVisible); clicking one raises the grid's HyperlinkClick.</summary>
+        public bool Hyperlink { get; set; }
+        internal string FormatString { get; private set; }
+
+        /// <summary>Shows the column's values with this .NET format string.</summary>
+        public void Format(string format) => FormatString = format;
     }
 
     /// <summary>A row of a list; DataSource is the object it shows.</summary>
@@ -214,6 +251,11 @@ namespace Sage.Common.Controls
 
         public bool AllowCheck { get; set; } = true;
 
+        private readonly System.Collections.Generic.List<ListSubItem> _cells = new System.Collections.Generic.List<ListSubItem>();
+
+        /// <summary>The row's cells, as list sub-items.</summary>
+        public new ListSubItems SubItems => new ListSubItems(this, _cells);
+
         /// <summary>Reads the row's object again and redraws the row.</summary>
         public void Refresh()
         {
@@ -222,11 +264,51 @@ namespace Sage.Common.Controls
         }
     }
 
+    public class ListSubItems
+    {
+        private readonly ListItem _item;
+        private readonly System.Collections.Generic.List<ListSubItem> _cells;
+        internal ListSubItems(ListItem item, System.Collections.Generic.List<ListSubItem> cells) { _item = item; _cells = cells; }
+
+        public int Count => ((ListViewItem)_item).SubItems.Count;
+
+        public ListSubItem this[int index]
+        {
+            get
+            {
+                while (_cells.Count < Count) _cells.Add(new ListSubItem(_item, _cells.Count));
+                return _cells[index];
+            }
+        }
+
+        public void Add(string text) => ((ListViewItem)_item).SubItems.Add(text);
+    }
+
+    /// <summary>A cell of a list row: its value (shown as text), colours, tooltip and link.</summary>
+    public class ListSubItem
+    {
+        internal ListSubItem(ListItem item, int index) { ListItem = item; Index = index; }
+
+        private ListViewItem.ListViewSubItem Cell => ((ListViewItem)ListItem).SubItems[Index];
+
+        public ListItem ListItem { get; }
+        public int Index { get; }
+        public object Value { get { return Cell.Text; } set { Cell.Text = System.Convert.ToString(value); } }
+        public System.Drawing.Color BackColor { get { return Cell.BackColor; } set { Cell.BackColor = value; ListItem.UseItemStyleForSubItems = false; } }
+        public System.Drawing.Color ForeColor { get { return Cell.ForeColor; } set { Cell.ForeColor = value; ListItem.UseItemStyleForSubItems = false; } }
+        public bool IsValid { get; set; } = true;
+        public System.Drawing.Color TempSelectedBackColor { get; set; }
+        public string ToolTip { get; set; }
+        public bool Selected => ListItem.Selected;
+        public bool HyperlinkVisible { get; set; }
+    }
+
     /// <summary>Names the row (index) of a list an event is about.</summary>
     public class ListItemEventArgs : System.EventArgs
     {
-        public ListItemEventArgs(int item) { Item = item; }
+        public ListItemEventArgs(int item, int subItem = 0) { Item = item; SubItem = subItem; }
         public int Item { get; }
+        public int SubItem { get; }
     }
 
     public delegate void ItemActivateEventHandler(object sender, ListItemEventArgs e);

@@ -13,7 +13,13 @@ namespace Sage.Common.DataAccess
     }
 
     /// <summary>Base of Sage's business objects: a persistent object.</summary>
-    public class BusinessObject : PersistentObject, System.IDisposable
+    public class PersistableBusinessObject : PersistentObject
+    {
+        public PersistableBusinessObject() { }
+        public PersistableBusinessObject(ConnectionData connectionData, System.Type metaDataType) : base(connectionData, metaDataType) { }
+    }
+
+    public class BusinessObject : PersistableBusinessObject, System.IDisposable
     {
         public void Dispose() { }
 

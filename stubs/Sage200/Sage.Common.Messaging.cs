@@ -13,9 +13,26 @@ namespace Sage.Common.Messaging
         void Add(MessageHandler handler);
     }
 
-    public class MessageSource : IMessageSource
+    /// <summary>The point of a process at which a message is raised.</summary>
+    public enum ProcessPoint { Before, After }
+
+    /// <summary>A message source of Sage's business logic, named by the type of what it carries and its name.</summary>
+    public class ClassMessageSource : IMessageSource
     {
         private readonly List<MessageHandler> _handlers = new List<MessageHandler>();
+
+        public ClassMessageSource() { }
+
+        public ClassMessageSource(Type type, string name, ProcessPoint processPoint)
+        {
+            Type = type;
+            Name = name;
+            ProcessPoint = processPoint;
+        }
+
+        public Type Type { get; }
+        public string Name { get; }
+        public ProcessPoint ProcessPoint { get; }
 
         public void Add(MessageHandler handler) => _handlers.Add(handler);
 
@@ -27,6 +44,14 @@ namespace Sage.Common.Messaging
                 responses.Add(handler(sender, e));
             return responses;
         }
+    }
+
+    /// <summary>Publishes a message to the subscribers of its source; they cannot cancel what is under way.</summary>
+    public class NotifySubscribersNonCancellable
+    {
+        public static NotifySubscribersNonCancellable CreateNew() => new NotifySubscribersNonCancellable();
+
+        public List<Response> Publish(ClassMessageSource source, object sender, MessageArgs args) => source.Raise(sender, args ?? MessageArgs.Empty);
     }
 
     public class MessageService
@@ -64,6 +89,6 @@ namespace Sage.Accounting.Stock
     public static class StockLedgerMessageSource
     {
         /// <summary>Raised when a traceable bin item is deleted; the sender is the item.</summary>
-        public static readonly Sage.Common.Messaging.MessageSource TraceableBinItemDeletedSource = new Sage.Common.Messaging.MessageSource();
+        public static readonly Sage.Common.Messaging.ClassMessageSource TraceableBinItemDeletedSource = new Sage.Common.Messaging.ClassMessageSource();
     }
 }

@@ -35,12 +35,27 @@ namespace Sage.MMS
         protected Sage.Common.Controls.AvailabilityExtender availabilityExtender = new Sage.Common.Controls.AvailabilityExtender();
 
         /// <summary>The business objects the screen shows and saves (the first is its main object).</summary>
-        public System.Collections.ArrayList BoundObjects { get; } = new System.Collections.ArrayList();
+        public Sage.Common.Collections.BoundObjectCollection BoundObjects { get; } = new Sage.Common.Collections.BoundObjectCollection();
+
+        /// <summary>Raised before the screen saves its bound objects; cancelling stops the save.</summary>
+        public event CancelEventHandler BeginSave;
 
         /// <summary>Raised when the screen has finished saving; true when it saved.</summary>
-        public event Action<bool> EndSave;
+        public event Sage.Common.Amendability.EndSaveHandler EndSave;
 
         protected void OnEndSave(bool saved) => EndSave?.Invoke(saved);
+
+        /// <summary>The screen's Save: its bound business objects are written (unless a BeginSave handler cancels).</summary>
+        public bool Save()
+        {
+            var e = new CancelEventArgs();
+            BeginSave?.Invoke(this, e);
+            if (!e.Cancel)
+                foreach (object bound in BoundObjects)
+                    (bound as Sage.ObjectStore.PersistentObject)?.Update();
+            OnEndSave(!e.Cancel);
+            return !e.Cancel;
+        }
 
         public BaseForm()
         {

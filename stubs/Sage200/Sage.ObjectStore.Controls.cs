@@ -30,7 +30,16 @@ namespace Sage.ObjectStore.Controls
             base.Columns.ListChanged += (s, e) => Fill();
         }
 
-        public override object DataSource { get { return _dataSource; } set { _dataSource = value; Fill(); } }
+        public override object DataSource { get { return _dataSource; } set { _dataSource = value; Fill(); DataSourceChanged?.Invoke(this, EventArgs.Empty); } }
+
+        public event EventHandler DataSourceChanged;
+
+        /// <summary>Raised for each row shown (and shown again).</summary>
+        public event ItemUpdateEventHandler ItemAdd;
+        public event ItemUpdateEventHandler ItemRefresh;
+        public event ItemUpdateEventHandler ItemRemove;
+
+        public override void RefreshContents() => Fill();
 
         public bool AllowSort { get; set; }
         public int CardWidth { get; set; }
@@ -54,8 +63,6 @@ namespace Sage.ObjectStore.Controls
         /// <summary>The columns, as list columns.</summary>
         public new ListColumns Columns => new ListColumns(base.Columns);
 
-        /// <summary>The rows, as list items.</summary>
-        public new ListItems Items => new ListItems(base.Items);
 
         /// <summary>Lets the owner change the value a cell shows.</summary>
         public event EventHandler<ListItemFormatEventArgs> Format;
@@ -83,7 +90,7 @@ namespace Sage.ObjectStore.Controls
         /// <summary>Shows a row per object of the DataSource; a persistent collection not yet searched is searched first.</summary>
         private void Fill()
         {
-            base.Items.Clear();
+            ((ListView)this).Items.Clear();
             if (!(_dataSource is IEnumerable items)) return;
             if (_dataSource is PersistentObjectCollection collection && collection.Count == 0) collection.Find();
             var columns = Columns.Cast<object>().Select(c => c as ListColumn).ToList();
@@ -91,10 +98,11 @@ namespace Sage.ObjectStore.Controls
             foreach (object item in items)
             {
                 ListItem listItem = new ListItem { DataSource = item };
+                for (int i = 1; i < columns.Count; i++) listItem.SubItems.Add("");
+                ((ListView)this).Items.Add(listItem);
                 string[] cells = columns.Select((c, i) => Cell(item, row, i, c)).DefaultIfEmpty(Convert.ToString(item)).ToArray();
-                listItem.Text = cells[0];
-                foreach (string cell in cells.Skip(1)) listItem.SubItems.Add(cell);
-                base.Items.Add(listItem);
+                for (int i = 0; i < cells.Length; i++) ((ListViewItem)listItem).SubItems[i].Text = cells[i];
+                ItemAdd?.Invoke(this, new ItemUpdateEventArgs(listItem));
                 row++;
             }
         }
@@ -122,28 +130,78 @@ namespace Sage.ObjectStore.Controls
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
-    public class ListColumn : Sage.Common.Controls.ListColumn
-    {
-        public string DisplayMember { get; set; }
-        public string ValueMember { get; set; }
-        public bool AutoSize { get; set; }
-        public bool Sortable { get; set; } = true;
-        public CaptionAlignment Alignment { get; set; }
-        public ContentAlignment ContentAlignment { get; set; }
-        public ColumnFormatting Formatting { get; set; }
-        internal string FormatString { get; private set; }
-
-        /// <summary>Shows the column's values with this .NET format string.</summary>
-        public void Format(string format) => FormatString = format;
-    }
+    public class ListColumn : Sage.Common.Controls.ListColumn { }
 
     /// <summary>An editable list: each column may carry the control that edits its cells.</summary>
-    public class Grid : List { }
+    public class Grid : List
+    {
+        public new event ItemActivateEventHandler SelectedIndexChanged;
+        public event BeforeShowControlEventHandler BeforeShowControl;
+        public event ValueChangedEventHandler ValueChanged;
+        public event ItemActivateEventHandler HyperlinkClick;
 
+        protected override void OnSelectedIndexChanged(EventArgs e)
+        {
+            base.OnSelectedIndexChanged(e);
+            SelectedIndexChanged?.Invoke(this, new ListItemEventArgs(FocusedItem?.Index ?? -1));
+        }
+
+        /// <summary>A click on a shown link of a hyperlink column raises HyperlinkClick; a double click edits the cell.</summary>
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            ListViewHitTestInfo hit = HitTest(e.Location);
+            if (hit.Item == null || hit.SubItem == null) return;
+            int subItem = hit.Item.SubItems.IndexOf(hit.SubItem);
+            if (Columns[subItem].Hyperlink && ((ListItem)hit.Item).SubItems[subItem].HyperlinkVisible)
+                HyperlinkClick?.Invoke(this, new ListItemEventArgs(hit.Item.Index, subItem));
+        }
+
+        protected override void OnMouseDoubleClick(MouseEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            ListViewHitTestInfo hit = HitTest(e.Location);
+            if (hit.Item != null && hit.SubItem != null) EditCell(hit.Item.Index, hit.Item.SubItems.IndexOf(hit.SubItem));
+        }
+
+        /// <summary>
+        /// Edits a cell with its column's control (BeforeShowControl may change or prepare it), shown over the cell;
+        /// leaving the control sets the cell's value and raises ValueChanged (cancelled: the old value stays).
+        /// </summary>
+        public void EditCell(int item, int subItem)
+        {
+            ListSubItem cell = Items[item].SubItems[subItem];
+            var before = new BeforeShowControlEventArgs { SubItem = cell, Control = (Columns[subItem] as GridColumn)?.Control };
+            BeforeShowControl?.Invoke(this, before);
+            Control editor = before.Control;
+            if (editor == null) return;
+            if (editor.Parent != this) Controls.Add(editor);
+            editor.Bounds = ((ListViewItem)cell.ListItem).SubItems[subItem].Bounds;
+            editor.Text = Convert.ToString(cell.Value);
+            editor.Visible = true;
+            editor.Focus();
+            EventHandler leave = null;
+            leave = (s, e) =>
+            {
+                editor.Leave -= leave;
+                editor.Visible = false;
+                object old = cell.Value;
+                cell.Value = editor.Text;
+                var changed = new ListItemCancelEventArgs(item, subItem);
+                ValueChanged?.Invoke(this, changed, old);
+                if (changed.Cancel) cell.Value = old;
+            };
+            editor.Leave += leave;
+        }
+
+    }
+
+    /// <summary>A column of a grid: it may carry the control that edits its cells.</summary>
     public class GridColumn : ListColumn
     {
         public Control Control { get; set; }
         public string ControlMember { get; set; }
+        public string ContainedControlMember { get; set; }
     }
 
     /// <summary>

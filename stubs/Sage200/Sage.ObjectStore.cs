@@ -47,7 +47,7 @@ namespace Sage.ObjectStore
 
         internal FieldMap Map { get; }
         public string Name => Map.Name;
-        public bool IsDirty { get; internal set; }
+        public bool IsDirty { get; set; }
 
         /// <summary>The value; setting it marks the field changed.</summary>
         public object Value

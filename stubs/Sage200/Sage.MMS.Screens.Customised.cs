@@ -1,0 +1,136 @@
+// Stands in for Sage 200: what the add-on's customisations of Sage's own screens look up on them (Sage.MMS.* screens'
+// named controls and bound objects) and the pieces of Sage's controls and business objects they use.
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Sage.Common.Collections
+{
+    /// <summary>The business objects a Sage screen is bound to.</summary>
+    public class BoundObjectCollection : System.Collections.ArrayList { }
+}
+
+namespace Sage.Common.Controls
+{
+    public class Splitter : System.Windows.Forms.Splitter { }
+
+    /// <summary>Names the row of a list an event is about.</summary>
+    public class ItemUpdateEventArgs : EventArgs
+    {
+        public ItemUpdateEventArgs(ListItem item) { Item = item; }
+        public ListItem Item { get; }
+    }
+
+    public delegate void ItemUpdateEventHandler(object sender, ItemUpdateEventArgs e);
+
+    /// <summary>The cell of a grid about to be edited and the control that will edit it.</summary>
+    public class BeforeShowControlEventArgs : EventArgs
+    {
+        public ListSubItem SubItem { get; set; }
+        public Control Control { get; set; }
+    }
+
+    public delegate void BeforeShowControlEventHandler(object sender, BeforeShowControlEventArgs e);
+
+    /// <summary>The cell (row Item, column SubItem) whose value changed; cancelling puts the old value back.</summary>
+    public class ListItemCancelEventArgs : CancelEventArgs
+    {
+        public ListItemCancelEventArgs(int item, int subItem) { Item = item; SubItem = subItem; }
+        public int Item { get; }
+        public int SubItem { get; }
+    }
+
+    public delegate void ValueChangedEventHandler(object sender, ListItemCancelEventArgs e, object originalValue);
+}
+
+namespace Sage.ObjectStore.Controls
+{
+    public class ComboBox : Sage.Common.Controls.ComboBox { }
+}
+
+namespace Sage.Common.UI
+{
+    public static class SageControlColour
+    {
+        public static readonly System.Drawing.Color ErrorBackColour = System.Drawing.Color.MistyRose;
+        public static readonly System.Drawing.Color ErrorForeColour = System.Drawing.Color.DarkRed;
+    }
+}
+
+namespace Sage.ObjectStore
+{
+    public enum ValidationSeverity { None, Information, Warning, Error }
+}
+
+namespace Sage.Accounting.Common
+{
+    public enum CanAmendValueEnum { True, False }
+
+    /// <summary>One row of a screen's analysis code entry: a mapped code and the value chosen for it.</summary>
+    public class AnalysisCodeEntityInput
+    {
+        public AnalysisCodeMapping AnalysisCodeMapping { get; set; }
+        public AnalysisCodeValue AnalysisCodeValue { get; set; }
+        public CanAmendValueEnum CanAmendValue { get; set; }
+
+        /// <summary>The messages set against the row's fields (none: no message).</summary>
+        public System.Collections.Generic.Dictionary<string, string> FieldMessages { get; } = new System.Collections.Generic.Dictionary<string, string>();
+
+        public void SetFieldMessage(string field, string message, Sage.ObjectStore.ValidationSeverity severity)
+        {
+            if (severity == Sage.ObjectStore.ValidationSeverity.None) FieldMessages.Remove(field);
+            else FieldMessages[field] = message;
+        }
+    }
+}
+
+namespace Sage.Accounting.Common.Forms.Controls
+{
+    /// <summary>Chooses a value of an analysis code (of its DataSource, else all the code's values).</summary>
+    public class AnalysisCodeValueLookup : Sage.ObjectStore.Controls.PopupListTextBox
+    {
+        public bool ShowNewValueButton { get; set; } = true;
+    }
+}
+
+namespace Sage.Accounting.Common.Forms
+{
+    /// <summary>
+    /// Sage's analysis code entry on a record's screen: a grid (its first control) with a row per code mapped to the
+    /// screen's class of record (code name, value); the value cell is edited with an AnalysisCodeValueLookup and the
+    /// value typed becomes the row's AnalysisCodeValue.
+    /// </summary>
+    public class AnalysisCodeEntityInputControl : UserControl
+    {
+        private readonly Sage.ObjectStore.Controls.Grid _grid = new Sage.ObjectStore.Controls.Grid { Name = "grid", Dock = DockStyle.Fill };
+
+        public AnalysisCodeEntityInputControl()
+        {
+            _grid.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Analysis code", DisplayMember = "AnalysisCodeMapping.AnalysisCode.Name", Width = 150 });
+            _grid.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Value", DisplayMember = "AnalysisCodeValue.Value", ValueMember = "AnalysisCodeValue", Width = 150, Control = new Sage.Accounting.Common.Forms.Controls.AnalysisCodeValueLookup { Visible = false } });
+            _grid.ValueChanged += (s, e, old) =>
+            {
+                var row = (AnalysisCodeEntityInput)_grid.Items[e.Item].DataSource;
+                row.AnalysisCodeValue = row.AnalysisCodeMapping.AnalysisCode.Values.Cast<AnalysisCodeValue>().FirstOrDefault(v => v.Value == (string)_grid.Items[e.Item].SubItems[e.SubItem].Value);
+            };
+            Controls.Add(_grid);
+        }
+
+        /// <summary>Shows a row for each code mapped to this class of record (FriendlyClassName, e.g. "SOP Document").</summary>
+        public void Show(string friendlyClassName)
+        {
+            _grid.DataSource = Sage.Accounting.Common.Factories.AnalysisCodeMappingCollectionFactory.Factory.FetchForClass(friendlyClassName)
+                .Cast<AnalysisCodeMapping>().Select(m => new AnalysisCodeEntityInput { AnalysisCodeMapping = m }).ToList();
+        }
+    }
+
+    public class SOPAnalysisCodeEntityInputControl : AnalysisCodeEntityInputControl { }
+}
+
+namespace Sage.MMS.Controls
+{
+    public class CustomerLookup : TextBox { public event EventHandler CustomerSelected; }
+    public class SupplierLookup : TextBox { public event EventHandler SupplierSelected; }
+    public class StockLookup : TextBox { public event EventHandler StockItemSelected; }
+}
