@@ -62,6 +62,7 @@ namespace Sage.Accounting
     {
         protected Field _POPOrderReturnLine, _POPOrderReturn, _LineType, _ItemCode, _Item, _WarehouseItem, _TaxCode, _IsLocked;
         protected Field _LineQuantity, _UnitBuyingPrice, _LineTotalValue, _ReceiptReturnQuantity, _InvoiceCreditQuantity;
+        protected Field _LandedCostsValue;
 
         [MetaDataField(FieldPropertyName = "_POPOrderReturnLine", ColumnName = "POPOrderReturnLineID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey POPOrderReturnLine => _POPOrderReturnLine.GetDbKey();
@@ -87,6 +88,8 @@ namespace Sage.Accounting
         public virtual decimal UnitBuyingPrice { get { return _UnitBuyingPrice.GetDecimal(); } set { _UnitBuyingPrice.Value = value; } }
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal LineTotalValue { get { return _LineTotalValue.GetDecimal(); } set { _LineTotalValue.Value = value; } }
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal LandedCostsValue { get { return _LandedCostsValue.GetDecimal(); } set { _LandedCostsValue.Value = value; } }
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal ReceiptReturnQuantity { get { return _ReceiptReturnQuantity.GetDecimal(); } set { _ReceiptReturnQuantity.Value = value; } }
         [MetaDataField(DbType = DbType.Decimal)]
@@ -279,6 +282,18 @@ namespace Sage.Accounting.POP
 
     public class POPOrderReturnLine : PersistentPOPOrderReturnLine
     {
+        /// <summary>The dates the line is to be delivered on.</summary>
+        public RequestedDeliveryDates RequestedDeliveryDates
+        {
+            get
+            {
+                var dates = new RequestedDeliveryDates();
+                dates.Query.Filters.Add(new Filter("POPOrderReturnLineDbKey", POPOrderReturnLine));
+                dates.Find();
+                return dates;
+            }
+        }
+
         public StockItem Item
         {
             get { return (StockItem)GetForeignObject(new StockItem(), ItemDbKey); }

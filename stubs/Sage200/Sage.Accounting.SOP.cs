@@ -286,6 +286,7 @@ namespace Sage.Accounting
         protected Field _UnitSellingPrice;
         protected Field _LineType, _Item, _WarehouseItem, _ItemDescription, _ProductClass, _StockItemType, _TaxCode;
         protected Field _LineQuantity, _DespatchReceiptQuantity, _InvoiceCreditQuantity, _AllocatedQuantity, _LineTotalValue, _LineTaxValue;
+        protected Field _RequestedDeliveryDate;
 
         [MetaDataField(FieldPropertyName = "_SOPOrderReturnLine", ColumnName = "SOPOrderReturnLineID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey SOPOrderReturnLine => _SOPOrderReturnLine.GetDbKey();
@@ -347,6 +348,9 @@ namespace Sage.Accounting
 
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal LineTotalValue { get { return _LineTotalValue.GetDecimal(); } set { _LineTotalValue.Value = value; } }
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime RequestedDeliveryDate { get { return _RequestedDeliveryDate.GetDateTime(); } set { _RequestedDeliveryDate.Value = value; } }
 
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal LineTaxValue { get { return _LineTaxValue.GetDecimal(); } set { _LineTaxValue.Value = value; } }

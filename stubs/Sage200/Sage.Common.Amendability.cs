@@ -11,6 +11,9 @@ namespace Sage.Common.Amendability
     /// <summary>Called when a screen has finished saving; true when it saved.</summary>
     public delegate void EndSaveHandler(bool success);
 
+    /// <summary>Called when a screen shows another business object.</summary>
+    public delegate void NewBusinessObjectSelectedHandler(object businessObject);
+
     public class AmendableForm : AmendableControl
     {
         public AmendableForm(Form form) : base(form)
@@ -55,6 +58,12 @@ namespace Sage.Common.Amendability
         {
             add { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.BeginSave += value; }
             remove { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.BeginSave -= value; }
+        }
+
+        public event NewBusinessObjectSelectedHandler NewBusinessObjectSelected
+        {
+            add { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.NewBusinessObjectSelected += value; }
+            remove { if (UnderlyingControl is Sage.MMS.BaseForm screen) screen.NewBusinessObjectSelected -= value; }
         }
 
         public event EventHandler Resize { add { UnderlyingControl.Resize += value; } remove { UnderlyingControl.Resize -= value; } }

@@ -146,7 +146,7 @@ namespace Sage.Common.Controls
         public virtual void RefreshContents() { }
 
         /// <summary>Raised when an item is ticked or unticked.</summary>
-        public event System.EventHandler CheckedIndexChanged;
+        public event ItemActivateEventHandler CheckedIndexChanged;
 
         /// <summary>An item that does not allow checking keeps its tick as it is.</summary>
         protected override void OnItemCheck(ItemCheckEventArgs e)
@@ -158,7 +158,7 @@ namespace Sage.Common.Controls
         protected override void OnItemChecked(ItemCheckedEventArgs e)
         {
             base.OnItemChecked(e);
-            CheckedIndexChanged?.Invoke(this, System.EventArgs.Empty);
+            CheckedIndexChanged?.Invoke(this, new ListItemEventArgs(e.Item.Index));
         }
 
         /// <summary>The list's columns (<see cref="ListColumn"/>s), shown as the list view's columns.</summary>

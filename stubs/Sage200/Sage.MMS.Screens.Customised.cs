@@ -13,7 +13,7 @@ namespace Sage.Common.Collections
 
 namespace Sage.Common.Controls
 {
-    public class Splitter : System.Windows.Forms.Splitter { }
+    public class Splitter : System.Windows.Forms.Splitter { public bool UseThemes { get; set; } }
 
     /// <summary>Names the row of a list an event is about.</summary>
     public class ItemUpdateEventArgs : EventArgs
@@ -88,7 +88,9 @@ namespace Sage.Accounting.Common
 namespace Sage.Accounting.Common.Forms.Controls
 {
     /// <summary>Chooses a value of an analysis code (of its DataSource, else all the code's values).</summary>
-    public class AnalysisCodeValueLookup : Sage.ObjectStore.Controls.PopupListTextBox
+    public class PopupListTextBox : Sage.ObjectStore.Controls.PopupListTextBox { }
+
+    public class AnalysisCodeValueLookup : PopupListTextBox
     {
         public bool ShowNewValueButton { get; set; } = true;
     }
@@ -133,4 +135,88 @@ namespace Sage.MMS.Controls
     public class CustomerLookup : TextBox { public event EventHandler CustomerSelected; }
     public class SupplierLookup : TextBox { public event EventHandler SupplierSelected; }
     public class StockLookup : TextBox { public event EventHandler StockItemSelected; }
+}
+
+namespace Sage.Accounting
+{
+    using System.Data;
+    using Sage.Common.Data;
+    using Sage.Common.DataAccess;
+    using Sage.ObjectStore;
+    using Sage.ObjectStore.Builder;
+
+    /// <summary>The link of a standard (stock item) line of a sales order to its item.</summary>
+    [PersistentObject(TableName = "SOPStandardItemLink")]
+    public class PersistentSOPStandardItemLink : BusinessObject
+    {
+        protected Field _SOPStandardItemLink, _SOPOrderReturnLine, _Item;
+
+        [MetaDataField(FieldPropertyName = "_SOPStandardItemLink", ColumnName = "SOPStandardItemLinkID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey SOPStandardItemLink => _SOPStandardItemLink.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_SOPOrderReturnLine", ColumnName = "SOPOrderReturnLineID", DbType = DbType.Int64)]
+        public virtual DbKey SOPOrderReturnLineDbKey { get { return _SOPOrderReturnLine.GetDbKey(); } set { _SOPOrderReturnLine.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_Item", ColumnName = "ItemID", DbType = DbType.Int64)]
+        public virtual DbKey ItemDbKey { get { return _Item.GetDbKey(); } set { _Item.Value = value; } }
+    }
+
+    /// <summary>The link of a standard (stock item) line of a purchase order to its item.</summary>
+    [PersistentObject(TableName = "POPStandardItemLink")]
+    public class PersistentPOPStandardItemLink : BusinessObject
+    {
+        protected Field _POPStandardItemLink, _POPOrderReturnLine, _Item;
+
+        [MetaDataField(FieldPropertyName = "_POPStandardItemLink", ColumnName = "POPStandardItemLinkID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey POPStandardItemLink => _POPStandardItemLink.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_POPOrderReturnLine", ColumnName = "POPOrderReturnLineID", DbType = DbType.Int64)]
+        public virtual DbKey POPOrderReturnLineDbKey { get { return _POPOrderReturnLine.GetDbKey(); } set { _POPOrderReturnLine.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_Item", ColumnName = "ItemID", DbType = DbType.Int64)]
+        public virtual DbKey ItemDbKey { get { return _Item.GetDbKey(); } set { _Item.Value = value; } }
+    }
+
+    /// <summary>A date (and quantity) on which a purchase order line is to be delivered.</summary>
+    [PersistentObject(TableName = "POPRequestedDeliveryDate")]
+    public class PersistentRequestedDeliveryDate : BusinessObject
+    {
+        protected Field _RequestedDeliveryDate, _POPOrderReturnLine, _DeliveryDate, _Quantity;
+
+        [MetaDataField(FieldPropertyName = "_RequestedDeliveryDate", ColumnName = "POPRequestedDeliveryDateID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey RequestedDeliveryDate => _RequestedDeliveryDate.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_POPOrderReturnLine", ColumnName = "POPOrderReturnLineID", DbType = DbType.Int64)]
+        public virtual DbKey POPOrderReturnLineDbKey { get { return _POPOrderReturnLine.GetDbKey(); } set { _POPOrderReturnLine.Value = value; } }
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime DeliveryDate { get { return _DeliveryDate.GetDateTime(); } set { _DeliveryDate.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal Quantity { get { return _Quantity.GetDecimal(); } set { _Quantity.Value = value; } }
+    }
+}
+
+namespace Sage.Accounting.SOP
+{
+    public class SOPStandardItemLink : PersistentSOPStandardItemLink { }
+
+    /// <summary>A row of Sage's list of the sales orders for a stock item: the order line's item link.</summary>
+    public class SOPOrderReturnItem : PersistentSOPStandardItemLink { }
+}
+
+namespace Sage.Accounting.POP
+{
+    public class POPStandardItemLink : PersistentPOPStandardItemLink { }
+
+    /// <summary>A row of Sage's list of the purchase orders for a stock item: the order line's item link.</summary>
+    public class POPOrderReturnItem : PersistentPOPStandardItemLink { }
+
+    public class RequestedDeliveryDate : PersistentRequestedDeliveryDate { }
+
+    public class RequestedDeliveryDates : Sage.ObjectStore.PersistentObjectCollection
+    {
+        public override Sage.ObjectStore.PersistentObject Owner => Query.Owner ?? (Query.Owner = new RequestedDeliveryDate());
+        public new RequestedDeliveryDate First => (RequestedDeliveryDate)base.First;
+    }
 }

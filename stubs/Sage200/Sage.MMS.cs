@@ -43,6 +43,9 @@ namespace Sage.MMS
         /// <summary>Raised when the screen has finished saving; true when it saved.</summary>
         public event Sage.Common.Amendability.EndSaveHandler EndSave;
 
+        /// <summary>Raised when the screen shows another business object.</summary>
+        public event Sage.Common.Amendability.NewBusinessObjectSelectedHandler NewBusinessObjectSelected;
+
         protected void OnEndSave(bool saved) => EndSave?.Invoke(saved);
 
         /// <summary>The screen's Save: its bound business objects are written (unless a BeginSave handler cancels).</summary>

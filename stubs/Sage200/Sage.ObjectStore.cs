@@ -288,6 +288,9 @@ namespace Sage.ObjectStore
             return item;
         }
 
+        /// <summary>Whether something was cleared or an object held has changes not yet saved.</summary>
+        public bool IsDirty => _cleared.Count > 0 || Items.Cast<PersistentObject>().Any(i => i.IsDirty);
+
         /// <summary>Deletes what was cleared and saves what the collection holds.</summary>
         public virtual void Update()
         {

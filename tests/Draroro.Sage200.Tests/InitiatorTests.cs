@@ -11,9 +11,8 @@ namespace Draroro.Sage200.Tests
     /// <summary>The add-on's start as the desktop runs it: MMS.exe executed in its own domain, so that it is the entry program.</summary>
     public class InitiatorTests
     {
-        private const string WaitsForInitiator = "The Initiator is out of the build until the customisations of Sage's screens come in.";
 
-        [Fact(Skip = WaitsForInitiator)]
+        [Fact]
         public void DesktopStartRunsEveryStepOfTheInitiator()
         {
             using (var company = new Company())
