@@ -58,7 +58,15 @@ namespace Sage.ObjectStore.Controls
         public void EndInit() { }
 
         /// <summary>The row with the focus (or the first selected), as a list item.</summary>
-        public new ListItem FocusedItem => (ListItem)(base.FocusedItem ?? (SelectedItems.Count > 0 ? SelectedItems[0] : null));
+        public new ListItem FocusedItem
+        {
+            get { return (ListItem)(base.FocusedItem ?? (SelectedItems.Count > 0 ? SelectedItems[0] : null)); }
+            set
+            {
+                base.FocusedItem = value;
+                if (value != null) value.Selected = true;
+            }
+        }
 
         /// <summary>The columns, as list columns.</summary>
         public new ListColumns Columns => new ListColumns(base.Columns);
@@ -263,6 +271,7 @@ namespace Sage.ObjectStore.Controls
     public class MaskedTextBox : TextBox
     {
         public string Mask { get; set; }
+        public string ToolTip { get; set; }
     }
 
     public class NumberTextBox : TextBox

@@ -80,7 +80,7 @@ namespace Draroro.Tests
     /// <summary>
     /// A one-message SMTP server on loopback for the mail test: it records the whole conversation.
     /// </summary>
-    internal static class SmtpSink
+    public static class SmtpSink
     {
         public static string Receive(TcpListener listener)
         {

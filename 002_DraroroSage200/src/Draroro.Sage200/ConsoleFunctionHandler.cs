@@ -36,6 +36,8 @@ namespace Draroro.Sage200
 
         public string ErrorEmailAddresses { get; set; }
 
+        public bool ErrorsLogged => File.Exists(logFilenames[1]);
+
         public ConsoleFunctionHandler(String CompanyName, String Application, String[] Arguments) : this(CompanyName, Application, null, Arguments) { }
 
         public ConsoleFunctionHandler(String CompanyName, String Application, String Method, String[] Arguments)
@@ -262,7 +264,7 @@ namespace Draroro.Sage200
 
         private static String[] GetLogFilenames(String LoggingFolder)
         {
-            String filename = System.IO.Path.Combine(LoggingFolder, Extensions.Reverse(DateTime.Today), DateTime.Now.ToString("hhmmss"));
+            String filename = System.IO.Path.Combine(LoggingFolder, Extensions.Reverse(DateTime.Today), DateTime.Now.ToString("HHmmss"));
 
             String logfile = new StringBuilder(filename).Append(".log").ToString();
             String errorfile = new StringBuilder(filename).Append("-Errors.log").ToString();
@@ -270,7 +272,7 @@ namespace Draroro.Sage200
             LoggingConfiguration config = LogManager.Configuration ?? new LoggingConfiguration();
 
             var console = new NLog.Targets.ConsoleTarget("console");
-            console.Layout = @"${date:format=HH\:MM\:ss} ${longdate} ${message}";
+            console.Layout = @"${longdate:universalTime=true} : ${level:uppercase=true} : ${message}";
 
             if (Environment.GetEnvironmentVariable(CONSOLE_LEVEL_VARIABLE) == "TRUE")
             {

@@ -42,9 +42,9 @@ namespace Draroro.Sage200.Forms.Automation {
         public AddJobForm(string BinFolder, HashSet<string> AlreadyInBag) : base(LicenseTypeEnum.SiteSpecific) {
             InitializeComponent();
 
-            Extensions.AddTextColumn(jobList, "IMAGE", "", true);
-            Extensions.AddTextColumn(jobList, "FUNC_DISPLAY_NAME", "Function Name", true);
-            Extensions.AddTextColumn(jobList, "CLASSINFO", "Class Information", true);
+            Extensions.AddTextColumn(jobList, "Assembly", "AssemblyName", true);
+            Extensions.AddTextColumn(jobList, "Function Name", "Name", true);
+            Extensions.AddTextColumn(jobList, "Class Information", "FullName", true);
 
             alreadyInBag = AlreadyInBag ?? new HashSet<string>();
             SelectedFunctions = new List<AutomationClass>();
@@ -212,7 +212,7 @@ namespace Draroro.Sage200.Forms.Automation {
                     }
 
                     availableFunctions.Add(function);
-                    selectedKeys.Add((Path.Combine(currentFolder, function.AssemblyFile) + "|" + function.TypeFullName).ToUpperInvariant());
+                    selectedKeys.Add((Path.Combine(currentFolder, function.AssemblyFile) + ma.egt(22559) + function.TypeFullName).ToUpperInvariant());
                 }
 
                 reflectionDiagnostics.AddRange(scan.Diagnostics);

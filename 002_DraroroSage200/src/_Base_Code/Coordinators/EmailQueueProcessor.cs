@@ -20,7 +20,7 @@ namespace Draroro.Sage200.Coordinators
         public void ClearOutOldEntries()
         {
             QUAVONEXEmailQueues emailQueues = new QUAVONEXEmailQueues();
-            emailQueues.Query.Filters.Add(new Filter("CreateDate", Sage.Common.Data.FilterOperator.LessThanOrEqualTo, DateTime.Now.AddMonths(-1)));
+            emailQueues.Query.Filters.Add(new Filter("Created", Sage.Common.Data.FilterOperator.LessThanOrEqualTo, DateTime.Now.AddMonths(-1)));
             emailQueues.Query.Find();
             emailQueues.Clear();
             emailQueues.Delete();

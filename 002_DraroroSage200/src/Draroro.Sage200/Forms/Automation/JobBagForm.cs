@@ -417,10 +417,10 @@ namespace Draroro.Sage200.Forms.Automation
         public JobBagForm(QUAVONEXJobBag JobBag) : base(LicenseTypeEnum.SiteSpecific)
         {
             InitializeComponent();
-            Sage.ObjectStore.Controls.ListColumn nameColumn = itemsList.AddTextColumn("Name", "Name", true);
-            Sage.ObjectStore.Controls.ListColumn descriptionColumn = itemsList.AddTextColumn("Schedule", "Timing", true);
+            Sage.ObjectStore.Controls.ListColumn nameColumn = itemsList.AddTextColumn("Name", "FunctionName", true);
+            Sage.ObjectStore.Controls.ListColumn descriptionColumn = itemsList.AddTextColumn("Parameters", "Parameters", true);
             Sage.ObjectStore.Controls.ListColumn enabledColumn = itemsList.AddTextColumn("Enabled", "Enabled");
-            Sage.ObjectStore.Controls.ListColumn sequenceColumn = itemsList.AddTextColumn("Sequence", "Seq.");
+            Sage.ObjectStore.Controls.ListColumn sequenceColumn = itemsList.AddTextColumn("Seq.", "Sequence");
             itemsList.AllowSort = false;
 
 
@@ -849,7 +849,7 @@ namespace Draroro.Sage200.Forms.Automation
         /// <summary>
         /// Level names recognised in the second field of an output line.
         /// </summary>
-        private static readonly string[] knownLevels = ["Workstation ID", "Using LINQ", "Restricted Database", "LoginID", "Database", "StaticLicenseTargetHost"];
+        private static readonly string[] knownLevels = ["Trace", "Debug", "Info", "Warn", "Error", "Fatal"];
 
         /// <summary>
         /// Appends one line of the Job Bag process's standard output to the shared

@@ -21,8 +21,8 @@ namespace Draroro.Sage200.Forms.Automation
 		{
 			InitializeComponent();
 			
-			Extensions.AddTextColumn(this.AssemblyList, nameof(AssemblyProblem.AssemblyName), nameof(AssemblyProblem.AssemblyName), false);
-			Extensions.AddTextColumn(this.AssemblyList, nameof(AssemblyProblem.AssemblyErrors), nameof(AssemblyProblem.AssemblyErrors), true);
+			Extensions.AddTextColumn(this.AssemblyList, nameof(AssemblyProblem.Assembly), nameof(AssemblyProblem.Assembly), false);
+			Extensions.AddTextColumn(this.AssemblyList, nameof(AssemblyProblem.Problem), nameof(AssemblyProblem.Problem), true);
 			this.AssemblyList.DataSource = new Sage200.Models.AssemblyProblems(Diagnostics ?? new string[0]);
 		}
 

@@ -347,13 +347,13 @@ namespace Draroro.Sage200.Forms.Automation
 
         }
 
-        public JobBagListForm() : base(Licensing.LicenseTypeEnum.SiteSpecific)
+        public JobBagListForm() : base(LicenseTypeEnum.SiteSpecific)
         {
             InitializeComponent();
 
             lstMain.AddTextColumn("Name", "Name", true);
-            lstMain.AddTextColumn("Message Code", "Message Code");
-            lstMain.AddTextColumn("Email Addresses", "Email Addresses");
+            lstMain.AddTextColumn("Always Email", "AlwaysSendEmail");
+            lstMain.AddTextColumn("Email Addresses", "EmailAddresses");
         }
     }
 }

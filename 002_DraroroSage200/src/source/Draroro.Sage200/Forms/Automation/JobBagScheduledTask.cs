@@ -95,11 +95,11 @@ namespace Draroro.Sage200.Forms.Automation
 
             ArgumentList.Add(string.Format("-db:\"{0}\"", Company));
             ArgumentList.Add(string.Format("-f:\"{0}\" {1}", Setting.AutomationBinFolder, typeof(JobBagFunction).FullName));
-            ArgumentList.Add(string.Format("-db:\"{0}\"", JobBag.Name));
+            ArgumentList.Add(string.Format("\"{0}\"", JobBag.Name));
 
             if (ItemSequence != null)
             {
-                ArgumentList.Add("-trnn:");
+                ArgumentList.Add("ITEM");
                 ArgumentList.Add(ItemSequence.Value.ToString());
             }
 

@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Draroro.Sage200.Coordinators;
+using Draroro.Sage200.Forms.Automation;
+using Draroro.Tests;
+using Sage.Accounting.Stock;
+using Xunit;
+
+namespace Draroro.Sage200.Tests
+{
+    public class AutomationTests
+    {
+        /// <summary>The company's settings: a logging folder, an automation folder whose bin holds the console and the add-on, the email queue on.</summary>
+        private static QUAVONEXSetting Automation(Company company)
+        {
+            QUAVONEXSetting setting = QUAVONEXSettings.Fetch();
+            setting.LoggingFolder = Path.Combine(company.Folder, "Logs");
+            setting.AutomationPath = Path.Combine(company.Folder, "Automation");
+            setting.EmailQueueing = true;
+            setting.Update();
+            setting.GenerateAutomation();
+            return setting;
+        }
+
+        /// <summary>Starts the console from the bin folder as the job bag screen does; its exit code and standard output.</summary>
+        private static Tuple<int, string> Run(QUAVONEXSetting setting, string arguments)
+        {
+            var start = new ProcessStartInfo(JobBagScheduledTask.Executable(setting), arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = setting.AutomationBinFolder
+            };
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return Tuple.Create(process.ExitCode, output);
+            }
+        }
+
+        private static string[] QueuedEmails()
+        {
+            var queue = new QUAVONEXEmailQueues();
+            queue.Find();
+            return queue.Cast<QUAVONEXEmailQueue>().Select(q => q.EmailObject).ToArray();
+        }
+
+        [Fact]
+        public void TheConsoleRunsAFunctionOnTheCompanyAndWritesItsLog()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting setting = Automation(company);
+
+                var run = Run(setting, "-db:\"Test\" -f:\"" + setting.AutomationBinFolder + "\" " + typeof(EmailTester).FullName + " ops@example.com");
+
+                Assert.Equal(0, run.Item1);
+                Assert.Contains(" : INFO : Function EmailTester Starting", run.Item2);
+                string log = Directory.GetFiles(Path.Combine(setting.LoggingFolder, "Test", "EmailTester", DateTime.Today.ToString("yyyyMMdd")), "*.log").Single();
+                Assert.Contains("Test email sent to address ops@example.com", File.ReadAllText(log));
+                Assert.Contains("ops@example.com", QueuedEmails().Single());
+            }
+        }
+
+        [Fact]
+        public void AJobBagOfTwoItemsRunsFromTheScheduledTasksCommandLine()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting setting = Automation(company);
+                var bag = new QUAVONEXJobBag { Name = "Nightly", EmailAddresses = string.Empty };
+                bag.Update();
+                int sequence = 1;
+                foreach (string address in new[] { "first@example.com", "second@example.com" })
+                {
+                    var item = new QUAVONEXJobBagItem { QUAVONEXJobBagDbKey = bag.QUAVONEXJobBag, Sequence = sequence++, ClassName = typeof(EmailTester).FullName, Parameters = address, Enabled = true };
+                    item.SetAssemblyFile(Path.Combine(setting.AutomationBinFolder, "Draroro.Sage200.dll"), setting.AutomationBinFolder);
+                    item.Update();
+                }
+
+                var run = Run(setting, JobBagScheduledTask.Arguments(setting, "Test", bag));
+
+                Assert.Equal(0, run.Item1);
+                Assert.Contains("2 run, 0 failed, 0 skipped", run.Item2);
+                string[] queued = QueuedEmails();
+                Assert.Equal(2, queued.Length);
+                Assert.Contains("second@example.com", queued[1]);
+            }
+        }
+
+        [Fact]
+        public void TheEmailQueueSendsAQueuedMailAndPurgesRowsOverAMonthOld()
+        {
+            using (var company = new Company())
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var received = Task.Run(() => SmtpSink.Receive(listener));
+                QUAVONEXSetting setting = QUAVONEXSettings.Fetch();
+                setting.EmailServer = "127.0.0.1";
+                setting.EmailPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+                setting.EmailSender = "sage@example.com";
+                setting.Update();
+                QUAVONEXEmailQueue old = QUAVONEXEmailQueues.Push(new Email(new[] { "old@example.com" }, "Old", "Old body", null));
+                old.Created = old.Processed = DateTime.Now.AddMonths(-2);
+                old.Update();
+                QUAVONEXEmailQueues.Push(new Email(new[] { "to@example.com" }, "Queued", "Queued body", null));
+
+                new EmailQueueProcessor().Start(new string[0]);
+
+                Assert.True(received.Wait(10000));
+                Assert.Contains("RCPT TO:<to@example.com>", received.Result);
+                Assert.Contains("Queued body", received.Result);
+                Assert.Contains("to@example.com", QueuedEmails().Single());
+            }
+        }
+
+        [Fact]
+        public void ProvingBalancesCorrectsAWarehouseItemToItsBins()
+        {
+            using (new Company())
+            {
+                var warehouse = new Warehouse { Name = "North" };
+                warehouse.Update();
+                var item = new StockItem { Code = "BOLT", Name = "Bolt" };
+                item.Update();
+                BinItem bin = item.AddLocation("A1", warehouse);
+                bin.ConfirmedQtyInStock = 3;
+                bin.Update();
+                WarehouseItem holding = item.Warehouses.Cast<WarehouseItem>().Single();
+                holding.ConfirmedQtyInStock = 5;
+                holding.Update();
+
+                Assert.Single(ProveBalancesCoordinator.Process(), e => e.StartsWith("STOCK - BOLT in North"));
+                Assert.Equal(3, item.Warehouses.Cast<WarehouseItem>().Single().ConfirmedQtyInStock);
+                Assert.Empty(ProveBalancesCoordinator.Process());
+            }
+        }
+    }
+}
