@@ -218,7 +218,7 @@ namespace Sage.ObjectStore
         {
             FieldMap local = Map.Resolve(localField, true) ?? Map.Key;
             Field value = FieldFor(local);
-            if (value.IsNull) return foreignObjects;
+            if (value.IsNull) { foreignObjects.Searched = true; return foreignObjects; }
             foreignObjects.Query.Filters.Add(new Filter(foreignField, value.Value));
             foreignObjects.Find();
             return foreignObjects;
@@ -232,17 +232,20 @@ namespace Sage.ObjectStore
 
         protected IList InnerList => Items;
 
-        public virtual int Count => Items.Count;
+        /// <summary>Lets a collection fill itself on first use (see PersistentObjectCollection).</summary>
+        internal virtual void SearchIfNew() { }
+
+        public virtual int Count { get { SearchIfNew(); return Items.Count; } }
         public bool IsEmpty => Items.Count == 0;
-        public MetaDataObject this[int index] { get { return Items[index]; } set { Items[index] = value; } }
-        public MetaDataObject First => Items.Count == 0 ? null : Items[0];
+        public MetaDataObject this[int index] { get { SearchIfNew(); return Items[index]; } set { Items[index] = value; } }
+        public MetaDataObject First { get { SearchIfNew(); return Items.Count == 0 ? null : Items[0]; } }
 
         public virtual void Add(MetaDataObject item) => Items.Add(item);
         public virtual void Remove(MetaDataObject item) => Items.Remove(item);
         public bool Contains(MetaDataObject item) => Items.Contains(item);
         public int IndexOf(MetaDataObject item) => Items.IndexOf(item);
         public virtual void Clear() => Items.Clear();
-        public IEnumerator GetEnumerator() => Items.GetEnumerator();
+        public IEnumerator GetEnumerator() { SearchIfNew(); return Items.GetEnumerator(); }
         public void Dispose() { }
     }
 
@@ -259,7 +262,16 @@ namespace Sage.ObjectStore
         /// <summary>An object of the type listed; derived collections create it on first use.</summary>
         public virtual PersistentObject Owner => Query.Owner;
 
-        public new PersistentObject this[int index] { get { return (PersistentObject)Items[index]; } set { Items[index] = value; } }
+        public new PersistentObject this[int index] { get { return (PersistentObject)base[index]; } set { Items[index] = value; } }
+
+        /// <summary>Whether the collection has been searched (or filled or emptied by its user) since it was made.</summary>
+        internal bool Searched;
+
+        /// <summary>As Sage's collections do, one never searched nor filled searches its query when first used.</summary>
+        internal override void SearchIfNew()
+        {
+            if (!Searched && Items.Count == 0 && Owner != null) Find();
+        }
         public new PersistentObject First => (PersistentObject)base.First;
 
         internal virtual Joins QueryJoins => Query.Joins;
@@ -270,6 +282,7 @@ namespace Sage.ObjectStore
         public override void Clear()
         {
             foreach (MetaDataObject item in Items) _cleared.Add((PersistentObject)item);
+            Searched = true;
             base.Clear();
         }
 
@@ -313,6 +326,7 @@ namespace Sage.ObjectStore
         /// <summary>Fills the collection with the objects the query selects.</summary>
         public virtual void Find()
         {
+            Searched = true;
             PersistentObject owner = Owner ?? throw new InvalidOperationException(GetType().Name + " has no Owner.");
             Joins joins = QueryJoins;
             Items.Clear();

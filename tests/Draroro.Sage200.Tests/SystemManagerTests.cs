@@ -108,6 +108,27 @@ namespace Draroro.Sage200.Tests
             }
         }
 
+        [Fact]
+        public void Analysis_code_filters_of_a_record_are_saved_and_read_back()
+        {
+            using (new Company())
+            {
+                var region = new AnalysisCode { Name = "Region" };
+                region.Update();
+                new AnalysisCodeMapping { FriendlyClassName = "Customer", FriendlyPropertyName = "Region", SlotIndex = 1, AnalysisCodeDbKey = region.AnalysisCodeDbKey }.Update();
+                new AnalysisCodeValue { AnalysisCodeDbKey = region.AnalysisCodeDbKey, Value = "North" }.Update();
+                new AnalysisCodeValue { AnalysisCodeDbKey = region.AnalysisCodeDbKey, Value = "South" }.Update();
+
+                var codes = new Draroro.Sage200.Models.AnalysisCodes(AnalysisCodeMappingFriendlyClassNameEnum.Customer, 7L);
+                Assert.Equal("Region", codes.First.Name);
+                codes.First.Values.Cast<Draroro.Sage200.Models.AnalysisCodeValue>().Single(v => v.Value == "South").Include = true;
+                codes.Save(7L, "Customer", AnalysisCodeMappingFriendlyClassNameEnum.Customer);
+
+                var again = new Draroro.Sage200.Models.AnalysisCodes(AnalysisCodeMappingFriendlyClassNameEnum.Customer, 7L);
+                Assert.Equal(new[] { "South" }, again.First.Values.Cast<Draroro.Sage200.Models.AnalysisCodeValue>().Where(v => v.Include).Select(v => v.Value));
+            }
+        }
+
         private static string[] Values(string code) =>
             ImportAnalysisCodeValuesCoordinator.FetchCode(code).Values.Cast<AnalysisCodeValue>().Select(v => v.Value).OrderBy(v => v).ToArray();
 
