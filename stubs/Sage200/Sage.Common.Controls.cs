@@ -62,11 +62,6 @@ namespace Sage.Common.Controls
 
     public class Panel : System.Windows.Forms.Panel { }
 
-    public class Splitter : System.Windows.Forms.Splitter
-    {
-        public bool UseThemes { get; set; }
-    }
-
     /// <summary>A button of the desktop header that never takes the focus, with the colour it shows under the mouse.</summary>
     public class NonSelectableButton : System.Windows.Forms.Button
     {
