@@ -86,13 +86,24 @@ namespace Sage.ObjectStore.Controls
         {
             object value = item;
             foreach (string name in (column?.DisplayMember ?? "").Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
-                value = value == null ? null : (object)value.GetType().GetProperty(name)?.GetValue(value) ?? value.GetType().GetField(name)?.GetValue(value);
+                value = value == null ? null : (object)Property(value.GetType(), name)?.GetValue(value) ?? value.GetType().GetField(name)?.GetValue(value);
             if (string.IsNullOrEmpty(column?.DisplayMember)) value = null;
             var e = new ListItemFormatEventArgs { Item = row, SubItem = index, Value = value };
             Format?.Invoke(this, e);
             value = e.Value;
             if (value is bool b) return column.Formatting == ColumnFormatting.YesNo ? (b ? "Yes" : "No") : column.Formatting == ColumnFormatting.YesBlank ? (b ? "Yes" : "") : b.ToString();
             return value is IFormattable f && column.FormatString != null ? f.ToString(column.FormatString, null) : Convert.ToString(value);
+        }
+
+        /// <summary>The most derived public property of this name (a class may hide its base's with another type).</summary>
+        private static System.Reflection.PropertyInfo Property(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                var property = type.GetProperty(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly);
+                if (property != null) return property;
+            }
+            return null;
         }
 
         /// <summary>Shows a row per object of the DataSource; a persistent collection not yet searched is searched first.</summary>

@@ -92,10 +92,16 @@ namespace Draroro.Sage200.Tests
                 var to = NewWarehouse("Shop");
                 var item = NewItem("NUT");
                 Helpers.Stock.AddStock(from, item, "GRN", "", 5, 1m, default);
+                using (var setup = new Forms.Stock.StockTransferSettingsForm())
+                {
+                    // The transfer settings screen's own handlers, behind its licence check
+                    Call(setup, "StockTransferSettingsForm_Load");
+                    ((System.Windows.Forms.CheckBox)setup.Controls.Find("useTransLocCheckBox", true)[0]).Checked = true;
+                    ((System.Windows.Forms.CheckBox)setup.Controls.Find("createBinsOnTheFlyCheckBox", true)[0]).Checked = true;
+                    ((Sage.MMS.Controls.WarehousesLookup)setup.Controls.Find("transferLocation", true)[0]).Warehouse = transit;
+                    Call(setup, "buttonOK_Click");
+                }
                 QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
-                settings.CreateTransferBinsOnTheFly = true;
-                settings.TransferLocation = transit;
-                settings.Update();
 
                 var transfer = new QUAVONEXStockTransfer { TransferNumber = settings.GetNextTransferNumber(), Reference2 = "R", TransferDate = DateTime.Today, UseTransferLocation = true };
                 transfer.SourceLocation = from;
@@ -114,7 +120,17 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(3, Level(item, "Depot"));
                 Assert.Equal(2, Level(item, "Van"));
 
-                transfer.Transfer();
+                using (var transitList = new Forms.Stock.StockTransferTransitListForm())
+                {
+                    // Finished from the in-transit list's own handlers
+                    Call(transitList, "StockTransferTransitListForm_Load");
+                    var list = (Sage.ObjectStore.Controls.List)transitList.Controls.Find("list1", true)[0];
+                    Assert.Equal(1, list.Items.Count);
+                    list.Items[0].Focused = true;
+                    Answering(() => Call(transitList, "btn_openPrintDialog_Click"));
+                    Assert.Equal(0, list.Items.Count);
+                }
+                transfer.Read();
                 Assert.Equal((int)StockTransferStatusEnum.Complete, transfer.TransferStatus);
                 Assert.Equal(0, Level(item, "Van"));
                 Assert.Equal(2, Level(item, "Shop"));
