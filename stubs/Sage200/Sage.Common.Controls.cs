@@ -75,8 +75,25 @@ namespace Sage.Common.Controls
     /// <summary>The desktop's colour theme: light unless the desktop has switched it to dark.</summary>
     public static class ThemeSupport
     {
+        private static string _scheme;
+
         public static ActiveTheme ActiveTheme { get; set; }
+
+        /// <summary>The loaded colour scheme (non-zero), or zero when none is loaded.</summary>
+        public static System.IntPtr SGSGetActiveScheme() => _scheme == null ? System.IntPtr.Zero : new System.IntPtr(1);
+
+        /// <summary>Loads the colour scheme file, when it is there.</summary>
+        public static void StartTheming(string schemeFile)
+        {
+            if (System.IO.File.Exists(schemeFile)) _scheme = System.IO.Path.GetFullPath(schemeFile);
+        }
+
+        public static bool IsThemed => _scheme != null;
+
+        public static System.Drawing.Color GetSageUIColour(SageUIColour colour) => System.Drawing.SystemColors.ActiveBorder;
     }
+
+    public enum SageUIColour { Border }
 
     /// <summary>A panel laying out its controls in a row.</summary>
     public class ControlPanel : FlowLayoutPanel, ISupportInitialize

@@ -161,5 +161,32 @@ namespace Draroro.Sage200.Tests
                     form.Dispose();
             }
         }
+
+        [Fact]
+        public void The_harness_installs_a_package_of_the_folder_only_with_apply()
+        {
+            using (var company = new Company())
+            {
+                string folder = Path.Combine(company.Folder, "packages");
+                Package(Path.Combine(folder, "Gadgets.sdbx"), "Gadgets", GadgetsGuid, "1.0.0.0", "CREATE TABLE Gadget (Name TEXT)");
+                var output = new StringWriter();
+                TextWriter console = Console.Out;
+                Console.SetOut(output);
+                try
+                {
+                    new Draroro.Sage200.Harness.UpdateAddonsHarness().Start(new[] { "install", folder, "Gadgets" });
+                    Assert.Empty(new AddonUpdateCoordinator(null).GetInstalledAddons());
+                    new Draroro.Sage200.Harness.UpdateAddonsHarness().Start(new[] { "install", folder, "Gadgets", "--apply" });
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+
+                Assert.Contains("Gadgets - not installed (found build v1.0.0.0, 1)", output.ToString());
+                Assert.Contains("Imported Gadgets -> 1.0.0.0 (database update pending)", output.ToString());
+                Assert.Equal("Gadgets 1.0.0.0", new AddonUpdateCoordinator(null).GetInstalledAddons().Select(a => a.Name + " " + a.Version).Single());
+            }
+        }
     }
 }
