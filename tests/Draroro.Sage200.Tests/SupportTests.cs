@@ -39,6 +39,27 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
+        public void Report_printer_finds_a_keyed_report_and_exports_it_with_the_criteria_last_set()
+        {
+            using (Company company = new Company())
+            {
+                Directory.CreateDirectory(Path.Combine(company.Folder, "Reports"));
+                File.WriteAllText(Path.Combine(company.Folder, "Reports", "Aged.report"), "<Report />");
+                string file = ReportPrinter.GetReportFileNameFromKey("@Aged");
+                string pdf = Path.Combine(company.Folder, "aged.pdf");
+
+                var printer = new ReportPrinter(file, new Sage.Accounting.Reporting.Criteria { new Sage.Accounting.Reporting.Criterion { Name = "Customer", Values = new[] { "A", "B" } } });
+                printer.SetCriteria(new Sage.Accounting.Reporting.Criteria { new Sage.Accounting.Reporting.Criterion { Name = "Region", Values = "North" } });
+                printer.Export(pdf);
+
+                string written = File.ReadAllText(pdf);
+                Assert.Equal("Aged.report", file);
+                Assert.Contains("Region: North", written);
+                Assert.DoesNotContain("Customer", written);
+            }
+        }
+
+        [Fact]
         public void Screens_open_and_licensed_ones_refuse_without_a_licence()
         {
             using (new Company())
