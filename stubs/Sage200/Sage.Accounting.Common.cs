@@ -1,5 +1,6 @@
 // Stands in for Sage 200's Sage.Accounting.Common: the warnings a caller allows a business object to pass over, and
-// the base of the instruments (documents) that post to the ledgers.
+// the base of the instruments (documents) that post to the ledgers, currencies and rates (every account trades in the
+// base currency here), and Sage's localised messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,7 @@
 // Stands in for Sage 200's Sage.Accounting.TradeLedger: the trader (customer or supplier account) that both ledgers
-// share, its main address, the entries posted to its account (with the bank instruments that post receipts and
-// payments, and the reversal of an entry), and the types of trading account (ledger) entries, whose values are the
+// share, its main address, the entries posted to its account (with the invoice/credit note instruments and their
+// nominal and tax analysis, the bank instruments that post receipts and payments, and the reversal of an entry), and
+// the types of trading account (ledger) entries, whose values are the
 // SYSTraderTranTypeID of posted ledger transactions.
 using System;
 using System.Data;
