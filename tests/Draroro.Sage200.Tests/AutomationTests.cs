@@ -4,8 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Draroro.Sage200.Coordinators;
+using Draroro.Sage200.Forms;
+using Draroro.Sage200.Models;
 using Draroro.Sage200.Forms.Automation;
 using Draroro.Tests;
 using Sage.Accounting.Stock;
@@ -118,6 +122,76 @@ namespace Draroro.Sage200.Tests
                 Assert.Contains("RCPT TO:<to@example.com>", received.Result);
                 Assert.Contains("Queued body", received.Result);
                 Assert.Contains("to@example.com", QueuedEmails().Single());
+            }
+        }
+
+        private static T Field<T>(object form, string name) => (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+
+        private static void Handle(object form, string handler) =>
+            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+
+        [Fact]
+        public void JobBagScreensListScanEditAndRunNowStreamsTheConsoleIntoTheLogViewer()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting setting = Automation(company);
+                var bag = new QUAVONEXJobBag { Name = string.Empty, EmailAddresses = string.Empty };
+                bag.Update();
+
+                // The add job screen lists the console functions its folder scan finds.
+                using (var add = new AddJobForm(setting.AutomationBinFolder, new System.Collections.Generic.HashSet<string>()))
+                {
+                    Handle(add, "AddJobForm_Load");
+                    var found = Field<Sage.ObjectStore.Controls.List>(add, "jobList").Items.Cast<Sage.Common.Controls.ListItem>().Select(i => (AutomationClass)i.DataSource).ToList();
+                    int sequence = 1;
+                    foreach (AutomationClass function in found.Where(f => f.Name == "EmailTester" || f.Name == "EmailQueueProcessor"))
+                    {
+                        var item = new QUAVONEXJobBagItem { QUAVONEXJobBagDbKey = bag.QUAVONEXJobBag, Sequence = sequence++, ClassName = function.FullName, Parameters = string.Empty, Enabled = true };
+                        item.SetAssemblyFile(function.AssemblyPath, setting.AutomationBinFolder);
+                        item.Update();
+                    }
+                }
+                QUAVONEXJobBagItem tester = bag.FetchItems().Cast<QUAVONEXJobBagItem>().Single(i => i.FunctionName == "EmailTester");
+                using (var edit = new JobBagItemForm(tester))
+                {
+                    Field<Control>(edit, "parametersTextBox").Text = "ops@example.com";
+                    Handle(edit, "OkButton_Click");
+                }
+
+                using (var form = new JobBagForm(bag))
+                {
+                    Assert.Equal(2, Field<Sage.ObjectStore.Controls.List>(form, "itemsList").Items.Count);
+                    Field<Control>(form, "nameTextBox").Text = "Nightly";
+                    var answer = new Timer { Interval = 200 };
+                    answer.Tick += (o, e) =>
+                    {
+                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Automation Framework").ToList())
+                            box.Controls.OfType<Button>().Single(b => b.DialogResult == DialogResult.Yes || b.Text.Replace("&", "") == "Yes").PerformClick();
+                    };
+                    answer.Start();
+                    Handle(form, "RunNowButton_Click");
+                    LogViewerForm viewer = null;
+                    for (var started = DateTime.UtcNow; DateTime.UtcNow - started < TimeSpan.FromSeconds(90); System.Threading.Thread.Sleep(50))
+                    {
+                        Application.DoEvents();
+                        viewer = Field<LogViewerForm>(form, "logViewer");
+                        if (viewer != null && viewer.Text.Contains("error(s)")) break;
+                    }
+                    answer.Stop();
+
+                    Assert.Equal("Run Job Bag 'Nightly' — 0 error(s), 0 warning(s)", viewer.Text);
+                    var lines = Field<ListView>(viewer, "mLogListView").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text + " " + i.SubItems[2].Text).ToList();
+                    Assert.Contains(lines, l => l.StartsWith("Info Job bag 'Nightly' against 'Test' completed - 2 run, 0 failed"));
+                    Assert.Contains("ops@example.com", QueuedEmails().Single());
+                    viewer.Close();
+                }
+
+                using (var list = new JobBagListForm())
+                {
+                    Handle(list, "btnNew_Click");
+                    Assert.Equal("Nightly", Field<Sage.ObjectStore.Controls.List>(list, "lstMain").Items[0].Text);
+                }
             }
         }
 

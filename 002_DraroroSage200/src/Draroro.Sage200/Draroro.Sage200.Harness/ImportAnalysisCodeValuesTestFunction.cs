@@ -14,6 +14,8 @@ using Sage.ObjectStore;
 using Draroro.Sage200.Coordinators.SystemManager;
 using Draroro.Sage200.Forms.SystemManager;
 using Draroro.Sage200.Models;
+using AnalysisCode = Sage.Accounting.Common.AnalysisCode;
+using AnalysisCodeValue = Sage.Accounting.Common.AnalysisCodeValue;
 
 namespace Draroro.Sage200.Harness
 {
