@@ -990,7 +990,7 @@ namespace Sage.Accounting.Stock.Views
                 if (dot < 0 || !Aliases.TryGetValue(filter.FieldName.Substring(0, dot), out var prototype)) continue;
                 string property = filter.FieldName.Substring(dot + 1);
                 PersistentObject row = prototype();
-                string name = property == "DbKey" ? row.PrimaryKey.Name : property == "Details" ? "BinName" : property;
+                string name = property == "DbKey" ? row.PrimaryKey.Name : row is BinItem && (property == "Details" || property == "Name") ? "BinName" : property;
                 filter.FieldName = filter.FieldName.Substring(0, dot) + "." + (row.Map.Resolve(name, true)?.Column ?? name);
             }
             base.Find();
