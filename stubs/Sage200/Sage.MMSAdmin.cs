@@ -219,7 +219,7 @@ namespace Sage.MMSAdmin.DBSchema.Others
     /// <summary>Installed add-ons that still require the one being removed.</summary>
     public class RequirementConflicts : DataSet { }
 
-    /// <summary>Files of the add-on being removed that another installed add-on also lists (they stay).</summary>
+    /// <summary>Files of the add-on being removed that another add-on still needs (none here: each add-on's files sit in its own folder).</summary>
     public class FileNameConflicts : DataSet { }
 
     /// <summary>Features of the add-on being removed that another installed add-on also defines.</summary>
@@ -389,21 +389,16 @@ namespace Sage.MMSAdmin.AdminAPI
             AddOn.tblAddOnRow row = addOns.tblAddOn.FirstOrDefault(r => r.AddOnID == addOnId);
             if (row == null) return false;
 
-            // The stand-in's manifests name no requirements, so that table stays empty.
+            // The stand-in's manifests name no requirements, and each add-on's files sit in its own folder: those tables stay empty.
             requirements.Tables.Add("Requirement").Columns.Add("AddOnTitle");
-            DataTable shared = files.Tables.Add("FileName");
-            shared.Columns.Add("Path");
-            shared.Columns.Add("AddOnTitle");
+            files.Tables.Add("FileName").Columns.Add("Path");
             DataTable defined = features.Tables.Add("FeatureLock");
             defined.Columns.Add("Feature");
             defined.Columns.Add("AddOnTitle");
             Manifest mine = ManifestOf(row);
             foreach (AddOn.tblAddOnRow other in addOns.tblAddOn.Where(r => r.AddOnID != addOnId))
             {
-                Manifest theirs = ManifestOf(other);
-                foreach (string path in mine.Files.Select(f => f.Path).Intersect(theirs.Files.Select(f => f.Path), StringComparer.OrdinalIgnoreCase))
-                    shared.Rows.Add(path, other.AddOnTitle);
-                foreach (string feature in mine.DefinesFeatures.Intersect(theirs.DefinesFeatures, StringComparer.OrdinalIgnoreCase))
+                foreach (string feature in mine.DefinesFeatures.Intersect(ManifestOf(other).DefinesFeatures, StringComparer.OrdinalIgnoreCase))
                     defined.Rows.Add(feature, other.AddOnTitle);
             }
             return true;
@@ -421,11 +416,8 @@ namespace Sage.MMSAdmin.AdminAPI
                 if (row.AddOnIsSage200CoreComponent != 0)
                     throw new ResultException(ResultCode.PackageApplied, row.AddOnTitle + " is a core component.");
 
-                var keep = new HashSet<string>(files?.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>()).Select(r => (string)r["Path"])
-                    ?? Enumerable.Empty<string>(), StringComparer.OrdinalIgnoreCase);
                 string folder = Path.Combine(Store, row.AddOnGuid);
-                foreach (ManifestSchema.File file in ManifestOf(row).Files.Where(f => !keep.Contains(f.Path)))
-                    System.IO.File.Delete(Path.Combine(folder, file.Path));
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
                 string title = row.AddOnTitle;
                 row.Delete();
                 Save(addOns);
