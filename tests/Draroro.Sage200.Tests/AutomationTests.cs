@@ -95,6 +95,11 @@ namespace Draroro.Sage200.Tests
                 string[] queued = QueuedEmails();
                 Assert.Equal(2, queued.Length);
                 Assert.Contains("second@example.com", queued[1]);
+
+                run = Run(setting, JobBagScheduledTask.Arguments(setting, "Test", bag, 2));
+
+                Assert.Contains("completed - 1 run, 0 failed, 0 skipped", run.Item2);
+                Assert.Contains("second@example.com", QueuedEmails()[2]);
             }
         }
 
