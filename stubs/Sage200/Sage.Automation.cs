@@ -15,8 +15,8 @@ namespace Sage.Data
 
         public string Name { get; }
 
-        /// <summary>The bound connection to the active company, null until BindConnection succeeds.</summary>
-        public DbConnection ModelContext { get; private set; }
+        /// <summary>The data model bound to the active company, null until BindConnection succeeds.</summary>
+        public Sage.Accounting.DataModel.DataContext ModelContext { get; private set; }
 
         public static DataModelFactory CreateNew(string Name) => new DataModelFactory(Name);
 
@@ -33,7 +33,7 @@ namespace Sage.Data
             if (string.IsNullOrEmpty(CompanyStore.FilePath)) return false;
             DbConnection connection = CompanyStore.CreateConnection();
             connection.Open();
-            ModelContext = connection;
+            ModelContext = new Sage.Accounting.DataModel.DataContext(connection);
             return true;
         }
     }

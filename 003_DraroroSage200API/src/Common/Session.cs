@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 
-using Microsoft.AspNet.Identity;
-
 using Draroro.Sage200.Licensing;
 
 using Sage.Accounting.DataModel;
@@ -109,7 +107,7 @@ namespace Draroro.Sage200.API.Common
         {
             try
             {
-                string companyContext = SAAMappedDiagnosticsLogicalContextKeys.CompanyNumber;
+                string companyContext = LogContextCompany;
 
                 string companyName = session.CompanyName;
                 if(companyName == null)
@@ -118,8 +116,8 @@ namespace Draroro.Sage200.API.Common
                 }
 
                 MappedDiagnosticsLogicalContext.Set(companyContext, companyName);
-                MappedDiagnosticsLogicalContext.Set(SAAMappedDiagnosticsLogicalContextKeys.LogRoot, session.LogRoot ?? "");
-                MappedDiagnosticsLogicalContext.Set(SAAMappedDiagnosticsLogicalContextKeys.TraceLoggingEnabled, session.TracingEnabled ? "1" : "0");
+                MappedDiagnosticsLogicalContext.Set(LogContextRoot, session.LogRoot ?? "");
+                MappedDiagnosticsLogicalContext.Set(LogContextTrace, session.TracingEnabled ? "True" : "False");
             }
             catch { }
         }
@@ -177,7 +175,7 @@ namespace Draroro.Sage200.API.Common
 
             LoadLoggingSettings(session);
 
-			if (Licensing.Licensing.Licensed(LicenseTypeEnum.Sage200_TW_API, true) == false)
+			if (Licensing.Licensing.Licensed(LicenseTypeEnum.API, true) == false)
 				throw new ApplicationException("User does not have appropriate licensing for Sage200 API Services");
 
 			return session;

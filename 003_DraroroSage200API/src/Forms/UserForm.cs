@@ -7,7 +7,7 @@ using Sage.Accounting.DataModel;
 
 using Sage.Common.Controls;
 
-using Microsoft.AspNet.Identity;
+using Draroro.Sage200.WebAPI.Setup.Core;
 using Draroro.Sage200.API.Models;
 using Draroro.Sage200.Licensing;
 using Sage.ObjectStore.Controls;
@@ -37,7 +37,7 @@ namespace Draroro.Sage200.API.Forms
 
 		#region Constructors
 
-		public UserForm() : base(LicenseTypeEnum.Sage200_TW_API)
+		public UserForm() : base(LicenseTypeEnum.API)
 		{
 			InitializeComponent();
 
@@ -93,8 +93,7 @@ namespace Draroro.Sage200.API.Forms
 		{
 			try
 			{
-				PasswordHasher ph = new PasswordHasher();
-				MessageBox.Show(ph.VerifyHashedPassword(user.PasswordHash, txtPassword.Text).ToString(), "Password Verification", MessageBoxButtons.OK, MessageBoxIcon.Information);
+				MessageBox.Show(IdentityPasswordHasher.Verify(user.PasswordHash, txtPassword.Text).ToString(), "Password Verification", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			}
 			catch (Exception ex)
 			{

@@ -1,0 +1,9 @@
+namespace Draroro.Sage200.API.Models.Stock
+{
+    public enum AdjustmentType
+    {
+        GoodsIn,
+        WriteOff,
+        Transfer
+    }
+}
