@@ -45,6 +45,22 @@ namespace Sage.Accounting.NominalLedger
 
         public NominalCodes CreateNew() => new NominalCodes();
     }
+
+    public class NominalCodeFactory
+    {
+        public static NominalCodeFactory Factory { get; } = new NominalCodeFactory();
+
+        /// <summary>The account with this number, cost centre and department, or null.</summary>
+        public NominalCode FetchAllowNull(Common.NominalSpecification specification)
+        {
+            NominalCodes codes = new NominalCodes();
+            codes.Query.Filters.Add(new Filter("Reference", specification.AccountNumber));
+            codes.Query.Filters.Add(new Filter("CostCentre", specification.CostCentre ?? ""));
+            codes.Query.Filters.Add(new Filter("Department", specification.Department ?? ""));
+            codes.Find();
+            return codes.First;
+        }
+    }
 }
 
 namespace Sage.Accounting.Common
@@ -61,6 +77,12 @@ namespace Sage.Accounting.Common
         public string AccountNumber { get; set; }
         public string CostCentre { get; set; }
         public string Department { get; set; }
+    }
+
+    public class NominalSpecificationFactory
+    {
+        public static NominalSpecificationFactory Factory { get; } = new NominalSpecificationFactory();
+        public NominalSpecification CreateNew(string accountNumber, string costCentre, string department) => new NominalSpecification(accountNumber, costCentre, department);
     }
 }
 

@@ -21,6 +21,7 @@ namespace Sage.Accounting
     public class PersistentPOPOrderReturn : BusinessObject
     {
         protected Field _POPOrderReturn, _DocumentNo, _DocumentType, _DocumentStatus, _Supplier, _SupplierDocumentNo, _DocumentDate, _RequestedDeliveryDate, _Warehouse;
+        protected Field _AuthorisationStatus;
         protected Field _TotalNetValue, _PrintStatus, _OrderReturnAnaCode1, _OrderReturnAnaCode2, _OrderReturnAnaCode3, _OrderReturnAnaCode4, _OrderReturnAnaCode5;
 
         [MetaDataField(FieldPropertyName = "_POPOrderReturn", ColumnName = "POPOrderReturnID", IsPrimaryKey = true, DbType = DbType.Int64)]
@@ -45,6 +46,8 @@ namespace Sage.Accounting
         public virtual decimal TotalNetValue { get { return _TotalNetValue.GetDecimal(); } set { _TotalNetValue.Value = value; } }
         [MetaDataField(DbType = DbType.Boolean)]
         public virtual bool PrintStatus { get { return _PrintStatus.GetBoolean(); } set { _PrintStatus.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_AuthorisationStatus", ColumnName = "AuthorisationStatusID", DbType = DbType.Int64)]
+        public virtual POPAuthorisationStatusEnum AuthorisationStatus { get { return (POPAuthorisationStatusEnum)_AuthorisationStatus.GetInt32(); } set { _AuthorisationStatus.Value = value; } }
         [MetaDataField(DbType = DbType.String)]
         public virtual string OrderReturnAnaCode1 { get { return _OrderReturnAnaCode1.GetString(); } set { _OrderReturnAnaCode1.Value = value; } }
         [MetaDataField(DbType = DbType.String)]
@@ -62,6 +65,7 @@ namespace Sage.Accounting
     {
         protected Field _POPOrderReturnLine, _POPOrderReturn, _LineType, _ItemCode, _Item, _WarehouseItem, _TaxCode, _IsLocked;
         protected Field _LineQuantity, _UnitBuyingPrice, _LineTotalValue, _ReceiptReturnQuantity, _InvoiceCreditQuantity;
+        protected Field _PrintSequenceNumber, _ItemDescription, _RequestedDeliveryDate, _Warehouse;
         protected Field _LandedCostsValue;
 
         [MetaDataField(FieldPropertyName = "_POPOrderReturnLine", ColumnName = "POPOrderReturnLineID", IsPrimaryKey = true, DbType = DbType.Int64)]
@@ -94,6 +98,14 @@ namespace Sage.Accounting
         public virtual decimal ReceiptReturnQuantity { get { return _ReceiptReturnQuantity.GetDecimal(); } set { _ReceiptReturnQuantity.Value = value; } }
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal InvoiceCreditQuantity { get { return _InvoiceCreditQuantity.GetDecimal(); } set { _InvoiceCreditQuantity.Value = value; } }
+        [MetaDataField(DbType = DbType.Int16)]
+        public virtual short PrintSequenceNumber { get { return _PrintSequenceNumber.GetInt16(); } set { _PrintSequenceNumber.Value = value; } }
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string ItemDescription { get { return _ItemDescription.GetString(); } set { _ItemDescription.Value = value; } }
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime RequestedDeliveryDate { get { return _RequestedDeliveryDate.GetDateTime(); } set { _RequestedDeliveryDate.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_Warehouse", ColumnName = "WarehouseID", DbType = DbType.Int64)]
+        public virtual DbKey WarehouseDbKey { get { return _Warehouse.GetDbKey(); } set { _Warehouse.Value = value; } }
     }
 
     /// <summary>A goods received (or returned) note line: what one receipt took in for an order line.</summary>
@@ -121,6 +133,7 @@ namespace Sage.Accounting
     public class PersistentPOPSetting : BusinessObject
     {
         protected Field _POPSetting, _AutoGenOrderReturnNos, _RecordCancelledOrdLines, _NextOrderNo;
+        protected Field _NextReturnNo, _OrdersNeedAuthorisation, _AllowUnauthorisedOrderProcessing;
         [MetaDataField(FieldPropertyName = "_POPSetting", ColumnName = "POPSettingID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey POPSetting => _POPSetting.GetDbKey();
         [MetaDataField(DbType = DbType.Boolean)]
@@ -129,6 +142,12 @@ namespace Sage.Accounting
         public virtual bool RecordCancelledOrdLines { get { return _RecordCancelledOrdLines.GetBoolean(); } set { _RecordCancelledOrdLines.Value = value; } }
         [MetaDataField(DbType = DbType.Int64)]
         public virtual long NextOrderNo { get { return _NextOrderNo.GetInt64(); } set { _NextOrderNo.Value = value; } }
+        [MetaDataField(DbType = DbType.Int64)]
+        public virtual long NextReturnNo { get { return _NextReturnNo.GetInt64(); } set { _NextReturnNo.Value = value; } }
+        [MetaDataField(DbType = DbType.Boolean)]
+        public virtual bool OrdersNeedAuthorisation { get { return _OrdersNeedAuthorisation.GetBoolean(); } set { _OrdersNeedAuthorisation.Value = value; } }
+        [MetaDataField(DbType = DbType.Boolean)]
+        public virtual bool AllowUnauthorisedOrderProcessing { get { return _AllowUnauthorisedOrderProcessing.GetBoolean(); } set { _AllowUnauthorisedOrderProcessing.Value = value; } }
     }
 }
 
@@ -149,6 +168,11 @@ namespace Sage.Accounting.PurchaseLedger
         public PurchaseInvoiceInstrument Instrument { get; set; }
     }
 
+    public class PendingPurchaseCreditNoteBatchItem
+    {
+        public PurchaseCreditNoteInstrument Instrument { get; set; }
+    }
+
     /// <summary>Invoices matched and waiting to post: Commit posts each to the supplier's account and runs what matching leaves to do.</summary>
     public class PendingPurchaseBatchEntry
     {
@@ -159,11 +183,12 @@ namespace Sage.Accounting.PurchaseLedger
         {
             using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
             {
-                foreach (PendingPurchaseInvoiceBatchItem item in BatchItems)
+                foreach (object item in BatchItems)
                 {
-                    PurchaseInvoiceInstrument invoice = item.Instrument;
+                    TradeLedger.TradingNotificationInstrument invoice = (item as PendingPurchaseInvoiceBatchItem)?.Instrument ?? (TradeLedger.TradingNotificationInstrument)((PendingPurchaseCreditNoteBatchItem)item).Instrument;
+                    var type = invoice is PurchaseCreditNoteInstrument ? TradingAccountEntryTypeEnum.tatCreditNote : TradingAccountEntryTypeEnum.tatInvoice;
                     var entry = new PostedPurchaseAccountEntry();
-                    entry.Post(invoice.Supplier.TradingAccountID, TradingAccountEntryTypeEnum.tatInvoice, invoice.InstrumentNo, invoice.SecondReferenceNo, invoice.InstrumentDate, invoice.GoodsValue, invoice.TaxValue);
+                    entry.Post(invoice.Trader.TradingAccountID, type, invoice.InstrumentNo, invoice.SecondReferenceNo, invoice.InstrumentDate, invoice.GoodsValue, invoice.TaxValue);
                 }
                 Committed?.Invoke();
                 transaction.Commit();
@@ -201,6 +226,8 @@ namespace Sage.Accounting.POP
 {
     public enum POPDocumentTypeEnum { EnumPOPDocumentTypeOrder = 0, EnumPOPDocumentTypeReturn = 1 }
 
+    public enum POPAuthorisationStatusEnum { EnumPOPAuthorisationStatusNotRequired = 0, EnumPOPAuthorisationStatusPendingAuthorisation = 1, EnumPOPAuthorisationStatusAuthorised = 2 }
+
     public class POPOrderReturn : PersistentPOPOrderReturn
     {
         private POPOrderReturnLines _lines;
@@ -236,10 +263,10 @@ namespace Sage.Accounting.POP
 
         public void CalculateValues() => TotalNetValue = POPOrderReturnLines.Of(POPOrderReturn).Sum(l => l.LineTotalValue);
 
-        /// <summary>Confirms the order: its lines count as on order in their holdings.</summary>
+        /// <summary>Confirms the order: its lines count as on order in their holdings (a return's are not on order).</summary>
         public void Confirm()
         {
-            foreach (POPOrderReturnLine line in POPOrderReturnLines.Of(POPOrderReturn))
+            foreach (POPOrderReturnLine line in DocumentType == POPDocumentTypeEnum.EnumPOPDocumentTypeOrder ? POPOrderReturnLines.Of(POPOrderReturn) : new List<POPOrderReturnLine>())
             {
                 WarehouseItem holding = (WarehouseItem)GetForeignObject(new WarehouseItem(), line.WarehouseItemDbKey);
                 if (holding == null) continue;
@@ -266,11 +293,17 @@ namespace Sage.Accounting.POP
     public class POPOrder : POPOrderReturn
     {
         public POPOrder() { DocumentType = POPDocumentTypeEnum.EnumPOPDocumentTypeOrder; }
+
+        [MetaDataField(FieldPropertyName = "_DocumentNo", ColumnName = "DocumentNo", DbType = DbType.String)]
+        public virtual string OrderNo => DocumentNo;
     }
 
     public class POPReturn : POPOrderReturn
     {
         public POPReturn() { DocumentType = POPDocumentTypeEnum.EnumPOPDocumentTypeReturn; }
+
+        [MetaDataField(FieldPropertyName = "_DocumentNo", ColumnName = "DocumentNo", DbType = DbType.String)]
+        public virtual string ReturnNo => DocumentNo;
     }
 
     public class POPOrders : PersistentObjectCollection
@@ -278,6 +311,13 @@ namespace Sage.Accounting.POP
         public POPOrders() { Query.Filters.Add(new Filter("DocumentType", POPDocumentTypeEnum.EnumPOPDocumentTypeOrder)); }
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new POPOrder());
         public new POPOrder First => (POPOrder)base.First;
+    }
+
+    public class POPReturns : PersistentObjectCollection
+    {
+        public POPReturns() { Query.Filters.Add(new Filter("DocumentType", POPDocumentTypeEnum.EnumPOPDocumentTypeReturn)); }
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new POPReturn());
+        public new POPReturn First => (POPReturn)base.First;
     }
 
     public class POPOrderReturnLine : PersistentPOPOrderReturnLine
@@ -320,6 +360,15 @@ namespace Sage.Accounting.POP
         }
 
         public StockItemUnit BuyingUnit { get; set; }
+
+        public PersistentWarehouse Warehouse
+        {
+            get { return (Warehouse)GetForeignObject(new Warehouse(), WarehouseDbKey); }
+            set { WarehouseDbKey = value?.Warehouse; }
+        }
+
+        /// <summary>The price the item is bought at when the line names none: its standard cost.</summary>
+        public decimal GetDefaultBuyingPrice(PurchaseLedger.Supplier supplier, StockItem item) => item.StandardCost;
 
         public TaxModule.TaxCode TaxCode
         {
@@ -396,6 +445,15 @@ namespace Sage.Accounting.POP
             Setting.NextOrderNo = Math.Max(Setting.NextOrderNo, 1);
             string number = Setting.NextOrderNo.ToString("D10");
             Setting.NextOrderNo++;
+            Setting.Update();
+            return number;
+        }
+
+        public string GetNextReturnNo()
+        {
+            Setting.NextReturnNo = Math.Max(Setting.NextReturnNo, 1);
+            string number = Setting.NextReturnNo.ToString("D10");
+            Setting.NextReturnNo++;
             Setting.Update();
             return number;
         }
@@ -528,7 +586,13 @@ namespace Sage.Accounting.POP
         public decimal LineQuantity => Line.ReceiptReturnQuantity;
         public decimal ActualInvCredQuantity => Line.InvoiceCreditQuantity;
         public decimal DiscountedUnitPrice => Line.UnitBuyingPrice;
-        public bool IsSelected { get; set; }
+        private bool _isSelected;
+        /// <summary>Selecting a line with no quantity to invoice takes all that is left to invoice on it.</summary>
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set { _isSelected = value; if (value && InvoiceCreditQuantity == 0) InvoiceCreditQuantity = LineQuantity - ActualInvCredQuantity; }
+        }
         public decimal InvoiceCreditQuantity { get; set; }
         public decimal? NewPrice;
         public decimal NewDiscountedUnitPrice { get { return NewPrice ?? DiscountedUnitPrice; } set { NewPrice = value; } }
@@ -575,13 +639,16 @@ namespace Sage.Accounting.POP
         public PurchaseLedger.PendingPurchaseBatchEntry Post()
         {
             List<POPInvCredItem> selected = Selected.ToList();
-            var invoice = new PurchaseLedger.PurchaseInvoiceInstrument
-            {
-                Supplier = Supplier, InstrumentNo = InvoiceCreditNo, InstrumentDate = InvoiceCreditDate,
-                GoodsValue = selected.Sum(i => Math.Round(i.InvoiceCreditQuantity * i.NewDiscountedUnitPrice, 2)), TaxValue = ConfirmedTaxValue,
-            };
+            // An invoice when matching invoices, else a credit note.
+            TradeLedger.TradingNotificationInstrument invoice = MatchInvoices ? (TradeLedger.TradingNotificationInstrument)new PurchaseLedger.PurchaseInvoiceInstrument() : new PurchaseLedger.PurchaseCreditNoteInstrument();
+            invoice.Trader = Supplier;
+            invoice.InstrumentNo = InvoiceCreditNo;
+            invoice.InstrumentDate = InvoiceCreditDate;
+            invoice.GoodsValue = selected.Sum(i => Math.Round(i.InvoiceCreditQuantity * i.NewDiscountedUnitPrice, 2));
+            invoice.TaxValue = ConfirmedTaxValue;
             var entry = new PurchaseLedger.PendingPurchaseBatchEntry();
-            entry.BatchItems.Add(new PurchaseLedger.PendingPurchaseInvoiceBatchItem { Instrument = invoice });
+            entry.BatchItems.Add(MatchInvoices ? (object)new PurchaseLedger.PendingPurchaseInvoiceBatchItem { Instrument = (PurchaseLedger.PurchaseInvoiceInstrument)invoice }
+                : new PurchaseLedger.PendingPurchaseCreditNoteBatchItem { Instrument = (PurchaseLedger.PurchaseCreditNoteInstrument)invoice });
             entry.Committed = () =>
             {
                 foreach (POPInvCredItem item in selected)

@@ -23,9 +23,9 @@ namespace Sage.Accounting.OrderProcessing
     public enum LineTypeEnum { EnumLineTypeComment = 0, Comment = 0, EnumLineTypeFreeText = 1, EnumLineTypeCharge = 2, EnumLineTypeStandard = 3, Product = 3 }
 
     /// <summary>Live orders carry no hold (ready for input, released to processing); on hold, cancelled and complete ones don't.</summary>
-    public enum DocumentStatusEnum { Live = 0, NoHolds = 0, InputReady = 0, Released = 0, OnHold = 1, Cancelled = 2, Complete = 3 }
+    public enum DocumentStatusEnum { Live = 0, NoHolds = 0, InputReady = 0, Released = 0, OnHold = 1, Cancelled = 2, Complete = 3, EnumDocumentStatusComplete = 3 }
 
-    public enum DocumentPrintStatusEnum { NotYetBeenPrinted = 0, PrintedOncePlusPrintHasChanged = 1, Printed = 2 }
+    public enum DocumentPrintStatusEnum { NotYetBeenPrinted = 0, EnumDocumentPrintStatusNotPrinted = 0, PrintedOncePlusPrintHasChanged = 1, Printed = 2 }
 }
 
 namespace Sage.Accounting.Stock
@@ -124,6 +124,10 @@ namespace Sage.Accounting.Exceptions
     public class Ex20885Exception : Exception { }
     public class StockItemHoldingInsufficientException : Exception { }
     public class PriceAndDiscountHaveManualValuesException : Exception { }
+    public class Ex20301Exception : Exception { }
+    public class Ex20235Exception : Exception { }
+    public class DeliveryDateIsEarlierThanOrderDateException : Exception { }
+    public class DeliveryDateIsInThePastException : Exception { }
 }
 
 namespace Sage.ObjectStore
@@ -216,6 +220,7 @@ namespace Sage.Accounting
     {
         protected Field _SOPOrderReturn, _DocumentNo, _DocumentType, _DocumentStatus, _DocumentPrintStatus, _Customer, _CustomerObject;
         protected Field _CustomerDocumentNo, _DocumentDate, _RequestedDeliveryDate, _TotalNetValue, _TotalTaxValue, _TotalGrossValue, _Warehouse;
+        protected Field _PromisedDeliveryDate, _UseInvoiceAddress;
 
         [MetaDataField(FieldPropertyName = "_SOPOrderReturn", ColumnName = "SOPOrderReturnID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey SOPOrderReturn => _SOPOrderReturn.GetDbKey();
@@ -263,6 +268,13 @@ namespace Sage.Accounting
         [MetaDataField(FieldPropertyName = "_RequestedDeliveryDate", ColumnName = "RequestedDeliveryDate", DbType = DbType.DateTime)]
         public virtual DateTime RequiredDate => RequestedDeliveryDate;
 
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime PromisedDeliveryDate { get { return _PromisedDeliveryDate.GetDateTime(); } set { _PromisedDeliveryDate.Value = value; } }
+
+        /// <summary>Whether the document delivers to the customer's invoice address (false once it has its own delivery address).</summary>
+        [MetaDataField(DbType = DbType.Boolean)]
+        public virtual bool UseInvoiceAddress { get { return _UseInvoiceAddress.IsNull || _UseInvoiceAddress.GetBoolean(); } set { _UseInvoiceAddress.Value = value; } }
+
         [MetaDataField(FieldPropertyName = "_Warehouse", ColumnName = "WarehouseID", DbType = DbType.Int64)]
         public virtual DbKey WarehouseDbKey { get { return _Warehouse.GetDbKey(); } set { _Warehouse.Value = value; } }
 
@@ -274,6 +286,56 @@ namespace Sage.Accounting
 
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal TotalGrossValue { get { return _TotalGrossValue.GetDecimal(); } set { _TotalGrossValue.Value = value; } }
+    }
+
+    /// <summary>A document's own delivery address.</summary>
+    [PersistentObject(TableName = "SOPDocDelAddress")]
+    public class PersistentSOPDocDelAddress : BusinessObject
+    {
+        protected Field _SOPDocDelAddress, _SOPOrderReturn, _SOPOrderReturnObject, _UseInvoiceAddress, _CountryCode;
+        protected Field _Description, _PostalName, _AddressLine1, _AddressLine2, _AddressLine3, _AddressLine4, _City, _County, _Country;
+        protected Field _PostCode, _Contact, _TelephoneNo, _FaxNo, _EmailAddress, _TaxNo;
+
+        [MetaDataField(FieldPropertyName = "_SOPDocDelAddress", ColumnName = "SOPDocDelAddressID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey SOPDocDelAddress => _SOPDocDelAddress.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_SOPOrderReturn", ColumnName = "SOPOrderReturnID", DbType = DbType.Int64, LinkedFieldName = "SOPOrderReturn")]
+        public virtual DbKey SOPOrderReturnDbKey { get { return _SOPOrderReturn.GetDbKey(); } set { _SOPOrderReturnObject.Value = null; _SOPOrderReturn.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_SOPOrderReturnObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "SOPOrderReturnDbKey")]
+        public virtual SOPOrderReturn SOPOrderReturn
+        {
+            get { return (SOPOrderReturn)(_SOPOrderReturnObject.IsNull ? _SOPOrderReturnObject.ValueRaw = GetForeignObject(new SOPOrderReturn(), SOPOrderReturnDbKey) : _SOPOrderReturnObject.Value); }
+            set { _SOPOrderReturnObject.ValueRaw = value; _SOPOrderReturn.Value = value; }
+        }
+
+        [MetaDataField(DbType = DbType.Boolean)]
+        public virtual bool UseInvoiceAddress { get { return _UseInvoiceAddress.GetBoolean(); } set { _UseInvoiceAddress.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_CountryCode", ColumnName = "SYSCountryCodeID", DbType = DbType.Int64)]
+        public virtual DbKey CountryCodeDbKey { get { return _CountryCode.GetDbKey(); } set { _CountryCode.Value = value; } }
+
+        public SystemManager.CountryCode CountryCode
+        {
+            get { return (SystemManager.CountryCode)GetForeignObject(new SystemManager.CountryCode(), CountryCodeDbKey); }
+            set { CountryCodeDbKey = value?.SYSCountryCode; }
+        }
+
+        [MetaDataField(DbType = DbType.String)] public virtual string Description { get { return _Description.GetString(); } set { _Description.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string PostalName { get { return _PostalName.GetString(); } set { _PostalName.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine1 { get { return _AddressLine1.GetString(); } set { _AddressLine1.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine2 { get { return _AddressLine2.GetString(); } set { _AddressLine2.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine3 { get { return _AddressLine3.GetString(); } set { _AddressLine3.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine4 { get { return _AddressLine4.GetString(); } set { _AddressLine4.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string City { get { return _City.GetString(); } set { _City.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string County { get { return _County.GetString(); } set { _County.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string Country { get { return _Country.GetString(); } set { _Country.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string PostCode { get { return _PostCode.GetString(); } set { _PostCode.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string Contact { get { return _Contact.GetString(); } set { _Contact.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string TelephoneNo { get { return _TelephoneNo.GetString(); } set { _TelephoneNo.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string FaxNo { get { return _FaxNo.GetString(); } set { _FaxNo.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string EmailAddress { get { return _EmailAddress.GetString(); } set { _EmailAddress.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string TaxNo { get { return _TaxNo.GetString(); } set { _TaxNo.Value = value; } }
     }
 
     [PersistentObject(TableName = "SOPOrderReturnLine")]
@@ -587,6 +649,16 @@ namespace Sage.Accounting.SOP
     public class SOPOrderReturn : PersistentSOPOrderReturn
     {
         private SOPOrderReturnLines _lines;
+        private string _tempDocumentNo;
+
+        public Warehouse Warehouse
+        {
+            get { return (Warehouse)GetForeignObject(new Warehouse(), WarehouseDbKey); }
+            set { WarehouseDbKey = value?.Warehouse; }
+        }
+
+        /// <summary>The number the document carries until it is given its real one.</summary>
+        public string TempDocumentNo => _tempDocumentNo ?? (_tempDocumentNo = TemporaryDocumentNumberManager.GetNextTemporaryDocumentNumber());
 
         /// <summary>The lines (found on first use; Find again to refresh).</summary>
         public SOPOrderReturnLines Lines
@@ -663,7 +735,21 @@ namespace Sage.Accounting.SOP
     {
         public SOPReturn() { DocumentType = SOPDocumentTypeEnum.Return; }
 
+        /// <summary>Confirms the return: it is live to receive against.</summary>
+        public void Confirm(bool confirm)
+        {
+            if (confirm) DocumentStatus = DocumentStatusEnum.Live;
+        }
+
         public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For("SOP Document");
+    }
+
+    public class SOPDocDelAddress : PersistentSOPDocDelAddress { }
+
+    public class SOPDocDelAddresses : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new SOPDocDelAddress());
+        public new SOPDocDelAddress First => (SOPDocDelAddress)base.First;
     }
 
     public class SOPOrderReturns : PersistentObjectCollection
@@ -762,11 +848,12 @@ namespace Sage.Accounting.SOP
         /// <summary>The quantity the line is to have allocated when posted.</summary>
         public decimal ToAllocateQuantity { get { return _toAllocate ?? AllocatedQuantity; } set { _toAllocate = value; } }
 
-        /// <summary>Saves the line (taking the order's warehouse holding of its item when it has none) and allocates what was asked.</summary>
+        /// <summary>Saves the line (taking the order's warehouse holding of its item, and its customer's tax code, when it has none) and allocates what was asked.</summary>
         public override void Post()
         {
             using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
             {
+                if (TaxCodeDbKey.IsNull) TaxCodeDbKey = SOPOrderReturn?.Customer?.DefaultTaxCodeDbKey;
                 if (WarehouseItemDbKey.IsNull && !ItemDbKey.IsNull)
                 {
                     var holdings = new WarehouseItems();
@@ -1070,6 +1157,10 @@ namespace Sage.Accounting.SOP
 
     public class SOPLedger
     {
+        public string GetNextOrderNumber() => SOPOrderReturn.NextNumber(new SOPOrder(), "DocumentNo", " WHERE [DocumentTypeID] = " + (int)SOPDocumentTypeEnum.SaleOrder);
+
+        public string GetNextReturnNumber() => SOPOrderReturn.NextNumber(new SOPReturn(), "DocumentNo", " WHERE [DocumentTypeID] = " + (int)SOPDocumentTypeEnum.Return);
+
         /// <summary>The company's SOP settings (the first row; defaults when there is none).</summary>
         public SOPSetting Setting
         {
@@ -1278,6 +1369,11 @@ namespace Sage.Accounting.SOP
 
     public class SOPInvoiceCredit : PersistentSOPInvoiceCredit
     {
+        /// <summary>Complete once posted to the sales ledger.</summary>
+        public DocumentStatusEnum DocumentStatus => Posted ? DocumentStatusEnum.Complete : DocumentStatusEnum.Live;
+        public decimal InvoicedNetValue => TotalNetValue;
+        public decimal InvoicedTaxValue => TotalTaxValue;
+        public decimal InvoicedGrossValue => TotalNetValue + TotalTaxValue;
         public SOPInvoiceCreditLines Lines => (SOPInvoiceCreditLines)GetForeignObjects(new SOPInvoiceCreditLines(), "SOPInvoiceCreditDbKey", "SOPInvoiceCredit");
     }
 
@@ -1285,6 +1381,14 @@ namespace Sage.Accounting.SOP
     {
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new SOPInvoiceCredit());
         public new SOPInvoiceCredit First => (SOPInvoiceCredit)base.First;
+
+        /// <summary>Finds; a "SOPOrderReturn" filter given a document number means the order or return invoiced.</summary>
+        public override void Find()
+        {
+            foreach (Filter filter in Query.Filters.OfType<Filter>())
+                if (filter.FieldName == "SOPOrderReturn" && filter.Value is string) filter.FieldName = "OrderReturnNo";
+            base.Find();
+        }
     }
 
     public class SOPInvoiceCreditLine : PersistentSOPInvoiceCreditLine { }
@@ -1304,6 +1408,9 @@ namespace Sage.Accounting.SOP
     {
         public string DocumentNo { get; set; }
         public string Reason { get; set; }
+        public System.Collections.ArrayList DocumentNoList { get; } = new System.Collections.ArrayList();
+        public bool UnpostedPayments { get; set; }
+        public string NegativeSummaryTaxCode { get; set; }
         public override string ToString() => DocumentNo + ": " + Reason;
     }
 
@@ -1323,6 +1430,14 @@ namespace Sage.Accounting.SOP
         public string OrderNumberFrom { get; set; }
         public string OrderNumberTo { get; set; }
         public SOPInvCredPreparedItems PreparedItems { get; } = new SOPInvCredPreparedItems();
+        public List<SOPInvCredRejectedItem> RejectedItems { get; } = new List<SOPInvCredRejectedItem>();
+
+        public void ClearCriteria()
+        {
+            OrderNumberFrom = OrderNumberTo = null;
+            PreparedItems.Clear();
+            RejectedItems.Clear();
+        }
 
         public void PrepareInvoiceCreditsToPrint(bool print)
         {
@@ -1388,6 +1503,8 @@ namespace Sage.Accounting.SOP
         public SOPInvoiceCredit InvoiceCredit { get; set; }
         public DbKey SOPInvoiceCreditID => InvoiceCredit.SOPInvoiceCredit;
         public string DocumentNo => InvoiceCredit.DocumentNo;
+        /// <summary>Why posting the invoice failed, if it did.</summary>
+        public string ExceptionMessage { get; set; }
     }
 
     public class SOPPostInvoiceCreditItems : List<SOPPostInvoiceCreditItem> { }
@@ -1420,16 +1537,23 @@ namespace Sage.Accounting.SOP
         {
             foreach (SOPPostInvoiceCreditItem item in InvoiceCreditItems)
             {
-                using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
+                try
                 {
-                    SOPInvoiceCredit invoice = item.InvoiceCredit;
-                    var type = invoice.InvoiceCreditType == SOPInvoiceCreditTypeEnum.CreditNote ? TradingAccountEntryTypeEnum.tatCreditNote : TradingAccountEntryTypeEnum.tatInvoice;
-                    var entry = new SalesLedger.PostedSalesAccountEntry();
-                    CompanyStore.EnsureSchema(entry.Map, null);
-                    entry.Post(invoice.CustomerDbKey, type, invoice.DocumentNo, invoice.OrderReturnNo, invoice.DocumentDate, invoice.TotalNetValue, invoice.TotalTaxValue);
-                    invoice.Posted = true;
-                    invoice.Update();
-                    transaction.Commit();
+                    using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
+                    {
+                        SOPInvoiceCredit invoice = item.InvoiceCredit;
+                        var type = invoice.InvoiceCreditType == SOPInvoiceCreditTypeEnum.CreditNote ? TradingAccountEntryTypeEnum.tatCreditNote : TradingAccountEntryTypeEnum.tatInvoice;
+                        var entry = new SalesLedger.PostedSalesAccountEntry();
+                        CompanyStore.EnsureSchema(entry.Map, null);
+                        entry.Post(invoice.CustomerDbKey, type, invoice.DocumentNo, invoice.OrderReturnNo, invoice.DocumentDate, invoice.TotalNetValue, invoice.TotalTaxValue);
+                        invoice.Posted = true;
+                        invoice.Update();
+                        transaction.Commit();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    item.ExceptionMessage = ex.Message;
                 }
             }
         }

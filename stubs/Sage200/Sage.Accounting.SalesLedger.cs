@@ -101,6 +101,13 @@ namespace Sage.Accounting.SalesLedger
     {
         /// <summary>The posted transaction itself (the key of Sage's SLPostedCustomerTran).</summary>
         public DbKey SLPostedCustomerTranID => SLPostedCustomerTran;
+
+        // The names SOP's invoice posting finds an invoice's entry by: its reference, and its date.
+        [MetaDataField(FieldPropertyName = "_InstrumentNo", ColumnName = "TransactionReference", DbType = DbType.String)]
+        public virtual string MatchedToRef => InstrumentNo;
+
+        [MetaDataField(FieldPropertyName = "_InstrumentDate", ColumnName = "TransactionDate", DbType = DbType.DateTime)]
+        public virtual DateTime AccountingDate => InstrumentDate;
     }
 
     public class PostedSalesAccountEntries : PersistentObjectCollection

@@ -23,6 +23,7 @@ namespace Sage.Accounting
         protected Field _ProductGroupObject;
         protected Field _StandardCost;
         protected Field _AverageBuyingPrice;
+        protected Field _ItemType, _Description, _TaxCode;
 
         [MetaDataField(FieldPropertyName = "_Item", ColumnName = "ItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey Item => _Item.GetDbKey();
@@ -48,6 +49,21 @@ namespace Sage.Accounting
 
         [MetaDataField(DbType = DbType.String)]
         public virtual string Name { get { return _Name.GetString(); } set { _Name.Value = value; } }
+
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string Description { get { return _Description.GetString(); } set { _Description.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_ItemType", ColumnName = "StockItemTypeID", DbType = DbType.Int64)]
+        public virtual Stock.StockItemTypeEnum ItemType { get { return (Stock.StockItemTypeEnum)_ItemType.GetInt32(); } set { _ItemType.Value = value; } }
+
+        [MetaDataField(FieldPropertyName = "_TaxCode", ColumnName = "SYSTaxRateID", DbType = DbType.Int64)]
+        public virtual DbKey TaxCodeDbKey { get { return _TaxCode.GetDbKey(); } set { _TaxCode.Value = value; } }
+
+        public TaxModule.TaxCode TaxCode
+        {
+            get { return (TaxModule.TaxCode)GetForeignObject(new TaxModule.TaxCode(), TaxCodeDbKey); }
+            set { TaxCodeDbKey = value?.SYSTaxRate; }
+        }
     }
 
     [PersistentObject(TableName = "Warehouse")]

@@ -45,6 +45,7 @@ namespace Sage.Accounting.TradeLedger
         protected Field _County;
         protected Field _PostCode;
         protected Field _Country;
+        protected Field _DefaultNominal;
 
         /// <summary>The account's key (its trading account).</summary>
         public abstract DbKey TradingAccountID { get; }
@@ -62,6 +63,12 @@ namespace Sage.Accounting.TradeLedger
             get { return (TaxCode)GetForeignObject(new TaxCode(), DefaultTaxCodeDbKey); }
             set { DefaultTaxCodeDbKey = value?.SYSTaxRate; }
         }
+
+        [MetaDataField(FieldPropertyName = "_DefaultNominal", ColumnName = "DefaultNominalAccountID", DbType = DbType.Int64)]
+        public virtual DbKey DefaultNominalCodeDbKey { get { return _DefaultNominal.GetDbKey(); } set { _DefaultNominal.Value = value; } }
+
+        /// <summary>The nominal account the account's invoices and credit notes post to by default, or null.</summary>
+        public virtual NominalSpecification DefaultNominalCode => ((NominalLedger.NominalCode)GetForeignObject(new NominalLedger.NominalCode(), DefaultNominalCodeDbKey))?.NominalSpecification;
 
         [MetaDataField(FieldPropertyName = "_CountryCode", ColumnName = "SYSCountryCodeID", DbType = DbType.Int64)]
         public virtual DbKey CountryCodeDbKey { get { return _CountryCode.GetDbKey(); } set { _CountryCode.Value = value; } }
