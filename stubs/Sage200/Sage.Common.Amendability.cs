@@ -106,12 +106,16 @@ namespace Sage.Common.Amendability
 
         public AmendableControl this[int index] => new AmendableControl(_owner.Controls[index]);
 
+        private static Type Resolve(string typeName) => string.IsNullOrEmpty(typeName) ? null
+            : typeof(AmendableControl).Assembly.GetType("Sage.Common.Controls." + char.ToUpper(typeName[0]) + typeName.Substring(1))
+                ?? typeof(Control).Assembly.GetType("System.Windows.Forms." + typeName)
+                ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+
         /// <summary>Creates a control of the type named (a WinForms control's short name, or a full type name) and adds it; returns its index.</summary>
         public int Add(string typeName, string name)
         {
-            Type type = typeof(AmendableControl).Assembly.GetType("Sage.Common.Controls." + typeName)
-                ?? typeof(Control).Assembly.GetType("System.Windows.Forms." + typeName)
-                ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null)
+            // A name without a type (panelAMP) is a control of the kind its leading word names.
+            Type type = Resolve(typeName) ?? Resolve(name) ?? Resolve(new string(typeName.TakeWhile(char.IsLower).ToArray()))
                 ?? throw new ArgumentException("No control type " + typeName + ".");
             Control control = (Control)Activator.CreateInstance(type);
             control.Name = name;

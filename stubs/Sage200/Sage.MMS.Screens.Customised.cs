@@ -220,3 +220,83 @@ namespace Sage.Accounting.POP
         public new RequestedDeliveryDate First => (RequestedDeliveryDate)base.First;
     }
 }
+
+namespace Sage.MMS
+{
+    /// <summary>A Sage record screen with analysis code entry for its class of record (SOP screens: Sage's SOP entry).</summary>
+    public class AnalysisCodesScreen : BaseForm
+    {
+        private readonly string _friendlyClassName;
+        protected Sage.Accounting.Common.Forms.AnalysisCodeEntityInputControl analysisCodeEntityInputControl;
+
+        public AnalysisCodesScreen(string friendlyClassName, bool sop)
+        {
+            _friendlyClassName = friendlyClassName;
+            analysisCodeEntityInputControl = sop ? new Sage.Accounting.Common.Forms.SOPAnalysisCodeEntityInputControl { Name = "AnalysisCodeEntity" } : new Sage.Accounting.Common.Forms.AnalysisCodeEntityInputControl { Name = "analysisCodeEntityInputControl" };
+            analysisCodeEntityInputControl.Dock = DockStyle.Fill;
+            mainPanel.Controls.Add(analysisCodeEntityInputControl);
+        }
+
+        /// <summary>The record's analysis codes are shown once the screen is (and its amendments hooked on).</summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            analysisCodeEntityInputControl.Show(_friendlyClassName);
+        }
+    }
+}
+
+namespace Sage.MMS.SOP
+{
+    /// <summary>Sage's list of the sales orders for a stock item (a row per order line's item link).</summary>
+    public class ViewSalesOrdersForStockItemForm : BaseForm
+    {
+        protected Sage.ObjectStore.Controls.List SalesOrderLinesGrid = new Sage.ObjectStore.Controls.List { Name = "SalesOrderLinesGrid", Dock = DockStyle.Fill };
+        public ViewSalesOrdersForStockItemForm()
+        {
+            Text = "View Sales Orders for Stock Item";
+            for (int i = 0; i < 3; i++) SalesOrderLinesGrid.Columns.Add(new Sage.ObjectStore.Controls.ListColumn { Caption = i == 0 ? "Line" : "", DisplayMember = i == 0 ? "SOPOrderReturnLineDbKey" : null });
+            mainPanel.Controls.Add(SalesOrderLinesGrid);
+        }
+    }
+}
+
+namespace Sage.MMS.POP
+{
+    public class ViewPurchaseOrderDetailsForm : AnalysisCodesScreen { public ViewPurchaseOrderDetailsForm() : base("POP Document", false) { Text = "View Purchase Order Details"; } }
+    public class ViewPurchaseReturnDetailsForm : AnalysisCodesScreen { public ViewPurchaseReturnDetailsForm() : base("POP Document", false) { Text = "View Purchase Return Details"; } }
+
+    /// <summary>Sage's list of the purchase orders for a stock item (a row per order line's item link).</summary>
+    public class ViewPurchaseOrdersForStockItemForm : BaseForm
+    {
+        protected Sage.ObjectStore.Controls.List lstItems = new Sage.ObjectStore.Controls.List { Name = "lstItems", Dock = DockStyle.Fill };
+        public ViewPurchaseOrdersForStockItemForm()
+        {
+            Text = "View Purchase Orders for Stock Item";
+            for (int i = 0; i < 3; i++) lstItems.Columns.Add(new Sage.ObjectStore.Controls.ListColumn { Caption = i == 0 ? "Line" : "", DisplayMember = i == 0 ? "POPOrderReturnLineDbKey" : null });
+            mainPanel.Controls.Add(lstItems);
+        }
+    }
+}
+
+namespace Sage.MMS.SalesLedger
+{
+    public class EnterInvoiceForm : BaseForm { public EnterInvoiceForm() { Text = "Enter Invoice"; } }
+    public class EnterCreditNoteForm : BaseForm { public EnterCreditNoteForm() { Text = "Enter Credit Note"; } }
+    public class EnterReceiptForm : BaseForm { public EnterReceiptForm() { Text = "Enter Receipt"; } }
+    public class EnterPaymentForm : BaseForm { public EnterPaymentForm() { Text = "Enter Refund"; } }
+}
+
+namespace Sage.MMS.PurchaseLedger
+{
+    public class EnterInvoiceForm : BaseForm { public EnterInvoiceForm() { Text = "Enter Invoice"; } }
+    public class EnterCreditNoteForm : BaseForm { public EnterCreditNoteForm() { Text = "Enter Credit Note"; } }
+    public class EnterReceiptForm : BaseForm { public EnterReceiptForm() { Text = "Enter Refund"; } }
+    public class EnterPaymentForm : BaseForm { public EnterPaymentForm() { Text = "Enter Payment"; } }
+}
+
+namespace Sage.MMS.SystemManager
+{
+    public class SystemSettingsForm : BaseForm { public SystemSettingsForm() { Text = "System Settings"; } }
+    public class ViewSystemSettingsForm : BaseForm { public ViewSystemSettingsForm() { Text = "View System Settings"; } }
+}

@@ -4,29 +4,56 @@
 
 namespace Sage.MMS.SOP
 {
-    public class ViewOrderDetailsForm : Sage.MMS.BaseForm { public ViewOrderDetailsForm() { Text = "View Order Details"; } }
-    public class AmendOrderDetailsForm : Sage.MMS.BaseForm { public AmendOrderDetailsForm() { Text = "Amend Order Details"; } }
-    public class ViewSalesReturnDetailsForm : Sage.MMS.BaseForm { public ViewSalesReturnDetailsForm() { Text = "View Sales Return Details"; } }
-    public class AmendSalesReturnDetailsForm : Sage.MMS.BaseForm { public AmendSalesReturnDetailsForm() { Text = "Amend Sales Return Details"; } }
+    public class ViewOrderDetailsForm : Sage.MMS.AnalysisCodesScreen { public ViewOrderDetailsForm() : base("SOP Document", true) { Text = "View Order Details"; } }
+    public class AmendOrderDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendOrderDetailsForm() : base("SOP Document", true) { Text = "Amend Order Details"; } }
+    public class ViewSalesReturnDetailsForm : Sage.MMS.AnalysisCodesScreen { public ViewSalesReturnDetailsForm() : base("SOP Document", true) { Text = "View Sales Return Details"; } }
+    public class AmendSalesReturnDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendSalesReturnDetailsForm() : base("SOP Document", true) { Text = "Amend Sales Return Details"; } }
     public class ArchiveSOPHistoryForm : Sage.MMS.BaseForm { public ArchiveSOPHistoryForm() { Text = "Archive SOP History"; } }
-    public class SOPOrderLine : Sage.MMS.BaseForm { public SOPOrderLine() { Text = "Order Line"; } }
-    public class EnterNewOrderFullForm : Sage.MMS.BaseForm { public EnterNewOrderFullForm() { Text = "Enter New Order"; } }
-    public class EnterNewSalesReturnForm : Sage.MMS.BaseForm { public EnterNewSalesReturnForm() { Text = "Enter New Sales Return"; } }
-    public class EnterNewQuotationForm : Sage.MMS.BaseForm { public EnterNewQuotationForm() { Text = "Enter New Quotation"; } }
-    public class AmendQuotationDetailsForm : Sage.MMS.BaseForm { public AmendQuotationDetailsForm() { Text = "Amend Quotation Details"; } }
-    public class EnterNewProFormaForm : Sage.MMS.BaseForm { public EnterNewProFormaForm() { Text = "Enter New Pro Forma"; } }
-    public class AmendProFormaDetailsForm : Sage.MMS.BaseForm { public AmendProFormaDetailsForm() { Text = "Amend Pro Forma Details"; } }
-    public class ItemLineAnalysisCodesForm : Sage.MMS.BaseForm { public ItemLineAnalysisCodesForm() { Text = "Item Line Analysis Codes"; } }
+    /// <summary>Sage's sales order line: the line type choice, the line's panels, a navigator panel at the side.</summary>
+    public class SOPOrderLine : Sage.MMS.BaseForm
+    {
+        protected Sage.Common.Controls.RadioButton standardItemRadioButton = new Sage.Common.Controls.RadioButton { Name = "standardItemRadioButton", Text = "Standard item", Location = new System.Drawing.Point(10, 10), Checked = true };
+        protected Sage.Common.Controls.RadioButton freeTextRadioButton = new Sage.Common.Controls.RadioButton { Name = "freeTextRadioButton", Text = "Free text", Location = new System.Drawing.Point(150, 10) };
+        protected Sage.Common.Controls.Panel navigatorPanel = new Sage.Common.Controls.Panel { Name = "navigatorPanel", Dock = System.Windows.Forms.DockStyle.Fill };
+
+        public SOPOrderLine()
+        {
+            Text = "Order Line";
+            mainPanel.Controls.AddRange(new System.Windows.Forms.Control[] { standardItemRadioButton, freeTextRadioButton });
+            panelContent.Controls.Add(navigatorPanel);
+        }
+    }
+    public class EnterNewOrderFullForm : Sage.MMS.AnalysisCodesScreen { public EnterNewOrderFullForm() : base("SOP Document", true) { Text = "Enter New Order"; } }
+    public class EnterNewSalesReturnForm : Sage.MMS.AnalysisCodesScreen { public EnterNewSalesReturnForm() : base("SOP Document", true) { Text = "Enter New Sales Return"; } }
+    public class EnterNewQuotationForm : Sage.MMS.AnalysisCodesScreen { public EnterNewQuotationForm() : base("SOP Document", true) { Text = "Enter New Quotation"; } }
+    public class AmendQuotationDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendQuotationDetailsForm() : base("SOP Document", true) { Text = "Amend Quotation Details"; } }
+    public class EnterNewProFormaForm : Sage.MMS.AnalysisCodesScreen { public EnterNewProFormaForm() : base("SOP Document", true) { Text = "Enter New Pro Forma"; } }
+    public class AmendProFormaDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendProFormaDetailsForm() : base("SOP Document", true) { Text = "Amend Pro Forma Details"; } }
+    public class ItemLineAnalysisCodesForm : Sage.MMS.AnalysisCodesScreen { public ItemLineAnalysisCodesForm() : base("SOP Document", true) { Text = "Item Line Analysis Codes"; } }
 }
 
 namespace Sage.MMS.POP
 {
-    public class MaintainOrderLineForm : Sage.MMS.BaseForm { public MaintainOrderLineForm() { Text = "Order Line"; } }
-    public class EnterNewOrderForm : Sage.MMS.BaseForm { public EnterNewOrderForm() { Text = "Enter New Purchase Order"; } }
-    public class AmendPurchaseOrderDetailsForm : Sage.MMS.BaseForm { public AmendPurchaseOrderDetailsForm() { Text = "Amend Purchase Order Details"; } }
-    public class EnterNewPurchaseReturnForm : Sage.MMS.BaseForm { public EnterNewPurchaseReturnForm() { Text = "Enter New Purchase Return"; } }
-    public class AmendPurchaseReturnDetailsForm : Sage.MMS.BaseForm { public AmendPurchaseReturnDetailsForm() { Text = "Amend Purchase Return Details"; } }
-    public class ItemLineAnalysisCodesForm : Sage.MMS.BaseForm { public ItemLineAnalysisCodesForm() { Text = "Item Line Analysis Codes"; } }
+    /// <summary>Sage's purchase order line: with its landed costs (type, value, total), which Sage leaves disabled.</summary>
+    public class MaintainOrderLineForm : Sage.MMS.BaseForm
+    {
+        protected Sage.ObjectStore.Controls.EnumComboBox ddlLandCostType = new Sage.ObjectStore.Controls.EnumComboBox { Name = "ddlLandCostType", Enabled = false, Location = new System.Drawing.Point(10, 10) };
+        protected Sage.ObjectStore.Controls.NumberTextBox txtLandCosts = new Sage.ObjectStore.Controls.NumberTextBox { Name = "txtLandCosts", Enabled = false, Location = new System.Drawing.Point(10, 40) };
+        protected Sage.ObjectStore.Controls.NumberTextBox txtTotalLandCost = new Sage.ObjectStore.Controls.NumberTextBox { Name = "txtTotalLandCost", Enabled = false, Location = new System.Drawing.Point(10, 70) };
+
+        public MaintainOrderLineForm()
+        {
+            Text = "Order Line";
+            ddlLandCostType.Items.AddRange(new object[] { "None", "Percentage of value", "Value per unit" });
+            ddlLandCostType.SelectedIndex = 0;
+            mainPanel.Controls.AddRange(new System.Windows.Forms.Control[] { ddlLandCostType, txtLandCosts, txtTotalLandCost });
+        }
+    }
+    public class EnterNewOrderForm : Sage.MMS.AnalysisCodesScreen { public EnterNewOrderForm() : base("POP Document", false) { Text = "Enter New Purchase Order"; } }
+    public class AmendPurchaseOrderDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendPurchaseOrderDetailsForm() : base("POP Document", false) { Text = "Amend Purchase Order Details"; } }
+    public class EnterNewPurchaseReturnForm : Sage.MMS.AnalysisCodesScreen { public EnterNewPurchaseReturnForm() : base("POP Document", false) { Text = "Enter New Purchase Return"; } }
+    public class AmendPurchaseReturnDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendPurchaseReturnDetailsForm() : base("POP Document", false) { Text = "Amend Purchase Return Details"; } }
+    public class ItemLineAnalysisCodesForm : Sage.MMS.AnalysisCodesScreen { public ItemLineAnalysisCodesForm() : base("POP Document", false) { Text = "Item Line Analysis Codes"; } }
 }
 
 namespace Sage.MMS.SystemManager
@@ -36,20 +63,20 @@ namespace Sage.MMS.SystemManager
 
 namespace Sage.MMS.Stock
 {
-    public class AmendItemDetailsForm : Sage.MMS.BaseForm { public AmendItemDetailsForm() { Text = "Amend Item Details"; } }
-    public class EnterNewItemForm : Sage.MMS.BaseForm { public EnterNewItemForm() { Text = "Enter New Item"; } }
+    public class AmendItemDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendItemDetailsForm() : base("Stock Item", false) { Text = "Amend Item Details"; } }
+    public class EnterNewItemForm : Sage.MMS.AnalysisCodesScreen { public EnterNewItemForm() : base("Stock Item", false) { Text = "Enter New Item"; } }
 }
 
 namespace Sage.MMS.SalesLedger
 {
-    public class EnterNewCustomerAccountForm : Sage.MMS.BaseForm { public EnterNewCustomerAccountForm() { Text = "Enter New Customer Account"; } }
-    public class MaintainCustomerAccountForm : Sage.MMS.BaseForm { public MaintainCustomerAccountForm() { Text = "Maintain Customer Account"; } }
+    public class EnterNewCustomerAccountForm : Sage.MMS.AnalysisCodesScreen { public EnterNewCustomerAccountForm() : base("Customer", false) { Text = "Enter New Customer Account"; } }
+    public class MaintainCustomerAccountForm : Sage.MMS.AnalysisCodesScreen { public MaintainCustomerAccountForm() : base("Customer", false) { Text = "Maintain Customer Account"; } }
 }
 
 namespace Sage.MMS.PurchaseLedger
 {
-    public class EnterNewSupplierAccountForm : Sage.MMS.BaseForm { public EnterNewSupplierAccountForm() { Text = "Enter New Supplier Account"; } }
-    public class MaintainSupplierAccountForm : Sage.MMS.BaseForm { public MaintainSupplierAccountForm() { Text = "Maintain Supplier Account"; } }
+    public class EnterNewSupplierAccountForm : Sage.MMS.AnalysisCodesScreen { public EnterNewSupplierAccountForm() : base("Supplier", false) { Text = "Enter New Supplier Account"; } }
+    public class MaintainSupplierAccountForm : Sage.MMS.AnalysisCodesScreen { public MaintainSupplierAccountForm() : base("Supplier", false) { Text = "Maintain Supplier Account"; } }
 }
 
 namespace Sage.MMS.OrderProcessing

@@ -55,7 +55,7 @@ namespace Sage.MMS
             BeginSave?.Invoke(this, e);
             if (!e.Cancel)
                 foreach (object bound in BoundObjects)
-                    (bound as Sage.ObjectStore.PersistentObject)?.Update();
+                    bound.GetType().GetMethod("Update", Type.EmptyTypes)?.Invoke(bound, null);
             OnEndSave(!e.Cancel);
             return !e.Cancel;
         }

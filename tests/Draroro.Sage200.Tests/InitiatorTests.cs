@@ -32,6 +32,7 @@ namespace Draroro.Sage200.Tests
                 var line = new SOPDespatchReceiptLine { SOPDespatchReceiptDbKey = despatch.SOPDespatchReceipt, DespatchReceiptQuantity = 1, OrderReturnNo = "SO1" };
                 line.Update();
                 new TraceSOPDespRcptLine { SOPDespatchReceiptLineDbKey = line.SOPDespatchReceiptLine, TraceableBinItemDbKey = held.TraceableBinItem }.Update();
+                CustomisationTests.Data();
 
                 string folder = AppDomain.CurrentDomain.BaseDirectory;
                 AppDomain desktop = AppDomain.CreateDomain("MMS", null, new AppDomainSetup { ApplicationBase = folder });
@@ -41,6 +42,7 @@ namespace Draroro.Sage200.Tests
                     desktop.SetData("held", (long)held.TraceableBinItem);
                     desktop.DoCallBack(InTheDesktop);
                     Assert.True((bool)desktop.GetData("setup"));
+                    Assert.Equal("True True True", desktop.GetData("hyperlink"));
                 }
                 finally
                 {
@@ -67,8 +69,7 @@ namespace Draroro.Sage200.Tests
             var held = new TraceableBinItem();
             held.Read(new Sage.Common.Data.DbKey((long)AppDomain.CurrentDomain.GetData("held")));
             held.Delete();
-            using (var screen = new Sage.MMS.SOP.AmendOrderDetailsForm())
-                screen.Show();
+            AppDomain.CurrentDomain.SetData("hyperlink", CustomisationTests.OrderAnalysisCodeHyperlink());
         }
     }
 }

@@ -54,6 +54,26 @@ namespace Draroro.Sage200.Initiators
         FormController.Register(typeof (Sage.MMS.POP.EnterNewPurchaseReturnForm), new System.EventHandler(OnAnalysisCodesForm));
         FormController.Register(typeof (Sage.MMS.POP.AmendPurchaseReturnDetailsForm), new System.EventHandler(OnAnalysisCodesForm));
         FormController.Register(typeof (Sage.MMS.POP.ItemLineAnalysisCodesForm), new System.EventHandler(OnAnalysisCodesForm));
+        FormController.Register(typeof (Sage.MMS.SOP.EnterNewOrderFullForm), new System.EventHandler(OnEnterSalesOrder));
+        FormController.Register(typeof (Sage.MMS.SOP.EnterNewSalesReturnForm), new System.EventHandler(OnEnterSalesReturn));
+        FormController.Register(typeof (Sage.MMS.SOP.EnterNewQuotationForm), new System.EventHandler(OnEnterQuotation));
+        FormController.Register(typeof (Sage.MMS.SOP.EnterNewProFormaForm), new System.EventHandler(OnEnterProForma));
+        FormController.Register(typeof (Sage.MMS.SOP.ViewSalesOrdersForStockItemForm), new System.EventHandler(OnViewSalesOrdersForStockItem));
+        FormController.Register(typeof (Sage.MMS.POP.ViewPurchaseOrderDetailsForm), new System.EventHandler(OnViewPurchaseOrder));
+        FormController.Register(typeof (Sage.MMS.POP.AmendPurchaseOrderDetailsForm), new System.EventHandler(OnAmendPurchaseOrder));
+        FormController.Register(typeof (Sage.MMS.POP.ViewPurchaseReturnDetailsForm), new System.EventHandler(OnViewPurchaseReturn));
+        FormController.Register(typeof (Sage.MMS.POP.AmendPurchaseReturnDetailsForm), new System.EventHandler(OnAmendPurchaseReturn));
+        FormController.Register(typeof (Sage.MMS.POP.ViewPurchaseOrdersForStockItemForm), new System.EventHandler(OnViewPurchaseOrdersForStockItem));
+        FormController.Register(typeof (Sage.MMS.SalesLedger.EnterInvoiceForm), new System.EventHandler(OnSalesInvoice));
+        FormController.Register(typeof (Sage.MMS.SalesLedger.EnterCreditNoteForm), new System.EventHandler(OnSalesCreditNote));
+        FormController.Register(typeof (Sage.MMS.SalesLedger.EnterReceiptForm), new System.EventHandler(OnSalesReceipt));
+        FormController.Register(typeof (Sage.MMS.SalesLedger.EnterPaymentForm), new System.EventHandler(OnSalesPayment));
+        FormController.Register(typeof (Sage.MMS.PurchaseLedger.EnterInvoiceForm), new System.EventHandler(OnPurchaseInvoice));
+        FormController.Register(typeof (Sage.MMS.PurchaseLedger.EnterCreditNoteForm), new System.EventHandler(OnPurchaseCreditNote));
+        FormController.Register(typeof (Sage.MMS.PurchaseLedger.EnterReceiptForm), new System.EventHandler(OnPurchaseReceipt));
+        FormController.Register(typeof (Sage.MMS.PurchaseLedger.EnterPaymentForm), new System.EventHandler(OnPurchasePayment));
+        FormController.Register(typeof (Sage.MMS.SystemManager.SystemSettingsForm), new System.EventHandler(OnSystemSettings));
+        FormController.Register(typeof (Sage.MMS.SystemManager.ViewSystemSettingsForm), new System.EventHandler(OnViewSystemSettings));
         AddonInstaller.Install();
       }
       Draroro.Sage200.Helpers.Messaging.RegisterAddon(LicenseTypeEnum.SiteSpecific);
