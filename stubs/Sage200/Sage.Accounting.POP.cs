@@ -22,6 +22,7 @@ namespace Sage.Accounting
     {
         protected Field _POPOrderReturn, _DocumentNo, _DocumentType, _DocumentStatus, _Supplier, _SupplierDocumentNo, _DocumentDate, _RequestedDeliveryDate, _Warehouse;
         protected Field _AuthorisationStatus;
+        protected Field _OrderReturnAnaCode6, _OrderReturnAnaCode7, _OrderReturnAnaCode8, _OrderReturnAnaCode9, _OrderReturnAnaCode10, _OrderReturnAnaCode11, _OrderReturnAnaCode12, _OrderReturnAnaCode13, _OrderReturnAnaCode14, _OrderReturnAnaCode15, _OrderReturnAnaCode16, _OrderReturnAnaCode17, _OrderReturnAnaCode18, _OrderReturnAnaCode19, _OrderReturnAnaCode20;
         protected Field _TotalNetValue, _PrintStatus, _OrderReturnAnaCode1, _OrderReturnAnaCode2, _OrderReturnAnaCode3, _OrderReturnAnaCode4, _OrderReturnAnaCode5;
 
         [MetaDataField(FieldPropertyName = "_POPOrderReturn", ColumnName = "POPOrderReturnID", IsPrimaryKey = true, DbType = DbType.Int64)]
@@ -46,6 +47,27 @@ namespace Sage.Accounting
         public virtual decimal TotalNetValue { get { return _TotalNetValue.GetDecimal(); } set { _TotalNetValue.Value = value; } }
         [MetaDataField(DbType = DbType.Boolean)]
         public virtual bool PrintStatus { get { return _PrintStatus.GetBoolean(); } set { _PrintStatus.Value = value; } }
+        // The document's twenty analysis codes, Analysis1-20 (the first five also named OrderReturnAnaCode1-5).
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode1", ColumnName = "OrderReturnAnaCode1", DbType = DbType.String)] public virtual string Analysis1 { get { return _OrderReturnAnaCode1.GetString(); } set { _OrderReturnAnaCode1.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode2", ColumnName = "OrderReturnAnaCode2", DbType = DbType.String)] public virtual string Analysis2 { get { return _OrderReturnAnaCode2.GetString(); } set { _OrderReturnAnaCode2.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode3", ColumnName = "OrderReturnAnaCode3", DbType = DbType.String)] public virtual string Analysis3 { get { return _OrderReturnAnaCode3.GetString(); } set { _OrderReturnAnaCode3.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode4", ColumnName = "OrderReturnAnaCode4", DbType = DbType.String)] public virtual string Analysis4 { get { return _OrderReturnAnaCode4.GetString(); } set { _OrderReturnAnaCode4.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode5", ColumnName = "OrderReturnAnaCode5", DbType = DbType.String)] public virtual string Analysis5 { get { return _OrderReturnAnaCode5.GetString(); } set { _OrderReturnAnaCode5.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode6", ColumnName = "OrderReturnAnaCode6", DbType = DbType.String)] public virtual string Analysis6 { get { return _OrderReturnAnaCode6.GetString(); } set { _OrderReturnAnaCode6.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode7", ColumnName = "OrderReturnAnaCode7", DbType = DbType.String)] public virtual string Analysis7 { get { return _OrderReturnAnaCode7.GetString(); } set { _OrderReturnAnaCode7.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode8", ColumnName = "OrderReturnAnaCode8", DbType = DbType.String)] public virtual string Analysis8 { get { return _OrderReturnAnaCode8.GetString(); } set { _OrderReturnAnaCode8.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode9", ColumnName = "OrderReturnAnaCode9", DbType = DbType.String)] public virtual string Analysis9 { get { return _OrderReturnAnaCode9.GetString(); } set { _OrderReturnAnaCode9.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode10", ColumnName = "OrderReturnAnaCode10", DbType = DbType.String)] public virtual string Analysis10 { get { return _OrderReturnAnaCode10.GetString(); } set { _OrderReturnAnaCode10.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode11", ColumnName = "OrderReturnAnaCode11", DbType = DbType.String)] public virtual string Analysis11 { get { return _OrderReturnAnaCode11.GetString(); } set { _OrderReturnAnaCode11.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode12", ColumnName = "OrderReturnAnaCode12", DbType = DbType.String)] public virtual string Analysis12 { get { return _OrderReturnAnaCode12.GetString(); } set { _OrderReturnAnaCode12.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode13", ColumnName = "OrderReturnAnaCode13", DbType = DbType.String)] public virtual string Analysis13 { get { return _OrderReturnAnaCode13.GetString(); } set { _OrderReturnAnaCode13.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode14", ColumnName = "OrderReturnAnaCode14", DbType = DbType.String)] public virtual string Analysis14 { get { return _OrderReturnAnaCode14.GetString(); } set { _OrderReturnAnaCode14.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode15", ColumnName = "OrderReturnAnaCode15", DbType = DbType.String)] public virtual string Analysis15 { get { return _OrderReturnAnaCode15.GetString(); } set { _OrderReturnAnaCode15.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode16", ColumnName = "OrderReturnAnaCode16", DbType = DbType.String)] public virtual string Analysis16 { get { return _OrderReturnAnaCode16.GetString(); } set { _OrderReturnAnaCode16.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode17", ColumnName = "OrderReturnAnaCode17", DbType = DbType.String)] public virtual string Analysis17 { get { return _OrderReturnAnaCode17.GetString(); } set { _OrderReturnAnaCode17.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode18", ColumnName = "OrderReturnAnaCode18", DbType = DbType.String)] public virtual string Analysis18 { get { return _OrderReturnAnaCode18.GetString(); } set { _OrderReturnAnaCode18.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode19", ColumnName = "OrderReturnAnaCode19", DbType = DbType.String)] public virtual string Analysis19 { get { return _OrderReturnAnaCode19.GetString(); } set { _OrderReturnAnaCode19.Value = value; } }
+        [MetaDataField(FieldPropertyName = "_OrderReturnAnaCode20", ColumnName = "OrderReturnAnaCode20", DbType = DbType.String)] public virtual string Analysis20 { get { return _OrderReturnAnaCode20.GetString(); } set { _OrderReturnAnaCode20.Value = value; } }
         [MetaDataField(FieldPropertyName = "_AuthorisationStatus", ColumnName = "AuthorisationStatusID", DbType = DbType.Int64)]
         public virtual POPAuthorisationStatusEnum AuthorisationStatus { get { return (POPAuthorisationStatusEnum)_AuthorisationStatus.GetInt32(); } set { _AuthorisationStatus.Value = value; } }
         [MetaDataField(DbType = DbType.String)]

@@ -37,8 +37,18 @@ namespace Draroro.Sage200.API.Tests
                 {
                     Customer = "CUS001",
                     Warehouse = "Main",
+                    AnalysisCodes = new Dictionary<string, string> { ["AnalysisCode3"] = "WEB" },
+                    DeliveryAddress = new DeliveryAddressUpdate { PostalName = "Site", City = "Leeds" },
                     Lines = { new SalesDocumentLine { ItemCode = "WIDGET", Quantity = 4, UnitPrice = 10 } }
                 });
+
+                var order = Resolve.SalesOrder(documentNo);
+                var delivery = new Sage.Accounting.SOP.SOPDocDelAddresses();
+                delivery.Query.Filters.Add(new Sage.ObjectStore.Filter("SOPOrderReturn", order.SOPOrderReturn));
+                delivery.Find();
+                Assert.Equal("WEB", order.AnalysisCode3);
+                Assert.False(order.UseInvoiceAddress);
+                Assert.Equal("Leeds", delivery.First.City);
 
                 Assert.True(SalesDocumentCoordinator.Acknowledge(Resolve.SalesOrder(documentNo)).Acknowledged);
                 Assert.Equal(4, SalesDocumentCoordinator.Allocate(Resolve.SalesOrder(documentNo), null).TotalProcessed);
@@ -100,8 +110,10 @@ namespace Draroro.Sage200.API.Tests
                 {
                     Supplier = "SUP001",
                     Warehouse = "Main",
+                    AnalysisCodes = new Dictionary<string, string> { ["Analysis12"] = "STOCK" },
                     Lines = { new PurchaseDocumentLine { ItemCode = "WIDGET", Quantity = 5 } }
                 });
+                Assert.Equal("STOCK", Resolve.PurchaseOrder(documentNo).Analysis12);
 
                 Assert.Equal(5, PurchaseDocumentCoordinator.Receive(Resolve.PurchaseOrder(documentNo), new ReceiveRequest { GRN = "DEL-1" }).TotalProcessed);
 
