@@ -34,7 +34,7 @@ namespace Draroro.Sage200.WebAPI.Tests
             Assert.Equal("Folder", (string)status["Source"]);
             string generation = (string)status["Generation"];
             Assert.StartsWith(Path.Combine(_site.Site, "shadow"), generation);
-            Assert.Equal(Path.Combine(generation, "Draroro.Sage200.WebAPI.Tests.dll"), (string)status["Loaded"].Single()["Path"]);
+            Assert.Contains(Path.Combine(generation, "Draroro.Sage200.WebAPI.Tests.dll"), status["Loaded"].Select(p => (string)p["Path"]));
             Assert.Equal((string)status["LoadedFingerprint"], File.ReadLines(Path.Combine(generation, "plugins.fingerprint")).First());
         }
     }

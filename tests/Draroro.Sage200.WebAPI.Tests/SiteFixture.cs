@@ -43,6 +43,8 @@ namespace Draroro.Sage200.WebAPI.Tests
             File.Copy(Path.Combine(source, "Global.asax"), Path.Combine(Site, "Global.asax"));
             foreach (var file in Directory.GetFiles(Path.Combine(source, "bin")))
                 File.Copy(file, Path.Combine(Site, "bin", Path.GetFileName(file)));
+            foreach (var file in Directory.GetFiles(Path.Combine(source, "bin", "Plugins")))
+                File.Copy(file, Path.Combine(Site, "bin", "Plugins", Path.GetFileName(file)));
             foreach (var file in Directory.GetFiles(here, "xunit.*.dll"))
                 File.Copy(file, Path.Combine(Site, "bin", Path.GetFileName(file)), true);
             File.Copy(typeof(SiteFixture).Assembly.Location, Path.Combine(Site, "bin", "Plugins", "Draroro.Sage200.WebAPI.Tests.dll"));
@@ -57,6 +59,7 @@ namespace Draroro.Sage200.WebAPI.Tests
             Set("Plugins:RefreshKey", Key);
             Set("Plugins:DisableControllers", "*.hiddenController");
             Set("Auth:DisableFor", "Draroro.Sage200.WebAPI.Tests.openController");
+            Set("Plugins:TestCompanies", "Acme");
             for (int i = 0; i < appSettings.Length; i += 2) Set(appSettings[i], appSettings[i + 1].Replace("{site}", Site));
             config.Root.Element("connectionStrings").Element("add").SetAttributeValue("connectionString", "Data Source=|DataDirectory|/DraroroWebAPI.db");
             config.Root.Element("connectionStrings").Element("add").SetAttributeValue("providerName", "Mono.Data.Sqlite");

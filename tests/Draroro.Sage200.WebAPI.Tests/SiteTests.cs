@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using Draroro.Sage200.API.Testing;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -67,6 +68,55 @@ namespace Draroro.Sage200.WebAPI.Tests
             var status = Status();
             Assert.Contains("Draroro.Sage200.WebAPI.Tests.hiddenController", status["DisabledControllers"].Select(d => (string)d["Type"]));
             Assert.Contains(status["Warnings"].Select(w => (string)w), w => w.Contains("brokenController left out"));
+        }
+
+        private string Token()
+        {
+            var granted = _site.Http.PostAsync("oauth/token", new FormUrlEncodedContent(new Dictionary<string, string> {
+                { "grant_type", "password" }, { "username", SiteFixture.User }, { "password", SiteFixture.Password } })).Result;
+            Assert.Equal(HttpStatusCode.OK, granted.StatusCode);
+            return (string)JObject.Parse(Body(granted))["access_token"];
+        }
+
+        [Fact]
+        public void ThePlugInIsLoadedFromBinPluginsAndTheProbeSignsInToTheFirstCompany()
+        {
+            Assert.Contains("Draroro.Sage200.API", Status()["Loaded"].Select(p => (string)p["Name"]));
+
+            var probe = Send(HttpMethod.Get, "v1/host/plugins/probe", SiteFixture.Key);
+            Assert.Equal(HttpStatusCode.OK, probe.StatusCode);
+            Assert.Equal("Acme", (string)JObject.Parse(Body(probe))["company"]);
+        }
+
+        [Fact]
+        public void CompanyRoutesAnswer401WithoutATokenAndTheLicenceRefusalWithOne()
+        {
+            var order = "{\"Customer\":\"CUS001\",\"Lines\":[{\"ItemCode\":\"WIDGET\",\"Quantity\":1}]}";
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Post, "Companies/Acme/SalesOrders", content: new StringContent(order, Encoding.UTF8, "application/json")).StatusCode);
+
+            var refused = Send(HttpMethod.Post, "Companies/Acme/SalesOrders", token: Token(), content: new StringContent(order, Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
+            Assert.Contains("You have not licensed this module", Body(refused));
+        }
+
+        [Fact]
+        public void TestsRunOnTheCompanyStopsAtStep1OnTheLicenceAndKeepsItsRecord()
+        {
+            var suites = JArray.Parse(Body(Send(HttpMethod.Get, "v1/host/plugins/tests", SiteFixture.Key)));
+            Assert.Equal(new[] { "sales", "purchases", "ledger", "stock" }, suites.Select(s => (string)s["Name"]));
+            Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Post, "v1/host/plugins/tests?company=Acme&confirm=acme", SiteFixture.Key).StatusCode);
+
+            var ran = Send(HttpMethod.Post, "v1/host/plugins/tests?company=Acme&confirm=Acme&suite=sales", SiteFixture.Key);
+            Assert.Equal(HttpStatusCode.OK, ran.StatusCode);
+            var run = JObject.Parse(Body(ran));
+            var steps = run["Run"]["Steps"].ToList();
+            Assert.Equal("Discover dataset", (string)steps[0]["Name"]);
+            Assert.Equal(TestOutcome.FAIL, (TestOutcome)(int)steps[0]["Outcome"]);
+            Assert.Contains("You have not licensed this module", (string)steps[0]["Message"]);
+            Assert.Equal(10, steps.Skip(1).Count(s => (TestOutcome)(int)s["Outcome"] == TestOutcome.SKIPPED));
+
+            var record = Send(HttpMethod.Get, "v1/host/plugins/tests/" + run["RunId"], SiteFixture.Key);
+            Assert.Equal(run.ToString(), JObject.Parse(Body(record)).ToString());
         }
 
         [Fact]
@@ -131,6 +181,9 @@ namespace Draroro.Sage200.WebAPI.Tests
             var paths = ((JObject)doc["paths"]).Properties().Select(p => p.Name).ToList();
             Assert.Contains("/oauth/token", paths);
             Assert.Contains("/v1/{company}/ping", paths);
+            Assert.Contains("/Companies/{company}/SalesOrders/{documentNo}/Post", paths);
+            Assert.Contains("/v1/{company}/stock/{id}", paths);
+            Assert.Contains("/v1/host/plugins/tests/{runId}", paths);
             Assert.Contains(doc["paths"]["/v1/host/plugins"]["get"]["parameters"], p => (string)p["name"] == "X-Plugins-Key");
         }
     }

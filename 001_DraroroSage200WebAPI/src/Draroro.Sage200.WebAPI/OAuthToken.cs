@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Formatting;
-using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
@@ -14,6 +13,7 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.Description;
 using System.Web.Security;
+using Draroro.Sage200.WebAPI.Setup.Core;
 
 namespace Draroro.Sage200.WebAPI {
 	/// <summary>
@@ -34,7 +34,7 @@ namespace Draroro.Sage200.WebAPI {
 
 			string userName = form.Get("username") ?? "";
 
-			if (!VerifyHashedPassword(PasswordHash(userName), form.Get("password") ?? "")) {
+			if (!IdentityPasswordHasher.Verify(PasswordHash(userName) ?? "", form.Get("password") ?? "")) {
 				return Content(HttpStatusCode.BadRequest, new { error = "invalid_grant", error_description = "The user name or password is incorrect." });
 			}
 
@@ -61,33 +61,6 @@ namespace Draroro.Sage200.WebAPI {
 					command.Parameters.Add(name);
 					return command.ExecuteScalar() as string;
 				}
-			}
-		}
-
-		// ASP.NET Identity's V2 hash: base64 of 0x00 | salt (16) | PBKDF2-HMAC-SHA1 subkey (32), 1000 iterations.
-		private static bool VerifyHashedPassword(string hashedPassword, string password) {
-			byte[] bytes;
-
-			try {
-				bytes = Convert.FromBase64String(hashedPassword ?? "");
-			}
-			catch (FormatException) {
-				return false;
-			}
-
-			if ((bytes.Length != 49) || (bytes[0] != 0)) {
-				return false;
-			}
-
-			using (var pbkdf2 = new Rfc2898DeriveBytes(password, bytes.Skip(1).Take(16).ToArray(), 1000)) {
-				var actual = pbkdf2.GetBytes(32);
-				int difference = 0;
-
-				for (int i = 0; i < 32; i++) {
-					difference |= actual[i] ^ bytes[17 + i];
-				}
-
-				return difference == 0;
 			}
 		}
 	}

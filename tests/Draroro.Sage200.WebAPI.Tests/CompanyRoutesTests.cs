@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Web.Http;
+using Draroro.Sage200.API.Common;
+using Draroro.Sage200.API.Models.SOP;
+using Draroro.Sage200.WebAPI.Controllers;
+using Newtonsoft.Json.Linq;
+using Sage.Accounting.NominalLedger;
+using Sage.Accounting.SalesLedger;
+using Sage.Accounting.Stock;
+using Sage.Accounting.TaxModule;
+using Sage.MMS.SAA.Client;
+using Xunit;
+
+namespace Draroro.Sage200.WebAPI.Tests
+{
+    /// <summary>
+    /// The company routes' actions called in process, behind the licence check: signed on to a fresh stand-in company as
+    /// Connector.CreateSession signs on (short of its licence check), as the CompanySession filter leaves them to run.
+    /// </summary>
+    public class CompanyRoutesTests : IDisposable
+    {
+        private const SessionSourceEnum Source = SessionSourceEnum.SSE_AccountingSystemManager;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "sage200-" + Guid.NewGuid().ToString("N"));
+        private readonly Session _session;
+
+        public CompanyRoutesTests()
+        {
+            Directory.CreateDirectory(_folder);
+            File.WriteAllBytes(Path.Combine(_folder, "Test.db"), new byte[0]);
+            Environment.SetEnvironmentVariable("SAGE200_DATA", _folder);
+
+            SAAClientAPI.Logon(new LogonFlags { UnattendedMode = true }, Source);
+            var company = SAAClientAPI.CompaniesGetAll().Find(c => c.CompanyName == "Test");
+            SAAClientAPI.ConnectCompany(company.TenantID, company.CompanyNumber, Source);
+            var model = Sage.Data.DataModelFactory.CreateNew("FinancialSageContext");
+            model.BindConnection();
+            _session = new Session(Sage.Common.Contexts.SessionContextValues.SessionID, model.ModelContext);
+
+            var vat = new TaxCode { Code = 1, Name = "Standard", TaxRate = 20 };
+            vat.Update();
+            new Customer { Reference = "CUS001", Name = "Customer", DefaultTaxCode = vat }.Update();
+            var main = new Warehouse { Name = "Main" };
+            main.Update();
+            var general = new ProductGroup { Code = "GEN", Description = "General" };
+            general.Update();
+            var widget = new StockItem { Code = "WIDGET", Name = "Widget", StandardCost = 2, ProductGroup = general };
+            widget.Update();
+            Helpers.Stock.AddStock(main, widget, "OPENING", "", 10, 1m, DateTime.Today);
+            new NominalCode { Reference = "4000", CostCentre = "", Department = "", Name = "Sales" }.Update();
+        }
+
+        private static JToken Answer(ApiController controller, IHttpActionResult result, HttpStatusCode status)
+        {
+            controller.Request = new HttpRequestMessage();
+            controller.Configuration = new HttpConfiguration();
+            using (var response = result.ExecuteAsync(CancellationToken.None).Result)
+            {
+                Assert.Equal(status, response.StatusCode);
+                return JToken.Parse(response.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void SalesOrderIsCreatedInvoicedAndPostedThroughTheSalesRoutes()
+        {
+            var sales = new salesController();
+            var request = new SalesDocumentRequest { Customer = "CUS001", Warehouse = "Main", Lines = { new SalesDocumentLine { ItemCode = "WIDGET", Quantity = 4, UnitPrice = 10 } } };
+            string order = (string)Answer(sales, sales.CreateOrder("Test", request), HttpStatusCode.OK);
+
+            Answer(sales, sales.Acknowledge("Test", order), HttpStatusCode.OK);
+            Answer(sales, sales.Allocate("Test", order, null), HttpStatusCode.OK);
+            Answer(sales, sales.Despatch("Test", order, null), HttpStatusCode.OK);
+            Assert.Equal(48m, (decimal)Answer(sales, sales.Invoice("Test", order), HttpStatusCode.OK)["InvoiceCredits"][0]["GrossValue"]);
+            Assert.True((long)Answer(sales, sales.PostOrder("Test", order), HttpStatusCode.OK)["Posted"][0]["URN"] > 0);
+        }
+
+        [Fact]
+        public void ARefusedRequestAnswersTheApiExceptionsStatus()
+        {
+            var sales = new salesController();
+            var request = new SalesDocumentRequest { Customer = "NOBODY", Lines = { new SalesDocumentLine { ItemCode = "WIDGET", Quantity = 1 } } };
+            Assert.Contains("NOBODY", (string)Answer(sales, sales.CreateOrder("Test", request), HttpStatusCode.NotFound)["Message"]);
+        }
+
+        public void Dispose()
+        {
+            _session.Context.Dispose();
+            SAAClientAPI.SetSessionContext(_session.SessionID);
+            SAAClientAPI.DisconnectCompany();
+            SAAClientAPI.Logoff();
+            Environment.SetEnvironmentVariable("SAGE200_DATA", null);
+            Directory.Delete(_folder, true);
+        }
+    }
+}
