@@ -20,12 +20,13 @@ namespace Sage.Accounting.OrderProcessing
 {
     // The one caller that names a line type by number (ResetLineVatCodesToCustomerVatCodesForm: its standard item lines
     // are (LineTypeEnum)3) fixes the standard line's value; Product/Comment are the names other callers use.
-    public enum LineTypeEnum { EnumLineTypeComment = 0, Comment = 0, EnumLineTypeFreeText = 1, EnumLineTypeCharge = 2, EnumLineTypeStandard = 3, Product = 3 }
+    public enum CustomerTypeEnum { Account = 0, Cash = 1 }
+    public enum LineTypeEnum { EnumLineTypeComment = 0, Comment = 0, EnumLineTypeFreeText = 1, EnumLineTypeCharge = 2, EnumLineTypeStandard = 3, Product = 3, Item = 3, Text = 0, Misc = 1, Carriage = 2 }
 
     /// <summary>Live orders carry no hold (ready for input, released to processing); on hold, cancelled and complete ones don't.</summary>
     public enum DocumentStatusEnum { Live = 0, NoHolds = 0, InputReady = 0, Released = 0, OnHold = 1, Cancelled = 2, Complete = 3, EnumDocumentStatusComplete = 3 }
 
-    public enum DocumentPrintStatusEnum { NotYetBeenPrinted = 0, EnumDocumentPrintStatusNotPrinted = 0, PrintedOncePlusPrintHasChanged = 1, Printed = 2 }
+    public enum DocumentPrintStatusEnum { NotYetBeenPrinted = 0, EnumDocumentPrintStatusNotPrinted = 0, NotPrinted = 0, Unprinted = 0, PrintedOncePlusPrintHasChanged = 1, Printed = 2 }
 }
 
 namespace Sage.Accounting.Stock
@@ -117,6 +118,7 @@ namespace Sage.Accounting.Exceptions
     public class Ex20285Exception : Exception { }
     public class Ex20319Exception : Exception { }
     public class Ex20320Exception : Exception { }
+    public class Ex20701Exception : Exception { }
     public class Ex20378Exception : Exception { }
     public class Ex20394Exception : Exception { }
     public class Ex20464Exception : Exception { }
@@ -220,7 +222,8 @@ namespace Sage.Accounting
     {
         protected Field _SOPOrderReturn, _DocumentNo, _DocumentType, _DocumentStatus, _DocumentPrintStatus, _Customer, _CustomerObject;
         protected Field _CustomerDocumentNo, _DocumentDate, _RequestedDeliveryDate, _TotalNetValue, _TotalTaxValue, _TotalGrossValue, _Warehouse;
-        protected Field _PromisedDeliveryDate, _UseInvoiceAddress;
+        protected Field _PromisedDeliveryDate, _UseInvoiceAddress, _CustomerType, _SubtotalDiscountValue;
+        public const string FIELD_DOCUMENTNO = "DocumentNo";
         protected Field _AnalysisCode1, _AnalysisCode2, _AnalysisCode3, _AnalysisCode4, _AnalysisCode5, _AnalysisCode6, _AnalysisCode7, _AnalysisCode8, _AnalysisCode9, _AnalysisCode10, _AnalysisCode11, _AnalysisCode12, _AnalysisCode13, _AnalysisCode14, _AnalysisCode15, _AnalysisCode16, _AnalysisCode17, _AnalysisCode18, _AnalysisCode19, _AnalysisCode20;
 
         [MetaDataField(FieldPropertyName = "_SOPOrderReturn", ColumnName = "SOPOrderReturnID", IsPrimaryKey = true, DbType = DbType.Int64)]
@@ -298,6 +301,13 @@ namespace Sage.Accounting
         [MetaDataField(DbType = DbType.Boolean)]
         public virtual bool UseInvoiceAddress { get { return _UseInvoiceAddress.IsNull || _UseInvoiceAddress.GetBoolean(); } set { _UseInvoiceAddress.Value = value; } }
 
+        /// <summary>Whether the order is for an account customer or a cash one.</summary>
+        [MetaDataField(FieldPropertyName = "_CustomerType", ColumnName = "CustomerTypeID", DbType = DbType.Int64)]
+        public virtual CustomerTypeEnum CustomerType { get { return (CustomerTypeEnum)_CustomerType.GetInt32(); } set { _CustomerType.Value = value; } }
+
+        [MetaDataField(DbType = DbType.Decimal)]
+        public virtual decimal SubtotalDiscountValue { get { return _SubtotalDiscountValue.GetDecimal(); } set { _SubtotalDiscountValue.Value = value; } }
+
         [MetaDataField(FieldPropertyName = "_Warehouse", ColumnName = "WarehouseID", DbType = DbType.Int64)]
         public virtual DbKey WarehouseDbKey { get { return _Warehouse.GetDbKey(); } set { _Warehouse.Value = value; } }
 
@@ -364,7 +374,7 @@ namespace Sage.Accounting
     [PersistentObject(TableName = "SOPOrderReturnLine")]
     public class PersistentSOPOrderReturnLine : BusinessObject
     {
-        protected Field _SOPOrderReturnLine;
+        protected Field _SOPOrderReturnLine, _UnitDiscountPercent, _UnitDiscountValue;
         protected Field _SOPOrderReturn, _SOPOrderReturnObject;
         protected Field _PrintSequenceNumber;
         protected Field _ItemCode;
@@ -431,6 +441,9 @@ namespace Sage.Accounting
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal UnitSellingPrice { get { return _UnitSellingPrice.GetDecimal(); } set { _UnitSellingPrice.Value = value; } }
 
+        [MetaDataField(DbType = DbType.Decimal)] public virtual decimal UnitDiscountPercent { get { return _UnitDiscountPercent.GetDecimal(); } set { _UnitDiscountPercent.Value = value; } }
+        [MetaDataField(DbType = DbType.Decimal)] public virtual decimal UnitDiscountValue { get { return _UnitDiscountValue.GetDecimal(); } set { _UnitDiscountValue.Value = value; } }
+
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal LineTotalValue { get { return _LineTotalValue.GetDecimal(); } set { _LineTotalValue.Value = value; } }
 
@@ -493,7 +506,14 @@ namespace Sage.Accounting
     public class PersistentSOPInvoiceCredit : BusinessObject
     {
         protected Field _SOPInvoiceCredit, _DocumentNo, _Customer, _InvoiceCreditType, _DocumentDate, _Posted, _OrderReturnNo;
-        protected Field _TotalNetValue, _TotalTaxValue, _SYSDocumentLayoutVersion;
+        protected Field _TotalNetValue, _TotalTaxValue, _SYSDocumentLayoutVersion, _SOPOrderReturn, _SecondReference;
+
+        /// <summary>The order or return invoiced.</summary>
+        [MetaDataField(FieldPropertyName = "_SOPOrderReturn", ColumnName = "SOPOrderReturnID", DbType = DbType.Int64)]
+        public virtual DbKey SOPOrderReturnDbKey { get { return _SOPOrderReturn.GetDbKey(); } set { _SOPOrderReturn.Value = value; } }
+
+        [MetaDataField(DbType = DbType.String)]
+        public virtual string SecondReference { get { return _SecondReference.GetString(); } set { _SecondReference.Value = value; } }
 
         [MetaDataField(FieldPropertyName = "_SOPInvoiceCredit", ColumnName = "SOPInvoiceCreditID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey SOPInvoiceCredit => _SOPInvoiceCredit.GetDbKey();
@@ -681,7 +701,7 @@ namespace Sage.Accounting.SOP
         }
 
         /// <summary>The number the document carries until it is given its real one.</summary>
-        public string TempDocumentNo => _tempDocumentNo ?? (_tempDocumentNo = TemporaryDocumentNumberManager.GetNextTemporaryDocumentNumber());
+        public string TempDocumentNo { get { return _tempDocumentNo ?? (_tempDocumentNo = TemporaryDocumentNumberManager.GetNextTemporaryDocumentNumber()); } set { _tempDocumentNo = value; } }
 
         /// <summary>The lines (found on first use; Find again to refresh).</summary>
         public SOPOrderReturnLines Lines
@@ -767,6 +787,66 @@ namespace Sage.Accounting.SOP
         public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For("SOP Document");
     }
 
+    /// <summary>The address printed on an invoice or credit note.</summary>
+    [PersistentObject(TableName = "SOPInvCredAddress")]
+    public class PersistentSOPInvCredAddress : BusinessObject
+    {
+        protected Field _SOPInvCredAddress, _SOPInvoiceCredit, _PostalName, _AddressLine1, _AddressLine2, _AddressLine3, _AddressLine4, _City, _County, _PostCode, _Country;
+
+        [MetaDataField(FieldPropertyName = "_SOPInvCredAddress", ColumnName = "SOPInvCredAddressID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey SOPInvCredAddress => _SOPInvCredAddress.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_SOPInvoiceCredit", ColumnName = "SOPInvoiceCreditID", DbType = DbType.Int64)]
+        public virtual DbKey SOPInvoiceCreditDbKey { get { return _SOPInvoiceCredit.GetDbKey(); } set { _SOPInvoiceCredit.Value = value; } }
+
+        [MetaDataField(DbType = DbType.String)] public virtual string PostalName { get { return _PostalName.GetString(); } set { _PostalName.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine1 { get { return _AddressLine1.GetString(); } set { _AddressLine1.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine2 { get { return _AddressLine2.GetString(); } set { _AddressLine2.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine3 { get { return _AddressLine3.GetString(); } set { _AddressLine3.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine4 { get { return _AddressLine4.GetString(); } set { _AddressLine4.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string City { get { return _City.GetString(); } set { _City.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string County { get { return _County.GetString(); } set { _County.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string PostCode { get { return _PostCode.GetString(); } set { _PostCode.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string Country { get { return _Country.GetString(); } set { _Country.Value = value; } }
+    }
+
+    public class SOPInvCredAddress : PersistentSOPInvCredAddress { }
+    public class SOPInvCredAddresses : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new SOPInvCredAddress());
+    }
+
+    /// <summary>The invoice address given on an order of a cash account; invoices of the order are addressed to it.</summary>
+    [PersistentObject(TableName = "CashAcctInvoiceAddress")]
+    public class PersistentCashAcctInvoiceAddress : BusinessObject
+    {
+        public const string FIELD_SOPORDERRETURNDBKEY = "SOPOrderReturnDbKey";
+        protected Field _CashAcctInvoiceAddress, _SOPOrderReturn, _PostalName, _AddressLine1, _AddressLine2, _AddressLine3, _AddressLine4, _City, _County, _PostCode, _Country;
+
+        [MetaDataField(FieldPropertyName = "_CashAcctInvoiceAddress", ColumnName = "CashAcctInvoiceAddressID", IsPrimaryKey = true, DbType = DbType.Int64)]
+        public virtual DbKey CashAcctInvoiceAddress => _CashAcctInvoiceAddress.GetDbKey();
+
+        [MetaDataField(FieldPropertyName = "_SOPOrderReturn", ColumnName = "SOPOrderReturnID", DbType = DbType.Int64)]
+        public virtual DbKey SOPOrderReturnDbKey { get { return _SOPOrderReturn.GetDbKey(); } set { _SOPOrderReturn.Value = value; } }
+
+        [MetaDataField(DbType = DbType.String)] public virtual string PostalName { get { return _PostalName.GetString(); } set { _PostalName.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine1 { get { return _AddressLine1.GetString(); } set { _AddressLine1.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine2 { get { return _AddressLine2.GetString(); } set { _AddressLine2.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine3 { get { return _AddressLine3.GetString(); } set { _AddressLine3.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AddressLine4 { get { return _AddressLine4.GetString(); } set { _AddressLine4.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string City { get { return _City.GetString(); } set { _City.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string County { get { return _County.GetString(); } set { _County.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string PostCode { get { return _PostCode.GetString(); } set { _PostCode.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string Country { get { return _Country.GetString(); } set { _Country.Value = value; } }
+    }
+
+    public class CashAcctInvoiceAddress : PersistentCashAcctInvoiceAddress { }
+    public class CashAcctInvoiceAddresses : PersistentObjectCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new CashAcctInvoiceAddress());
+        public new CashAcctInvoiceAddress First => (CashAcctInvoiceAddress)base.First;
+    }
+
     public class SOPDocDelAddress : PersistentSOPDocDelAddress { }
 
     public class SOPDocDelAddresses : PersistentObjectCollection
@@ -822,6 +902,8 @@ namespace Sage.Accounting.SOP
             LineTotalValue = Math.Round(LineQuantity * UnitSellingPrice, 2);
             LineTaxValue = Math.Round(LineTotalValue * (TaxCode?.TaxRate ?? 0) / 100, 2);
         }
+
+        public void CalculateValues() => RecalculateValues();
 
         /// <summary>Saves the line.</summary>
         public virtual void Post()
@@ -1106,8 +1188,10 @@ namespace Sage.Accounting.SOP
 
     /// <summary>A line of an order or return as despatch/receipt lists it: Quantity is what this despatch takes.</summary>
     [PersistentObject(TableName = "SOPOrderReturnLine")]
-    public class SOPDespatchReceiptItem : PersistentSOPOrderReturnLine
+    public class SOPDespatchReceiptItem : Views.SOPDespatchReceiptItemView
     {
+        public override decimal AvailableForDespatch => QuantityValidToDespatch;
+
         [MetaDataField(FieldPropertyName = "_SOPOrderReturnLine", ColumnName = "SOPOrderReturnLineID", DbType = DbType.Int64)]
         public virtual DbKey SOPOrderReturnLineDbKey => SOPOrderReturnLine;
 
@@ -1222,6 +1306,16 @@ namespace Sage.Accounting.SOP
         public SOPPrintDespatchCoordinator PrintCoordinator { get; } = new SOPPrintDespatchCoordinator();
 
         public SOPDespatchReceiptItems DespatchReceiptItems => (SOPDespatchReceiptItems)despatchReceiptItems.Value ?? new SOPDespatchReceiptItems();
+        public Warehouse SingleWarehouse { get; set; }
+        public SalesLedger.Customer SingleCustomer { get; set; }
+
+        public void ClearCriteria()
+        {
+            OrderReturnNoFrom = OrderReturnNoTo = null;
+            SingleWarehouse = null;
+            SingleCustomer = null;
+            despatchReceiptItems.Value = null;
+        }
 
         public void PopulateDespatchReceipts()
         {
@@ -1398,6 +1492,7 @@ namespace Sage.Accounting.SOP
         public decimal InvoicedTaxValue => TotalTaxValue;
         public decimal InvoicedGrossValue => TotalNetValue + TotalTaxValue;
         public SOPInvoiceCreditLines Lines => (SOPInvoiceCreditLines)GetForeignObjects(new SOPInvoiceCreditLines(), "SOPInvoiceCreditDbKey", "SOPInvoiceCredit");
+        public SOPInvCredAddress SOPInvCredAddress => ((SOPInvCredAddresses)GetForeignObjects(new SOPInvCredAddresses(), "SOPInvoiceCreditDbKey", "SOPInvoiceCredit")).Cast<SOPInvCredAddress>().FirstOrDefault();
     }
 
     public class SOPInvoiceCredits : PersistentObjectCollection
@@ -1433,6 +1528,8 @@ namespace Sage.Accounting.SOP
         public string Reason { get; set; }
         public System.Collections.ArrayList DocumentNoList { get; } = new System.Collections.ArrayList();
         public bool UnpostedPayments { get; set; }
+        public SOPInvoiceCredit InvoiceCredit { get; set; }
+        public Exception TotalsException { get; set; }
         public string NegativeSummaryTaxCode { get; set; }
         public override string ToString() => DocumentNo + ": " + Reason;
     }
@@ -1491,7 +1588,7 @@ namespace Sage.Accounting.SOP
                     if (lines.Count == 0) continue;
                     var invoice = new SOPInvoiceCredit
                     {
-                        CustomerDbKey = document.CustomerDbKey, OrderReturnNo = document.DocumentNo, DocumentDate = InvoiceCreditDate,
+                        CustomerDbKey = document.CustomerDbKey, OrderReturnNo = document.DocumentNo, DocumentDate = InvoiceCreditDate, SOPOrderReturnDbKey = key, SecondReference = document.CustomerDocumentNo,
                         InvoiceCreditType = document.DocumentType == SOPDocumentTypeEnum.Return ? SOPInvoiceCreditTypeEnum.CreditNote : SOPInvoiceCreditTypeEnum.Standard,
                         DocumentNo = SOPOrderReturn.NextNumber(new SOPInvoiceCredit(), "DocumentNo"),
                     };
@@ -1512,6 +1609,18 @@ namespace Sage.Accounting.SOP
                         line.Update();
                     }
                     invoice.Update();
+                    // Addressed to the order's cash account invoice address, else the customer's main address.
+                    var given = new CashAcctInvoiceAddresses();
+                    given.Query.Filters.Add(new Filter(CashAcctInvoiceAddress.FIELD_SOPORDERRETURNDBKEY, key));
+                    given.Find();
+                    CashAcctInvoiceAddress cash = given.First;
+                    var main = document.Customer.MainAddress;
+                    new SOPInvCredAddress
+                    {
+                        SOPInvoiceCreditDbKey = invoice.SOPInvoiceCredit, PostalName = cash?.PostalName ?? document.Customer.Name,
+                        AddressLine1 = cash?.AddressLine1 ?? main.AddressLine1, AddressLine2 = cash?.AddressLine2 ?? main.AddressLine2, AddressLine3 = cash?.AddressLine3 ?? main.AddressLine3,
+                        AddressLine4 = cash?.AddressLine4 ?? main.AddressLine4, City = cash?.City ?? main.City, County = cash?.County ?? main.County, PostCode = cash?.PostCode ?? main.PostCode, Country = cash?.Country ?? main.Country,
+                    }.Update();
                     transaction.Commit();
                     PreparedItems.Add(new SOPInvCredPreparedItem { InvoiceCreditID = invoice.SOPInvoiceCredit, SYSDocumentLayoutVersionID = invoice.SYSDocumentLayoutVersionID });
                 }
@@ -1722,5 +1831,14 @@ namespace Sage.Accounting.Reporting
             string name = string.Concat((FileName ?? "Report").Select(c => System.IO.Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
             System.IO.File.WriteAllLines(System.IO.Path.Combine(folder, name + "-" + DateTime.Now.Ticks + ".txt"), lines);
         }
+    }
+}
+
+namespace Sage.Accounting.SOP.Views
+{
+    /// <summary>A line as the despatch list views it.</summary>
+    public abstract class SOPDespatchReceiptItemView : PersistentSOPOrderReturnLine
+    {
+        public abstract decimal AvailableForDespatch { get; }
     }
 }

@@ -385,6 +385,7 @@ namespace Sage.Accounting.Stock
         public WarehouseItems Warehouses => (WarehouseItems)GetForeignObjects(new WarehouseItems(), "ItemDbKey", "Item");
 
         public bool IsItemTraceable => ProductGroup != null && ProductGroup.TraceableType != TraceableTypeEnum.TraceableTypeNone;
+        public TraceableTypeEnum TraceableType => ProductGroup?.TraceableType ?? TraceableTypeEnum.TraceableTypeNone;
 
         /// <summary>The unit the item is stocked (and by default sold and bought) in.</summary>
         public StockItemUnitOfMeasure StockUnitOfMeasure => new StockItemUnitOfMeasure { StockItemUnit = new StockItemUnit { Item = this } };
@@ -686,6 +687,14 @@ namespace Sage.Accounting.Stock
         public TraceableItem TraceableItemObject { get; set; }
         internal TraceableBinItem BinItem;
 
+        public decimal AvailableQuantity => BinItem?.FreeStockAvailable ?? Quantity;
+        public decimal OriginalQuantity => BinItem?.GoodsInQuantity ?? Quantity;
+        public bool IsAvailable => AvailableQuantity > 0;
+        public bool IsAvailableForAutoSelect => IsAvailable;
+        public bool Selectable => IsAvailable;
+        public bool IsAllocated => BinItem != null && BinItem.AllocatedQuantity > 0;
+        public DbKey BinItemDbKey => BinItem?.BinItemDbKey;
+
         /// <summary>Marks the number as new stock coming in (the flags are Sage's label/print options, unused here).</summary>
         public void AddGoodsInItem(bool a, bool b, bool c) { IsSelected = true; }
     }
@@ -708,6 +717,12 @@ namespace Sage.Accounting.Stock
 
         public TraceableAdjustmentItems AdjustmentItems { get; } = new TraceableAdjustmentItems();
         public decimal ActivityQuantity { get; set; }
+        public decimal TraceableItemsTotalQuantity => AdjustmentItems.Where(i => i.IsSelected).Sum(i => i.Quantity);
+        public bool TraceableAllocationsMade => AdjustmentItems.Any(i => i.IsAllocated);
+        public bool SaleFromSingleBatch { get; set; }
+        public DbKey STKFulfilmentSequenceType { get; set; }
+        public DbKey BinItemDbKey => _movement.From?.BinItem;
+        public DbKey AllocationBalanceDbKey { get; set; }
 
         public void Populate()
         {

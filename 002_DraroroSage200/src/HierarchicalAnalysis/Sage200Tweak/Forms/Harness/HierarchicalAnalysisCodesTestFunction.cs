@@ -28,6 +28,8 @@ using Draroro.Sage200.Forms;
 using Draroro.Sage200.Forms.SystemManager;
 using Draroro.Sage200.Models;
 using Customisations = Draroro.Sage200.Customisations;
+using AnalysisCode = Sage.Accounting.Common.AnalysisCode;
+using AnalysisCodeValue = Sage.Accounting.Common.AnalysisCodeValue;
 
 namespace Draroro.Sage200.Harness
 {

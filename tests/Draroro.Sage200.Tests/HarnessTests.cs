@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Linq;
+using Draroro.Sage200.Harness;
+using Draroro.Sage200.Models;
+using Sage.Accounting.SalesLedger;
+using Sage.Accounting.SOP;
+using Sage.Accounting.Stock;
+using Sage.Accounting.TaxModule;
+using Xunit;
+
+namespace Draroro.Sage200.Tests
+{
+    public class HarnessTests
+    {
+        /// <summary>Runs a harness console function on the company as the console does; whether it logged errors, and its log.</summary>
+        private static Tuple<bool, string> Run(Company company, ConsoleFunction function, params string[] arguments)
+        {
+            QUAVONEXSetting setting = QUAVONEXSettings.Fetch();
+            setting.LoggingFolder = Path.Combine(company.Folder, "Logs");
+            setting.Update();
+            bool errors;
+            using (var handler = new ConsoleFunctionHandler("Test", function.GetType().Name, arguments) { Function = function })
+            {
+                handler.Start();
+                NLog.LogManager.Configuration = null;
+                errors = handler.ErrorsLogged;
+            }
+            string log = Directory.GetFiles(Path.Combine(setting.LoggingFolder, "Test", function.GetType().Name), "*.log", SearchOption.AllDirectories)
+                .Where(f => !f.EndsWith("-Errors.log")).Select(File.ReadAllText).Single();
+            return Tuple.Create(errors, log);
+        }
+
+        /// <summary>A customer at a main address, ordering 2 of an item held in stock and allocated.</summary>
+        private static SOPOrder Order()
+        {
+            var vat = new TaxCode { Code = 1, Name = "Standard", TaxRate = 20 };
+            vat.Update();
+            var customer = new Customer { Reference = "CUS001", Name = "Customer Ltd", DefaultTaxCode = vat, AddressLine1 = "1 High Street", City = "Leeds", PostCode = "LS1 1AA" };
+            customer.Update();
+            var warehouse = new Warehouse { Name = "Main" };
+            warehouse.Update();
+            var item = new StockItem { Code = "BOLT", Name = "Bolt" };
+            item.Update();
+            Helpers.Stock.AddStock(warehouse, item, "GRN", "", 10, 1m, DateTime.Today);
+            var order = new SOPOrder { Customer = customer };
+            order.Update();
+            new SOPStandardItemLine { SOPOrderReturn = order, Item = item, LineQuantity = 2, UnitSellingPrice = 10, TaxCode = vat, ToAllocateQuantity = 2 }.Post();
+            return order;
+        }
+
+        [Fact]
+        public void InvoiceAddressOverride_DespatchesInvoicesAndFindsTheCashAccountAddressOnTheInvoice()
+        {
+            using (var company = new Company())
+            {
+                SOPOrder order = Order();
+                new CashAcctInvoiceAddress { SOPOrderReturnDbKey = order.SOPOrderReturn, PostalName = "Cash Buyer", AddressLine1 = "2 Low Road", City = "York" }.Update();
+
+                var run = Run(company, new InvoiceAddressOverrideTestFunction(), order.DocumentNo);
+
+                Assert.False(run.Item1, run.Item2);
+                Assert.Contains("delivery address: Cash Buyer<br />2 Low Road", run.Item2);
+                Assert.Contains("invoice address: Cash Buyer<br />2 Low Road", run.Item2);
+                Assert.Contains("done", run.Item2);
+            }
+        }
+
+        [Fact]
+        public void ProgressCoordinator_CountsReportsProgressAndCancels()
+        {
+            using (var company = new Company())
+            {
+                var run = Run(company, new ProgressCoordinatorTestFunction(), "test");
+
+                Assert.False(run.Item1, run.Item2);
+                Assert.Contains("PASSED : Counted to 250 correctly", run.Item2);
+                Assert.Contains("Function call complete...", run.Item2);
+            }
+        }
+    }
+}
