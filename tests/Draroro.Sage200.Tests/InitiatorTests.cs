@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Draroro.Sage200.Forms;
 using Sage.Accounting.SOP;
 using Sage.Accounting.Stock;
@@ -35,19 +36,13 @@ namespace Draroro.Sage200.Tests
                 CustomisationTests.Data();
 
                 string folder = AppDomain.CurrentDomain.BaseDirectory;
+                // Not unloaded: Mono's WinForms does not survive unloading a domain that has shown forms (later tests crashed).
                 AppDomain desktop = AppDomain.CreateDomain("MMS", null, new AppDomainSetup { ApplicationBase = folder });
-                try
-                {
-                    Assert.Equal(0, desktop.ExecuteAssembly(Path.Combine(folder, "MMS.exe"), new[] { "-db:Test" }));
-                    desktop.SetData("held", (long)held.TraceableBinItem);
-                    desktop.DoCallBack(InTheDesktop);
-                    Assert.True((bool)desktop.GetData("setup"));
-                    Assert.Equal("True True True", desktop.GetData("hyperlink"));
-                }
-                finally
-                {
-                    AppDomain.Unload(desktop);
-                }
+                Assert.Equal(0, desktop.ExecuteAssembly(Path.Combine(folder, "MMS.exe"), new[] { "-db:Test" }));
+                desktop.SetData("held", (long)held.TraceableBinItem);
+                desktop.DoCallBack(InTheDesktop);
+                Assert.Equal("Draroro License", desktop.GetData("setup"));
+                Assert.Equal("True True True", desktop.GetData("hyperlink"));
 
                 string log = File.ReadAllText(Directory.GetFiles(Path.Combine(logs, "Test"), "*.log").Single());
                 Assert.Contains("traceable item SN1", log);
@@ -59,10 +54,10 @@ namespace Draroro.Sage200.Tests
             }
         }
 
-        /// <summary>Runs in MMS.exe's domain after the Initiator (MMS.exe logged off): its registrations, a traceable bin item deleted, a registered screen opened.</summary>
+        /// <summary>Runs in MMS.exe's domain after the Initiator (MMS.exe logged off): a traceable bin item deleted, a registered
+        /// screen opened, and the stock transfer module's setup (its settings screen, refused by the licence gate).</summary>
         private static void InTheDesktop()
         {
-            AppDomain.CurrentDomain.SetData("setup", FormController.SetupExists(LicenseTypeEnum.BatchStockTransfer));
             var application = new Sage.Accounting.Application();
             application.Connect();
             application.ActiveCompany = application.Companies.Single(c => c.Name == "Test");
@@ -70,6 +65,21 @@ namespace Draroro.Sage200.Tests
             held.Read(new Sage.Common.Data.DbKey((long)AppDomain.CurrentDomain.GetData("held")));
             held.Delete();
             AppDomain.CurrentDomain.SetData("hyperlink", CustomisationTests.OrderAnalysisCodeHyperlink());
+
+            string refusal = null;
+            var dismiss = new Timer { Interval = 200 };
+            dismiss.Tick += (o, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is Sage.MMS.BaseForm));
+                if (box == null)
+                    return;
+                refusal = box.Text;
+                box.Close();
+            };
+            dismiss.Start();
+            bool invoked = FormController.InvokeSetup(LicenseTypeEnum.BatchStockTransfer);
+            dismiss.Stop();
+            AppDomain.CurrentDomain.SetData("setup", invoked ? refusal : null);
         }
     }
 }
