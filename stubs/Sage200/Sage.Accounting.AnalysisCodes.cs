@@ -95,7 +95,11 @@ namespace Sage.Accounting
         public virtual DbKey AnalysisCodeDbKey { get { return _AnalysisCode.GetDbKey(); } set { _AnalysisCodeObject.Value = null; _AnalysisCode.Value = value; } }
 
         [MetaDataField(FieldPropertyName = "_AnalysisCodeObject", DbType = DbType.Object, IsTransient = true, LinkedFieldName = "AnalysisCodeDbKey")]
-        public virtual Common.AnalysisCode AnalysisCode => (Common.AnalysisCode)(_AnalysisCodeObject.IsNull ? _AnalysisCodeObject.ValueRaw = GetForeignObject(new Common.AnalysisCode(), AnalysisCodeDbKey) : _AnalysisCodeObject.Value);
+        public virtual Common.AnalysisCode AnalysisCode
+        {
+            get { return (Common.AnalysisCode)(_AnalysisCodeObject.IsNull ? _AnalysisCodeObject.ValueRaw = GetForeignObject(new Common.AnalysisCode(), AnalysisCodeDbKey) : _AnalysisCodeObject.Value); }
+            set { _AnalysisCode.Value = value?.AnalysisCodeDbKey; _AnalysisCodeObject.ValueRaw = value; }
+        }
     }
 }
 

@@ -31,7 +31,10 @@ namespace Sage.Accounting
 
 namespace Sage.Accounting.PurchaseLedger
 {
-    public class Supplier : PersistentPLSupplierAccount { }
+    public class Supplier : PersistentPLSupplierAccount, Common.IAnalysisCodedEntity
+    {
+        public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For(typeof(Supplier).FullName);
+    }
 
     public class Suppliers : PersistentObjectCollection
     {

@@ -689,8 +689,10 @@ namespace Sage.Accounting.SOP
     public enum SOPPostInvCredSelectorTypeEnum { ByDespatch, ByInvoiceCredit, Invoices, Credits }
 
     /// <summary>A sales order or return with its lines.</summary>
-    public class SOPOrderReturn : PersistentSOPOrderReturn
+    public class SOPOrderReturn : PersistentSOPOrderReturn, Common.IAnalysisCodedEntity
     {
+        public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For("SOP Document");
+
         private SOPOrderReturnLines _lines;
         private string _tempDocumentNo;
 
@@ -783,8 +785,6 @@ namespace Sage.Accounting.SOP
         {
             if (confirm) DocumentStatus = DocumentStatusEnum.Live;
         }
-
-        public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For("SOP Document");
     }
 
     /// <summary>The address printed on an invoice or credit note.</summary>

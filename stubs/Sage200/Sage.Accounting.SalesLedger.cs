@@ -33,7 +33,10 @@ namespace Sage.Accounting
 
 namespace Sage.Accounting.SalesLedger
 {
-    public class Customer : PersistentSLCustomerAccount { }
+    public class Customer : PersistentSLCustomerAccount, Common.IAnalysisCodedEntity
+    {
+        public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For(typeof(Customer).FullName);
+    }
 
     public class Customers : PersistentObjectCollection
     {

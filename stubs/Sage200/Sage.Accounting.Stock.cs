@@ -379,13 +379,14 @@ namespace Sage.Accounting.Stock
         public new ProductGroup First => (ProductGroup)base.First;
     }
 
-    public class StockItem : PersistentStockItem
+    public class StockItem : PersistentStockItem, Common.IAnalysisCodedEntity
     {
         /// <summary>The item's holdings, one per warehouse.</summary>
         public WarehouseItems Warehouses => (WarehouseItems)GetForeignObjects(new WarehouseItems(), "ItemDbKey", "Item");
 
         public bool IsItemTraceable => ProductGroup != null && ProductGroup.TraceableType != TraceableTypeEnum.TraceableTypeNone;
         public TraceableTypeEnum TraceableType => ProductGroup?.TraceableType ?? TraceableTypeEnum.TraceableTypeNone;
+        public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For(typeof(StockItem).FullName);
 
         /// <summary>The unit the item is stocked (and by default sold and bought) in.</summary>
         public StockItemUnitOfMeasure StockUnitOfMeasure => new StockItemUnitOfMeasure { StockItemUnit = new StockItemUnit { Item = this } };

@@ -159,6 +159,12 @@ namespace Sage.Common.Controls
         /// <summary>The rows, as list items.</summary>
         public new Sage.ObjectStore.Controls.ListItems Items => new Sage.ObjectStore.Controls.ListItems(base.Items);
 
+        /// <summary>The index of the first row shown.</summary>
+        public new int TopItem { get { return base.TopItem?.Index ?? -1; } set { base.TopItem = base.Items[value]; } }
+
+        /// <summary>The cell being edited.</summary>
+        public ListSubItem FocusedSubItem { get; set; }
+
         /// <summary>Shows the DataSource's objects again.</summary>
         public virtual void RefreshContents() { }
 
@@ -189,10 +195,26 @@ namespace Sage.Common.Controls
     public enum DisplayMemberType { Property, ItemString, EnumDescription }
 
     public class TabControl : System.Windows.Forms.TabControl { }
+    public class TabPage : System.Windows.Forms.TabPage { }
+
+    public enum InvokeType { Keyboard, Mouse }
+
+    public class PopupOpenedEventArgs : System.EventArgs
+    {
+        public PopupOpenedEventArgs(Form form, InvokeType invokeType) { Form = form; InvokeType = invokeType; }
+        public Form Form { get; }
+        public InvokeType InvokeType { get; }
+    }
+
+    /// <summary>The drop-down form of a popup list.</summary>
+    public class ListForm : Form { }
 
     /// <summary>A text box with a drop-down part, holding a <see cref="Value"/>.</summary>
     public class PopupTextBox : TextBox
     {
+        /// <summary>The drop-down part, once it has been opened.</summary>
+        public Form Form { get; protected set; }
+        public void HidePopup(bool focus) => Form?.Hide();
         public FlatStyle FlatStyle { get; set; }
         public string Tooltip { get; set; }
         public virtual object Value { get { return Text; } set { Text = System.Convert.ToString(value); } }

@@ -26,6 +26,9 @@ namespace Sage.Common.DataAccess
         /// <summary>The optimistic-lock stamp Sage keeps per record; the stand-in keeps none.</summary>
         public string OpLockValue { get; set; }
 
+        /// <summary>The message set against a field (none: null).</summary>
+        public virtual string GetFieldMessage(string field) => null;
+
         public BusinessObject() { }
         public BusinessObject(ConnectionData connectionData, System.Type metaDataType) : base(connectionData, metaDataType) { }
     }

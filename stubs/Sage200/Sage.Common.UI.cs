@@ -16,6 +16,16 @@ namespace Sage.Common.UI
     {
         public ThreeStateTreeView() { CheckBoxes = true; }
     }
+
+    public interface IFormArguments { }
+
+    /// <summary>What a screen opens on: the keys of the records of a type.</summary>
+    public class FormArguments : IFormArguments
+    {
+        public FormArguments(object[] keys, System.Type type) { Keys = keys; Type = type; }
+        public object[] Keys { get; }
+        public System.Type Type { get; }
+    }
 }
 
 namespace Sage.Common.Collections.Generic

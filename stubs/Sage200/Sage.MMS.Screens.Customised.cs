@@ -68,8 +68,10 @@ namespace Sage.Accounting.Common
     public enum CanAmendValueEnum { True, False }
 
     /// <summary>One row of a screen's analysis code entry: a mapped code and the value chosen for it.</summary>
-    public class AnalysisCodeEntityInput
+    public class AnalysisCodeEntityInput : Sage.Common.DataAccess.BusinessObject
     {
+        public override string GetFieldMessage(string field) => FieldMessages.TryGetValue(field, out string message) ? message : null;
+
         public AnalysisCodeMapping AnalysisCodeMapping { get; set; }
         public AnalysisCodeValue AnalysisCodeValue { get; set; }
         public CanAmendValueEnum CanAmendValue { get; set; }
@@ -92,6 +94,7 @@ namespace Sage.Accounting.Common.Forms.Controls
 
     public class AnalysisCodeValueLookup : PopupListTextBox
     {
+        public Sage.Accounting.Common.AnalysisCode AnalysisCode { get; set; }
         public bool ShowNewValueButton { get; set; } = true;
     }
 }

@@ -48,6 +48,9 @@ namespace Sage.MMS
 
         protected void OnEndSave(bool saved) => EndSave?.Invoke(saved);
 
+        /// <summary>Closes the screen; what it holds is not saved (the stand-in saves only on Save).</summary>
+        public void CloseIgnoringSave() => Close();
+
         /// <summary>The screen's Save: its bound business objects are written (unless a BeginSave handler cancels).</summary>
         public bool Save()
         {

@@ -78,5 +78,19 @@ namespace Draroro.Sage200.Tests
                 Assert.Contains("Function call complete...", run.Item2);
             }
         }
+
+        [Fact]
+        public void HierarchicalAnalysisCodes_SeedsLinkedCodesAndValues()
+        {
+            using (var company = new Company())
+            {
+                var run = Run(company, new HierarchicalAnalysisCodesTestFunction(), "seed");
+
+                Assert.False(run.Item1, run.Item2);
+                Assert.Contains("Code 'ZZ Collection' (key 2): parent 'ZZ Range'", run.Item2);
+                Assert.Contains("value 'Spring' | description 'Coolest months' | parent value 'North'", run.Item2);
+                Assert.Contains("ZZ_HIERARCHY_HARNESS_OK", run.Item2);
+            }
+        }
     }
 }

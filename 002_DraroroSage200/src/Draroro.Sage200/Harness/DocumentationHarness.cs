@@ -354,7 +354,7 @@ namespace Draroro.Sage200.Harness
         {
             var list = new StockTransferBins();
             var bins = new StockItemBinViews();
-            var filter = new Filter(nameof(StockItemBinView.ItemCode), null);
+            var filter = new Filter(nameof(StockItemBinView.Code), null);
             bins.Query.Filters.Add(filter);
 
             foreach (var line in File.ReadAllLines(path))

@@ -30,6 +30,7 @@ using Draroro.Sage200.Models;
 using Customisations = Draroro.Sage200.Customisations;
 using AnalysisCode = Sage.Accounting.Common.AnalysisCode;
 using AnalysisCodeValue = Sage.Accounting.Common.AnalysisCodeValue;
+using PersistentBusinessObject = Sage.Common.DataAccess.PersistableBusinessObject;
 
 namespace Draroro.Sage200.Harness
 {
@@ -730,7 +731,7 @@ namespace Draroro.Sage200.Harness
 
                     string imageUri = custom.TestValueCells("Spring");
                     Log.Info($"Value cells for 'Spring': {imageUri}");
-                    Assert(imageUri != null && imageUri.Contains("Key=11") && imageUri.Contains("Value=Spring"),
+                    Assert(imageUri != null && imageUri.Contains("Coolest months") && imageUri.Contains("North"),
                         "the value cells show the spring value's row");
 
                     string pushed = custom.TestSetCodeParent("ZZ Family", "ZZ Family");
