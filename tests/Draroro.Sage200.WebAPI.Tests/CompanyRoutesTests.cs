@@ -5,8 +5,11 @@ using System.Net.Http;
 using System.Threading;
 using System.Web.Http;
 using Draroro.Sage200.API.Common;
+using Draroro.Sage200.API.Coordinators;
+using Draroro.Sage200.API.Testing;
 using Draroro.Sage200.API.Models.SOP;
 using Draroro.Sage200.WebAPI.Controllers;
+using Draroro.Sage200.WebAPI.Testing;
 using Newtonsoft.Json.Linq;
 using Sage.Accounting.NominalLedger;
 using Sage.Accounting.SalesLedger;
@@ -18,7 +21,7 @@ using Xunit;
 namespace Draroro.Sage200.WebAPI.Tests
 {
     /// <summary>
-    /// The company routes' actions called in process, behind the licence check: signed on to a fresh stand-in company as
+    /// The company routes' actions and the /tests run's step 1 called in process, behind the licence check: signed on to a fresh stand-in company as
     /// Connector.CreateSession signs on (short of its licence check), as the CompanySession filter leaves them to run.
     /// </summary>
     public class CompanyRoutesTests : IDisposable
@@ -84,6 +87,17 @@ namespace Draroro.Sage200.WebAPI.Tests
             var sales = new salesController();
             var request = new SalesDocumentRequest { Customer = "NOBODY", Lines = { new SalesDocumentLine { ItemCode = "WIDGET", Quantity = 1 } } };
             Assert.Contains("NOBODY", (string)Answer(sales, sales.CreateOrder("Test", request), HttpStatusCode.NotFound)["Message"]);
+        }
+
+        [Fact]
+        public void DatasetDiscoveryKeepsWhatIsSuppliedAndFillsTheBlanksFromTheMasterFiles()
+        {
+            var dataset = new TestDataset { Warehouse = "Main" };
+            DatasetDiscovery.Discover(dataset);
+
+            Assert.Equal(new object[] { "CUS001", "WIDGET", (short)1, "4000" }, new object[] { dataset.Customer, dataset.Item, dataset.TaxCode, dataset.Nominal });
+            Assert.Contains("warehouse Main: supplied", dataset.Notes);
+            Assert.Equal(HttpStatusCode.NotFound, Assert.Throws<ApiException>(() => DatasetDiscovery.Discover(new TestDataset { Customer = "NOBODY" })).StatusCode);
         }
 
         public void Dispose()
