@@ -323,10 +323,10 @@ namespace Sage.Accounting.TradeLedger
         public CurrencyCoordinator CurrencyCoordinator { get; } = new CurrencyCoordinator();
         public CurrencyRates DocumentToBaseCurrencyRate { get; } = new CurrencyRates();
 
-        /// <summary>The entry the instrument posted.</summary>
         /// <summary>The URN the instrument was posted under (0 before it is posted).</summary>
         public Sage.Accounting.NominalLedger.PostingReference PostingReference => new Sage.Accounting.NominalLedger.PostingReference { URN = ActualPostedAccountEntry?.URN ?? 0 };
 
+        /// <summary>The entry the instrument posted.</summary>
         public PostedTradingAccountEntry ActualPostedAccountEntry { get; private set; }
 
         /// <summary>Project costing analysis posted with the instrument (purchase instruments).</summary>

@@ -8,7 +8,14 @@ namespace Sage.MMS.SOP
     public class AmendOrderDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendOrderDetailsForm() : base("SOP Document", true) { Text = "Amend Order Details"; } }
     public class ViewSalesReturnDetailsForm : Sage.MMS.AnalysisCodesScreen { public ViewSalesReturnDetailsForm() : base("SOP Document", true) { Text = "View Sales Return Details"; } }
     public class AmendSalesReturnDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendSalesReturnDetailsForm() : base("SOP Document", true) { Text = "Amend Sales Return Details"; } }
-    public class ArchiveSOPHistoryForm : Sage.MMS.BaseForm { public ArchiveSOPHistoryForm() { Text = "Archive SOP History"; } }
+    /// <summary>Sage's archive of SOP history: orders despatched before the date are archived by the Archive button.</summary>
+    public class ArchiveSOPHistoryForm : Sage.MMS.BaseForm
+    {
+        protected Sage.ObjectStore.Controls.DatePicker Date = new Sage.ObjectStore.Controls.DatePicker { Name = "Date", Location = new System.Drawing.Point(10, 10) };
+        protected Sage.Common.Controls.Button BtnArchive = new Sage.Common.Controls.Button { Name = "BtnArchive", Text = "Archive" };
+
+        public ArchiveSOPHistoryForm() { Text = "Archive SOP History"; mainPanel.Controls.Add(Date); buttonPanel.Controls.Add(BtnArchive); }
+    }
     /// <summary>Sage's sales order line: the line type choice, the line's panels, a navigator panel at the side.</summary>
     public class SOPOrderLine : Sage.MMS.BaseForm
     {
@@ -58,7 +65,34 @@ namespace Sage.MMS.POP
 
 namespace Sage.MMS.SystemManager
 {
-    public class MaintainAnalysisCodesForm : Sage.MMS.BaseForm { public MaintainAnalysisCodesForm() { Text = "Maintain Analysis Codes"; } }
+    public class MaintainAnalysisCodesForm : Sage.MMS.BaseForm
+    {
+        protected MaintainAnalysisCodesControl maintainAnalysisCodesControl = new MaintainAnalysisCodesControl { Name = "maintainAnalysisCodesControl", Dock = System.Windows.Forms.DockStyle.Fill };
+        public MaintainAnalysisCodesForm() { Text = "Maintain Analysis Codes"; mainPanel.Controls.Add(maintainAnalysisCodesControl); }
+    }
+
+    /// <summary>Sage's analysis code maintenance: the codes, and the values of the code selected with their buttons.</summary>
+    public class MaintainAnalysisCodesControl : System.Windows.Forms.UserControl
+    {
+        protected Sage.ObjectStore.Controls.Grid codesGrid = new Sage.ObjectStore.Controls.Grid { Name = "codesGrid", Dock = System.Windows.Forms.DockStyle.Left, Width = 250 };
+        protected Sage.ObjectStore.Controls.Grid valuesGrid = new Sage.ObjectStore.Controls.Grid { Name = "valuesGrid", Dock = System.Windows.Forms.DockStyle.Fill };
+        protected Sage.Common.Controls.ButtonPanel valuesButtonPanel = new Sage.Common.Controls.ButtonPanel { Name = "valuesButtonPanel", Dock = System.Windows.Forms.DockStyle.Bottom, Height = 40 };
+        protected Sage.Common.Controls.Button deleteValueButton = new Sage.Common.Controls.Button { Name = "deleteValueButton", Text = "Delete" };
+        private Sage.Common.Controls.AvailabilityExtender availabilityExtender = new Sage.Common.Controls.AvailabilityExtender();
+
+        public MaintainAnalysisCodesControl()
+        {
+            codesGrid.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Name", DisplayMember = "Name", Width = 150 });
+            valuesGrid.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Value", DisplayMember = "Value", Width = 150 });
+            valuesButtonPanel.Controls.Add(deleteValueButton);
+            Controls.AddRange(new System.Windows.Forms.Control[] { valuesGrid, valuesButtonPanel, codesGrid });
+            codesGrid.DataSource = new Sage.Accounting.Common.AnalysisCodeCollection();
+            codesGrid.SelectedIndexChanged += (s, e) => valuesGrid.DataSource = SelectedAnalysisCode?.Values;
+        }
+
+        /// <summary>The code selected in the codes grid (else the first).</summary>
+        public Sage.Accounting.Common.AnalysisCode SelectedAnalysisCode => (Sage.Accounting.Common.AnalysisCode)(codesGrid.FocusedItem ?? (codesGrid.Items.Count > 0 ? codesGrid.Items[0] : null))?.DataSource;
+    }
 }
 
 namespace Sage.MMS.Stock

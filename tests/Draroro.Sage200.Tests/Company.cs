@@ -13,6 +13,10 @@ namespace Draroro.Sage200.Tests
     {
         private readonly Sage.Accounting.Application application = new Sage.Accounting.Application();
 
+        // Under Mono a desktop domain (MMS.exe, which starts the add-on's NLog log) crashes when NLog's item factory is
+        // first built in a second such domain; built first in the runner's own domain, every desktop domain starts.
+        static Company() => NLog.Config.ConfigurationItemFactory.Default.GetType();
+
         public Company()
         {
             Folder = Path.Combine(Path.GetTempPath(), "sage200-" + Guid.NewGuid().ToString("N"));

@@ -1,45 +1,262 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Draroro.Sage200.Coordinators.SystemManager;
 using Sage.Accounting.Common;
+using Xunit;
 
 namespace Draroro.Sage200.Tests
 {
-    /// <summary>The add-on's changes to Sage's own screens, as the desktop makes them. They run in MMS.exe's domain after
-    /// the Initiator (InitiatorTests: Mono cannot start the add-on's logging in a second desktop domain), where opening a
-    /// Sage screen stand-in has FormController hand it to the registered handlers.</summary>
-    public static class CustomisationTests
+    /// <summary>The add-on's changes to Sage's own screens, as the desktop makes them: MMS.exe starts the Initiator in a
+    /// domain of its own, where a Sage screen stand-in is then opened and FormController hands it to the handlers.</summary>
+    public class CustomisationTests
     {
-        private static T Find<T>(Form screen, string name) where T : Control => (T)screen.Controls.Find(name, true).Single();
-
-        /// <summary>Before the desktop starts: an analysis code of sales orders.</summary>
-        public static void Data()
+        /// <summary>Runs MMS.exe (the Initiator) in its own domain, then Screen there; Screen's "result" comes back.</summary>
+        private static object Desktop(Company Company, CrossAppDomainDelegate Screen)
         {
-            var code = new AnalysisCode { Name = "Channel" };
-            code.Update();
-            new AnalysisCodeValue { AnalysisCodeDbKey = code.AnalysisCode, Value = "Web" }.Update();
-            new AnalysisCodeMapping { FriendlyClassName = "SOP Document", AnalysisCodeDbKey = code.AnalysisCode, SlotIndex = 1 }.Update();
+            QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+            settings.LoggingFolder = Path.Combine(Company.Folder, "Logs");
+            settings.Update();
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            // Not unloaded: Mono's WinForms does not survive unloading a domain that has shown forms.
+            AppDomain desktop = AppDomain.CreateDomain("MMS", null, new AppDomainSetup { ApplicationBase = folder });
+            Assert.Equal(0, desktop.ExecuteAssembly(Path.Combine(folder, "MMS.exe"), new[] { "-db:Test" }));
+            desktop.DoCallBack(() =>
+            {
+                var application = new Sage.Accounting.Application();
+                application.Connect();
+                application.ActiveCompany = application.Companies.Single(c => c.Name == "Test");
+            });
+            desktop.DoCallBack(Screen);
+            return desktop.GetData("result");
         }
 
-        /// <summary>Amend order details: the analysis code that an add-on subscribed to is a link; clicking it invokes the subscription with the order.</summary>
-        public static string OrderAnalysisCodeHyperlink()
+        private static void Result(object Value) => AppDomain.CurrentDomain.SetData("result", Value);
+
+        private static T Find<T>(Control Screen, string Name) where T : Control => (T)Screen.Controls.Find(Name, true).Single();
+
+        private static void Raise(Control Control, string Method, EventArgs E) => typeof(Control).GetMethod(Method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Control, new object[] { E });
+
+        /// <summary>Runs Action while answering the message box it shows; the box's text.</summary>
+        private static string Answer(DialogResult Answer, Action Action)
         {
-            var mappings = new AnalysisCodeMappingCollection();
-            mappings.Find();
-            var clicked = new System.Collections.Generic.List<object>();
-            Messaging.Subscribe(new Models.AnalysisCodeClickSubscription(((AnalysisCodeMapping)mappings.First).AnalysisCodeMappingDbKey, new Action<object>(clicked.Add)));
-            using (var screen = new Sage.MMS.SOP.AmendOrderDetailsForm())
+            string text = null;
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
             {
-                var order = new Sage.Accounting.SOP.SOPOrder();
-                screen.BoundObjects.Add(new object());
-                screen.BoundObjects.Add(order);
-                screen.Show();
-                Application.DoEvents();
-                var grid = (Sage.ObjectStore.Controls.Grid)Find<Control>(screen, "AnalysisCodeEntity").Controls[0];
-                var cell = ((ListViewItem)grid.Items[0]).SubItems[1].Bounds;
-                typeof(Sage.ObjectStore.Controls.Grid).GetMethod("OnMouseClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + 2, 0) });
-                return grid.Columns[1].Hyperlink + " " + grid.Items[0].SubItems[1].HyperlinkVisible + " " + (clicked.SingleOrDefault() == order);
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                if (box == null) return;
+                timer.Stop();
+                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                box.DialogResult = Answer;
+            };
+            timer.Start();
+            Action();
+            timer.Stop();
+            return text;
+        }
+
+        private static AnalysisCode Code(string Name, string ClassName, int Slot, params string[] Values)
+        {
+            var code = new AnalysisCode { Name = Name };
+            code.Update();
+            foreach (string value in Values) new AnalysisCodeValue { AnalysisCodeDbKey = code.AnalysisCode, Value = value }.Update();
+            new AnalysisCodeMapping { FriendlyClassName = ClassName, AnalysisCodeDbKey = code.AnalysisCode, SlotIndex = Slot }.Update();
+            return code;
+        }
+
+        [Fact]
+        public void SalesOrder_AnalysisCodeWithASubscription_IsAHyperlinkThatInvokesIt()
+        {
+            using (var company = new Company())
+            {
+                Code("Channel", "SOP Document", 1, "Web");
+                Assert.Equal("True True True", Desktop(company, () =>
+                {
+                    var mappings = new AnalysisCodeMappingCollection();
+                    mappings.Find();
+                    var clicked = new List<object>();
+                    Messaging.Subscribe(new Models.AnalysisCodeClickSubscription(((AnalysisCodeMapping)mappings.First).AnalysisCodeMappingDbKey, new Action<object>(clicked.Add)));
+                    using (var screen = new Sage.MMS.SOP.AmendOrderDetailsForm())
+                    {
+                        var order = new Sage.Accounting.SOP.SOPOrder();
+                        screen.BoundObjects.Add(new object());
+                        screen.BoundObjects.Add(order);
+                        screen.Show();
+                        Application.DoEvents();
+                        var grid = (Sage.ObjectStore.Controls.Grid)Find<Control>(screen, "AnalysisCodeEntity").Controls[0];
+                        var cell = ((ListViewItem)grid.Items[0]).SubItems[1].Bounds;
+                        typeof(Sage.ObjectStore.Controls.Grid).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + 2, 0) });
+                        Result(grid.Columns[1].Hyperlink + " " + grid.Items[0].SubItems[1].HyperlinkVisible + " " + (clicked.SingleOrDefault() == order));
+                    }
+                }));
+            }
+        }
+
+        [Fact]
+        public void ArchiveSopHistory_PublishesEachOrderBeforeSageArchives()
+        {
+            using (var company = new Company())
+            {
+                var old = new Sage.Accounting.SOP.SOPOrder { DocumentNo = "SO1", DocumentDate = new DateTime(2020, 1, 1) };
+                old.Update();
+                new Sage.Accounting.SOP.SOPOrder { DocumentNo = "SO2", DocumentDate = new DateTime(2026, 1, 1) }.Update();
+                Assert.Equal(new[] { (long)old.SOPOrderReturn }, (long[])Desktop(company, () =>
+                {
+                    var archived = new List<long>();
+                    Sage.Common.Messaging.MessageService.GetInstance().Subscribe(Models.Messaging.Archiving.MessageSource.SOPOrderReturnArchiving, (s, e) =>
+                    {
+                        archived.Add((long)(Sage.Common.Data.DbKey)s);
+                        return new Sage.Common.Messaging.Response(Sage.Common.Messaging.ResponseArgs.Empty);
+                    });
+                    using (var screen = new Sage.MMS.SOP.ArchiveSOPHistoryForm())
+                    {
+                        bool sageArchived = false;
+                        screen.Show();
+                        Find<Sage.ObjectStore.Controls.DatePicker>(screen, "Date").Date = new DateTime(2025, 1, 1);
+                        var archive = Find<Sage.Common.Controls.Button>(screen, "BtnArchive");
+                        archive.Click += (s, e) => sageArchived = true;
+                        Answer(DialogResult.Yes, archive.PerformClick);
+                        for (int i = 0; i < 100 && !sageArchived; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                        Result(sageArchived ? archived.ToArray() : null);
+                    }
+                }));
+            }
+        }
+
+        [Fact]
+        public void SopOrderLine_ShowsTheSidePanelWhileAStandardItemIsChosen()
+        {
+            using (var company = new Company())
+            {
+                Assert.Equal("True False", Desktop(company, () =>
+                {
+                    SidePanelController.Register(typeof(Sage.MMS.SOP.SOPOrderLine), "stockLevels", () => new Label { Text = "Stock levels", Width = 200 });
+                    using (var screen = new Sage.MMS.SOP.SOPOrderLine())
+                    {
+                        screen.Show();
+                        var panel = Find<Panel>(screen, "draroroSidePanel");
+                        bool shown = panel.Visible && panel.Controls.Find("stockLevels", true).Length == 1;
+                        Find<RadioButton>(screen, "freeTextRadioButton").Checked = true;
+                        Result(shown + " " + panel.Visible);
+                    }
+                }));
+            }
+        }
+
+        [Fact]
+        public void PopOrderLine_LandedCostPerUnit_IsTotalledAndSavedOnTheLine()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.POPEnableLandedCosts = true;
+                settings.Update();
+                var line = new Sage.Accounting.POP.POPOrderReturnLine { LineType = Sage.Accounting.OrderProcessing.LineTypeEnum.EnumLineTypeStandard, LineQuantity = 4, ReceiptReturnQuantity = 4, LineTotalValue = 40m };
+                line.Update();
+                Assert.Equal("6.0 True", Desktop(company, () =>
+                {
+                    var received = new Sage.Accounting.POP.POPOrderReturnLine();
+                    received.Read(new Sage.Common.Data.DbKey((long)new Sage.Accounting.POP.POPOrderReturnLines().Cast<Sage.Accounting.POP.POPOrderReturnLine>().Single().POPOrderReturnLine));
+                    using (var screen = new Sage.MMS.POP.MaintainOrderLineForm())
+                    {
+                        screen.BoundObjects.Add(received);
+                        screen.Show();
+                        Find<ComboBox>(screen, "ddlLandCostType").SelectedIndex = 2;
+                        var cost = Find<TextBox>(screen, "txtLandCosts");
+                        cost.Text = "1.5";
+                        Raise(cost, "OnLeave", EventArgs.Empty);
+                        Result(Find<TextBox>(screen, "txtTotalLandCost").Text + " " + screen.Save());
+                    }
+                }));
+                line.Read();
+                Assert.Equal(1.5m, line.LandedCostsValue);
+            }
+        }
+
+        [Fact]
+        public void CustomerAnalysisCodes_ValuesAreLimitedToTheParentValueChosen()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.EnableAnalysisCodeHierarchy = true;
+                settings.Update();
+                AnalysisCode region = Code("Region", "Customer", 1, "North", "South");
+                AnalysisCode town = Code("Town", "Customer", 2, "Leeds", "Bristol");
+                AnalysisCodeValue Value(AnalysisCode code, string text) => code.Values.Cast<AnalysisCodeValue>().Single(v => v.Value == text);
+                AnalysisCodeHierarchy.Reconcile(null, new Dictionary<AnalysisCode, AnalysisCode> { [town] = region }, new Dictionary<AnalysisCodeValue, AnalysisCodeHierarchy.PendingValue>
+                {
+                    [Value(town, "Leeds")] = new AnalysisCodeHierarchy.PendingValue { ParentSet = true, Parent = Value(region, "North") },
+                    [Value(town, "Bristol")] = new AnalysisCodeHierarchy.PendingValue { ParentSet = true, Parent = Value(region, "South") },
+                });
+                Assert.Equal("Leeds", Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.SalesLedger.MaintainCustomerAccountForm())
+                    {
+                        screen.Show();
+                        Application.DoEvents();
+                        var grid = (Sage.ObjectStore.Controls.Grid)Find<Control>(screen, "analysisCodeEntityInputControl").Controls[0];
+                        var lookup = (Sage.ObjectStore.Controls.GridColumn)grid.Columns[1];
+                        grid.EditCell(0, 1);
+                        lookup.Control.Text = "North";
+                        Raise(lookup.Control, "OnLeave", EventArgs.Empty);
+                        grid.EditCell(1, 1);
+                        Result(string.Join(",", ((System.Collections.IEnumerable)((Sage.ObjectStore.Controls.PopupListTextBox)lookup.Control).DataSource).Cast<AnalysisCodeValue>().Select(v => v.Value)));
+                    }
+                }));
+            }
+        }
+
+        [Fact]
+        public void MaintainAnalysisCodes_HasLinkedCodeAndValueColumnsAndAnImportButton()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.EnableAnalysisCodeHierarchy = true;
+                settings.Update();
+                Code("Region", "Customer", 1, "North");
+                Assert.Equal("Linked Code|Linked Value|Import|True", Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.SystemManager.MaintainAnalysisCodesForm())
+                    {
+                        screen.Show();
+                        Application.DoEvents();
+                        // Import opens ImportAnalysisCodeValuesForm, a licensed form: its work is tested behind the licence check elsewhere.
+                        var button = Find<Button>(screen, "importButton");
+                        Result(Find<Sage.ObjectStore.Controls.Grid>(screen, "codesGrid").Columns[1].Caption + "|" + Find<Sage.ObjectStore.Controls.Grid>(screen, "valuesGrid").Columns[2].Caption + "|" + button.Text + "|" + button.Visible);
+                    }
+                }));
+            }
+        }
+
+        [Fact]
+        public void SalesLedgerInvoice_ShowsTheUrnItWasPostedUnder()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.ShowUrnsAfterPostingValue = (int)ShowURNsEnum.SalesLedgerInvoice;
+                settings.Update();
+                new Sage.Accounting.SalesLedger.Customer { Reference = "ABC001" }.Update();
+                string text = (string)Desktop(company, () =>
+                {
+                    var customer = new Sage.Accounting.SalesLedger.Customers();
+                    customer.Find();
+                    using (var screen = new Sage.MMS.SalesLedger.EnterInvoiceForm())
+                    {
+                        screen.BoundObjects.Add(new Sage.Accounting.SalesLedger.SalesInvoiceInstrument { Trader = (Sage.Accounting.SalesLedger.Customer)customer.First, InstrumentNo = "SI-1", InstrumentDate = new DateTime(2026, 11, 2) });
+                        screen.Show();
+                        Result(Answer(DialogResult.OK, () => screen.Save()));
+                    }
+                });
+                var posted = new Sage.Accounting.SalesLedger.PostedSalesAccountEntries();
+                posted.Find();
+                Assert.Equal("Posting successful with URN " + ((Sage.Accounting.SalesLedger.PostedSalesAccountEntry)posted.First).URN, text);
             }
         }
     }

@@ -33,7 +33,6 @@ namespace Draroro.Sage200.Tests
                 var line = new SOPDespatchReceiptLine { SOPDespatchReceiptDbKey = despatch.SOPDespatchReceipt, DespatchReceiptQuantity = 1, OrderReturnNo = "SO1" };
                 line.Update();
                 new TraceSOPDespRcptLine { SOPDespatchReceiptLineDbKey = line.SOPDespatchReceiptLine, TraceableBinItemDbKey = held.TraceableBinItem }.Update();
-                CustomisationTests.Data();
 
                 string folder = AppDomain.CurrentDomain.BaseDirectory;
                 // Not unloaded: Mono's WinForms does not survive unloading a domain that has shown forms (later tests crashed).
@@ -42,7 +41,6 @@ namespace Draroro.Sage200.Tests
                 desktop.SetData("held", (long)held.TraceableBinItem);
                 desktop.DoCallBack(InTheDesktop);
                 Assert.Equal("Draroro License", desktop.GetData("setup"));
-                Assert.Equal("True True True", desktop.GetData("hyperlink"));
 
                 string log = File.ReadAllText(Directory.GetFiles(Path.Combine(logs, "Test"), "*.log").Single());
                 Assert.Contains("traceable item SN1", log);
@@ -64,7 +62,8 @@ namespace Draroro.Sage200.Tests
             var held = new TraceableBinItem();
             held.Read(new Sage.Common.Data.DbKey((long)AppDomain.CurrentDomain.GetData("held")));
             held.Delete();
-            AppDomain.CurrentDomain.SetData("hyperlink", CustomisationTests.OrderAnalysisCodeHyperlink());
+            using (var screen = new Sage.MMS.SOP.AmendOrderDetailsForm())
+                screen.Show();
 
             string refusal = null;
             var dismiss = new Timer { Interval = 200 };

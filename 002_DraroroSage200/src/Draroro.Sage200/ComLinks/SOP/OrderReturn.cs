@@ -38,7 +38,7 @@ namespace Draroro.Sage200.Customisations.SOP
                 bool cleanedUp = false;
                 ArchiveSOPOrderReturnViews views = new ArchiveSOPOrderReturnViews();
 
-                views.Query.Filters.Add(new Filter("DespatchDate", FilterOperator.LessThan, _DtpDate.Date));
+                views.Query.Filters.Add(new Filter("DocumentDate", FilterOperator.LessThan, _DtpDate.Date));
                 views.Find();
 
                 await OperationRunner.For(this._Form).RunAsync(Strings.Archiving, (progress, ct) =>
