@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Threading;
 using System.Xml.Linq;
 using Mono.Data.Sqlite;
@@ -72,7 +71,7 @@ namespace Draroro.Sage200.WebAPI.Tests
                 {
                     command.CommandText = "CREATE TABLE AspNetUsers (Id TEXT PRIMARY KEY, UserName TEXT, PasswordHash TEXT); INSERT INTO AspNetUsers VALUES ('1', @name, @hash)";
                     command.Parameters.AddWithValue("@name", User);
-                    command.Parameters.AddWithValue("@hash", Hash(Password));
+                    command.Parameters.AddWithValue("@hash", Draroro.Sage200.WebAPI.Setup.Core.IdentityPasswordHasher.Hash(Password));
                     command.ExecuteNonQuery();
                 }
             }
@@ -99,13 +98,6 @@ namespace Draroro.Sage200.WebAPI.Tests
                 {
                 }
             }
-        }
-
-        // ASP.NET Identity's V2 password hash, as Setup writes it.
-        private static string Hash(string password)
-        {
-            using (var pbkdf2 = new Rfc2898DeriveBytes(password, 16, 1000))
-                return Convert.ToBase64String(new byte[] { 0 }.Concat(pbkdf2.Salt).Concat(pbkdf2.GetBytes(32)).ToArray());
         }
 
         private static int FreePort()
