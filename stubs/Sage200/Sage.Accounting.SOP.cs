@@ -702,6 +702,18 @@ namespace Sage.Accounting.SOP
             set { WarehouseDbKey = value?.Warehouse; }
         }
 
+        /// <summary>The document's own delivery address, or null when it has none.</summary>
+        public SOPDocDelAddress SOPDocDelAddress
+        {
+            get
+            {
+                var addresses = new SOPDocDelAddresses();
+                addresses.Query.Filters.Add(new Filter("SOPOrderReturn", SOPOrderReturn));
+                addresses.Find();
+                return addresses.First;
+            }
+        }
+
         /// <summary>The number the document carries until it is given its real one.</summary>
         public string TempDocumentNo { get { return _tempDocumentNo ?? (_tempDocumentNo = TemporaryDocumentNumberManager.GetNextTemporaryDocumentNumber()); } set { _tempDocumentNo = value; } }
 
@@ -740,7 +752,8 @@ namespace Sage.Accounting.SOP
         }
 
         /// <summary>Cancels what is outstanding on every line and the order itself.</summary>
-        public void Cancel()
+        /// <summary>Cancels every line and the document; returns the cancelled document.</summary>
+        public SOPOrderReturn Cancel()
         {
             using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
             {
@@ -750,6 +763,7 @@ namespace Sage.Accounting.SOP
                 transaction.Commit();
             }
             _lines = null;
+            return this;
         }
 
         /// <summary>The next number of this kind of document: one more than the highest numeric number held.</summary>
