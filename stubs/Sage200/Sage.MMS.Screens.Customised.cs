@@ -303,3 +303,34 @@ namespace Sage.MMS.SystemManager
     public class SystemSettingsForm : BaseForm { public SystemSettingsForm() { Text = "System Settings"; } }
     public class ViewSystemSettingsForm : BaseForm { public ViewSystemSettingsForm() { Text = "View System Settings"; } }
 }
+
+namespace Sage.MMS.Stock
+{
+    /// <summary>Sage's list of stock takes.</summary>
+    public class ManageStockTakesForm : BaseForm
+    {
+        protected Sage.ObjectStore.Controls.List StocktakesList = new Sage.ObjectStore.Controls.List { Name = "StocktakesList", Dock = DockStyle.Fill };
+        public ManageStockTakesForm()
+        {
+            Text = "Manage Stock Takes";
+            StocktakesList.Columns.Add(new Sage.ObjectStore.Controls.ListColumn { Caption = "Name", DisplayMember = "StocktakeName", Width = 200 });
+            mainPanel.Controls.Add(StocktakesList);
+        }
+    }
+
+    /// <summary>Sage's entry of counted values: the count sheet of a stock take with its explorer buttons.</summary>
+    public class EnterStockTakeValuesForm : BaseForm
+    {
+        protected Sage.Common.Controls.ControlPanel btnEnterValuesExplorers = new Sage.Common.Controls.ControlPanel { Name = "btnEnterValuesExplorers", Dock = DockStyle.Top, Height = 34 };
+        protected Sage.ObjectStore.Controls.Grid gridItemResults = new Sage.ObjectStore.Controls.Grid { Name = "gridItemResults", Dock = DockStyle.Fill };
+        public EnterStockTakeValuesForm()
+        {
+            Text = "Enter Stock Take Values";
+            gridItemResults.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Bin", DisplayMember = "BinItem.BinName", Width = 150 });
+            mainPanel.Controls.Add(gridItemResults);
+            mainPanel.Controls.Add(btnEnterValuesExplorers);
+        }
+    }
+
+    public class WarehouseDetailsForm : BaseForm { public WarehouseDetailsForm() { Text = "Warehouse Details"; } }
+}

@@ -259,5 +259,20 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal("Posting successful with URN " + ((Sage.Accounting.SalesLedger.PostedSalesAccountEntry)posted.First).URN, text);
             }
         }
+        [Fact]
+        public void EnterStockTakeValues_GetsTheAddItemBinButton()
+        {
+            using (var company = new Company())
+            {
+                Assert.Equal("Add Item/Bin...", Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.Stock.EnterStockTakeValuesForm())
+                    {
+                        screen.Show();
+                        Result(Find<Button>(screen, "buttonAddItemBin").Text);
+                    }
+                }));
+            }
+        }
     }
 }

@@ -74,6 +74,10 @@ namespace Draroro.Sage200.Initiators
         FormController.Register(typeof (Sage.MMS.PurchaseLedger.EnterPaymentForm), new System.EventHandler(OnPurchasePayment));
         FormController.Register(typeof (Sage.MMS.SystemManager.SystemSettingsForm), new System.EventHandler(OnSystemSettings));
         FormController.Register(typeof (Sage.MMS.SystemManager.ViewSystemSettingsForm), new System.EventHandler(OnViewSystemSettings));
+        FormController.Register(typeof (Sage.MMS.Stock.ManageStockTakesForm), new System.EventHandler(OnManageStockTake));
+        FormController.Register(typeof (Sage.MMS.Stock.EnterStockTakeValuesForm), new System.EventHandler(OnEnterStockTakeValues));
+        FormController.Register(typeof (Sage.MMS.Stock.EnterStockTakeValuesForm), new System.EventHandler(OnEnterStockTakeTraceableValues));
+        FormController.Register(typeof (Sage.MMS.Stock.WarehouseDetailsForm), new System.EventHandler(OnWarehouseDetails));
         AddonInstaller.Install();
       }
       Draroro.Sage200.Helpers.Messaging.RegisterAddon(LicenseTypeEnum.SiteSpecific);
