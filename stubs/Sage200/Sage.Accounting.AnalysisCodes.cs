@@ -2,6 +2,7 @@
 // a code in a slot of a class of business object (FriendlyClassName, e.g. "SOP Document"), stored in the company's
 // AnalysisCode, AnalysisCodeValue and AnalysisCodeMapping tables. Only what the add-on calls.
 using System.Data;
+using System.Linq;
 using Sage.Common.Data;
 using Sage.Common.DataAccess;
 using Sage.ObjectStore;
@@ -227,6 +228,15 @@ namespace Sage.Accounting.Common.Factories
     {
         public static AnalysisCodeValueCollectionFactory Factory { get; } = new AnalysisCodeValueCollectionFactory();
         public AnalysisCodeValueCollection CreateNew() => new AnalysisCodeValueCollection();
+    }
+
+    public class AnalysisCodeMappingFactory
+    {
+        public static AnalysisCodeMappingFactory Factory { get; } = new AnalysisCodeMappingFactory();
+
+        /// <summary>The mapping of a property of a class of business object; null when there is none.</summary>
+        public AnalysisCodeMapping Fetch(string friendlyClassName, string propertyName) =>
+            AnalysisCodeMappingCollection.For(friendlyClassName).Cast<AnalysisCodeMapping>().FirstOrDefault(m => m.PropertyName == propertyName);
     }
 
     public class AnalysisCodeMappingCollectionFactory

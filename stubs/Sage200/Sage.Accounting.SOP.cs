@@ -684,7 +684,7 @@ namespace Sage.Accounting.SOP
     }
 
     public enum SOPDocumentTypeEnum { SaleOrder = 0, Return = 1 }
-    public enum SOPInvoiceCreditTypeEnum { Standard = 0, CreditNote = 1 }
+    public enum SOPInvoiceCreditTypeEnum { Standard = 0, CreditNote = 1, Credit = 1 }
     public enum SOPConfirmationIntentEnum { Despatch = 0, NoConfirmation = 1 }
     public enum SOPPostInvCredSelectorTypeEnum { ByDespatch, ByInvoiceCredit, Invoices, Credits }
 
@@ -1721,6 +1721,29 @@ namespace Sage.Accounting.SOP
         public DbKey OrderID { get; set; }
     }
 
+    /// <summary>Lists the orders (returns) of a number range to print.</summary>
+    public class SOPPrintOrderCoordinator : IDisposable
+    {
+        public bool DoPrintOrders { get; set; }
+        public string OrderNumberFrom { get; set; }
+        public string OrderNumberTo { get; set; }
+        public LockingCoordinator LockingCoordinator { get; } = new LockingCoordinator();
+        public Views.SOPOrderItemViews Orders { get; } = new Views.SOPOrderItemViews();
+
+        public void ClearCriteria() { OrderNumberFrom = OrderNumberTo = null; Orders.Clear(); }
+
+        public void PopulateOrders()
+        {
+            Orders.Query.Filters.Clear();
+            Orders.Query.Filters.Add(new Filter("DocumentType", DoPrintOrders ? SOPDocumentTypeEnum.SaleOrder : SOPDocumentTypeEnum.Return));
+            if (!string.IsNullOrEmpty(OrderNumberFrom)) Orders.Query.Filters.Add(new Filter("DocumentNo", FilterOperator.GreaterThanOrEqual, OrderNumberFrom));
+            if (!string.IsNullOrEmpty(OrderNumberTo)) Orders.Query.Filters.Add(new Filter("DocumentNo", FilterOperator.LessThanOrEqual, OrderNumberTo));
+            Orders.Find();
+        }
+
+        public void Dispose() { }
+    }
+
     /// <summary>Lists live orders not yet acknowledged; UpdatePrintStatus marks them printed.</summary>
     public class SOPPrintOrderAckCoordinator : IDisposable
     {
@@ -1850,6 +1873,15 @@ namespace Sage.Accounting.Reporting
 
 namespace Sage.Accounting.SOP.Views
 {
+    /// <summary>An order or return as the print lists show it.</summary>
+    [PersistentObject(TableName = "SOPOrderReturn")]
+    public class SOPOrderItemView : PersistentSOPOrderReturn { }
+
+    public class SOPOrderItemViews : Sage.Common.DataAccess.ViewCollection
+    {
+        public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new SOPOrderItemView());
+    }
+
     /// <summary>A line as the despatch list views it.</summary>
     public abstract class SOPDespatchReceiptItemView : PersistentSOPOrderReturnLine
     {

@@ -333,6 +333,7 @@ namespace Sage.Common.Controls
         public ListItem ListItem { get; }
         public int Index { get; }
         public object Value { get { return Cell.Text; } set { Cell.Text = System.Convert.ToString(value); } }
+        public string Text { get { return Cell.Text; } set { Cell.Text = value; } }
         public System.Drawing.Color BackColor { get { return Cell.BackColor; } set { Cell.BackColor = value; ListItem.UseItemStyleForSubItems = false; } }
         public System.Drawing.Color ForeColor { get { return Cell.ForeColor; } set { Cell.ForeColor = value; ListItem.UseItemStyleForSubItems = false; } }
         public bool IsValid { get; set; } = true;
