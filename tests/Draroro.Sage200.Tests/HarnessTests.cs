@@ -92,5 +92,28 @@ namespace Draroro.Sage200.Tests
                 Assert.Contains("ZZ_HIERARCHY_HARNESS_OK", run.Item2);
             }
         }
+
+        [Fact]
+        public void Documentation_TransferBinsMovesAnItemsStockToTheBinTheFileNames()
+        {
+            using (var company = new Company())
+            {
+                var warehouse = new Warehouse { Name = "Main" };
+                warehouse.Update();
+                var item = new StockItem { Code = "BOLT", Name = "Bolt" };
+                item.Update();
+                BinItem bin = item.AddLocation("A1", warehouse);
+                bin.ConfirmedQtyInStock = 4;
+                bin.Update();
+                string file = Path.Combine(company.Folder, "bins.csv");
+                File.WriteAllText(file, "BOLT,B2\n");
+
+                var run = Run(company, new DocumentationHarness(), "transfer-bins", file);
+
+                Assert.False(run.Item1, run.Item2);
+                Assert.Contains("1 bins to change", run.Item2);
+                Assert.Contains("Stock item BOLT moved from A1 to B2 in qty 4", run.Item2);
+            }
+        }
     }
 }
