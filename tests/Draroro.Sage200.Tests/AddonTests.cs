@@ -140,20 +140,7 @@ namespace Draroro.Sage200.Tests
             {
                 var coordinator = new AddonUpdateCoordinator(null);
                 var forms = new Form[] { new UpdateAddonsForm(coordinator, new List<AddonUpdateCandidate>(), "."), new UpdateDatabasesForm(coordinator, new List<AdminCompany>()) };
-                var refusals = new List<string>();
-                var dismiss = new System.Windows.Forms.Timer { Interval = 100 };
-                dismiss.Tick += (o, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !forms.Contains(f)).ToList())
-                    {
-                        refusals.Add(box.Text);
-                        box.Close();
-                    }
-                };
-                dismiss.Start();
-                foreach (Form form in forms)
-                    form.Show();
-                dismiss.Stop();
+                var refusals = Company.Show(forms);
 
                 Assert.All(forms, f => Assert.False(f.Visible));
                 Assert.Equal(new[] { "Draroro License", "Draroro License" }, refusals);

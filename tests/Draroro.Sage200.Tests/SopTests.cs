@@ -291,20 +291,7 @@ namespace Draroro.Sage200.Tests
             {
                 var open = new Form[] { new RecalculateMultipleOrdersForm(), new ResetLineVatCodesToCustomerVatCodesForm(), new CancelMultipleOrdersForm(), new ClearAndRecalcuateOrderLinePricesForm() };
                 var licensed = new Form[] { new CompleteOutsandingSalesOrdersForm(), new ImportStockAllocationsForm(), new ImportSalesOrderLineDeletionsForm(), new Draroro.Sage200.Forms.POP.OptionsForm() };
-                var refusals = new List<string>();
-                var dismiss = new Timer { Interval = 100 };
-                dismiss.Tick += (o, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !open.Contains(f) && !licensed.Contains(f)).ToList())
-                    {
-                        refusals.Add(box.Text);
-                        box.Close();
-                    }
-                };
-                dismiss.Start();
-                foreach (Form form in open.Concat(licensed))
-                    form.Show();
-                dismiss.Stop();
+                var refusals = Company.Show(open.Concat(licensed).ToArray());
 
                 Assert.All(open, f => Assert.True(f.Visible));
                 Assert.All(licensed, f => Assert.False(f.Visible));

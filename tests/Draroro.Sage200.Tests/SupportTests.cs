@@ -66,20 +66,7 @@ namespace Draroro.Sage200.Tests
             {
                 var open = new Form[] { new LogViewerForm("Log"), new GenericErrorListForm(new List<GenericError>()), new ProgressForm("Working") };
                 var licensed = new Form[] { new PurgeLogsForm(), new OptionsForm(), new ImportAnalysisCodeValuesForm(), new AnalysisCodeOptionsForm(), new Draroro.Sage200.Forms.SalesLedger.BalanceLedgerForm() };
-                var refusals = new List<string>();
-                var dismiss = new System.Windows.Forms.Timer { Interval = 100 };
-                dismiss.Tick += (o, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !open.Contains(f) && !licensed.Contains(f)).ToList())
-                    {
-                        refusals.Add(box.Text);
-                        box.Close();
-                    }
-                };
-                dismiss.Start();
-                foreach (Form form in open.Concat(licensed))
-                    form.Show();
-                dismiss.Stop();
+                var refusals = Company.Show(open.Concat(licensed).ToArray());
 
                 Assert.All(open, f => Assert.True(f.Visible));
                 Assert.All(licensed, f => Assert.False(f.Visible));

@@ -1,21 +1,14 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Web.Http;
-using Draroro.Sage200.API.Common;
 using Draroro.Sage200.API.Coordinators;
 using Draroro.Sage200.API.Testing;
 using Draroro.Sage200.API.Models.SOP;
 using Draroro.Sage200.WebAPI.Controllers;
 using Draroro.Sage200.WebAPI.Testing;
 using Newtonsoft.Json.Linq;
-using Sage.Accounting.NominalLedger;
-using Sage.Accounting.SalesLedger;
-using Sage.Accounting.Stock;
-using Sage.Accounting.TaxModule;
-using Sage.MMS.SAA.Client;
 using Xunit;
 
 namespace Draroro.Sage200.WebAPI.Tests
@@ -26,35 +19,7 @@ namespace Draroro.Sage200.WebAPI.Tests
     /// </summary>
     public class CompanyRoutesTests : IDisposable
     {
-        private const SessionSourceEnum Source = SessionSourceEnum.SSE_AccountingSystemManager;
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "sage200-" + Guid.NewGuid().ToString("N"));
-        private readonly Session _session;
-
-        public CompanyRoutesTests()
-        {
-            Directory.CreateDirectory(_folder);
-            File.WriteAllBytes(Path.Combine(_folder, "Test.db"), new byte[0]);
-            Environment.SetEnvironmentVariable("SAGE200_DATA", _folder);
-
-            SAAClientAPI.Logon(new LogonFlags { UnattendedMode = true }, Source);
-            var company = SAAClientAPI.CompaniesGetAll().Find(c => c.CompanyName == "Test");
-            SAAClientAPI.ConnectCompany(company.TenantID, company.CompanyNumber, Source);
-            var model = Sage.Data.DataModelFactory.CreateNew("FinancialSageContext");
-            model.BindConnection();
-            _session = new Session(Sage.Common.Contexts.SessionContextValues.SessionID, model.ModelContext);
-
-            var vat = new TaxCode { Code = 1, Name = "Standard", TaxRate = 20 };
-            vat.Update();
-            new Customer { Reference = "CUS001", Name = "Customer", DefaultTaxCode = vat }.Update();
-            var main = new Warehouse { Name = "Main" };
-            main.Update();
-            var general = new ProductGroup { Code = "GEN", Description = "General" };
-            general.Update();
-            var widget = new StockItem { Code = "WIDGET", Name = "Widget", StandardCost = 2, ProductGroup = general };
-            widget.Update();
-            Helpers.Stock.AddStock(main, widget, "OPENING", "", 10, 1m, DateTime.Today);
-            new NominalCode { Reference = "4000", CostCentre = "", Department = "", Name = "Sales" }.Update();
-        }
+        private readonly Draroro.Sage200.API.Tests.Company _company = new Draroro.Sage200.API.Tests.Company();
 
         private static JToken Answer(ApiController controller, IHttpActionResult result, HttpStatusCode status)
         {
@@ -100,14 +65,6 @@ namespace Draroro.Sage200.WebAPI.Tests
             Assert.Equal(HttpStatusCode.NotFound, Assert.Throws<ApiException>(() => DatasetDiscovery.Discover(new TestDataset { Customer = "NOBODY" })).StatusCode);
         }
 
-        public void Dispose()
-        {
-            _session.Context.Dispose();
-            SAAClientAPI.SetSessionContext(_session.SessionID);
-            SAAClientAPI.DisconnectCompany();
-            SAAClientAPI.Logoff();
-            Environment.SetEnvironmentVariable("SAGE200_DATA", null);
-            Directory.Delete(_folder, true);
-        }
+        public void Dispose() => _company.Dispose();
     }
 }

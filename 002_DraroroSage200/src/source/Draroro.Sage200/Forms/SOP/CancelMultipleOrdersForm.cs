@@ -1,9 +1,7 @@
 using Sage.Accounting.SOP;
 using Sage.Common.Amendability;
 using Sage.ObjectStore;
-using System.ComponentModel;
 using System.Drawing;
-using System.Windows.Forms;
 using CheckBox = Sage.Common.Controls.CheckBox;
 
 namespace Draroro.Sage200.Forms.SOP
@@ -16,11 +14,10 @@ namespace Draroro.Sage200.Forms.SOP
     {
         private CheckBox _cbCancelUndespatched;
         private CheckBox _cbNoReverse;
-        private IContainer components;
 
         public CancelMultipleOrdersForm()
         {
-            InitializeComponent();
+            Name = "CancelMultipleOrdersForm";
             Text = "Cancel Orders";
             AmendableControl selectPanelControl = new AmendableForm(this).FindControlByName("selectPanel");
             _cbCancelUndespatched = selectPanelControl.Controls[selectPanelControl.Controls.Add("Sage.Common.Controls.CheckBox", "_cbCancelUndespatched")].UnderlyingControl as CheckBox;
@@ -65,48 +62,6 @@ namespace Draroro.Sage200.Forms.SOP
             }
 
             order.Cancel();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                components?.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        private void InitializeComponent()
-        {
-            ((ISupportInitialize)sopInvoiceLookup).BeginInit();
-            ((ISupportInitialize)sopOrderLookup).BeginInit();
-            selectPanel.SuspendLayout();
-            ordersPanel.SuspendLayout();
-            listGroupBox.SuspendLayout();
-            listPanel.SuspendLayout();
-            ((ISupportInitialize)list).BeginInit();
-            ((ISupportInitialize)buttonPanel).BeginInit();
-            mainPanel.SuspendLayout();
-            panelContent.SuspendLayout();
-            SuspendLayout();
-            mainPanel.Size = new Size(790, 311);
-            panelContent.Location = new Point(5, 77);
-            panelContent.Size = new Size(790, 368);
-            AutoScaleMode = AutoScaleMode.None;
-            ClientSize = new Size(800, 450);
-            Name = "CancelMultipleOrdersForm";
-            ((ISupportInitialize)sopInvoiceLookup).EndInit();
-            ((ISupportInitialize)sopOrderLookup).EndInit();
-            selectPanel.ResumeLayout(false);
-            selectPanel.PerformLayout();
-            ordersPanel.ResumeLayout(false);
-            listGroupBox.ResumeLayout(false);
-            listPanel.ResumeLayout(false);
-            ((ISupportInitialize)list).EndInit();
-            ((ISupportInitialize)buttonPanel).EndInit();
-            mainPanel.ResumeLayout(false);
-            panelContent.ResumeLayout(false);
-            ResumeLayout(false);
         }
     }
 }

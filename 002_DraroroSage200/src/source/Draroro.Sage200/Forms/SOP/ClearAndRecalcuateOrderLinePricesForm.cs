@@ -3,9 +3,6 @@ using Sage.Accounting.SOP;
 using Sage.Accounting.Stock;
 using Sage.ObjectStore;
 using System;
-using System.ComponentModel;
-using System.Drawing;
-using System.Windows.Forms;
 
 namespace Draroro.Sage200.Forms.SOP
 {
@@ -15,11 +12,9 @@ namespace Draroro.Sage200.Forms.SOP
     /// </summary>
     public class ClearAndRecalcuateOrderLinePricesForm : BaseMultipleOrdersForm
     {
-        private IContainer components;
-
         public ClearAndRecalcuateOrderLinePricesForm()
         {
-            InitializeComponent();
+            Name = "ClearAndRecalcuateOrderLinePricesForm";
             Text = "Clear and Recalculate Line Prices";
         }
 
@@ -47,48 +42,6 @@ namespace Draroro.Sage200.Forms.SOP
             order.Lines.Find();
             order.CalculateValues();
             order.Update();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                components?.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        private void InitializeComponent()
-        {
-            ((ISupportInitialize)sopInvoiceLookup).BeginInit();
-            ((ISupportInitialize)sopOrderLookup).BeginInit();
-            selectPanel.SuspendLayout();
-            ordersPanel.SuspendLayout();
-            listGroupBox.SuspendLayout();
-            listPanel.SuspendLayout();
-            ((ISupportInitialize)list).BeginInit();
-            ((ISupportInitialize)buttonPanel).BeginInit();
-            mainPanel.SuspendLayout();
-            panelContent.SuspendLayout();
-            SuspendLayout();
-            mainPanel.Size = new Size(790, 311);
-            panelContent.Location = new Point(5, 77);
-            panelContent.Size = new Size(790, 368);
-            AutoScaleMode = AutoScaleMode.None;
-            ClientSize = new Size(800, 450);
-            Name = "ClearAndRecalcuateOrderLinePricesForm";
-            ((ISupportInitialize)sopInvoiceLookup).EndInit();
-            ((ISupportInitialize)sopOrderLookup).EndInit();
-            selectPanel.ResumeLayout(false);
-            selectPanel.PerformLayout();
-            ordersPanel.ResumeLayout(false);
-            listGroupBox.ResumeLayout(false);
-            listPanel.ResumeLayout(false);
-            ((ISupportInitialize)list).EndInit();
-            ((ISupportInitialize)buttonPanel).EndInit();
-            mainPanel.ResumeLayout(false);
-            panelContent.ResumeLayout(false);
-            ResumeLayout(false);
         }
     }
 }
