@@ -12,6 +12,7 @@ using Draroro.Sage200.Coordinators.Addons;
 using Draroro.Sage200.Forms.Addons;
 using Draroro.Sage200.Models;
 using Xunit;
+using static Draroro.Sage200.Tests.FormReflection;
 
 namespace Draroro.Sage200.Tests
 {
@@ -42,12 +43,6 @@ namespace Draroro.Sage200.Tests
 
         private static List<AddonUpdateCandidate> Candidates(AddonUpdateCoordinator coordinator, string folder) =>
             coordinator.Compare(coordinator.GetInstalledAddons(), coordinator.Scan(folder, true, CancellationToken.None));
-
-        private static void Click(Form form, string handler) =>
-            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
-
-        private static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
         [Fact]
         public void A_folder_of_packages_is_listed_installed_and_updates_the_company_database_from_the_screens()
@@ -86,15 +81,15 @@ namespace Draroro.Sage200.Tests
                             rows.Select(r => string.Join("|", r.SubItems[0].Text, r.SubItems[1].Text, r.SubItems[2].Text, r.SubItems[4].Text)));
                         Assert.All(rows, r => Assert.True(r.Checked));
 
-                        Click(form, "UpdateButton_Click");
+                        Handle(form, "UpdateButton_Click");
                         Assert.Equal(2, form.Installed.Count);
                     }
                     Assert.Equal(new[] { "Gadgets 1.0.0.0", "Widgets 2.0.0.0" }, coordinator.GetInstalledAddons().Select(a => a.Name + " " + a.Version));
 
                     using (var form = new UpdateDatabasesForm(coordinator, coordinator.GetCompanies()))
                     {
-                        Click(form, "ButtonAll_Click");
-                        Click(form, "ButtonOk_Click");
+                        Handle(form, "ButtonAll_Click");
+                        Handle(form, "ButtonOk_Click");
                         Assert.Equal("Test", form.Updated.Single().Name);
                     }
                 }

@@ -14,6 +14,7 @@ using Draroro.Sage200.Forms.Automation;
 using Draroro.Tests;
 using Sage.Accounting.Stock;
 using Xunit;
+using static Draroro.Sage200.Tests.FormReflection;
 
 namespace Draroro.Sage200.Tests
 {
@@ -129,11 +130,6 @@ namespace Draroro.Sage200.Tests
                 Assert.Contains("to@example.com", QueuedEmails().Single());
             }
         }
-
-        private static T Field<T>(object form, string name) => (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-
-        private static void Handle(object form, string handler) =>
-            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
 
         [Fact]
         public void JobBagScreensListScanEditAndRunNowStreamsTheConsoleIntoTheLogViewer()

@@ -12,6 +12,7 @@ using Draroro.Sage200.Coordinators.SOP;
 using Draroro.Sage200.Forms.SOP;
 using Draroro.Sage200.Models.SOP;
 using Xunit;
+using static Draroro.Sage200.Tests.FormReflection;
 
 namespace Draroro.Sage200.Tests
 {
@@ -127,16 +128,6 @@ namespace Draroro.Sage200.Tests
         }
 
         private const long DocumentPrintStatusEnumPrinted = 1;
-
-        private static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (field != null) return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
 
         private static void Process(BaseMultipleOrdersForm form, SOPOrder order)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Sage.Accounting.Stock;
 using Xunit;
+using static Draroro.Sage200.Tests.FormReflection;
 
 namespace Draroro.Sage200.Tests
 {
@@ -95,11 +96,11 @@ namespace Draroro.Sage200.Tests
                 using (var setup = new Forms.Stock.StockTransferSettingsForm())
                 {
                     // The transfer settings screen's own handlers, behind its licence check
-                    Call(setup, "StockTransferSettingsForm_Load");
+                    Handle(setup, "StockTransferSettingsForm_Load");
                     ((System.Windows.Forms.CheckBox)setup.Controls.Find("useTransLocCheckBox", true)[0]).Checked = true;
                     ((System.Windows.Forms.CheckBox)setup.Controls.Find("createBinsOnTheFlyCheckBox", true)[0]).Checked = true;
                     ((Sage.MMS.Controls.WarehousesLookup)setup.Controls.Find("transferLocation", true)[0]).Warehouse = transit;
-                    Call(setup, "buttonOK_Click");
+                    Handle(setup, "buttonOK_Click");
                 }
                 QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
 
@@ -123,11 +124,11 @@ namespace Draroro.Sage200.Tests
                 using (var transitList = new Forms.Stock.StockTransferTransitListForm())
                 {
                     // Finished from the in-transit list's own handlers
-                    Call(transitList, "StockTransferTransitListForm_Load");
+                    Handle(transitList, "StockTransferTransitListForm_Load");
                     var list = (Sage.ObjectStore.Controls.List)transitList.Controls.Find("list1", true)[0];
                     Assert.Equal(1, list.Items.Count);
                     list.Items[0].Focused = true;
-                    Answering(() => Call(transitList, "btn_openPrintDialog_Click"));
+                    Answering(() => Handle(transitList, "btn_openPrintDialog_Click"));
                     Assert.Equal(0, list.Items.Count);
                 }
                 transfer.Read();
@@ -151,9 +152,9 @@ namespace Draroro.Sage200.Tests
 
                 // The screen's own handlers, behind its licence check
                 form.Controls.Find("textBoxFileLocation", true)[0].Text = file;
-                Call(form, "Load");
+                Handle(form, "Load");
                 Assert.Equal(1, ((Sage.ObjectStore.Controls.List)form.Controls.Find("listItems", true)[0]).Items.Count);
-                var answered = Answering(() => Call(form, "Add"));
+                var answered = Answering(() => Handle(form, "Add"));
 
                 Assert.Contains("All the Stock Transfer Bins were added successfully.", answered);
                 var holding = item.Warehouses.Cast<WarehouseItem>().Single();
@@ -181,12 +182,12 @@ namespace Draroro.Sage200.Tests
 
                 // The screen's own handlers, behind its licence check
                 ((Sage.MMS.Controls.WarehousesLookup)form.Controls.Find("warehouseLookup", true)[0]).Warehouse = main;
-                Call(form, "Form_Warehouse_Changed");
+                Handle(form, "Form_Warehouse_Changed");
                 Assert.Equal(2, ((Sage.ObjectStore.Controls.Grid)form.Controls.Find("grid", true)[0]).Items.Count);
-                Call(form, "CheckAll_Click");
+                Handle(form, "CheckAll_Click");
                 ((Sage.MMS.Controls.WriteOffCategoriesLookup)form.Controls.Find("writeOffCategoryLookup", true)[0]).WriteOffCategory = category;
                 form.Controls.Find("txtReference", true)[0].Text = "CLEAR";
-                var answered = Answering(() => Call(form, "OK_Click"));
+                var answered = Answering(() => Handle(form, "OK_Click"));
 
                 Assert.Contains(answered, t => t?.StartsWith("Successfully wrote-off 2 Stock Item(s)") == true);
                 Assert.Equal(0, Level(bolt, "Main"));
@@ -212,9 +213,6 @@ namespace Draroro.Sage200.Tests
             try { open(); } finally { timer.Stop(); }
             return seen;
         }
-
-        private static void Call(object form, string handler) =>
-            form.GetType().GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
 
         /// <summary>Runs <paramref name="act"/>, answering Yes to each message box it shows (or closing it); their messages.</summary>
         private static System.Collections.Generic.List<string> Answering(Action act)

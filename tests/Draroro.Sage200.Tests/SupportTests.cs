@@ -9,6 +9,7 @@ using Draroro.Sage200.Forms;
 using Draroro.Sage200.Forms.SystemManager;
 using Draroro.Sage200.Models;
 using Xunit;
+using static Draroro.Sage200.Tests.FormReflection;
 
 namespace Draroro.Sage200.Tests
 {
@@ -17,9 +18,6 @@ namespace Draroro.Sage200.Tests
     {
         private static object Call(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-
-        private static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
         [Fact]
         public void Report_exporter_writes_the_export_file_with_its_criteria()
