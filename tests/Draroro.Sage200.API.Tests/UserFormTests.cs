@@ -7,6 +7,7 @@ using Draroro.Sage200.API.Forms;
 using Draroro.Sage200.API.Models;
 using Draroro.Sage200.WebAPI.Setup.Core;
 using Xunit;
+using static Draroro.Sage200.Tests.Screens;
 
 namespace Draroro.Sage200.API.Tests
 {
@@ -20,9 +21,9 @@ namespace Draroro.Sage200.API.Tests
                 var user = new User();
                 using (var form = new UserForm(user))
                 {
-                    Control(form, "txtUsername").Text = "api";
-                    Control(form, "txtPassword").Text = "Secret-1";
-                    form.GetType().GetMethod("btnSave_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+                    Field<Control>(form, "txtUsername").Text = "api";
+                    Field<Control>(form, "txtPassword").Text = "Secret-1";
+                    Handle(form, "btnSave_Click");
                     Assert.Equal(DialogResult.OK, form.DialogResult);
                 }
 
@@ -38,27 +39,6 @@ namespace Draroro.Sage200.API.Tests
                     Assert.False(form.Visible);
                 }
             }
-        }
-
-        private static Control Control(Form form, string name) =>
-            (Control)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-
-        /// <summary>Runs <paramref name="open"/>, closing every window it shows; their types and captions.</summary>
-        private static List<string> Dismissing(Action open)
-        {
-            var seen = new List<string>();
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (o, e) =>
-            {
-                foreach (Form window in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    seen.Add(window.GetType().Name + ": " + window.Text);
-                    window.Close();
-                }
-            };
-            timer.Start();
-            try { open(); } finally { timer.Stop(); }
-            return seen;
         }
     }
 }

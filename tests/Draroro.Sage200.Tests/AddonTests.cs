@@ -12,7 +12,7 @@ using Draroro.Sage200.Coordinators.Addons;
 using Draroro.Sage200.Forms.Addons;
 using Draroro.Sage200.Models;
 using Xunit;
-using static Draroro.Sage200.Tests.FormReflection;
+using static Draroro.Sage200.Tests.Screens;
 
 namespace Draroro.Sage200.Tests
 {
@@ -135,7 +135,7 @@ namespace Draroro.Sage200.Tests
             {
                 var coordinator = new AddonUpdateCoordinator(null);
                 var forms = new Form[] { new UpdateAddonsForm(coordinator, new List<AddonUpdateCandidate>(), "."), new UpdateDatabasesForm(coordinator, new List<AdminCompany>()) };
-                var refusals = Company.Show(forms);
+                var refusals = Show(forms);
 
                 Assert.All(forms, f => Assert.False(f.Visible));
                 Assert.Equal(new[] { "Draroro License", "Draroro License" }, refusals);

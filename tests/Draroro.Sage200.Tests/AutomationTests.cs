@@ -14,7 +14,7 @@ using Draroro.Sage200.Forms.Automation;
 using Draroro.Tests;
 using Sage.Accounting.Stock;
 using Xunit;
-using static Draroro.Sage200.Tests.FormReflection;
+using static Draroro.Sage200.Tests.Screens;
 
 namespace Draroro.Sage200.Tests
 {

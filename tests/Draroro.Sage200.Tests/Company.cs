@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -43,26 +41,6 @@ namespace Draroro.Sage200.Tests
                     command.ExecuteNonQuery();
                 }
             }
-        }
-
-        /// <summary>Shows the screens, closing each other window that opens meanwhile (a licence refusal); returns those windows' titles.</summary>
-        public static List<string> Show(params Form[] forms)
-        {
-            var refusals = new List<string>();
-            var dismiss = new Timer { Interval = 100 };
-            dismiss.Tick += (o, e) =>
-            {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !forms.Contains(f)).ToList())
-                {
-                    refusals.Add(box.Text);
-                    box.Close();
-                }
-            };
-            dismiss.Start();
-            foreach (Form form in forms)
-                form.Show();
-            dismiss.Stop();
-            return refusals;
         }
 
         public void Dispose()

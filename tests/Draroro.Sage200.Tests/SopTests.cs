@@ -12,7 +12,7 @@ using Draroro.Sage200.Coordinators.SOP;
 using Draroro.Sage200.Forms.SOP;
 using Draroro.Sage200.Models.SOP;
 using Xunit;
-using static Draroro.Sage200.Tests.FormReflection;
+using static Draroro.Sage200.Tests.Screens;
 
 namespace Draroro.Sage200.Tests
 {
@@ -282,7 +282,7 @@ namespace Draroro.Sage200.Tests
             {
                 var open = new Form[] { new RecalculateMultipleOrdersForm(), new ResetLineVatCodesToCustomerVatCodesForm(), new CancelMultipleOrdersForm(), new ClearAndRecalcuateOrderLinePricesForm() };
                 var licensed = new Form[] { new CompleteOutsandingSalesOrdersForm(), new ImportStockAllocationsForm(), new ImportSalesOrderLineDeletionsForm(), new Draroro.Sage200.Forms.POP.OptionsForm() };
-                var refusals = Company.Show(open.Concat(licensed).ToArray());
+                var refusals = Show(open.Concat(licensed).ToArray());
 
                 Assert.All(open, f => Assert.True(f.Visible));
                 Assert.All(licensed, f => Assert.False(f.Visible));

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Sage.Accounting.Stock;
 using Xunit;
-using static Draroro.Sage200.Tests.FormReflection;
+using static Draroro.Sage200.Tests.Screens;
 
 namespace Draroro.Sage200.Tests
 {
@@ -194,24 +194,6 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal(0, Level(nut, "Main"));
                 Assert.Equal(9, Level(nut, "Other"));
             }
-        }
-
-        /// <summary>Runs <paramref name="open"/>, closing each window it brings up (message boxes included); their titles.</summary>
-        private static System.Collections.Generic.List<string> Dismissing(Action open)
-        {
-            var seen = new System.Collections.Generic.List<string>();
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (o, e) =>
-            {
-                foreach (var window in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
-                {
-                    seen.Add(window.GetType().Name + ": " + window.Text);
-                    window.Close();
-                }
-            };
-            timer.Start();
-            try { open(); } finally { timer.Stop(); }
-            return seen;
         }
 
         /// <summary>Runs <paramref name="act"/>, answering Yes to each message box it shows (or closing it); their messages.</summary>

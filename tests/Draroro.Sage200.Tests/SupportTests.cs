@@ -9,7 +9,7 @@ using Draroro.Sage200.Forms;
 using Draroro.Sage200.Forms.SystemManager;
 using Draroro.Sage200.Models;
 using Xunit;
-using static Draroro.Sage200.Tests.FormReflection;
+using static Draroro.Sage200.Tests.Screens;
 
 namespace Draroro.Sage200.Tests
 {
@@ -64,7 +64,7 @@ namespace Draroro.Sage200.Tests
             {
                 var open = new Form[] { new LogViewerForm("Log"), new GenericErrorListForm(new List<GenericError>()), new ProgressForm("Working") };
                 var licensed = new Form[] { new PurgeLogsForm(), new OptionsForm(), new ImportAnalysisCodeValuesForm(), new AnalysisCodeOptionsForm(), new Draroro.Sage200.Forms.SalesLedger.BalanceLedgerForm() };
-                var refusals = Company.Show(open.Concat(licensed).ToArray());
+                var refusals = Show(open.Concat(licensed).ToArray());
 
                 Assert.All(open, f => Assert.True(f.Visible));
                 Assert.All(licensed, f => Assert.False(f.Visible));
