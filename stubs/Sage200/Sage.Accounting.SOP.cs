@@ -275,6 +275,15 @@ namespace Sage.Accounting
         [MetaDataField(DbType = DbType.DateTime)]
         public virtual DateTime PromisedDeliveryDate { get { return _PromisedDeliveryDate.GetDateTime(); } set { _PromisedDeliveryDate.Value = value; } }
 
+        /// <summary>The order and despatch dates the add-on keeps on orders and their lines (columns of the company's own).</summary>
+        protected Field _OrderDate, _DespatchDate;
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime OrderDate { get { return _OrderDate.GetDateTime(); } set { _OrderDate.Value = value; } }
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime DespatchDate { get { return _DespatchDate.GetDateTime(); } set { _DespatchDate.Value = value; } }
+
         // The document's analysis codes.
         [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode1 { get { return _AnalysisCode1.GetString(); } set { _AnalysisCode1.Value = value; } }
         [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode2 { get { return _AnalysisCode2.GetString(); } set { _AnalysisCode2.Value = value; } }
@@ -449,6 +458,15 @@ namespace Sage.Accounting
 
         [MetaDataField(DbType = DbType.DateTime)]
         public virtual DateTime RequestedDeliveryDate { get { return _RequestedDeliveryDate.GetDateTime(); } set { _RequestedDeliveryDate.Value = value; } }
+
+        /// <summary>The order and despatch dates the add-on keeps on orders and their lines (columns of the company's own).</summary>
+        protected Field _OrderDate, _DespatchDate;
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime OrderDate { get { return _OrderDate.GetDateTime(); } set { _OrderDate.Value = value; } }
+
+        [MetaDataField(DbType = DbType.DateTime)]
+        public virtual DateTime DespatchDate { get { return _DespatchDate.GetDateTime(); } set { _DespatchDate.Value = value; } }
 
         [MetaDataField(DbType = DbType.Decimal)]
         public virtual decimal LineTaxValue { get { return _LineTaxValue.GetDecimal(); } set { _LineTaxValue.Value = value; } }

@@ -25,7 +25,7 @@ namespace Sage.Common.Amendability
 
         public static void RaiseOpened(Form form) => Opened?.Invoke(new AmendableForm(form), EventArgs.Empty);
 
-        /// <summary>The form's availability extenders, by name.</summary>
+        /// <summary>The form's availability extenders, by their names and the names of the controls they decide.</summary>
         public System.Collections.Hashtable GetAvailabilityExtenders() => Extenders(UnderlyingControl);
 
         /// <summary>The availability extenders of the form's control of this name, by name.</summary>
@@ -36,8 +36,11 @@ namespace Sage.Common.Amendability
             var extenders = new System.Collections.Hashtable();
             for (Type type = owner?.GetType(); type != null && type != typeof(Control); type = type.BaseType)
                 foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                    if (typeof(Sage.Common.Controls.AvailabilityExtender).IsAssignableFrom(field.FieldType) && field.GetValue(owner) != null)
-                        extenders[field.Name] = field.GetValue(owner);
+                    if (field.GetValue(owner) is Sage.Common.Controls.AvailabilityExtender extender)
+                    {
+                        extenders[field.Name] = extender;
+                        foreach (Control control in extender.Determined) extenders[control.Name] = extender;
+                    }
             return extenders;
         }
 

@@ -31,6 +31,8 @@ namespace Sage.Common.Controls
             BeforeClick?.Invoke(this, before);
             if (!before.Cancel) base.OnClick(e);
         }
+
+        protected void OnButtonClick(System.EventArgs e) => OnClick(e);
     }
 
     public class Label : System.Windows.Forms.Label
@@ -223,10 +225,28 @@ namespace Sage.Common.Controls
     /// <summary>Sage's date box: the date typed (or set) as <see cref="Date"/>; blank is DateTime.MinValue.</summary>
     public class DatePicker : PopupTextBox
     {
+        private System.DateTime _date;
+
+        /// <summary>Raised when the date is set, or typed and the box left, and differs from the one before.</summary>
+        public event System.EventHandler DateChanged;
+
         public System.DateTime Date
         {
             get { return System.DateTime.TryParse(Text, out System.DateTime date) ? date.Date : System.DateTime.MinValue; }
-            set { Text = value == System.DateTime.MinValue ? string.Empty : value.ToShortDateString(); }
+            set { Text = value == System.DateTime.MinValue ? string.Empty : value.ToShortDateString(); OnDateChanged(); }
+        }
+
+        protected override void OnValidated(System.EventArgs e)
+        {
+            base.OnValidated(e);
+            OnDateChanged();
+        }
+
+        private void OnDateChanged()
+        {
+            if (Date == _date) return;
+            _date = Date;
+            DateChanged?.Invoke(this, System.EventArgs.Empty);
         }
 
         public override object Value { get { return Date; } set { Date = value is System.DateTime date ? date : System.DateTime.MinValue; } }
@@ -242,6 +262,9 @@ namespace Sage.Common.Controls
         public AvailabilityState StateOfExtender { get; set; }
 
         public void SetDetermineAvailability(Control control, bool value) => _determines[control] = value;
+
+        /// <summary>The controls whose availability the extender decides.</summary>
+        public System.Collections.Generic.IEnumerable<Control> Determined => _determines.Keys;
 
         public void IndicateAvailable() => Indicate(true, false);
         public void IndicateDisabled() => Indicate(false, false);

@@ -25,8 +25,10 @@ namespace Sage.MMS.Controls
         public Customer Customer { get { return Selected; } set { Selected = value; } }
         public bool DisplayHiddenCustomers { get; set; }
 
+        public event CustomerAccRefSelectedEventHandler CustomerAccRefSelected;
+
         protected override Sage.ObjectStore.PersistentObjectCollection All() => new Customers();
-        protected override void OnSelected() { }
+        protected override void OnSelected() => CustomerAccRefSelected?.Invoke(this, new CustomerAccRefLookupItemSelectedEventArgs { SelectedCustomer = Customer });
     }
 
     public class BankLookup : Lookup<Bank>

@@ -135,9 +135,68 @@ namespace Sage.Accounting.Common.Forms
 
 namespace Sage.MMS.Controls
 {
+    using Sage.Accounting.PurchaseLedger;
+    using Sage.Accounting.SalesLedger;
+
     public class CustomerLookup : TextBox { public event EventHandler CustomerSelected; }
     public class SupplierLookup : TextBox { public event EventHandler SupplierSelected; }
     public class StockLookup : TextBox { public event EventHandler StockItemSelected; }
+
+    public class CustomerAccRefLookupItemSelectedEventArgs : EventArgs { public Customer SelectedCustomer { get; set; } }
+    public class CustomerShortNameLookupItemSelectedEventArgs : EventArgs { public Customer SelectedCustomer { get; set; } }
+    public class CustomerPostCodeLookupItemSelectedEventArgs : EventArgs { public Customer SelectedCustomer { get; set; } }
+    public class SupplierAccRefLookupItemSelectedEventArgs : EventArgs { public Supplier SelectedSupplier { get; set; } }
+    public class SupplierShortNameLookupItemSelectedEventArgs : EventArgs { public Supplier SelectedSupplier { get; set; } }
+    public class SupplierPostCodeLookupItemSelectedEventArgs : EventArgs { public Supplier SelectedSupplier { get; set; } }
+
+    public delegate void CustomerAccRefSelectedEventHandler(object sender, CustomerAccRefLookupItemSelectedEventArgs e);
+    public delegate void CustomerShortNameSelectedEventHandler(object sender, CustomerShortNameLookupItemSelectedEventArgs e);
+    public delegate void CustomerPostCodeSelectedEventHandler(object sender, CustomerPostCodeLookupItemSelectedEventArgs e);
+    public delegate void SupplierAccRefSelectedEventHandler(object sender, SupplierAccRefLookupItemSelectedEventArgs e);
+    public delegate void SupplierShortNameSelectedEventHandler(object sender, SupplierShortNameLookupItemSelectedEventArgs e);
+    public delegate void SupplierPostCodeSelectedEventHandler(object sender, SupplierPostCodeLookupItemSelectedEventArgs e);
+
+    /// <summary>Chooses a customer by name; the customer typed (or its start) is selected on leaving the box.</summary>
+    public class CustomerShortNameLookup : Lookup<Customer>
+    {
+        public CustomerShortNameLookup() : base("Name") { }
+        public event CustomerShortNameSelectedEventHandler CustomerShortNameSelected;
+        protected override Sage.ObjectStore.PersistentObjectCollection All() => new Customers();
+        protected override void OnSelected() => CustomerShortNameSelected?.Invoke(this, new CustomerShortNameLookupItemSelectedEventArgs { SelectedCustomer = Selected });
+    }
+
+    public class CustomerPostCodeLookup : Lookup<Customer>
+    {
+        public CustomerPostCodeLookup() : base("PostCode") { }
+        public event CustomerPostCodeSelectedEventHandler CustomerPostCodeSelected;
+        protected override Sage.ObjectStore.PersistentObjectCollection All() => new Customers();
+        protected override void OnSelected() => CustomerPostCodeSelected?.Invoke(this, new CustomerPostCodeLookupItemSelectedEventArgs { SelectedCustomer = Selected });
+    }
+
+    /// <summary>Chooses a supplier by reference; the supplier typed (or its start) is selected on leaving the box.</summary>
+    public class SupplierAccRefLookup : Lookup<Supplier>
+    {
+        public SupplierAccRefLookup() : base("Reference") { }
+        public event SupplierAccRefSelectedEventHandler SupplierAccRefSelected;
+        protected override Sage.ObjectStore.PersistentObjectCollection All() => new Suppliers();
+        protected override void OnSelected() => SupplierAccRefSelected?.Invoke(this, new SupplierAccRefLookupItemSelectedEventArgs { SelectedSupplier = Selected });
+    }
+
+    public class SupplierShortNameLookup : Lookup<Supplier>
+    {
+        public SupplierShortNameLookup() : base("Name") { }
+        public event SupplierShortNameSelectedEventHandler SupplierShortNameSelected;
+        protected override Sage.ObjectStore.PersistentObjectCollection All() => new Suppliers();
+        protected override void OnSelected() => SupplierShortNameSelected?.Invoke(this, new SupplierShortNameLookupItemSelectedEventArgs { SelectedSupplier = Selected });
+    }
+
+    public class SupplierPostCodeLookup : Lookup<Supplier>
+    {
+        public SupplierPostCodeLookup() : base("PostCode") { }
+        public event SupplierPostCodeSelectedEventHandler SupplierPostCodeSelected;
+        protected override Sage.ObjectStore.PersistentObjectCollection All() => new Suppliers();
+        protected override void OnSelected() => SupplierPostCodeSelected?.Invoke(this, new SupplierPostCodeLookupItemSelectedEventArgs { SelectedSupplier = Selected });
+    }
 }
 
 namespace Sage.Accounting
@@ -215,7 +274,10 @@ namespace Sage.Accounting.POP
     /// <summary>A row of Sage's list of the purchase orders for a stock item: the order line's item link.</summary>
     public class POPOrderReturnItem : PersistentPOPStandardItemLink { }
 
-    public class RequestedDeliveryDate : PersistentRequestedDeliveryDate { }
+    public class RequestedDeliveryDate : PersistentRequestedDeliveryDate
+    {
+        public POPOrderReturnLine POPOrderReturnLine { set { POPOrderReturnLineDbKey = value?.POPOrderReturnLine; } }
+    }
 
     public class RequestedDeliveryDates : Sage.ObjectStore.PersistentObjectCollection
     {
@@ -264,8 +326,59 @@ namespace Sage.MMS.SOP
     }
 }
 
+namespace Sage.MMS.SOP
+{
+    /// <summary>Sage's sales order entry: customer (reference, name, post code), warehouse, order and despatch dates;
+    /// Save (in ButtonPanel1) saves the bound order; the form's extender decides the availability of its Save with label.</summary>
+    public class OrderEntryScreen : Sage.MMS.AnalysisCodesScreen
+    {
+        protected Sage.MMS.Controls.CustomerAccRefLookup CustomerAccRef = new Sage.MMS.Controls.CustomerAccRefLookup { Name = "CustomerAccRef" };
+        protected Sage.MMS.Controls.CustomerShortNameLookup CustomerShortNameLookup = new Sage.MMS.Controls.CustomerShortNameLookup { Name = "CustomerShortNameLookup" };
+        protected Sage.MMS.Controls.CustomerPostCodeLookup CustomerPostCodeLookup = new Sage.MMS.Controls.CustomerPostCodeLookup { Name = "CustomerPostCodeLookup" };
+        protected Sage.MMS.Controls.WarehousesLookup Warehouse = new Sage.MMS.Controls.WarehousesLookup { Name = "Warehouse" };
+        protected Sage.ObjectStore.Controls.DatePicker OrderDate = new Sage.ObjectStore.Controls.DatePicker { Name = "OrderDate" };
+        protected Sage.ObjectStore.Controls.DatePicker DespatchDate = new Sage.ObjectStore.Controls.DatePicker { Name = "DespatchDate" };
+        protected Sage.Common.Controls.ButtonPanel ButtonPanel1 = new Sage.Common.Controls.ButtonPanel { Name = "ButtonPanel1", Dock = DockStyle.Bottom, Height = 40 };
+        protected Sage.Common.Controls.Button BtnSave = new Sage.Common.Controls.Button { Name = "BtnSave", Text = "Save" };
+        protected Sage.Common.Controls.Label LblSaveWith = new Sage.Common.Controls.Label { Name = "LblSaveWith", Text = "Save with" };
+
+        public OrderEntryScreen() : base("SOP Document", true)
+        {
+            var fields = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 60 };
+            fields.Controls.AddRange(new Control[] { CustomerAccRef, CustomerShortNameLookup, CustomerPostCodeLookup, Warehouse, OrderDate, DespatchDate });
+            BtnSave.Click += (s, e) => Save();
+            ButtonPanel1.Controls.AddRange(new Control[] { BtnSave, LblSaveWith });
+            availabilityExtender.SetDetermineAvailability(LblSaveWith, true);
+            mainPanel.Controls.AddRange(new Control[] { fields, ButtonPanel1 });
+        }
+    }
+}
+
 namespace Sage.MMS.POP
 {
+    /// <summary>Sage's purchase order entry: supplier (reference, name, post code), warehouse, requested delivery date;
+    /// Save (in ctlButtons) saves the bound order; the form's extender decides its availability.</summary>
+    public class OrderEntryScreen : Sage.MMS.AnalysisCodesScreen
+    {
+        protected Sage.MMS.Controls.SupplierAccRefLookup ddlCustomer = new Sage.MMS.Controls.SupplierAccRefLookup { Name = "ddlCustomer" };
+        protected Sage.MMS.Controls.SupplierShortNameLookup ddlCustomerShortName = new Sage.MMS.Controls.SupplierShortNameLookup { Name = "ddlCustomerShortName" };
+        protected Sage.MMS.Controls.SupplierPostCodeLookup ddlCustomerPostCode = new Sage.MMS.Controls.SupplierPostCodeLookup { Name = "ddlCustomerPostCode" };
+        protected Sage.MMS.Controls.WarehousesLookup ddlWarehouse = new Sage.MMS.Controls.WarehousesLookup { Name = "ddlWarehouse" };
+        protected Sage.ObjectStore.Controls.DatePicker dtpReqDelDate = new Sage.ObjectStore.Controls.DatePicker { Name = "dtpReqDelDate" };
+        protected Sage.Common.Controls.ControlPanel ctlButtons = new Sage.Common.Controls.ControlPanel { Name = "ctlButtons", Dock = DockStyle.Bottom, Height = 40 };
+        protected Sage.Common.Controls.Button btnSave = new Sage.Common.Controls.Button { Name = "btnSave", Text = "Save" };
+
+        public OrderEntryScreen() : base("POP Document", false)
+        {
+            var fields = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 60 };
+            fields.Controls.AddRange(new Control[] { ddlCustomer, ddlCustomerShortName, ddlCustomerPostCode, ddlWarehouse, dtpReqDelDate });
+            btnSave.Click += (s, e) => Save();
+            ctlButtons.Controls.Add(btnSave);
+            availabilityExtender.SetDetermineAvailability(btnSave, true);
+            mainPanel.Controls.AddRange(new Control[] { fields, ctlButtons });
+        }
+    }
+
     public class ViewPurchaseOrderDetailsForm : AnalysisCodesScreen { public ViewPurchaseOrderDetailsForm() : base("POP Document", false) { Text = "View Purchase Order Details"; } }
     public class ViewPurchaseReturnDetailsForm : AnalysisCodesScreen { public ViewPurchaseReturnDetailsForm() : base("POP Document", false) { Text = "View Purchase Return Details"; } }
 
@@ -332,5 +445,10 @@ namespace Sage.MMS.Stock
         }
     }
 
-    public class WarehouseDetailsForm : BaseForm { public WarehouseDetailsForm() { Text = "Warehouse Details"; } }
+    /// <summary>Sage's warehouse record (its bound object): the details panel of its fields.</summary>
+    public class WarehouseDetailsForm : BaseForm
+    {
+        protected Sage.Common.Controls.Panel DetailsPanel = new Sage.Common.Controls.Panel { Name = "DetailsPanel", Dock = DockStyle.Fill };
+        public WarehouseDetailsForm() { Text = "Warehouse Details"; mainPanel.Controls.Add(DetailsPanel); }
+    }
 }

@@ -30,7 +30,7 @@ namespace Sage.MMS.SOP
             panelContent.Controls.Add(navigatorPanel);
         }
     }
-    public class EnterNewOrderFullForm : Sage.MMS.AnalysisCodesScreen { public EnterNewOrderFullForm() : base("SOP Document", true) { Text = "Enter New Order"; } }
+    public class EnterNewOrderFullForm : OrderEntryScreen { public EnterNewOrderFullForm() { Text = "Enter New Order"; } }
     public class EnterNewSalesReturnForm : Sage.MMS.AnalysisCodesScreen { public EnterNewSalesReturnForm() : base("SOP Document", true) { Text = "Enter New Sales Return"; } }
     public class EnterNewQuotationForm : Sage.MMS.AnalysisCodesScreen { public EnterNewQuotationForm() : base("SOP Document", true) { Text = "Enter New Quotation"; } }
     public class AmendQuotationDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendQuotationDetailsForm() : base("SOP Document", true) { Text = "Amend Quotation Details"; } }
@@ -56,7 +56,7 @@ namespace Sage.MMS.POP
             mainPanel.Controls.AddRange(new System.Windows.Forms.Control[] { ddlLandCostType, txtLandCosts, txtTotalLandCost });
         }
     }
-    public class EnterNewOrderForm : Sage.MMS.AnalysisCodesScreen { public EnterNewOrderForm() : base("POP Document", false) { Text = "Enter New Purchase Order"; } }
+    public class EnterNewOrderForm : OrderEntryScreen { public EnterNewOrderForm() { Text = "Enter New Purchase Order"; } }
     public class AmendPurchaseOrderDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendPurchaseOrderDetailsForm() : base("POP Document", false) { Text = "Amend Purchase Order Details"; } }
     public class EnterNewPurchaseReturnForm : Sage.MMS.AnalysisCodesScreen { public EnterNewPurchaseReturnForm() : base("POP Document", false) { Text = "Enter New Purchase Return"; } }
     public class AmendPurchaseReturnDetailsForm : Sage.MMS.AnalysisCodesScreen { public AmendPurchaseReturnDetailsForm() : base("POP Document", false) { Text = "Amend Purchase Return Details"; } }

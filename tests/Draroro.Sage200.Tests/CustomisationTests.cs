@@ -274,5 +274,182 @@ namespace Draroro.Sage200.Tests
                 }));
             }
         }
+
+        /// <summary>Chooses the item of this text on a menu, as a click on it does.</summary>
+        private static void Choose(ContextMenuStrip Menu, string Text) => typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Menu, new object[] { new ToolStripItemClickedEventArgs(Menu.Items.Cast<ToolStripItem>().Single(i => i.Text == Text)) });
+
+        private static Sage.Accounting.Stock.Warehouse Warehouse(string Name)
+        {
+            var warehouse = new Sage.Accounting.Stock.Warehouse { Name = Name };
+            warehouse.Update();
+            return warehouse;
+        }
+
+        [Fact]
+        public void WarehouseDetails_SopDefaultTicked_IsSavedAsTheSopDefaultWarehouse()
+        {
+            using (var company = new Company())
+            {
+                Sage.Accounting.Stock.Warehouse warehouse = Warehouse("North");
+                Assert.Equal(true, Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.Stock.WarehouseDetailsForm())
+                    {
+                        screen.BoundObjects.Add(new Sage.Accounting.Stock.Warehouses().Cast<Sage.Accounting.Stock.Warehouse>().Single());
+                        screen.Show();
+                        CheckBox box = Find<Panel>(screen, "DetailsPanel").Controls.OfType<CheckBox>().Single(c => c.Text == "SOP Default");
+                        box.Checked = true;
+                        Result(screen.Save());
+                    }
+                }));
+                Assert.Equal((long)warehouse.Warehouse, (long)QUAVONEXSettings.Fetch().SOPDefaultWarehouseDbKey);
+            }
+        }
+
+        [Fact]
+        public void SalesOrderEntry_CustomerChosen_TakesTheSopDefaultWarehouse()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.SOPDefaultWarehouse = Warehouse("North");
+                settings.Update();
+                new Sage.Accounting.SalesLedger.Customer { Reference = "ABC001", Name = "Abc Ltd" }.Update();
+                Assert.Equal("North North", Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.SOP.EnterNewOrderFullForm())
+                    {
+                        var order = new Sage.Accounting.SOP.SOPOrder();
+                        screen.BoundObjects.Add(new object());
+                        screen.BoundObjects.Add(order);
+                        screen.Show();
+                        var customer = Find<TextBox>(screen, "CustomerAccRef");
+                        customer.Text = "ABC";
+                        Raise(customer, "OnValidated", EventArgs.Empty);
+                        Result(Find<TextBox>(screen, "Warehouse").Text + " " + order.Warehouse.Name);
+                    }
+                }));
+            }
+        }
+
+        [Fact]
+        public void SalesOrderEntry_OrderDateChanged_IsCopiedToTheLinesWhenAsked()
+        {
+            using (var company = new Company())
+            {
+                var order = new Sage.Accounting.SOP.SOPOrder { DocumentNo = "SO1", OrderDate = new DateTime(2026, 1, 1) };
+                order.Update();
+                var line = new Sage.Accounting.SOP.SOPOrderReturnLine { SOPOrderReturnDbKey = order.SOPOrderReturn, OrderDate = new DateTime(2026, 1, 1) };
+                line.Update();
+                Assert.Equal("You have changed this field, would you like to copy this change to all Lines?", Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.SOP.EnterNewOrderFullForm())
+                    {
+                        var opened = new Sage.Accounting.SOP.SOPOrder();
+                        opened.Read(new Sage.Common.Data.DbKey((long)new Sage.Accounting.SOP.SOPOrders().Cast<Sage.Accounting.SOP.SOPOrder>().Single().SOPOrderReturn));
+                        screen.BoundObjects.Add(new object());
+                        screen.BoundObjects.Add(opened);
+                        screen.Show();
+                        Result(Answer(DialogResult.Yes, () => Find<Sage.ObjectStore.Controls.DatePicker>(screen, "OrderDate").Date = new DateTime(2026, 2, 3)));
+                    }
+                }));
+                line.Read();
+                Assert.Equal(new DateTime(2026, 2, 3), line.OrderDate);
+            }
+        }
+
+        [Fact]
+        public void SalesOrderEntry_SplitSaveButton_SavesTheOrder()
+        {
+            using (var company = new Company())
+            {
+                Assert.Equal("Save", Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.SOP.EnterNewOrderFullForm())
+                    {
+                        screen.BoundObjects.Add(new object());
+                        screen.BoundObjects.Add(new Sage.Accounting.SOP.SOPOrder { DocumentNo = "SO9" });
+                        screen.Show();
+                        var split = Find<Panel>(screen, "ButtonPanel1").Controls.OfType<Controls.ContainerSplitButton>().Single();
+                        Choose(split.ContextMenuStrip, "Save");
+                        Result(split.Text);
+                    }
+                }));
+                Assert.Equal("SO9", new Sage.Accounting.SOP.SOPOrders().Cast<Sage.Accounting.SOP.SOPOrder>().Single().DocumentNo);
+            }
+        }
+
+        [Fact]
+        public void PurchaseOrderEntry_SupplierChosen_TakesThePopDefaultWarehouse()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                settings.POPDefaultWarehouse = Warehouse("South");
+                settings.Update();
+                new Sage.Accounting.PurchaseLedger.Supplier { Reference = "SUP001", Name = "Sup Ltd" }.Update();
+                Assert.Equal("South South", Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.POP.EnterNewOrderForm())
+                    {
+                        var order = new Sage.Accounting.POP.POPOrder();
+                        screen.BoundObjects.Add(new object());
+                        screen.BoundObjects.Add(order);
+                        screen.Show();
+                        var supplier = Find<TextBox>(screen, "ddlCustomerShortName");
+                        supplier.Text = "Sup";
+                        Raise(supplier, "OnValidated", EventArgs.Empty);
+                        Result(Find<TextBox>(screen, "ddlWarehouse").Text + " " + order.Warehouse.Name);
+                    }
+                }));
+            }
+        }
+
+        [Fact]
+        public void PurchaseOrderEntry_SplitSaveButton_SavesTheOrder()
+        {
+            using (var company = new Company())
+            {
+                Assert.Equal("Save and Print", Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.POP.EnterNewOrderForm())
+                    {
+                        screen.BoundObjects.Add(new object());
+                        screen.BoundObjects.Add(new Sage.Accounting.POP.POPOrder { DocumentNo = "PO9" });
+                        screen.Show();
+                        var split = Find<Panel>(screen, "ctlButtons").Controls.OfType<Controls.ContainerSplitButton>().Single();
+                        Choose(split.ContextMenuStrip, "Save");
+                        Result(split.Text);
+                    }
+                }));
+                Assert.Equal("PO9", new Sage.Accounting.POP.POPOrders().Cast<Sage.Accounting.POP.POPOrder>().Single().DocumentNo);
+            }
+        }
+
+        [Fact]
+        public void PurchaseOrderEntry_RequestedDateChanged_IsGivenToTheLinesWhenAsked()
+        {
+            using (var company = new Company())
+            {
+                var order = new Sage.Accounting.POP.POPOrder { DocumentNo = "PO1", RequestedDeliveryDate = new DateTime(2026, 1, 1) };
+                order.Update();
+                var line = new Sage.Accounting.POP.POPOrderReturnLine { POPOrderReturnDbKey = order.POPOrderReturn, LineQuantity = 5 };
+                line.Update();
+                Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.POP.EnterNewOrderForm())
+                    {
+                        var opened = new Sage.Accounting.POP.POPOrder();
+                        opened.Read(new Sage.Common.Data.DbKey((long)new Sage.Accounting.POP.POPOrders().Cast<Sage.Accounting.POP.POPOrder>().Single().POPOrderReturn));
+                        screen.BoundObjects.Add(new object());
+                        screen.BoundObjects.Add(opened);
+                        screen.Show();
+                        Answer(DialogResult.Yes, () => Find<Sage.ObjectStore.Controls.DatePicker>(screen, "dtpReqDelDate").Date = new DateTime(2026, 3, 4));
+                    }
+                });
+                Sage.Accounting.POP.RequestedDeliveryDate date = line.RequestedDeliveryDates.First;
+                Assert.Equal(new DateTime(2026, 3, 4) + " 5", date.DeliveryDate + " " + date.Quantity.ToString("0"));
+            }
+        }
     }
 }

@@ -78,6 +78,13 @@ namespace Draroro.Sage200.Initiators
         FormController.Register(typeof (Sage.MMS.Stock.EnterStockTakeValuesForm), new System.EventHandler(OnEnterStockTakeValues));
         FormController.Register(typeof (Sage.MMS.Stock.EnterStockTakeValuesForm), new System.EventHandler(OnEnterStockTakeTraceableValues));
         FormController.Register(typeof (Sage.MMS.Stock.WarehouseDetailsForm), new System.EventHandler(OnWarehouseDetails));
+        FormController.Register(typeof (Sage.MMS.Stock.WarehouseDetailsForm), new System.EventHandler(OnSopDefaultWarehouse));
+        FormController.Register(typeof (Sage.MMS.SOP.EnterNewOrderFullForm), new System.EventHandler(OnSopOrderChangeDates));
+        FormController.Register(typeof (Sage.MMS.SOP.EnterNewOrderFullForm), new System.EventHandler(OnSopOrderCustomerChange));
+        FormController.Register(typeof (Sage.MMS.SOP.EnterNewOrderFullForm), new System.EventHandler(OnSopOrderDespatch));
+        FormController.Register(typeof (Sage.MMS.POP.EnterNewOrderForm), new System.EventHandler(OnMaintainOrder));
+        FormController.Register(typeof (Sage.MMS.POP.EnterNewOrderForm), new System.EventHandler(OnMaintainPurchaseOrder));
+        FormController.Register(typeof (Sage.MMS.POP.EnterNewOrderForm), new System.EventHandler(OnRequestedDates));
         AddonInstaller.Install();
       }
       Draroro.Sage200.Helpers.Messaging.RegisterAddon(LicenseTypeEnum.SiteSpecific);
@@ -246,5 +253,19 @@ namespace Draroro.Sage200.Initiators
     private void OnEnterStockTakeValues(object o, EventArgs e) => new Draroro.Sage200.Customisations.Stock.EnterStockTakeValues(o as Sage.Common.Amendability.AmendableForm);
 
     private void OnEnterStockTakeTraceableValues(object o, EventArgs e) => new Draroro.Sage200.Customisations.Stock.EnterStockTakeTraceableValues(o as Sage.Common.Amendability.AmendableForm);
+
+    private void OnSopDefaultWarehouse(object o, EventArgs e) => new Draroro.Sage200.Customisations.SOP.WarehouseDefaultCompanionClass(o as Sage.Common.Amendability.AmendableForm);
+
+    private void OnSopOrderChangeDates(object o, EventArgs e) => new Draroro.Sage200.Customisations.SOP.OrderReturnChangeDatesCompanionClass(o as Sage.Common.Amendability.AmendableForm);
+
+    private void OnSopOrderCustomerChange(object o, EventArgs e) => new Draroro.Sage200.Customisations.SOP.OrderReturnCustomerChangeCompanionClass(o as Sage.Common.Amendability.AmendableForm);
+
+    private void OnSopOrderDespatch(object o, EventArgs e) => new Draroro.Sage200.Customisations.SOP.OrderReturnDespatchCompanionClass(o as Sage.Common.Amendability.AmendableForm);
+
+    private void OnMaintainOrder(object o, EventArgs e) => new Draroro.Sage200.Customisations.Trading.MaintainOrder(o as Sage.Common.Amendability.AmendableForm);
+
+    private void OnMaintainPurchaseOrder(object o, EventArgs e) => new Draroro.Sage200.Customisations.Trading.MaintainPurchaseOrder(o as Sage.Common.Amendability.AmendableForm);
+
+    private void OnRequestedDates(object o, EventArgs e) => new Draroro.Sage200.Customisations.Trading.RequestedDates(o as Sage.Common.Amendability.AmendableForm);
   }
 }
