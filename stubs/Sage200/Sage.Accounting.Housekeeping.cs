@@ -1,10 +1,14 @@
 // Stands in for Sage 200's prove-balances housekeeping (ProveBalancesHouseKeeper): it proves that each warehouse
-// item's stock figures agree with the totals of its bins and, unless ReportOnly, corrects the warehouse item to them.
-// The stand-in's sales and purchase orders hold no allocated or on-order quantities of their own, so the SOP and POP
-// proofs have nothing to compare and report no errors.
+// item's stock figures agree with the totals of its bins, its quantity allocated to SOP with its sales order lines'
+// allocations, and its quantity on POP order with what its live purchase order lines have still to receive; unless
+// ReportOnly, it corrects the warehouse item to them.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sage.Accounting.Common;
+using Sage.Accounting.OrderProcessing;
+using Sage.Accounting.POP;
+using Sage.Accounting.SOP;
 using Sage.ObjectStore;
 
 namespace Sage.Accounting.Stock
@@ -25,6 +29,23 @@ namespace Sage.Accounting.Stock
             POPErrorLog.Clear();
             SOPErrorLog.Clear();
             StockErrorLog.Clear();
+            if (PerformProveSOP)
+            {
+                var lines = new SOPOrderReturnLines();
+                lines.Find();
+                ProveOrders(SOPErrorLog, "allocated to SOP", "its order lines' allocations",
+                    lines.Cast<SOPOrderReturnLine>().Select(l => (l.WarehouseItemDbKey, l.AllocatedQuantity)),
+                    i => i.QuantityAllocatedSOP, (i, quantity) => i.QuantityAllocatedSOP = quantity);
+            }
+            if (PerformProvePOP)
+            {
+                var orders = new POPOrders();
+                orders.Find();
+                ProveOrders(POPErrorLog, "on POP order", "its order lines still to receive",
+                    orders.Cast<POPOrder>().Where(o => o.DocumentStatus != DocumentStatusEnum.Cancelled && o.DocumentStatus != DocumentStatusEnum.Complete)
+                        .SelectMany(o => POPOrderReturnLines.Of(o.POPOrderReturn)).Select(l => (l.WarehouseItemDbKey, Math.Max(0, l.LineQuantity - l.ReceiptReturnQuantity))),
+                    i => i.QuantityOnPOPOrder, (i, quantity) => i.QuantityOnPOPOrder = quantity);
+            }
             if (!PerformProveStock) return;
 
             WarehouseItems items = new WarehouseItems();
@@ -51,6 +72,23 @@ namespace Sage.Accounting.Stock
                     wrong = true;
                 }
                 if (wrong && !ReportOnly) item.Update();
+            }
+        }
+
+        /// <summary>Proves each warehouse item's quantity against the total of the order lines' quantities held in it.</summary>
+        private void ProveOrders(List<ProveErrorItem> log, string what, string lines, IEnumerable<(Sage.Common.Data.DbKey Holding, decimal Quantity)> quantities,
+            Func<WarehouseItem, decimal> held, Action<WarehouseItem, decimal> correct)
+        {
+            Dictionary<long, decimal> totals = quantities.Where(q => !q.Holding.IsNull).GroupBy(q => (long)q.Holding).ToDictionary(g => g.Key, g => g.Sum(q => q.Quantity));
+            WarehouseItems items = new WarehouseItems();
+            items.Find();
+            foreach (WarehouseItem item in items)
+            {
+                totals.TryGetValue(item.WarehouseItem, out decimal total);
+                if (held(item) == total) continue;
+                log.Add(new ProveErrorItem(item.Item?.Code + " in " + item.Warehouse?.Name + ": quantity " + what + " " + held(item) + ", " + lines + " " + total));
+                correct(item, total);
+                if (!ReportOnly) item.Update();
             }
         }
     }

@@ -284,8 +284,9 @@ namespace Sage.MMSAdmin.AdminAPI
     }
 
     /// <summary>
-    /// The administration service. Every call returns true when it did what was asked (queued calls: when the task was
-    /// accepted). Queued tasks run as they are queued; polling then reports how they ended.
+    /// The administration service. A list or read call returns true when it did what was asked; the install, uninstall
+    /// (and its conflicts) and company update calls return true when they refuse, false when the task was queued or the
+    /// conflicts read. Queued tasks run as they are queued; polling then reports how they ended.
     /// </summary>
     public static class SrvcAcc
     {
@@ -376,7 +377,7 @@ namespace Sage.MMSAdmin.AdminAPI
                 Save(addOns);
                 return "Installed " + manifest.Name + " " + manifest.Version + ".";
             });
-            return true;
+            return false;
         }
 
         public static bool AddOnUninstallationConflicts(IWin32Window owner, int addOnId, out RequirementConflicts requirements,
@@ -387,7 +388,7 @@ namespace Sage.MMSAdmin.AdminAPI
             features = new FeatureConflicts();
             AddOn addOns = Load();
             AddOn.tblAddOnRow row = addOns.tblAddOn.FirstOrDefault(r => r.AddOnID == addOnId);
-            if (row == null) return false;
+            if (row == null) return true;
 
             // The stand-in's manifests name no requirements, and each add-on's files sit in its own folder: those tables stay empty.
             requirements.Tables.Add("Requirement").Columns.Add("AddOnTitle");
@@ -401,7 +402,7 @@ namespace Sage.MMSAdmin.AdminAPI
                 foreach (string feature in mine.DefinesFeatures.Intersect(ManifestOf(other).DefinesFeatures, StringComparer.OrdinalIgnoreCase))
                     defined.Rows.Add(feature, other.AddOnTitle);
             }
-            return true;
+            return false;
         }
 
         public static bool AddOnUninstall(IWin32Window owner, Guid task, int addOnId, RequirementConflicts requirements,
@@ -423,7 +424,7 @@ namespace Sage.MMSAdmin.AdminAPI
                 Save(addOns);
                 return "Uninstalled " + title + ".";
             });
-            return true;
+            return false;
         }
 
         public static bool AddOnGetProgressStatus(IWin32Window owner, Guid task, out AsyncTaskStatus status)
@@ -467,14 +468,14 @@ namespace Sage.MMSAdmin.AdminAPI
                 }
                 return applied;
             }));
-            return true;
+            return false;
         }
 
         /// <summary>Records against the company the add-on versions its database now serves.</summary>
         public static bool CompanyStartUpdate(IWin32Window owner, Guid task, string server, string database, int companyId)
         {
             Run(task, () => UpdateCompanyDatabase(Path.Combine(server, database), (connection, row, manifest, applied) => applied, true));
-            return true;
+            return false;
         }
 
         private static string UpdateCompanyDatabase(string path, Func<SqliteConnection, AddOn.tblAddOnRow, Manifest, int, int> update, bool recordVersion = false)

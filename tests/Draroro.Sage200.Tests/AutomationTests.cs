@@ -197,6 +197,51 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
+        public void ScheduleRegistersTheBagsConsoleTaskFindsItAgainAndMovesItWhenTheBagIsRenamed()
+        {
+            using (var company = new Company())
+            {
+                QUAVONEXSetting setting = Automation(company);
+                Environment.SetEnvironmentVariable("TASK_SCHEDULER_FOLDER", Path.Combine(company.Folder, "Tasks"));
+                var bag = new QUAVONEXJobBag { Name = "Nightly", EmailAddresses = string.Empty };
+                bag.Update();
+                string tasks = Path.Combine(company.Folder, "Tasks", JobBagScheduledTask.RootFolderName, "Test");
+                var shown = new System.Collections.Generic.List<string>();
+                var read = new Timer { Interval = 100 };
+                read.Tick += (o, e) =>
+                {
+                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "TaskEditDialog").ToList())
+                    {
+                        shown.Add(dialog.Controls.OfType<TextBox>().Single().Text);
+                        dialog.Close();
+                    }
+                };
+                read.Start();
+
+                using (var form = new JobBagForm(bag))
+                {
+                    Handle(form, "ScheduleButton_Click");
+                    Assert.Contains("\"" + JobBagScheduledTask.Executable(setting) + "\" " + JobBagScheduledTask.Arguments(setting, "Test", bag), shown.Single());
+                    var task = new Microsoft.Win32.TaskScheduler.TaskService(null).RootFolder.SubFolders.Single().SubFolders.Single().Tasks.Single();
+                    task.Definition.Triggers.Add("Daily at 02:00");
+                    task.RegisterChanges();
+
+                    Handle(form, "ScheduleButton_Click");
+                    Assert.Contains("Daily at 02:00", shown[1]);
+
+                    Field<Control>(form, "nameTextBox").Text = "Weekly";
+                    Handle(form, "ScheduleButton_Click");
+                }
+                read.Stop();
+                Environment.SetEnvironmentVariable("TASK_SCHEDULER_FOLDER", null);
+
+                Assert.Equal(new[] { "Weekly.xml" }, Directory.GetFiles(tasks).Select(Path.GetFileName));
+                Assert.Contains("Daily at 02:00", shown[2]);
+                Assert.Contains(typeof(JobBagFunction).FullName + " \"Weekly\"", shown[2]);
+            }
+        }
+
+        [Fact]
         public void ProvingBalancesCorrectsAWarehouseItemToItsBins()
         {
             using (new Company())
@@ -214,6 +259,31 @@ namespace Draroro.Sage200.Tests
 
                 Assert.Single(ProveBalancesCoordinator.Process(), e => e.StartsWith("STOCK - BOLT in North"));
                 Assert.Equal(3, item.Warehouses.Cast<WarehouseItem>().Single().ConfirmedQtyInStock);
+                Assert.Empty(ProveBalancesCoordinator.Process());
+            }
+        }
+
+        [Fact]
+        public void ProvingBalancesCorrectsAWarehouseItemsSopAllocationAndPopOnOrderToItsOrderLines()
+        {
+            using (var company = new Company())
+            {
+                var warehouse = new Warehouse { Name = "North" };
+                warehouse.Update();
+                var item = new StockItem { Code = "BOLT", Name = "Bolt" };
+                item.Update();
+                item.AddLocation("A1", warehouse);
+                WarehouseItem holding = item.Warehouses.Cast<WarehouseItem>().Single();
+                new Sage.Accounting.SOP.SOPOrderReturnLine { WarehouseItemDbKey = holding.WarehouseItem, LineQuantity = 5, AllocatedQuantity = 4 }.Update();
+                var order = new Sage.Accounting.POP.POPOrder();
+                order.Update();
+                new Sage.Accounting.POP.POPOrderReturnLine { POPOrderReturnDbKey = order.POPOrderReturn, WarehouseItemDbKey = holding.WarehouseItem, LineQuantity = 10, ReceiptReturnQuantity = 3 }.Update();
+                company.Sql("UPDATE WarehouseItem SET QuantityAllocatedSOP = 1, QuantityOnPOPOrder = 2");
+
+                Assert.Equal(new[] { "POP - BOLT in North: quantity on POP order 2, its order lines still to receive 7", "SOP - BOLT in North: quantity allocated to SOP 1, its order lines' allocations 4" }, ProveBalancesCoordinator.Process());
+                holding = item.Warehouses.Cast<WarehouseItem>().Single();
+                Assert.Equal(4, holding.QuantityAllocatedSOP);
+                Assert.Equal(7, holding.QuantityOnPOPOrder);
                 Assert.Empty(ProveBalancesCoordinator.Process());
             }
         }

@@ -331,7 +331,7 @@ namespace Draroro.Sage200.Coordinators.Addons
             Status("Installing " + candidate.Name + " " + candidate.FoundVersion + "...");
             Pump();
 
-            if (!SrvcAcc.AddOnInstall(dyx, task, data, (RequirementConflicts)null,
+            if (SrvcAcc.AddOnInstall(dyx, task, data, (RequirementConflicts)null,
                 (FileNameConflicts)null, (FeatureConflicts)null, null, candidate.ComponentName,
                 candidate.AddOnHash))
                 throw new DataException(
@@ -363,7 +363,7 @@ namespace Draroro.Sage200.Coordinators.Addons
             FileNameConflicts files;
             FeatureConflicts features;
 
-            if (!SrvcAcc.AddOnUninstallationConflicts(dyx, addon.Id, out requirements,
+            if (SrvcAcc.AddOnUninstallationConflicts(dyx, addon.Id, out requirements,
                 out files, out features))
                 throw new DataException(
                     "The uninstallation conflicts could not be retrieved for " + addon.Name + "."
@@ -392,7 +392,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             var task = Guid.NewGuid();
 
-            if (!SrvcAcc.AddOnUninstall(dyx, task, addon.Id, conflicts.Requirements,
+            if (SrvcAcc.AddOnUninstall(dyx, task, addon.Id, conflicts.Requirements,
                 conflicts.Files, conflicts.Features))
                 throw new DataException("Could not queue the uninstall of '" + addon.Name + "'");
 
@@ -478,7 +478,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             var task = Guid.NewGuid();
 
-            if (!SrvcAcc.CompanyDBStartUpdate(dyx, task, company.Server, company.Database))
+            if (SrvcAcc.CompanyDBStartUpdate(dyx, task, company.Server, company.Database))
                 throw new DataException(
                     "Another task may be running, so the database seed could not be queued for " + company.Name
                 );
@@ -501,7 +501,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             var companyTask = Guid.NewGuid();
 
-            if (!SrvcAcc.CompanyStartUpdate(dyx, companyTask, company.Server, company.Database, company.Id))
+            if (SrvcAcc.CompanyStartUpdate(dyx, companyTask, company.Server, company.Database, company.Id))
                 throw new DataException(
                     "Another task may be running, so the update could not be queued for " + company.Name
                 );

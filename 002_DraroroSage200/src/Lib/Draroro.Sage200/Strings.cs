@@ -15,7 +15,7 @@ namespace Draroro.Sage200
 
 		private static readonly Dictionary<int, string> Table = new Dictionary<int, string> {
 			{ 26620, "Cancelled" },
-			{ 26506, "Cancelled after {0} of {1}." },
+			{ 26506, "Operation cancelled by user" },
 			{ 26454, "N2" },
 			{ 26372, "Text" },
 			{ 26389, "Value" },

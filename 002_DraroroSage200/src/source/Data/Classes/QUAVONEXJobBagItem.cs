@@ -38,9 +38,19 @@ namespace Draroro.Sage200
                 AssemblyFile = FullPath;
         }
 
+        /// <summary>
+        /// The item's assembly; a name kept as &lt;dll&gt;.tltdfunction (as JobBagTestFunction create stores it) is its dll
+        /// </summary>
         public string ResolveAssemblyPath(string BinFolder)
         {
-            return Path.IsPathRooted(AssemblyFile) ? AssemblyFile : Path.Combine(BinFolder, AssemblyFile);
+            string File = AssemblyFile;
+            if (File.EndsWith(".tltdfunction", StringComparison.OrdinalIgnoreCase))
+            {
+                File = File.Substring(0, File.Length - ".tltdfunction".Length);
+                if (!File.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) && !File.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+                    File += ".dll";
+            }
+            return Path.IsPathRooted(File) ? File : Path.Combine(BinFolder, File);
         }
         #endregion
     }
