@@ -1,6 +1,8 @@
 // Stands in for Microsoft.Data.SqlClient: each type wraps its System.Data.SqlClient namesake, so the same
 // T-SQL goes to the same server; what SQL Server alone answers still needs one. Disposal is also async, for `await using`.
+// When SQLSERVER_DATA names a folder, a connection opens SqlServerStandIn there instead (see its header).
 using System;
+using System.Data;
 using System.Data.Common;
 using System.Threading;
 using System.Threading.Tasks;
@@ -46,6 +48,8 @@ namespace Microsoft.Data.SqlClient
     {
         internal SqlException(Classic.SqlException inner) : base(inner.Message, inner) => Number = inner.Number;
 
+        internal SqlException(string message, int number) : base(message) => Number = number;
+
         public int Number { get; }
 
         /// <summary>Runs a call, passing on System.Data.SqlClient's error as this one.</summary>
@@ -59,17 +63,23 @@ namespace Microsoft.Data.SqlClient
             {
                 throw new SqlException(ex);
             }
+            catch (Mono.Data.Sqlite.SqliteException ex)
+            {
+                throw new SqlException(ex.Message, (int)ex.ErrorCode);
+            }
         }
     }
 
     public sealed class SqlConnection : IDisposable, IAsyncDisposable
     {
         internal readonly Classic.SqlConnection Inner;
+        internal SqlServerStandIn StandIn;
 
         public SqlConnection(string connectionString) => Inner = new Classic.SqlConnection(connectionString);
 
-        public Task OpenAsync(CancellationToken cancellationToken) =>
-            SqlException.Wrap(async () => { await Inner.OpenAsync(cancellationToken).ConfigureAwait(false); return true; });
+        public Task OpenAsync(CancellationToken cancellationToken) => SqlServerStandIn.Folder is null
+            ? SqlException.Wrap(async () => { await Inner.OpenAsync(cancellationToken).ConfigureAwait(false); return true; })
+            : SqlException.Wrap(() => Task.FromResult(StandIn = new SqlServerStandIn(Inner.ConnectionString)));
 
         public void Dispose() => Inner.Dispose();
 
@@ -83,9 +93,11 @@ namespace Microsoft.Data.SqlClient
     public sealed class SqlCommand : IDisposable, IAsyncDisposable
     {
         private readonly Classic.SqlCommand inner;
+        private readonly SqlConnection connection;
 
         public SqlCommand(string commandText, SqlConnection connection)
         {
+            this.connection = connection;
             inner = new Classic.SqlCommand(commandText, connection.Inner);
             Parameters = new SqlParameterCollection(inner.Parameters);
         }
@@ -94,14 +106,19 @@ namespace Microsoft.Data.SqlClient
 
         public SqlParameterCollection Parameters { get; }
 
-        public Task<object> ExecuteScalarAsync(CancellationToken cancellationToken) =>
-            SqlException.Wrap(() => inner.ExecuteScalarAsync(cancellationToken));
+        public Task<object> ExecuteScalarAsync(CancellationToken cancellationToken) => connection.StandIn is null
+            ? SqlException.Wrap(() => inner.ExecuteScalarAsync(cancellationToken))
+            : SqlException.Wrap(() => Task.FromResult(StandIn() is var result && result is DataTable rows ? rows.Rows[0][0] : result));
 
-        public Task<int> ExecuteNonQueryAsync(CancellationToken cancellationToken) =>
-            SqlException.Wrap(() => inner.ExecuteNonQueryAsync(cancellationToken));
+        public Task<int> ExecuteNonQueryAsync(CancellationToken cancellationToken) => connection.StandIn is null
+            ? SqlException.Wrap(() => inner.ExecuteNonQueryAsync(cancellationToken))
+            : SqlException.Wrap(() => { StandIn(); return Task.FromResult(-1); });
 
-        public Task<SqlDataReader> ExecuteReaderAsync(CancellationToken cancellationToken) =>
-            SqlException.Wrap(async () => new SqlDataReader(await inner.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false)));
+        public Task<SqlDataReader> ExecuteReaderAsync(CancellationToken cancellationToken) => connection.StandIn is null
+            ? SqlException.Wrap(async () => new SqlDataReader(await inner.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false)))
+            : SqlException.Wrap(() => Task.FromResult(new SqlDataReader(((DataTable)StandIn()).CreateDataReader())));
+
+        private object StandIn() => connection.StandIn.Execute(inner.CommandText, inner.Parameters);
 
         public void Dispose() => inner.Dispose();
 
@@ -123,9 +140,9 @@ namespace Microsoft.Data.SqlClient
 
     public sealed class SqlDataReader : IDisposable, IAsyncDisposable
     {
-        private readonly Classic.SqlDataReader inner;
+        private readonly DbDataReader inner;
 
-        internal SqlDataReader(Classic.SqlDataReader inner) => this.inner = inner;
+        internal SqlDataReader(DbDataReader inner) => this.inner = inner;
 
         public Task<bool> ReadAsync(CancellationToken cancellationToken) =>
             SqlException.Wrap(() => inner.ReadAsync(cancellationToken));

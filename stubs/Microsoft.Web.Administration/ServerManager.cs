@@ -2,10 +2,12 @@
 // applicationHost.config would hold are kept in one JSON file, named by the IIS_CONFIG environment variable
 // (default: IIS/applicationHost.json in the machine's common application data folder). A missing file is a
 // fresh IIS: "Default Web Site" on *:80 with the DefaultAppPool. Nothing is served: a pool's state is recorded only.
+// A file that cannot be read as one throws COMException, as IIS does for a bad configuration file.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -27,9 +29,7 @@ namespace Microsoft.Web.Administration
 
         public ServerManager()
         {
-            var config = File.Exists(ConfigPath)
-                ? JsonSerializer.Deserialize<Config>(File.ReadAllText(ConfigPath), Options)
-                : Config.FreshIis();
+            var config = File.Exists(ConfigPath) ? Read() : Config.FreshIis();
             Sites = config.Sites;
             ApplicationPools = config.ApplicationPools;
             foreach (var pool in ApplicationPools)
@@ -50,12 +50,22 @@ namespace Microsoft.Web.Administration
         /// <summary>A pool's Start and Stop take effect at once, as in IIS, without the other uncommitted changes.</summary>
         internal void WriteState(string pool, ObjectState state)
         {
-            var config = File.Exists(ConfigPath)
-                ? JsonSerializer.Deserialize<Config>(File.ReadAllText(ConfigPath), Options)
-                : new Config { Sites = Sites, ApplicationPools = ApplicationPools };
+            var config = File.Exists(ConfigPath) ? Read() : new Config { Sites = Sites, ApplicationPools = ApplicationPools };
             var stored = config.ApplicationPools[pool] ?? throw new InvalidOperationException($"The application pool '{pool}' is not committed.");
             stored.State = state;
             Write(config);
+        }
+
+        private static Config Read()
+        {
+            try
+            {
+                return JsonSerializer.Deserialize<Config>(File.ReadAllText(ConfigPath), Options);
+            }
+            catch (JsonException ex)
+            {
+                throw new COMException($"Cannot read configuration file {ConfigPath}: {ex.Message}", unchecked((int)0x8007000D));
+            }
         }
 
         private static void Write(Config config)

@@ -9,12 +9,20 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Draroro.Sage200.WebAPI.Setup.Core;
+using Microsoft.Win32;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Draroro.Sage200.WebAPI.Setup.Tests
 {
-    public class SetupTests
+    public class SetupTests : IDisposable
     {
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("IIS_CONFIG", null);
+            Environment.SetEnvironmentVariable("SQLSERVER_DATA", null);
+        }
+
         private static string TempFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "setup-tests-" + Guid.NewGuid().ToString("N"));
@@ -38,6 +46,137 @@ namespace Draroro.Sage200.WebAPI.Setup.Tests
                 Entry("package.json", "{\"version\":\"1.0.0.0\",\"build\":\"" + build + "\",\"commit\":\"0123456789abc\"}");
             }
             return path;
+        }
+
+        /// <summary>
+        /// Installs the package built into Setup as the wizard does, on a server made in a temporary folder: the IIS and
+        /// SQL Server stand-ins (Sage200Configuration with the two add-ons), Sage 200's registry key and common settings,
+        /// Setup's own data folder.
+        /// </summary>
+        private static async Task<(Installer Installer, InstallRequest Request, InstallResult Result)> InstallAsync()
+        {
+            string folder = TempFolder(), sql = Directory.CreateDirectory(Path.Combine(folder, "sql")).FullName;
+            Environment.SetEnvironmentVariable("IIS_CONFIG", Path.Combine(folder, "applicationHost.json"));
+            Environment.SetEnvironmentVariable("SQLSERVER_DATA", sql);
+            // These two are read at their first use only: Setup's install record and logs, and the registry's HKLM.
+            Environment.SetEnvironmentVariable("SETUP_DATA", Path.Combine(folder, "setup"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(folder, "registry"));
+            string sage = Directory.CreateDirectory(Path.Combine(folder, "AppServices")).FullName;
+            File.WriteAllText(Path.Combine(sage, SageServer.CommonSettingsFile),
+                "<configuration><appSettings><add key=\"ServiceBaseAddress\" value=\"http://127.0.0.1:10443/\" /><add key=\"ApplicationRoot\" value=\"/srv/sage\" /></appSettings></configuration>");
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Sage\Sage200\2024"))
+                key.SetValue("INSTALLERWEBPAGEFOLDER", Path.Combine(sage, "Web", "Installer"));
+            foreach (var addOn in WebApiDatabase.RequiredAddOns)
+                Sql(Path.Combine(sql, "Sage200Configuration.db"), "CREATE TABLE IF NOT EXISTS tblAddOn (AddOnGuid TEXT, AddOnTitle TEXT, AddOnVersion TEXT); " +
+                    "INSERT INTO tblAddOn VALUES (@guid, @title, '1.0')", ("@guid", addOn.Guid.ToUpperInvariant()), ("@title", addOn.Name));
+
+            var installer = new Installer(SitePackage.Find(null, folder));
+            var request = new InstallRequest(new SqlTarget("SQL1", true), "DraroroWebAPI", new PoolIdentity(@"CORP\sageapi", "pw"),
+                new SiteChoice("Default Web Site", "Draroro.Sage200.WebAPI", Path.Combine(folder, "site"), "DraroroWebAPI"), "api");
+            return (installer, request, await installer.InstallAsync(request, new Progress<string>(), CancellationToken.None));
+        }
+
+        /// <summary>A statement on one of the SQL Server stand-in's database files: its first value.</summary>
+        private static object Sql(string file, string sql, params (string Name, object Value)[] values)
+        {
+            using var db = new SqliteConnection("Data Source=" + file);
+            using var command = new SqliteCommand(sql, db);
+            db.Open();
+            foreach (var (name, value) in values)
+                command.Parameters.AddWithValue(name, value);
+            return command.ExecuteScalar();
+        }
+
+        private static string Database(string name) => Path.Combine(Environment.GetEnvironmentVariable("SQLSERVER_DATA"), name + ".db");
+
+        [Fact]
+        public async Task InstallMakesTheDatabaseSiteAndApiUserThatASecondInstallFinds()
+        {
+            var (installer, request, result) = await InstallAsync();
+            string webConfig = Path.Combine(request.Site.PhysicalPath, "Web.config");
+
+            Assert.Equal(result.RefreshKey, WebConfigFile.AppSetting(webConfig, "Plugins:RefreshKey"));
+            Assert.Equal(("SQL1", "DraroroWebAPI"), SqlTarget.Parse(WebConfigFile.ConnectionString(webConfig, WebConfigFile.AuthConnectionName)));
+            Assert.True(File.Exists(Path.Combine(request.Site.PhysicalPath, "bin", "Plugins", "Draroro.Sage200.API.dll")));
+            Assert.Equal(new IisApp("Default Web Site", "/Draroro.Sage200.WebAPI", request.Site.PhysicalPath, "DraroroWebAPI"), Iis.FindApp("Default Web Site", "Draroro.Sage200.WebAPI"));
+            Assert.Equal(@"CORP\sageapi", Iis.FindPool("DraroroWebAPI").UserName);
+            Assert.True(IdentityPasswordHasher.Verify((string)Sql(Database("DraroroWebAPI"), "SELECT PasswordHash FROM AspNetUsers WHERE UserName = 'api'"), result.ApiPassword));
+            Assert.Equal("db_owner", Sql(Database("DraroroWebAPI"), @"SELECT role FROM database_role_members WHERE member = 'CORP\sageapi'"));
+
+            SqlCheck check = await installer.CheckSqlAsync(request.Sql, "DraroroWebAPI", CancellationToken.None);
+            var again = await installer.InstallAsync(request, new Progress<string>(), CancellationToken.None);
+            Assert.True(check.AddOnsInstalled && check.CanCreateDatabase && check.DatabaseExists && check.IdentityTablesPresent);
+            Assert.Null(again.ApiPassword);
+            Assert.Equal("The API user 'api' already exists: its password was not changed.", again.ApiUserNote);
+        }
+
+        [Fact]
+        public async Task UpgradeReplacesTheFilesKeepingTheSiteSettings()
+        {
+            var (installer, request, result) = await InstallAsync();
+            string webConfig = Path.Combine(request.Site.PhysicalPath, "Web.config");
+            File.Delete(Path.Combine(request.Site.PhysicalPath, "bin", "Draroro.Sage200.API.dll"));
+
+            await installer.UpgradeAsync(new Progress<string>(), CancellationToken.None);
+
+            Assert.True(File.Exists(Path.Combine(request.Site.PhysicalPath, "bin", "Draroro.Sage200.API.dll")));
+            Assert.Equal(result.RefreshKey, WebConfigFile.AppSetting(webConfig, "Plugins:RefreshKey"));
+            Assert.Equal(("SQL1", "DraroroWebAPI"), SqlTarget.Parse(WebConfigFile.ConnectionString(webConfig, WebConfigFile.AuthConnectionName)));
+            Assert.Equal("Started", Iis.FindPool("DraroroWebAPI").State);
+        }
+
+        [Fact]
+        public async Task RepairRemovesSageFromBinAndStartsThePool()
+        {
+            var (installer, request, _) = await InstallAsync();
+            string sageInBin = Path.Combine(request.Site.PhysicalPath, "bin", "Sage.Common.dll");
+            File.WriteAllText(sageInBin, "MZ");
+            await Iis.StopPoolAsync("DraroroWebAPI", CancellationToken.None);
+
+            await installer.RepairAsync(new Progress<string>(), CancellationToken.None);
+
+            Assert.False(File.Exists(sageInBin));
+            Assert.Equal("Started", Iis.FindPool("DraroroWebAPI").State);
+        }
+
+        [Fact]
+        public async Task ChangeAccountRunsThePoolAsTheNewAccountWithItsDatabaseAccess()
+        {
+            var (installer, request, _) = await InstallAsync();
+
+            await installer.ChangeAccountAsync(new PoolIdentity(@"CORP\other", "pw2"), request.Sql, new Progress<string>(), CancellationToken.None);
+
+            Assert.Equal(@"CORP\other", Iis.FindPool("DraroroWebAPI").UserName);
+            Assert.Equal("db_owner", Sql(Database("DraroroWebAPI"), @"SELECT role FROM database_role_members WHERE member = 'CORP\other'"));
+        }
+
+        [Fact]
+        public async Task UninstallRemovesTheAppPoolAndFilesAndKeepsTheDatabase()
+        {
+            var (installer, request, _) = await InstallAsync();
+
+            await installer.UninstallAsync(true, new Progress<string>(), CancellationToken.None);
+
+            Assert.Null(Iis.FindApp("Default Web Site", "Draroro.Sage200.WebAPI"));
+            Assert.Null(Iis.FindPool("DraroroWebAPI"));
+            Assert.False(Directory.Exists(request.Site.PhysicalPath));
+            Assert.True(File.Exists(request.Site.PhysicalPath + ".Web.config.bak"));
+            Assert.False(installer.Snapshot().Installed);
+            Assert.True(File.Exists(Database("DraroroWebAPI")));
+        }
+
+        [Fact]
+        public void SavePackageWritesThePackageBuiltIntoSetup()
+        {
+            string folder = TempFolder();
+            var installer = new Installer(SitePackage.Find(null, folder));
+            string path = Path.Combine(folder, "Draroro.Sage200.WebAPI-" + installer.PackageInfo.Build + ".zip");
+
+            installer.Package.SaveAs(path);
+
+            Assert.Equal("built into Setup", installer.Package.Source);
+            Assert.Equal(installer.PackageInfo.Display, SitePackage.Find(path, folder).Info.Display);
+            Assert.True(File.Exists(Path.Combine(SitePackage.FromFile(path).ExtractToTemp(), "DraroroWebAPI.sql")));
         }
 
         [Fact]
@@ -66,14 +205,13 @@ namespace Draroro.Sage200.WebAPI.Setup.Tests
         }
 
         [Fact]
-        public void FindTakesTheNewestPackageBesideSetupAndExtractsIt()
+        public void FindTakesTheNamedPackageAndExtractsIt()
         {
             string folder = TempFolder();
-            File.SetLastWriteTimeUtc(Package(folder, "Draroro.Sage200.WebAPI-1.zip", "1.0-old"), DateTime.UtcNow.AddDays(-1));
             Package(folder, "Draroro.Sage200.WebAPI-2.zip", "2.0-new");
             File.WriteAllText(Path.Combine(folder, "Other.zip"), "not a package");
 
-            SitePackage package = SitePackage.Find(null, folder);
+            SitePackage package = SitePackage.Find(Path.Combine(folder, "Draroro.Sage200.WebAPI-2.zip"), folder);
 
             Assert.Equal("2.0-new (0123456)", package.Info.Display);
             string staged = package.ExtractToTemp();

@@ -16,6 +16,17 @@ internal static class Program
 
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
-        Application.Run(new SetupForm(new Installer(SitePackage.Find(explicitPath, AppContext.BaseDirectory)!)));
+        SitePackage? package;
+        try
+        {
+            package = SitePackage.Find(explicitPath, AppContext.BaseDirectory);
+        }
+        catch (Exception ex) when (ex is IOException or InvalidDataException)
+        {
+            MessageBox.Show(ex.Message, "Draroro Sage 200 Web API Setup", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return;
+        }
+
+        Application.Run(new SetupForm(new Installer(package!)));
     }
 }

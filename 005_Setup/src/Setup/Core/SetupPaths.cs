@@ -2,10 +2,10 @@ using System.Security.Cryptography;
 
 namespace Draroro.Sage200.WebAPI.Setup.Core;
 
-/// <summary>Where Setup keeps its install record and its logs.</summary>
+/// <summary>Where Setup keeps its install record and its logs: the SETUP_DATA folder when set (Mono's common application data is one machine-wide /usr/share).</summary>
 public static class SetupPaths
 {
-    public static string DataFolder { get; } = Path.Combine(
+    public static string DataFolder { get; } = Environment.GetEnvironmentVariable("SETUP_DATA") is { Length: > 0 } folder ? folder : Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Draroro", "Sage200WebAPI Setup");
 
     public static string StateFile => Path.Combine(DataFolder, "install.json");
