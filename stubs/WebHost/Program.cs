@@ -1,5 +1,6 @@
 // Stands in for IIS: HttpListener on 127.0.0.1:PORT -> ApplicationHost.CreateApplicationHost -> HttpRuntime.ProcessRequest,
-// serving one ASP.NET site folder at "/". Usage: mono WebHost.exe <site folder> [port]
+// serving one ASP.NET site folder at its virtual path (IIS's application path; default "/").
+// Usage: mono WebHost.exe <site folder> [port] [virtual path]
 using System;
 using System.IO;
 using System.Threading;
@@ -13,13 +14,14 @@ namespace WebHost
 		{
 			if (args.Length < 1)
 			{
-				Console.Error.WriteLine("usage: mono WebHost.exe <site folder> [port]");
+				Console.Error.WriteLine("usage: mono WebHost.exe <site folder> [port] [virtual path]");
 				return 2;
 			}
 
 			string site = Path.GetFullPath(args[0]);
 			int port = args.Length > 1 ? int.Parse(args[1]) : 8080;
-			string prefix = "http://127.0.0.1:" + port + "/";
+			string path = "/" + (args.Length > 2 ? args[2].Trim('/') : "");
+			string prefix = "http://127.0.0.1:" + port + path.TrimEnd('/') + "/";
 
 			// ApplicationHost loads the host type from the site's bin.
 			string self = typeof(Program).Assembly.Location;
@@ -34,7 +36,7 @@ namespace WebHost
 				{
 					if (host == null)
 					{
-						host = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", site);
+						host = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), path, site);
 						host.Start(prefix);
 						Console.WriteLine("Serving " + site + " on " + prefix);
 					}

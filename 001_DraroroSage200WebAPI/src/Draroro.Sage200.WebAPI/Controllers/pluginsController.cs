@@ -22,6 +22,23 @@ namespace Draroro.Sage200.WebAPI.Controllers {
 			return Ok(PluginHost.GetStatus());
 		}
 
+		/// <summary>
+		/// The refresh: when the plugin folder differs from the plugins loaded, or force is set, brings bin's Plugins:HostBinSync
+		/// files up to the plugin's and recycles the site so that the new generation loads. Only while the endpoint is on.
+		/// </summary>
+		[HttpPost, Route("refresh")]
+		public IHttpActionResult Refresh(bool force = false) {
+			if (string.IsNullOrEmpty(PluginHost.Settings.RefreshKey)) {
+				return NotFound();
+			}
+
+			if (!Allowed()) {
+				return Unauthorized();
+			}
+
+			return Ok(PluginHost.Check(force));
+		}
+
 		private bool Allowed() {
 			if ((User != null) && User.Identity.IsAuthenticated) {
 				return true;

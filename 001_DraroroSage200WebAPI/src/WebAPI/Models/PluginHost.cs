@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web.Hosting;
 
 namespace Draroro.Sage200.WebAPI.Models
@@ -34,6 +36,9 @@ namespace Draroro.Sage200.WebAPI.Models
         private static string _lastError;
         private static string _lastSyncError;
         private static DateTime? _lastSyncUtc;
+        private static DateTime? _lastCheckUtc;
+        private static DateTime? _lastRecycleUtc;
+        private static Timer _watch;            // Plugins:Watch's timer, held for the domain's life
 
         public static PluginSettings Settings { get; private set; }
 
@@ -62,6 +67,26 @@ namespace Draroro.Sage200.WebAPI.Models
             _loadedFingerprint = Fingerprint(_sourceFolder);
             PluginDirectory = _sourceFolder;
 
+            // The first start after a refresh's recycle: its time and bin sync error, then Plugins:WarmUpUrl once.
+            if (File.Exists(RecycleFile))
+            {
+                _lastRecycleUtc = _lastSyncUtc = File.GetLastWriteTimeUtc(RecycleFile);
+                _lastSyncError = File.ReadAllText(RecycleFile);
+                _lastSyncError = _lastSyncError.Length == 0 ? null : _lastSyncError;
+                File.Delete(RecycleFile);
+
+                if (Settings.WarmUpUrl != null)
+                {
+                    ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        string answer = "answered";
+                        try { using (var web = new WebClient()) web.DownloadString(Settings.WarmUpUrl); }
+                        catch (WebException ex) { answer = ex.Message; }
+                        Log("INFO", "warm-up " + Settings.WarmUpUrl + ": " + answer);
+                    });
+                }
+            }
+
             if (Settings.ShadowCopy && Directory.Exists(_sourceFolder))
             {
                 try
@@ -89,6 +114,90 @@ namespace Draroro.Sage200.WebAPI.Models
             }
 
             SageAssemblyResolver.EnsureSageExecutablePaths();
+
+            if (Settings.Watch && Settings.CheckIntervalMinutes > 0)
+            {
+                var interval = TimeSpan.FromMinutes(Settings.CheckIntervalMinutes);
+                _watch = new Timer(_ => Watch(), null, interval, interval);
+            }
+        }
+
+        /// <summary>
+        /// The refresh (POST v1/host/plugins/refresh, and the Plugins:Watch timer): compares the plugin folder with the plugins
+        /// loaded; when they differ, or when forced, copies the Plugins:HostBinSync files whose version differs from the plugin's
+        /// into bin and recycles the site so that the next generation loads them, at most once per Plugins:MinRecycleIntervalSeconds.
+        /// </summary>
+        public static CheckResult Check(bool force)
+        {
+            lock (_lock)
+            {
+                var current = Fingerprint(_sourceFolder);
+                var result = new CheckResult
+                {
+                    Action = "none",
+                    Forced = force,
+                    FingerprintBefore = _loadedFingerprint.Hash,
+                    FingerprintAfter = current.Hash,
+                    ChangedFiles = current.Diff(_loadedFingerprint)
+                };
+                _lastCheckUtc = DateTime.UtcNow;
+
+                if (result.ChangedFiles.Count == 0 && !force)
+                {
+                    result.Reason = "the plugin folder matches the plugins loaded";
+                }
+                else if (_lastRecycleUtc > DateTime.UtcNow.AddSeconds(-Settings.MinRecycleIntervalSeconds))
+                {
+                    result.Reason = "the site recycled at " + _lastRecycleUtc.Value.ToString("u") + ", less than Plugins:MinRecycleIntervalSeconds ("
+                                    + Settings.MinRecycleIntervalSeconds + ") ago";
+                }
+                else
+                {
+                    try
+                    {
+                        var copied = Settings.HostBinSync.Where(name => File.Exists(Path.Combine(_sourceFolder, name))
+                            && FileVersion(Path.Combine(_sourceFolder, name)) != FileVersion(Path.Combine(Settings.BinFolder, name))).ToList();
+                        foreach (var name in copied)
+                            File.Copy(Path.Combine(_sourceFolder, name), Path.Combine(Settings.BinFolder, name), true);
+                        _lastSyncError = null;
+                        result.Detail = "copied to bin: " + (copied.Count == 0 ? "none" : string.Join(", ", copied));
+                    }
+                    catch (Exception ex)
+                    {
+                        _lastSyncError = ex.Message;
+                        result.Detail = "copying to bin failed: " + ex.Message;
+                    }
+
+                    _lastRecycleUtc = _lastSyncUtc = DateTime.UtcNow;
+                    File.WriteAllText(RecycleFile, _lastSyncError ?? "");
+                    result.Action = "recycle";
+                    result.Reason = result.ChangedFiles.Count == 0 ? "forced" : "the plugin folder changed";
+                    HostingEnvironment.InitiateShutdown();
+                }
+
+                Log("INFO", "check: " + result.Action + ", " + result.Reason + (result.Detail == null ? "" : "; " + result.Detail));
+                return result;
+            }
+        }
+
+        // Plugins:Watch: the check, once the plugin folder has not changed for Plugins:QuietSeconds.
+        private static void Watch()
+        {
+            string hash;
+            do
+            {
+                hash = Fingerprint(_sourceFolder).Hash;
+                Thread.Sleep(TimeSpan.FromSeconds(Settings.QuietSeconds));
+            }
+            while (hash != Fingerprint(_sourceFolder).Hash);
+
+            Check(false);
+        }
+
+        // Written when a refresh recycles the site, read by the start that follows.
+        private static string RecycleFile
+        {
+            get { return Path.Combine(Settings.SiteRoot, "Logs", "plugins.recycle"); }
         }
 
         public static void Shutdown()
@@ -217,7 +326,7 @@ namespace Draroro.Sage200.WebAPI.Models
                 AppDomainStartedUtc = _startedUtc,
                 Watch = Settings.Watch,
                 CheckIntervalMinutes = Settings.CheckIntervalMinutes,
-                LastCheckUtc = DateTime.UtcNow,
+                LastCheckUtc = _lastCheckUtc,
                 LastSyncUtc = _lastSyncUtc,
                 LastSyncError = _lastSyncError,
                 LastError = _lastError,
@@ -225,6 +334,7 @@ namespace Draroro.Sage200.WebAPI.Models
                 CurrentFingerprint = current.Hash,
                 Changed = changed.Count > 0,
                 ChangedFiles = changed,
+                RecycleRequested = _lastRecycleUtc > _startedUtc,      // asked by this domain, not by the one before
                 HostBin = Settings.HostBinSync.Select(HostBin).ToList(),
                 DisableControllers = Settings.DisableControllers,
                 Auth = AuthPolicy.GetStatus(AssembliesResolver.Plugins),
