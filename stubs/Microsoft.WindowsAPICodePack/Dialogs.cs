@@ -1,8 +1,10 @@
-// Stands in for the Windows API Code Pack's common file dialogs (Microsoft.WindowsAPICodePack.Dialogs). The Vista-style
-// shell dialogs do not exist here, so IsPlatformSupported is false and callers take their own fallbacks, as the real
-// library has them do on a platform without the shell dialogs (where it throws PlatformNotSupportedException).
+// Stands in for the Windows API Code Pack's common file dialogs (Microsoft.WindowsAPICodePack.Dialogs), which are not
+// served: the shell's Vista-style dialogs are shown here as WinForms' own open-file and folder dialogs (the filters as
+// the open dialog's file types); controls added to a dialog keep the values they were given.
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Forms;
 using Microsoft.WindowsAPICodePack.Dialogs.Controls;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -16,8 +18,8 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
     public abstract class CommonFileDialog : IDisposable
     {
-        /// <summary>The shell's common file dialogs are not available on this platform.</summary>
-        public static bool IsPlatformSupported => false;
+        /// <summary>The common file dialogs are shown (as WinForms' own dialogs).</summary>
+        public static bool IsPlatformSupported => true;
 
         public string Title { get; set; }
         public string InitialDirectory { get; set; }
@@ -27,9 +29,18 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public Collection<CommonFileDialogFilter> Filters { get; } = new Collection<CommonFileDialogFilter>();
         public Collection<CommonFileDialogControl> Controls { get; } = new Collection<CommonFileDialogControl>();
 
+        /// <summary>The WinForms dialog that shows this one.</summary>
+        protected abstract CommonDialog CreateDialog();
+
+        /// <summary>Shows the dialog; Ok with FileName the file or folder chosen, else Cancel.</summary>
         public CommonFileDialogResult ShowDialog()
         {
-            throw new PlatformNotSupportedException("The common file dialogs need the Windows shell.");
+            using (CommonDialog dialog = CreateDialog())
+            {
+                if (dialog.ShowDialog() != DialogResult.OK) return CommonFileDialogResult.Cancel;
+                FileName = dialog is FolderBrowserDialog folder ? folder.SelectedPath : ((FileDialog)dialog).FileName;
+                return CommonFileDialogResult.Ok;
+            }
         }
 
         public void Dispose() { }
@@ -39,6 +50,19 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     {
         public bool IsFolderPicker { get; set; }
         public bool Multiselect { get; set; }
+
+        protected override CommonDialog CreateDialog()
+        {
+            if (IsFolderPicker)
+                return new FolderBrowserDialog { Description = Title, SelectedPath = InitialDirectory ?? "", ShowNewFolderButton = false };
+            return new OpenFileDialog
+            {
+                Title = Title,
+                InitialDirectory = InitialDirectory ?? "",
+                Multiselect = Multiselect,
+                Filter = string.Join("|", Filters.Select(f => f.ToString())),
+            };
+        }
     }
 
     public class CommonFileDialogFilter
@@ -55,6 +79,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public string DisplayName { get; set; }
         public bool ShowExtensions { get; set; }
         public Collection<string> Extensions { get; } = new Collection<string>();
+
+        /// <summary>The filter as a WinForms file dialog's "name|patterns" pair: an extension ("csv") is "*.csv", a pattern stays as it is.</summary>
+        public override string ToString()
+        {
+            string patterns = string.Join(";", Extensions.Select(e => e.Contains("*") ? e : "*." + e.TrimStart('.')));
+            return (ShowExtensions ? DisplayName + " (" + patterns + ")" : DisplayName) + "|" + patterns;
+        }
     }
 }
 

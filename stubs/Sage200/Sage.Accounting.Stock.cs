@@ -388,6 +388,10 @@ namespace Sage.Accounting.Stock
         public TraceableTypeEnum TraceableType => ProductGroup?.TraceableType ?? TraceableTypeEnum.TraceableTypeNone;
         public Common.AnalysisCodeMappingCollection AnalysisCodeMappings => Common.AnalysisCodeMappingCollection.For(typeof(StockItem).FullName);
 
+        /// <summary>The name Sage's stock item lists filter the code by.</summary>
+        [MetaDataField(FieldPropertyName = "_Code", ColumnName = "Code", DbType = DbType.String)]
+        public virtual string ItemCode => Code;
+
         /// <summary>The unit the item is stocked (and by default sold and bought) in.</summary>
         public StockItemUnitOfMeasure StockUnitOfMeasure => new StockItemUnitOfMeasure { StockItemUnit = new StockItemUnit { Item = this } };
         public StockItemUnits Units => new StockItemUnits { StockUnitOfMeasure.StockItemUnit };

@@ -114,11 +114,14 @@ namespace Sage.Common.Amendability
                 ?? typeof(Control).Assembly.GetType("System.Windows.Forms." + typeName)
                 ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
 
-        /// <summary>Creates a control of the type named (a WinForms control's short name, or a full type name) and adds it; returns its index.</summary>
+        /// <summary>Creates a control of the type named (a WinForms control's short name, or a full type name) by either
+        /// argument, named by the other, and adds it; returns its index.</summary>
         public int Add(string typeName, string name)
         {
+            Type type = Resolve(typeName);
+            if (type == null && (type = Resolve(name)) != null) name = typeName;
             // A name without a type (panelAMP) is a control of the kind its leading word names.
-            Type type = Resolve(typeName) ?? Resolve(name) ?? Resolve(new string(typeName.TakeWhile(char.IsLower).ToArray()))
+            type = type ?? Resolve(new string(typeName.TakeWhile(char.IsLower).ToArray()))
                 ?? throw new ArgumentException("No control type " + typeName + ".");
             Control control = (Control)Activator.CreateInstance(type);
             control.Name = name;

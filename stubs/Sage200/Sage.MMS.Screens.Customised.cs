@@ -442,6 +442,7 @@ namespace Sage.MMS.Stock
             gridItemResults.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Bin", DisplayMember = "BinItem.BinName", Width = 150 });
             mainPanel.Controls.Add(gridItemResults);
             mainPanel.Controls.Add(btnEnterValuesExplorers);
+            AddSaveButton();
         }
     }
 
@@ -449,6 +450,6 @@ namespace Sage.MMS.Stock
     public class WarehouseDetailsForm : BaseForm
     {
         protected Sage.Common.Controls.Panel DetailsPanel = new Sage.Common.Controls.Panel { Name = "DetailsPanel", Dock = DockStyle.Fill };
-        public WarehouseDetailsForm() { Text = "Warehouse Details"; mainPanel.Controls.Add(DetailsPanel); }
+        public WarehouseDetailsForm() { Text = "Warehouse Details"; mainPanel.Controls.Add(DetailsPanel); AddSaveButton(); }
     }
 }

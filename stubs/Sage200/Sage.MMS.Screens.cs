@@ -41,10 +41,10 @@ namespace Sage.MMS.SOP
 
 namespace Sage.MMS.POP
 {
-    /// <summary>Sage's purchase order line: with its landed costs (type, value, total), which Sage leaves disabled.</summary>
+    /// <summary>Sage's purchase order line: with its landed costs (type, value, total), which Sage leaves disabled; a type chosen enables the value.</summary>
     public class MaintainOrderLineForm : Sage.MMS.BaseForm
     {
-        protected Sage.ObjectStore.Controls.EnumComboBox ddlLandCostType = new Sage.ObjectStore.Controls.EnumComboBox { Name = "ddlLandCostType", Enabled = false, Location = new System.Drawing.Point(10, 10) };
+        protected Sage.ObjectStore.Controls.EnumComboBox ddlLandCostType = new Sage.ObjectStore.Controls.EnumComboBox { Name = "ddlLandCostType", Enabled = false, Location = new System.Drawing.Point(10, 10), DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList };
         protected Sage.ObjectStore.Controls.NumberTextBox txtLandCosts = new Sage.ObjectStore.Controls.NumberTextBox { Name = "txtLandCosts", Enabled = false, Location = new System.Drawing.Point(10, 40) };
         protected Sage.ObjectStore.Controls.NumberTextBox txtTotalLandCost = new Sage.ObjectStore.Controls.NumberTextBox { Name = "txtTotalLandCost", Enabled = false, Location = new System.Drawing.Point(10, 70) };
 
@@ -53,7 +53,9 @@ namespace Sage.MMS.POP
             Text = "Order Line";
             ddlLandCostType.Items.AddRange(new object[] { "None", "Percentage of value", "Value per unit" });
             ddlLandCostType.SelectedIndex = 0;
+            ddlLandCostType.SelectedIndexChanged += (s, e) => txtLandCosts.Enabled = ddlLandCostType.SelectedIndex != 0;
             mainPanel.Controls.AddRange(new System.Windows.Forms.Control[] { ddlLandCostType, txtLandCosts, txtTotalLandCost });
+            AddSaveButton();
         }
     }
     public class EnterNewOrderForm : OrderEntryScreen { public EnterNewOrderForm() { Text = "Enter New Purchase Order"; } }

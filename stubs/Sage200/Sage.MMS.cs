@@ -63,6 +63,14 @@ namespace Sage.MMS
             return !e.Cancel;
         }
 
+        /// <summary>Adds the screen's Save button (in its button panel), which saves the screen.</summary>
+        protected void AddSaveButton()
+        {
+            var save = new Sage.Common.Controls.Button { Name = "btnSave", Text = "Save" };
+            save.Click += (s, e) => Save();
+            buttonPanel.Controls.Add(save);
+        }
+
         public BaseForm()
         {
             discoverabilityPanel = new Sage.Accounting.Common.Forms.DiscoverabilityPanel();

@@ -168,7 +168,7 @@ namespace Sage.ObjectStore
             _markedDirty = false;
         }
 
-        /// <summary>Saves the record: inserts it (with a new key) when its key is null, else updates it.</summary>
+        /// <summary>Saves the record: inserts it (with a new key) when its key is null, else updates its changed fields.</summary>
         public virtual void Update()
         {
             if (Map.Key == null) throw new InvalidOperationException(Map.Type.Name + " is a read-only view.");
@@ -182,7 +182,9 @@ namespace Sage.ObjectStore
                 }
                 else
                 {
-                    CompanyStore.Update(Map, columns.Where(c => c != Map.Key).ToList(), columns.Where(c => c != Map.Key).Select(c => FieldFor(c).Value).ToList(), PrimaryKey.Value);
+                    // Only the fields changed are written: another copy of the record may have saved the others.
+                    columns = columns.Where(c => c != Map.Key && FieldFor(c).IsDirty).ToList();
+                    CompanyStore.Update(Map, columns, columns.Select(c => FieldFor(c).Value).ToList(), PrimaryKey.Value);
                 }
                 transaction.Commit();
             }
@@ -329,6 +331,7 @@ namespace Sage.ObjectStore
             Searched = true;
             PersistentObject owner = Owner ?? throw new InvalidOperationException(GetType().Name + " has no Owner.");
             Joins joins = QueryJoins;
+            foreach (Join join in joins?.All ?? Enumerable.Empty<Join>()) join.ToTables(owner.Map);
             Items.Clear();
             List<FieldMap> columns = CompanyStore.Selected(owner.Map, joins);
             foreach (object[] row in CompanyStore.Select(owner.Map, joins, Query.Filters, Query.Sorts, Query.Max, Query.FilterText))
@@ -448,6 +451,23 @@ namespace Sage.ObjectStore
         public JoinType Type { get; set; } = JoinType.Inner;
 
         internal string RightName => string.IsNullOrEmpty(RightTableAlias) ? RightTable : RightTableAlias;
+
+        /// <summary>
+        /// A join to a persistent class (name, class's full name, field of the object joined from, field of the class), as
+        /// Sage's join to another class is written, put in table terms: the class's table under the name, on the fields' columns.
+        /// </summary>
+        internal void ToTables(ObjectMap owner)
+        {
+            Type type = RightTable.Contains(".") ? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(RightTable)).FirstOrDefault(t => t != null) : null;
+            if (type == null || !typeof(PersistentObject).IsAssignableFrom(type)) return;
+            ObjectMap joined = ObjectMap.For(type);
+            FieldMap from = owner.Resolve(LeftColumn, true);
+            RightTableAlias = LeftTable;
+            RightTable = joined.Table;
+            LeftTable = from.Table;
+            LeftColumn = from.Column;
+            RightColumn = (joined.Resolve(RightColumn, true) ?? joined.Key).Column; // XDbKey of class X: its key
+        }
     }
 
     public class Joins : IEnumerable
