@@ -40,7 +40,7 @@ namespace Draroro.Sage200.Tests
 
         private static void Raise(Control Control, string Method, EventArgs E) => typeof(Control).GetMethod(Method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Control, new object[] { E });
 
-        /// <summary>Runs Action while answering the message box it shows; the box's text.</summary>
+        /// <summary>Runs Action while answering the message boxes it shows; the first box's text.</summary>
         private static string Answer(DialogResult Answer, Action Action)
         {
             string text = null;
@@ -49,8 +49,7 @@ namespace Draroro.Sage200.Tests
             {
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
                 if (box == null) return;
-                timer.Stop();
-                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                text = text ?? (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                 box.DialogResult = Answer;
             };
             timer.Start();
@@ -303,6 +302,138 @@ namespace Draroro.Sage200.Tests
                     }
                 }));
                 Assert.Equal((long)warehouse.Warehouse, (long)QUAVONEXSettings.Fetch().SOPDefaultWarehouseDbKey);
+            }
+        }
+
+        [Fact]
+        public void WarehouseDetails_PopDefaultTicked_IsSavedAsThePopDefaultWarehouse()
+        {
+            using (var company = new Company())
+            {
+                Sage.Accounting.Stock.Warehouse warehouse = Warehouse("South");
+                Assert.Equal(true, Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.Stock.WarehouseDetailsForm())
+                    {
+                        screen.BoundObjects.Add(new Sage.Accounting.Stock.Warehouses().Cast<Sage.Accounting.Stock.Warehouse>().Single());
+                        screen.Show();
+                        Find<CheckBox>(screen, "ChkPOPDefaultWarehouse").Checked = true;
+                        Result(screen.Save());
+                    }
+                }));
+                Assert.Equal((long)warehouse.Warehouse, (long)QUAVONEXSettings.Fetch().POPDefaultWarehouseDbKey);
+            }
+        }
+
+        /// <summary>Stock take ST1 counting bin Default of Main, which holds 5 each of BOLT's batches SN1 and SN2 (the add-on's
+        /// columns on Sage's traceable items name their item and warehouse).</summary>
+        private static void TraceableStocktake(Company Company)
+        {
+            var main = Warehouse("Main");
+            var group = new Sage.Accounting.Stock.ProductGroup { Code = "BATCH", TraceableType = Sage.Accounting.Stock.TraceableTypeEnum.TraceableTypeBatch };
+            group.Update();
+            var bolt = new Sage.Accounting.Stock.StockItem { Code = "BOLT", ProductGroup = group };
+            bolt.Update();
+            var bin = bolt.AddLocation("Default", main);
+            Helpers.Stock.CreateTraceableItem(bolt, "GRN", "", "Main", "Default", "SN1", 5);
+            Helpers.Stock.CreateTraceableItem(bolt, "GRN", "", "Main", "Default", "SN2", 5);
+            Company.Sql("ALTER TABLE TraceableItem ADD COLUMN QUAVONEX_LotItem INTEGER; ALTER TABLE TraceableItem ADD COLUMN QUAVONEX_Warehouse TEXT; UPDATE TraceableItem SET QUAVONEX_LotItem = ItemID, QUAVONEX_Warehouse = 'Main'");
+            var stocktake = new Sage.Accounting.Stock.Stocktake { StocktakeName = "ST1", WarehouseDbKey = main.Warehouse };
+            stocktake.Update();
+            var counted = new Sage.Accounting.Stock.StocktakeItem { Stocktake = stocktake, Details = "Default", Selected = true };
+            counted.Update();
+            new Sage.Accounting.PersistentStocktakeLiveBinItem { StocktakeDbKey = stocktake.Stocktake, StocktakeItemDbKey = counted.StocktakeItem, BinItem = bin.BinItem }.Update();
+            stocktake.BuildCountSheetItems();
+        }
+
+        /// <summary>Sage's Enter Stock Take Values on the company's stock take, shown, its count sheet line focused.</summary>
+        private static Sage.MMS.Stock.EnterStockTakeValuesForm CountSheet()
+        {
+            var screen = new Sage.MMS.Stock.EnterStockTakeValuesForm();
+            var grid = Find<Sage.ObjectStore.Controls.Grid>(screen, "gridItemResults");
+            grid.DataSource = new Sage.Accounting.Stock.Views.StocktakeCountSheetViews();
+            screen.Show();
+            grid.Items[0].Selected = true;
+            return screen;
+        }
+
+        [Fact]
+        public void EnterStockTakeValues_TraceableLineFocused_EnablesTraceableItems()
+        {
+            using (var company = new Company())
+            {
+                TraceableStocktake(company);
+                Assert.Equal(true, Desktop(company, () =>
+                {
+                    using (var screen = CountSheet())
+                        Result(Find<Button>(screen, "buttonTraceableItems").Enabled);
+                }));
+            }
+        }
+
+        [Fact]
+        public void EnterStockTakeValues_TraceableItems_OpensTheLinesBatches()
+        {
+            using (var company = new Company())
+            {
+                TraceableStocktake(company);
+                Assert.Equal("SN1,SN2", Desktop(company, () =>
+                {
+                    using (var screen = CountSheet())
+                    {
+                        string numbers = null;
+                        var timer = new Timer { Interval = 50 };
+                        timer.Tick += (s, e) =>
+                        {
+                            var dialog = Application.OpenForms.OfType<Forms.StockTakeTracebleItemsForm>().FirstOrDefault();
+                            if (dialog == null) return;
+                            numbers = string.Join(",", Find<ListView>(dialog, "listItems").Items.Cast<ListViewItem>().Select(i => i.Text));
+                            dialog.Close();
+                        };
+                        timer.Start();
+                        Find<Button>(screen, "buttonTraceableItems").PerformClick();
+                        timer.Stop();
+                        Result(numbers);
+                    }
+                }));
+            }
+        }
+
+        [Fact]
+        public void EnterStockTakeValues_SaveWithBatchesNotEntered_IsRefused()
+        {
+            using (var company = new Company())
+            {
+                TraceableStocktake(company);
+                Assert.StartsWith("The total stock count does not match", (string)Desktop(company, () =>
+                {
+                    using (var screen = CountSheet())
+                        Result(Answer(DialogResult.OK, () => screen.Save()));
+                }));
+            }
+        }
+
+        [Fact]
+        public void ManageStockTakes_UpdateInventory_PostsTheBatchesCounted()
+        {
+            using (var company = new Company())
+            {
+                TraceableStocktake(company);
+                var sn1 = new Sage.Accounting.Stock.TraceableItems().Cast<Sage.Accounting.Stock.TraceableItem>().First();
+                new QUAVONEXStockTakeTraceItem { StocktakeCountSheetItemDbKey = new Sage.Accounting.Stock.StocktakeCountSheetItems().Cast<Sage.Accounting.Stock.StocktakeCountSheetItem>().Single().StocktakeCountShtItem, TraceableItemDbKey = sn1.TraceableItem, IdentificationNo = "SN1", Expected = 5, Actual = 4 }.Update();
+                Desktop(company, () =>
+                {
+                    using (var screen = new Sage.MMS.Stock.ManageStockTakesForm())
+                    {
+                        var list = Find<Sage.ObjectStore.Controls.List>(screen, "StocktakesList");
+                        list.DataSource = new Sage.ObjectStore.PersistentObjectCollection { Query = { Owner = new Sage.Accounting.Stock.Stocktake() } };
+                        screen.Show();
+                        list.Items[0].Selected = true;
+                        Answer(DialogResult.Yes, Find<Button>(screen, "buttonUpdateInventory").PerformClick);
+                    }
+                });
+                sn1.Read();
+                Assert.Equal(4, sn1.FreeStockAvailable);
             }
         }
 

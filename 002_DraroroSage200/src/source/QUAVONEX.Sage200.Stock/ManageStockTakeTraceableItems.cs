@@ -19,6 +19,13 @@ namespace Draroro.Sage200.Customisations.Stock
             Sage.Common.Controls.Button updateButton;
             public ManageStockTakeTraceableItems(AmendableForm Form)
             {
+                form = Form;
+                ownerForm = Form.UnderlyingControl;
+                AmendableControl buttons = form.FindControlByName("buttonPanel");
+                updateButton = buttons.Controls[buttons.Controls.Add("Button", "buttonUpdateInventory")].UnderlyingControl as Sage.Common.Controls.Button;
+                updateButton.AutoSize = true;
+                updateButton.Text = "Update Inventory...";
+                updateButton.Click += UpdateInventoryButton_Click;
             }
 
             void SetWorking(bool working)

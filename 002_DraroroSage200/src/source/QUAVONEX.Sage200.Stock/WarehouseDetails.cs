@@ -12,6 +12,7 @@ namespace Draroro.Sage200.Customisations.Stock
     {
         public WarehouseDetails(AmendableForm Form)
         {
+            new WarehouseDefaultPurchaseWarehouse(Form);
         }
 
     }
@@ -25,9 +26,9 @@ namespace Draroro.Sage200.Customisations.Stock
         {
             form = a;
             settings = QUAVONEXSettings.Fetch();
-            AmendableControl container = form.FindControlByName("");
-            defaultWarehouseCheckBox = container.Controls[container.Controls.Add("", "")].UnderlyingControl as Sage.ObjectStore.Controls.CheckBox;
-            defaultWarehouseCheckBox.Text = "";
+            AmendableControl container = form.FindControlByName("DetailsPanel");
+            defaultWarehouseCheckBox = container.Controls[container.Controls.Add("ChkPOPDefaultWarehouse", "Sage.ObjectStore.Controls.CheckBox")].UnderlyingControl as Sage.ObjectStore.Controls.CheckBox;
+            defaultWarehouseCheckBox.Text = "POP Default";
             defaultWarehouseCheckBox.Location = new Point(255, 82);
             defaultWarehouseCheckBox.Width = 80;
             Warehouse warehouse = form.BoundObjects[0] as Warehouse;

@@ -38,6 +38,16 @@ namespace Draroro.Sage200.Customisations.Stock
             Sage.Common.Controls.Button traceableItemsButton;
             internal EnterTraceableStockTakeItems(AmendableForm a)
             {
+                form = a;
+                grid = form.FindControlByName("gridItemResults").UnderlyingControl as Sage.ObjectStore.Controls.Grid;
+                AmendableControl explorers = form.FindControlByName("btnEnterValuesExplorers");
+                traceableItemsButton = explorers.Controls[explorers.Controls.Add("Button", "buttonTraceableItems")].UnderlyingControl as Sage.Common.Controls.Button;
+                traceableItemsButton.AutoSize = true;
+                traceableItemsButton.Text = "Traceable Items...";
+                traceableItemsButton.Enabled = false;
+                traceableItemsButton.Click += TraceableItemsButton_Click;
+                grid.SelectedIndexChanged += OnItemFocused;
+                form.BeginSave += ValidateCountSheet;
             }
 
             void ValidateCountSheet(object sender, System.ComponentModel.CancelEventArgs e)
@@ -92,7 +102,7 @@ namespace Draroro.Sage200.Customisations.Stock
                             traceItems.Query.Filters.Add(new Filter("StocktakeCountSheetItem", countSheetView.StocktakeCountSheetItemDbKey));
                             if (itemNumbers.Count != 0)
                             {
-                                traceItems.Query.Filters.Add(InFilter.CreateNew("TraceableItemDbKey", InOperator.NotIn, itemNumbers.ToArray()));
+                                traceItems.Query.Filters.Add(InFilter.CreateNew("IdentificationNo", InOperator.NotIn, itemNumbers.ToArray()));
                             }
                             traceItems.Find();
                             foreach (QUAVONEXStockTakeTraceItem i in traceItems)
