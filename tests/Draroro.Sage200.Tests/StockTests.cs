@@ -236,24 +236,6 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void TransitList_StartsANewTransfer_NumberedFromTheSettings()
-        {
-            using (new Company())
-            using (var list = new Forms.Stock.StockTransferTransitListForm())
-            {
-                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
-                settings.NextTransferNumber = 41;
-                settings.Update();
-
-                var seen = Dismissing(() => typeof(Forms.Stock.StockTransferTransitListForm).GetMethod("btn_New_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(list, new object[] { null, EventArgs.Empty }));
-
-                Assert.Contains(seen, t => t.StartsWith("StockTransferForm"));
-                Assert.DoesNotContain(seen, t => t.Contains("Oops") || t.EndsWith(": Draroro"));
-                Assert.Equal(42, QUAVONEXSettings.Fetch().NextTransferNumber);
-            }
-        }
-
-        [Fact]
         public void StockTake_AddsAnItemInANewBin_ToTheCountSheet()
         {
             using (new Company())

@@ -69,6 +69,7 @@ namespace Draroro.Sage200.Models
             catch (Exception Exception)
             {
                 Message = Exception.Message;
+                throw;
             }
         }
     }

@@ -95,7 +95,7 @@ namespace Draroro.Sage200.Coordinators.SalesLedger
               InstrumentNo2 = t.InstrumentNo;
               if (!string.IsNullOrEmpty(Options.PrefixSuffixSecondReference))
               {
-                if (this.Options.PrefixReference)
+                if (this.Options.PrefixSecondReference)
                   InstrumentNo2 = Options.PrefixSuffixSecondReference + InstrumentNo2;
                 else
                   InstrumentNo2 = InstrumentNo2 + Options.PrefixSuffixSecondReference;

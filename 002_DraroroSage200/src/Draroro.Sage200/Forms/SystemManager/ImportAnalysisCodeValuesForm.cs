@@ -267,7 +267,7 @@ namespace Draroro.Sage200.Forms.SystemManager
             downloadCsvTemplateButton.Text = "Template";
             downloadCsvTemplateButton.Type = Sage.Common.Controls.ButtonType.Help;
             downloadCsvTemplateButton.UseVisualStyleBackColor = true;
-            downloadCsvTemplateButton.Click += OnImport;
+            downloadCsvTemplateButton.Click += OnDownloadTemplate;
             // 
             // importButton
             // 
@@ -279,7 +279,7 @@ namespace Draroro.Sage200.Forms.SystemManager
             importButton.Text = "Import";
             importButton.ToolTipText = "Import values";
             importButton.UseVisualStyleBackColor = true;
-            importButton.Click += OnDownloadTemplate;
+            importButton.Click += OnImport;
             // 
             // cancelButton
             // 

@@ -30,12 +30,12 @@ namespace Draroro.Sage200.Forms.SOP
             InitializeComponent();
             Text = "Recalculate Orders";
             AmendableControl selectPanelControl = new AmendableForm(this).FindControlByName("selectPanel");
-            includeInvoicedCheckBox = selectPanelControl.Controls[selectPanelControl.Controls.Add("Sage.ObjectStore.Controls.CheckBox", "includeInvoicedCheckBox")].UnderlyingControl as Sage.ObjectStore.Controls.CheckBox;
+            includeInvoicedCheckBox = selectPanelControl.Controls[selectPanelControl.Controls.Add("includeInvoicedCheckBox", "Sage.ObjectStore.Controls.CheckBox")].UnderlyingControl as Sage.ObjectStore.Controls.CheckBox;
             includeInvoicedCheckBox.Text = "Include fully invoiced orders";
             includeInvoicedCheckBox.Location = new Point(invoiceNoLabel.Left, showAllOrdersButton.Bottom + 6);
             includeInvoicedCheckBox.Width = showAllOrdersButton.Right - invoiceNoLabel.Left;
             stockItems = new StockItems();
-            itemCodeFilter = new Filter("Code", null);
+            itemCodeFilter = new Filter("ItemCode", null);
             stockItems.Query.Filters.Add(itemCodeFilter);
         }
         protected override string ConfirmationAction

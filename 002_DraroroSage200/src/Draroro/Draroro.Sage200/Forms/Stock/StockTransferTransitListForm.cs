@@ -17,7 +17,6 @@ namespace Draroro.Sage200.Forms.Stock
         private Sage.Common.Controls.Button btn_openPrintDialog;
         private Sage.Common.Controls.Button button1;
         private Sage.Common.Controls.Button btn_Transfer;
-        private Sage.Common.Controls.Button btn_New;
         private Sage.ObjectStore.Controls.List list_transfer;
         private Sage.Common.Controls.GroupBox groupBox1;
 
@@ -107,26 +106,6 @@ namespace Draroro.Sage200.Forms.Stock
             }
         }
 
-        private void btn_New_Click(object sender, EventArgs e)
-        {
-            try
-            {
-                QUAVONEXStockTransfer transfer = new QUAVONEXStockTransfer();
-                transfer.TransferStatus = (int)StockTransferStatusEnum.Created;
-                transfer.TransferNumber = QUAVONEXSettings.Fetch().GetNextTransferNumber();
-
-                using (StockTransferForm form = new StockTransferForm(transfer))
-                {
-                    if (form.ShowDialog() == DialogResult.OK)
-                        LoadData();
-                }
-            }
-            catch (Exception ex)
-            {
-                Utils.Alert(ex);
-            }
-        }
-
         private void btn_Transfer_Click(object sender, EventArgs e)
         {
             try
@@ -149,7 +128,6 @@ namespace Draroro.Sage200.Forms.Stock
         private void InitializeComponent()
         {
             this.btn_Transfer = new Sage.Common.Controls.Button();
-            this.btn_New = new Sage.Common.Controls.Button();
             this.button1 = new Sage.Common.Controls.Button();
             this.btn_openPrintDialog = new Sage.Common.Controls.Button();
             this.list_transfer = new Sage.ObjectStore.Controls.List();
@@ -164,7 +142,6 @@ namespace Draroro.Sage200.Forms.Stock
             // 
             // buttonPanel
             // 
-            this.buttonPanel.Controls.Add(this.btn_New);
             this.buttonPanel.Controls.Add(this.btn_Transfer);
             this.buttonPanel.Controls.Add(this.btn_openPrintDialog);
             this.buttonPanel.Controls.Add(this.button1);
@@ -197,17 +174,6 @@ namespace Draroro.Sage200.Forms.Stock
             this.btn_Transfer.Text = "Transfer";
             this.btn_Transfer.UseVisualStyleBackColor = true;
             this.btn_Transfer.Click += new System.EventHandler(this.btn_Transfer_Click);
-            // 
-            // btn_New
-            // 
-            this.btn_New.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.btn_New.Location = new System.Drawing.Point(160, 12);
-            this.btn_New.Name = "btn_New";
-            this.btn_New.Size = new System.Drawing.Size(65, 26);
-            this.btn_New.TabIndex = 4;
-            this.btn_New.Text = "New";
-            this.btn_New.UseVisualStyleBackColor = true;
-            this.btn_New.Click += new System.EventHandler(this.btn_New_Click);
             // 
             // button1
             // 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -71,7 +72,7 @@ namespace Draroro.Sage200.Forms.SOP
             try
             {
                 if (!File.Exists(_tbfImportFilename.Text))
-                    throw new ApplicationException("Please select the CSV file of " + _fileDescription + " to import");
+                    throw new DataException("Please select the CSV file of " + _fileDescription + " to import");
 
                 var coordinator = CreateCoordinator(_tbfImportFilename.Text);
                 await coordinator.RunAsync(Runner);
