@@ -163,12 +163,16 @@ namespace Sage.Accounting.Common
     {
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new AnalysisCodeMapping());
 
-        /// <summary>The mappings of one class of business object, in slot order.</summary>
+        /// <summary>The mappings of one class of business object, in slot order; its 20 slots (AnalysisCode1..20, no code) are made on first use.</summary>
         internal static AnalysisCodeMappingCollection For(string friendlyClassName)
         {
             var mappings = new AnalysisCodeMappingCollection();
             mappings.Query.Filters.Add(new Filter("FriendlyClassName", friendlyClassName));
             mappings.Query.Sorts.Add(new Sort("SlotIndex", true));
+            mappings.Find();
+            if (mappings.Count > 0) return mappings;
+            for (int slot = 1; slot <= 20; slot++)
+                new AnalysisCodeMapping { FriendlyClassName = friendlyClassName, SlotIndex = slot, PropertyName = "AnalysisCode" + slot }.Update();
             mappings.Find();
             return mappings;
         }

@@ -361,6 +361,8 @@ namespace Sage.Accounting.POP
             get { return (StockItem)GetForeignObject(new StockItem(), ItemDbKey); }
             set { ItemDbKey = value?.Item; }
         }
+
+        public void CalculateValues() => LineTotalValue = Math.Round(LineQuantity * UnitBuyingPrice, 2);
     }
 
     public class POPTradeLine : POPOrderReturnLine { }
@@ -397,8 +399,6 @@ namespace Sage.Accounting.POP
             get { return (TaxModule.TaxCode)GetForeignObject(new TaxModule.TaxCode(), TaxCodeDbKey); }
             set { TaxCodeDbKey = value?.SYSTaxRate; }
         }
-
-        public void CalculateValues() => LineTotalValue = Math.Round(LineQuantity * UnitBuyingPrice, 2);
 
         /// <summary>Saves the line; a line with no tax code takes the supplier's.</summary>
         public void Post()
@@ -678,6 +678,7 @@ namespace Sage.Accounting.POP
                     item.Line.Read();
                     item.Line.InvoiceCreditQuantity += item.InvoiceCreditQuantity;
                     if (item.NewPrice.HasValue) item.Line.UnitBuyingPrice = item.NewPrice.Value;
+                    item.Line.CalculateValues();
                     item.Line.Update();
                     foreach (POPMatchInvCredGRNLine grn in item.GRNLines.Where(g => g.IsSelected)) { grn.Line.Invoiced = true; grn.Line.Update(); }
                 }

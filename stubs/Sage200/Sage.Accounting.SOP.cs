@@ -776,6 +776,8 @@ namespace Sage.Accounting.SOP
             using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
             {
                 foreach (SOPOrderReturnLine line in SOPOrderReturnLines.Of(SOPOrderReturn)) line.CancelLine();
+                _lines = null;
+                CalculateValues();
                 DocumentStatus = DocumentStatusEnum.Cancelled;
                 Update();
                 transaction.Commit();
@@ -799,6 +801,7 @@ namespace Sage.Accounting.SOP
             if (string.IsNullOrEmpty(DocumentNo))
                 DocumentNo = NextNumber(this, "DocumentNo", " WHERE [DocumentTypeID] = " + (int)DocumentType);
             if (DocumentDate == DateTime.MinValue) DocumentDate = Sage.Common.Clock.Today;
+            if (OrderDate == DateTime.MinValue) OrderDate = DocumentDate;
             base.Update();
         }
     }
@@ -951,11 +954,16 @@ namespace Sage.Accounting.SOP
             Update();
         }
 
-        /// <summary>Saves the line with its values recalculated (as Sage's line recalculates them when its quantity, price or tax code change).</summary>
+        /// <summary>
+        /// Saves the line with its values recalculated (as Sage's line recalculates them when its quantity, price or tax code change);
+        /// an allocation above what is outstanding is cut to it.
+        /// </summary>
         public override void Update()
         {
             if (LineType != LineTypeEnum.EnumLineTypeComment) RecalculateValues();
-            base.Update();
+            decimal outstanding = Math.Max(0, LineQuantity - DespatchReceiptQuantity);
+            if (AllocatedQuantity > outstanding) SOPAllocation.SetAllocated(this, outstanding);
+            else base.Update();
         }
 
         /// <summary>Cancels what is outstanding: the allocation is released; a line with nothing despatched goes, else its quantity is cut to what was despatched.</summary>
@@ -1500,13 +1508,26 @@ namespace Sage.Accounting.SOP
 
     public static class SOPOrderItemFields
     {
-        public const string InvoiceNumber = "DocumentNo";
+        public const string InvoiceNumber = "InvoiceNumber";
     }
 
     public class SOPOrderItems : PersistentObjectCollection
     {
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new SOPOrderItem());
         public new SOPOrderItem First => (SOPOrderItem)base.First;
+
+        /// <summary>Finds; invoice numbers (SOPOrderItemFields.InvoiceNumber) are those of the SOP invoices raised on the orders.</summary>
+        public override void Find()
+        {
+            foreach (InFilter filter in Query.Filters.OfType<InFilter>().Where(f => f.FieldName == SOPOrderItemFields.InvoiceNumber).ToList())
+            {
+                var invoices = new SOPInvoiceCredits();
+                invoices.Query.Filters.Add(InFilter.CreateNew("DocumentNo", InOperator.In, filter.Values));
+                Query.Filters.Remove(filter);
+                Query.Filters.Add(InFilter.CreateNew("SOPOrderReturn", filter.Operator, invoices.Cast<SOPInvoiceCredit>().Select(i => (long)i.SOPOrderReturnDbKey).ToList()));
+            }
+            base.Find();
+        }
     }
 
     public class SOPReturnItem : SOPOrderItem { }

@@ -28,6 +28,10 @@ namespace Sage.Accounting
         [MetaDataField(FieldPropertyName = "_Item", ColumnName = "ItemID", IsPrimaryKey = true, DbType = DbType.Int64)]
         public virtual DbKey Item => _Item.GetDbKey();
 
+        /// <summary>The item's key, by the name the analysis code checks look items up with.</summary>
+        [MetaDataField(FieldPropertyName = "_Item", ColumnName = "ItemID", DbType = DbType.Int64)]
+        public virtual DbKey ItemKey => Item;
+
         [MetaDataField(FieldPropertyName = "_ProductGroup", ColumnName = "ProductGroupID", DbType = DbType.Int64, LinkedFieldName = "ProductGroup")]
         public virtual DbKey ProductGroupDbKey { get { return _ProductGroup.GetDbKey(); } set { _ProductGroupObject.Value = null; _ProductGroup.Value = value; } }
 

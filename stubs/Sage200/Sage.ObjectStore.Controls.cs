@@ -106,12 +106,11 @@ namespace Sage.ObjectStore.Controls
             return null;
         }
 
-        /// <summary>Shows a row per object of the DataSource; a persistent collection not yet searched is searched first.</summary>
+        /// <summary>Shows a row per object of the DataSource (a persistent collection never searched nor filled searches itself).</summary>
         private void Fill()
         {
             ((ListView)this).Items.Clear();
             if (!(_dataSource is IEnumerable items)) return;
-            if (_dataSource is PersistentObjectCollection collection && collection.Count == 0) collection.Find();
             var columns = Columns.Cast<object>().Select(c => c as ListColumn).ToList();
             int row = 0;
             foreach (object item in items)
