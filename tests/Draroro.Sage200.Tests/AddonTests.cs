@@ -129,22 +129,6 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void Update_screens_open_and_refuse_without_a_licence()
-        {
-            using (new Company())
-            {
-                var coordinator = new AddonUpdateCoordinator(null);
-                var forms = new Form[] { new UpdateAddonsForm(coordinator, new List<AddonUpdateCandidate>(), "."), new UpdateDatabasesForm(coordinator, new List<AdminCompany>()) };
-                var refusals = Show(forms);
-
-                Assert.All(forms, f => Assert.False(f.Visible));
-                Assert.Equal(new[] { "Draroro License", "Draroro License" }, refusals);
-                foreach (Form form in forms)
-                    form.Dispose();
-            }
-        }
-
-        [Fact]
         public void The_harness_installs_a_package_of_the_folder_only_with_apply()
         {
             using (var company = new Company())

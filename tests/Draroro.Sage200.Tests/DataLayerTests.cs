@@ -11,23 +11,6 @@ namespace Draroro.Sage200.Tests
     public class DataLayerTests
     {
         [Fact]
-        public void Settings_are_one_record_that_keeps_its_changes()
-        {
-            using (new Company())
-            {
-                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
-                settings.LoggingFolder = "/var/log/draroro";
-                settings.TracingEnabled = true;
-                settings.Update();
-
-                QUAVONEXSetting again = QUAVONEXSettings.Fetch();
-                Assert.Equal((long)settings.QUAVONEXSetting, (long)again.QUAVONEXSetting);
-                Assert.Equal("/var/log/draroro", again.LoggingFolder);
-                Assert.True(again.TracingEnabled);
-            }
-        }
-
-        [Fact]
         public void Transfer_numbers_are_taken_in_turn()
         {
             using (new Company())

@@ -276,19 +276,94 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void Screens_open_and_licensed_ones_refuse_without_a_licence()
+        public void ClearAndRecalculatePrices_GivesUninvoicedLinesThePriceBandPrice()
         {
             using (new Company())
             {
-                var open = new Form[] { new RecalculateMultipleOrdersForm(), new ResetLineVatCodesToCustomerVatCodesForm(), new CancelMultipleOrdersForm(), new ClearAndRecalcuateOrderLinePricesForm() };
-                var licensed = new Form[] { new CompleteOutsandingSalesOrdersForm(), new ImportStockAllocationsForm(), new ImportSalesOrderLineDeletionsForm(), new Draroro.Sage200.Forms.POP.OptionsForm() };
-                var refusals = Show(open.Concat(licensed).ToArray());
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var nut = sales.Item("NUT");
+                var band = new Sage.Accounting.PersistentPriceBand { Name = "Standard" };
+                band.Update();
+                foreach (var item in new[] { bolt, nut })
+                    new Sage.Accounting.PersistentStockItemPrice { ItemDbKey = item.Item, PriceBandDbKey = band.PriceBand, Price = 12 }.Update();
+                var order = sales.Order((bolt, 5, 0), (nut, 2, 2));
+                Helpers.SOP.DespatchOrder(order, new List<OrderLineToShip> { new OrderLineToShip { ItemCode = "NUT", QuantityToShip = 2 } }, DateTime.Today, false);
+                Helpers.SOP.Invoice(order);
 
-                Assert.All(open, f => Assert.True(f.Visible));
-                Assert.All(licensed, f => Assert.False(f.Visible));
-                Assert.Equal(licensed.Length, refusals.Count);
-                foreach (Form form in open.Concat(licensed))
-                    form.Dispose();
+                using (var form = new ClearAndRecalcuateOrderLinePricesForm())
+                    Process(form, order);
+
+                Assert.Equal(60, Line(order, "BOLT").LineTotalValue);
+                Assert.Equal(20, Line(order, "NUT").LineTotalValue);
+                Assert.Equal(80, Reread(order).TotalNetValue);
+            }
+        }
+
+        [Fact]
+        public void CancelOrders_UndespatchedOnly_OrWithoutReversingTheDespatches()
+        {
+            using (new Company())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var first = sales.Order((bolt, 5, 5));
+                var second = sales.Order((bolt, 4, 4));
+                foreach (var order in new[] { first, second })
+                    Helpers.SOP.DespatchOrder(order, new List<OrderLineToShip> { new OrderLineToShip { ItemCode = "BOLT", QuantityToShip = 2 } }, DateTime.Today, false);
+
+                using (var form = new CancelMultipleOrdersForm())
+                {
+                    Field<CheckBox>(form, "_cbCancelUndespatched").Checked = true;
+                    Process(form, first);
+                    Field<CheckBox>(form, "_cbCancelUndespatched").Checked = false;
+                    Field<CheckBox>(form, "_cbNoReverse").Checked = true;
+                    Process(form, second);
+                }
+
+                Assert.Equal(new[] { 2m, 2m }, new[] { Line(first, "BOLT").LineQuantity, Line(second, "BOLT").LineQuantity });
+                Assert.NotEqual(Sage.Accounting.OrderProcessing.DocumentStatusEnum.Cancelled, Reread(first).DocumentStatus);
+                Assert.Equal(Sage.Accounting.OrderProcessing.DocumentStatusEnum.Cancelled, Reread(second).DocumentStatus);
+                Assert.Equal(new[] { 20m, 20m }, new[] { Reread(first).TotalNetValue, Reread(second).TotalNetValue });
+                Assert.Equal(6, Free(bolt));
+            }
+        }
+
+        [Fact]
+        public void MultipleOrders_AFileOfInvoiceNumbers_ListsTheOrdersInvoiced()
+        {
+            using (var company = new Company())
+            using (var form = new CancelMultipleOrdersForm())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                sales.Order((bolt, 1, 0));
+                var invoiced = sales.Order((bolt, 2, 2));
+                Helpers.SOP.DespatchOrder(invoiced, new List<OrderLineToShip> { new OrderLineToShip { ItemCode = "BOLT", QuantityToShip = 2 } }, DateTime.Today, false);
+                Helpers.SOP.Invoice(invoiced);
+                var invoices = new SOPInvoiceCredits();
+                invoices.Find();
+                var file = Path.Combine(company.Folder, "invoices.csv");
+                File.WriteAllLines(file, new[] { invoices.First.DocumentNo });
+
+                // The screen's own handler: its warning closed, the file chosen in its open dialog
+                var dialog = Field<OpenFileDialog>(form, "openFileDialog");
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (o, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                        box.Close();
+                    if (Field<Form>(dialog, "form")?.Visible != true)
+                        return;
+                    Field<ComboBox>(dialog, "fileNameComboBox").Text = file;
+                    Field<Button>(dialog, "openSaveButton").PerformClick();
+                };
+                timer.Start();
+                typeof(BaseMultipleOrdersForm).GetMethod("buttonUnselect_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+                timer.Stop();
+
+                var list = Field<Sage.ObjectStore.Controls.List>(form, "list");
+                Assert.Equal(new[] { invoiced.DocumentNo }, list.Items.Cast<Sage.Common.Controls.ListItem>().Select(i => ((SOPOrderItem)i.DataSource).DocumentNo));
             }
         }
     }

@@ -49,32 +49,6 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void LicensedFormClosesWithTheRefusal()
-        {
-            using (new Company())
-            using (var form = new BaseLicensedForm(LicenseTypeEnum.BatchStockTransfer))
-            {
-                QUAVONEXLicense.Refresh();
-                string shown = null;
-                var dismiss = new Timer { Interval = 200 };
-                dismiss.Tick += (o, e) =>
-                {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
-                    if (box == null)
-                        return;
-                    shown = box.Text;
-                    box.Close();
-                };
-                dismiss.Start();
-                form.Show();
-                dismiss.Stop();
-
-                Assert.Equal("Draroro License", shown);
-                Assert.False(form.Visible);
-            }
-        }
-
-        [Fact]
         public void EnteredLicenceIsStoredAndStillChecked()
         {
             using (new Company())

@@ -139,6 +139,43 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
+        public void TwoTransfers_EnteredOneAfterTheOther_KeepTheirOwnLines()
+        {
+            using (new Company())
+            {
+                var from = NewWarehouse("Depot");
+                var to = NewWarehouse("Shop");
+                var item = NewItem("NUT");
+                Helpers.Stock.AddStock(from, item, "GRN", "", 5, 1m, default);
+                var source = item.Warehouses.Cast<WarehouseItem>().Single().Bins.First;
+                var destination = item.AddLocation("Main", to);
+
+                foreach (var (reference, quantity) in new[] { ("A", 1m), ("B", 2m) })
+                    using (var form = new Forms.Stock.StockTransferForm(new QUAVONEXStockTransfer()))
+                    {
+                        // The transfer screen's own handlers, behind its licence check; a line added as its grid adds one
+                        Handle(form, "StockTransferForm_Load");
+                        Field<Sage.MMS.Controls.WarehousesLookup>(form, "srcTransferWarehouse").Warehouse = from;
+                        Field<Sage.MMS.Controls.WarehousesLookup>(form, "toTransferWarehouse").Warehouse = to;
+                        Field<Sage.ObjectStore.Controls.DatePicker>(form, "TransferDateDatePicker").Date = DateTime.Today;
+                        Field<Sage.ObjectStore.Controls.MaskedTextBox>(form, "edtReference").Text = reference;
+                        var line = (QUAVONEXStockTransferItem)Field<QUAVONEXStockTransferItems>(form, "m_Lines").AddNew();
+                        line.StockItem = item;
+                        line.SourceBinItem = source;
+                        line.DestinationBinItem = destination;
+                        line.Quantity = quantity;
+                        Answering(() => Handle(form, "btnPost_Click"));
+                    }
+
+                var transfers = new QUAVONEXStockTransfers();
+                transfers.Find();
+                Assert.Equal(new[] { 1, 1 }, transfers.Cast<QUAVONEXStockTransfer>().Select(t => t.QUAVONEXStockTransferItems.Count));
+                Assert.Equal(2, Level(item, "Depot"));
+                Assert.Equal(3, Level(item, "Shop"));
+            }
+        }
+
+        [Fact]
         public void NewBins_FromCsv_AreCreated_WithTheStockMoved()
         {
             using (var company = new Company())
@@ -217,12 +254,20 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void StockScreens_Open_AndCloseWithTheLicenceRefusal()
+        public void Screens_open_and_licensed_ones_close_with_the_licence_refusal()
         {
             using (new Company())
             {
+                var open = new System.Windows.Forms.Form[] { new Forms.SOP.RecalculateMultipleOrdersForm(), new Forms.SOP.ResetLineVatCodesToCustomerVatCodesForm(), new Forms.SOP.CancelMultipleOrdersForm(),
+                    new Forms.SOP.ClearAndRecalcuateOrderLinePricesForm(), new Forms.LogViewerForm("Log"), new Forms.GenericErrorListForm(new System.Collections.Generic.List<Models.GenericError>()), new Forms.ProgressForm("Working") };
+                Assert.Empty(Show(open));
+                Assert.All(open, f => { Assert.True(f.Visible); f.Dispose(); });
+                var addons = new Coordinators.Addons.AddonUpdateCoordinator(null);
                 foreach (var screen in new Licensing.BaseLicensedForm[] { new Forms.Stock.WriteOffWarehouseForm(), new Forms.Stock.ImportNewBinsForm(), new Forms.Stock.StockTransferForm(new QUAVONEXStockTransfer()),
-                    new Forms.Stock.StockTransferTransitListForm(), new Forms.Stock.StockTransferSettingsForm(), new Forms.Stock.CreateStockItemsInWarehouseForm() })
+                    new Forms.Stock.StockTransferTransitListForm(), new Forms.Stock.StockTransferSettingsForm(), new Forms.Stock.CreateStockItemsInWarehouseForm(),
+                    new Forms.SOP.CompleteOutsandingSalesOrdersForm(), new Forms.SOP.ImportStockAllocationsForm(), new Forms.SOP.ImportSalesOrderLineDeletionsForm(), new Forms.POP.OptionsForm(),
+                    new Forms.PurgeLogsForm(), new Forms.OptionsForm(), new Forms.SystemManager.ImportAnalysisCodeValuesForm(), new Forms.SystemManager.AnalysisCodeOptionsForm(), new Forms.SalesLedger.BalanceLedgerForm(),
+                    new Forms.Addons.UpdateAddonsForm(addons, new System.Collections.Generic.List<Models.AddonUpdateCandidate>(), "."), new Forms.Addons.UpdateDatabasesForm(addons, new System.Collections.Generic.List<Models.AdminCompany>()) })
                 {
                     using (screen)
                     {

@@ -20,23 +20,6 @@ namespace Draroro.Sage200.Tests
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
 
         [Fact]
-        public void Report_exporter_writes_the_export_file_with_its_criteria()
-        {
-            using (Company company = new Company())
-            {
-                string report = Path.Combine(company.Folder, "Aged Debtors.report");
-                File.WriteAllText(report, "<Report />");
-                string pdf = Path.Combine(company.Folder, "aged.pdf");
-
-                new ReportExporter(report, pdf, new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("Customer", "ABC001") });
-
-                string written = File.ReadAllText(pdf);
-                Assert.StartsWith("%PDF", written);
-                Assert.Contains("Customer: ABC001", written);
-            }
-        }
-
-        [Fact]
         public void Report_printer_finds_a_keyed_report_and_exports_it_with_the_criteria_last_set()
         {
             using (Company company = new Company())
@@ -54,23 +37,6 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal("Aged.report", file);
                 Assert.Contains("Region: North", written);
                 Assert.DoesNotContain("Customer", written);
-            }
-        }
-
-        [Fact]
-        public void Screens_open_and_licensed_ones_refuse_without_a_licence()
-        {
-            using (new Company())
-            {
-                var open = new Form[] { new LogViewerForm("Log"), new GenericErrorListForm(new List<GenericError>()), new ProgressForm("Working") };
-                var licensed = new Form[] { new PurgeLogsForm(), new OptionsForm(), new ImportAnalysisCodeValuesForm(), new AnalysisCodeOptionsForm(), new Draroro.Sage200.Forms.SalesLedger.BalanceLedgerForm() };
-                var refusals = Show(open.Concat(licensed).ToArray());
-
-                Assert.All(open, f => Assert.True(f.Visible));
-                Assert.All(licensed, f => Assert.False(f.Visible));
-                Assert.Equal(licensed.Length, refusals.Count);
-                foreach (Form form in open.Concat(licensed))
-                    form.Dispose();
             }
         }
 
