@@ -10,6 +10,33 @@ using Sage.ObjectStore.Builder;
 
 namespace Sage.Accounting
 {
+    /// <summary>A record holding the values of the 20 analysis code slots of its class (the mappings' PropertyName AnalysisCode1..20).</summary>
+    public abstract class AnalysisCodedBusinessObject : BusinessObject
+    {
+        protected Field _AnalysisCode1, _AnalysisCode2, _AnalysisCode3, _AnalysisCode4, _AnalysisCode5, _AnalysisCode6, _AnalysisCode7, _AnalysisCode8, _AnalysisCode9, _AnalysisCode10, _AnalysisCode11, _AnalysisCode12, _AnalysisCode13, _AnalysisCode14, _AnalysisCode15, _AnalysisCode16, _AnalysisCode17, _AnalysisCode18, _AnalysisCode19, _AnalysisCode20;
+
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode1 { get { return _AnalysisCode1.GetString(); } set { _AnalysisCode1.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode2 { get { return _AnalysisCode2.GetString(); } set { _AnalysisCode2.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode3 { get { return _AnalysisCode3.GetString(); } set { _AnalysisCode3.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode4 { get { return _AnalysisCode4.GetString(); } set { _AnalysisCode4.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode5 { get { return _AnalysisCode5.GetString(); } set { _AnalysisCode5.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode6 { get { return _AnalysisCode6.GetString(); } set { _AnalysisCode6.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode7 { get { return _AnalysisCode7.GetString(); } set { _AnalysisCode7.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode8 { get { return _AnalysisCode8.GetString(); } set { _AnalysisCode8.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode9 { get { return _AnalysisCode9.GetString(); } set { _AnalysisCode9.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode10 { get { return _AnalysisCode10.GetString(); } set { _AnalysisCode10.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode11 { get { return _AnalysisCode11.GetString(); } set { _AnalysisCode11.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode12 { get { return _AnalysisCode12.GetString(); } set { _AnalysisCode12.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode13 { get { return _AnalysisCode13.GetString(); } set { _AnalysisCode13.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode14 { get { return _AnalysisCode14.GetString(); } set { _AnalysisCode14.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode15 { get { return _AnalysisCode15.GetString(); } set { _AnalysisCode15.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode16 { get { return _AnalysisCode16.GetString(); } set { _AnalysisCode16.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode17 { get { return _AnalysisCode17.GetString(); } set { _AnalysisCode17.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode18 { get { return _AnalysisCode18.GetString(); } set { _AnalysisCode18.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode19 { get { return _AnalysisCode19.GetString(); } set { _AnalysisCode19.Value = value; } }
+        [MetaDataField(DbType = DbType.String)] public virtual string AnalysisCode20 { get { return _AnalysisCode20.GetString(); } set { _AnalysisCode20.Value = value; } }
+    }
+
     [PersistentObject(TableName = "AnalysisCode")]
     public class PersistentAnalysisCode : BusinessObject
     {

@@ -14,7 +14,7 @@ using Sage.ObjectStore.Builder;
 namespace Sage.Accounting
 {
     [PersistentObject(TableName = "StockItem")]
-    public class PersistentStockItem : BusinessObject
+    public class PersistentStockItem : AnalysisCodedBusinessObject
     {
         protected Field _Item;
         protected Field _Code;
