@@ -122,11 +122,11 @@ namespace Sage.Accounting.Common.Forms
             Controls.Add(_grid);
         }
 
-        /// <summary>Shows a row for each code mapped to this class of record (FriendlyClassName, e.g. "SOP Document").</summary>
+        /// <summary>Shows a row for each code mapped to this class of record (FriendlyClassName, e.g. "SOP Document"); slots with no code show none.</summary>
         public void Show(string friendlyClassName)
         {
             _grid.DataSource = Sage.Accounting.Common.Factories.AnalysisCodeMappingCollectionFactory.Factory.FetchForClass(friendlyClassName)
-                .Cast<AnalysisCodeMapping>().Select(m => new AnalysisCodeEntityInput { AnalysisCodeMapping = m }).ToList();
+                .Cast<AnalysisCodeMapping>().Where(m => !m.AnalysisCodeDbKey.IsNull).Select(m => new AnalysisCodeEntityInput { AnalysisCodeMapping = m }).ToList();
         }
     }
 
