@@ -285,7 +285,7 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void WarehouseDetails_SopDefaultTicked_IsSavedAsTheSopDefaultWarehouse()
+        public void WarehouseDetails_SopAndPopDefaultsTicked_AreBothSavedAsTheDefaultWarehouses()
         {
             using (var company = new Company())
             {
@@ -296,31 +296,12 @@ namespace Draroro.Sage200.Tests
                     {
                         screen.BoundObjects.Add(new Sage.Accounting.Stock.Warehouses().Cast<Sage.Accounting.Stock.Warehouse>().Single());
                         screen.Show();
-                        CheckBox box = Find<Panel>(screen, "DetailsPanel").Controls.OfType<CheckBox>().Single(c => c.Text == "SOP Default");
-                        box.Checked = true;
-                        Result(screen.Save());
-                    }
-                }));
-                Assert.Equal((long)warehouse.Warehouse, (long)QUAVONEXSettings.Fetch().SOPDefaultWarehouseDbKey);
-            }
-        }
-
-        [Fact]
-        public void WarehouseDetails_PopDefaultTicked_IsSavedAsThePopDefaultWarehouse()
-        {
-            using (var company = new Company())
-            {
-                Sage.Accounting.Stock.Warehouse warehouse = Warehouse("South");
-                Assert.Equal(true, Desktop(company, () =>
-                {
-                    using (var screen = new Sage.MMS.Stock.WarehouseDetailsForm())
-                    {
-                        screen.BoundObjects.Add(new Sage.Accounting.Stock.Warehouses().Cast<Sage.Accounting.Stock.Warehouse>().Single());
-                        screen.Show();
+                        Find<Panel>(screen, "DetailsPanel").Controls.OfType<CheckBox>().Single(c => c.Text == "SOP Default").Checked = true;
                         Find<CheckBox>(screen, "ChkPOPDefaultWarehouse").Checked = true;
                         Result(screen.Save());
                     }
                 }));
+                Assert.Equal((long)warehouse.Warehouse, (long)QUAVONEXSettings.Fetch().SOPDefaultWarehouseDbKey);
                 Assert.Equal((long)warehouse.Warehouse, (long)QUAVONEXSettings.Fetch().POPDefaultWarehouseDbKey);
             }
         }
