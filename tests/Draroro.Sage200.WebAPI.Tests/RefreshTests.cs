@@ -47,7 +47,8 @@ namespace Draroro.Sage200.WebAPI.Tests
                     var request = new HttpRequestMessage(HttpMethod.Get, "v1/host/plugins");
                     request.Headers.Add("X-Plugins-Key", SiteFixture.Key);
                     var response = site.Http.SendAsync(request).Result;
-                    var status = response.StatusCode == HttpStatusCode.OK ? JObject.Parse(response.Content.ReadAsStringAsync().Result) : null;
+                    var body = response.StatusCode == HttpStatusCode.OK ? response.Content.ReadAsStringAsync().Result : "";
+                    var status = body.Length > 0 ? JObject.Parse(body) : null;      // empty: the old domain ending
                     if (status != null && (DateTime)status["AppDomainStartedUtc"] != startedUtc) return status;
                 }
                 catch (AggregateException)
