@@ -43,7 +43,8 @@ namespace Microsoft.Data.SqlClient
             if (!File.Exists(FileOf("master")))
                 Query("master", "CREATE TABLE server_principals (name TEXT PRIMARY KEY COLLATE NOCASE, type TEXT NOT NULL, password TEXT); " +
                     "CREATE TABLE server_role_members (role TEXT NOT NULL, member TEXT NOT NULL COLLATE NOCASE); " +
-                    "INSERT INTO server_principals VALUES (@login, 'U', NULL); INSERT INTO server_role_members VALUES ('sysadmin', @login)", ("@login", login));
+                    "INSERT INTO server_principals VALUES (@login, 'U', NULL); INSERT INTO server_role_members VALUES ('sysadmin', @login)",
+                    ("@login", Environment.UserDomainName + "\\" + Environment.UserName));
             var known = Query("master", "SELECT password FROM server_principals WHERE name = @login AND type = @type",
                 ("@login", login), ("@type", builder.IntegratedSecurity ? "U" : "S"));
             if (known.Rows.Count == 0 || !builder.IntegratedSecurity && !Equals(known.Rows[0][0], builder.Password))

@@ -1,42 +1,42 @@
-// Stands in for IIS's worker request: one HttpListener request/response as ASP.NET's HttpWorkerRequest.
+// Stands in for IIS's worker request: in the site's domain, one request that WebHost's HttpListener took, as ASP.NET's
+// HttpWorkerRequest; the answer is gathered into a SiteResponse for the listener.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
+using System.Threading;
 using System.Web;
 
 namespace WebHost
 {
 	internal class ListenerWorkerRequest : HttpWorkerRequest
 	{
-		private readonly HttpListenerContext _context;
+		private readonly SiteRequest _request;
 		private readonly byte[] _body;
 		private readonly MemoryStream _output = new MemoryStream();
+		public readonly SiteResponse Response = new SiteResponse();
+		public readonly ManualResetEvent Ended = new ManualResetEvent(false);
+		public bool Started;        // HttpRuntime took it (a domain that is ending drops a request untouched)
 
-		public ListenerWorkerRequest(HttpListenerContext context)
+		public ListenerWorkerRequest(SiteRequest request)
 		{
-			_context = context;
-			using (var body = new MemoryStream())
-			{
-				context.Request.InputStream.CopyTo(body);
-				_body = body.ToArray();
-			}
+			_request = request;
+			_body = request.Body;
 		}
 
-		public override string GetUriPath() { return _context.Request.Url.AbsolutePath; }
+		public override string GetUriPath() { return _request.Url.AbsolutePath; }
 		public override string GetFilePath() { return GetUriPath(); }
 		public override string GetPathInfo() { return string.Empty; }
-		public override string GetQueryString() { var q = _context.Request.Url.Query; return q.Length > 0 ? q.Substring(1) : string.Empty; }
-		public override string GetRawUrl() { return _context.Request.RawUrl; }
-		public override string GetHttpVerbName() { return _context.Request.HttpMethod; }
-		public override string GetHttpVersion() { return "HTTP/" + _context.Request.ProtocolVersion; }
-		public override string GetRemoteAddress() { return _context.Request.RemoteEndPoint.Address.ToString(); }
-		public override int GetRemotePort() { return _context.Request.RemoteEndPoint.Port; }
-		public override string GetLocalAddress() { return _context.Request.LocalEndPoint.Address.ToString(); }
-		public override int GetLocalPort() { return _context.Request.LocalEndPoint.Port; }
-		public override string GetServerName() { return _context.Request.Url.Host; }
-		public override string GetProtocol() { return _context.Request.Url.Scheme; }
-		public override bool IsSecure() { return _context.Request.IsSecureConnection; }
+		public override string GetQueryString() { var q = _request.Url.Query; return q.Length > 0 ? q.Substring(1) : string.Empty; }
+		public override string GetRawUrl() { return _request.RawUrl; }
+		public override string GetHttpVerbName() { return _request.Method; }
+		public override string GetHttpVersion() { return _request.Version; }
+		public override string GetRemoteAddress() { return _request.RemoteAddress; }
+		public override int GetRemotePort() { return _request.RemotePort; }
+		public override string GetLocalAddress() { return _request.LocalAddress; }
+		public override int GetLocalPort() { return _request.LocalPort; }
+		public override string GetServerName() { return _request.Url.Host; }
+		public override string GetProtocol() { return _request.Url.Scheme; }
+		public override bool IsSecure() { return _request.IsSecure; }
 		public override string GetAppPath() { return HttpRuntime.AppDomainAppVirtualPath; }
 		public override string GetAppPathTranslated() { return HttpRuntime.AppDomainAppPath; }
 		public override string GetFilePathTranslated() { return MapPath(GetFilePath()); }
@@ -49,21 +49,21 @@ namespace WebHost
 
 		public override string GetKnownRequestHeader(int index)
 		{
-			return _context.Request.Headers[GetKnownRequestHeaderName(index)];
+			return _request.Headers[GetKnownRequestHeaderName(index)];
 		}
 
 		public override string GetUnknownRequestHeader(string name)
 		{
-			return _context.Request.Headers[name];
+			return _request.Headers[name];
 		}
 
 		public override string[][] GetUnknownRequestHeaders()
 		{
 			var headers = new List<string[]>();
-			foreach (string name in _context.Request.Headers.AllKeys)
+			foreach (string name in _request.Headers.AllKeys)
 			{
 				if (GetKnownRequestHeaderIndex(name) < 0)
-					headers.Add(new[] { name, _context.Request.Headers[name] });
+					headers.Add(new[] { name, _request.Headers[name] });
 			}
 			return headers.ToArray();
 		}
@@ -76,8 +76,8 @@ namespace WebHost
 
 		public override void SendStatus(int statusCode, string statusDescription)
 		{
-			_context.Response.StatusCode = statusCode;
-			_context.Response.StatusDescription = statusDescription;
+			Response.Status = statusCode;
+			Response.Description = statusDescription;
 		}
 
 		public override void SendKnownResponseHeader(int index, string value)
@@ -93,10 +93,7 @@ namespace WebHost
 				|| string.Equals(name, "Connection", StringComparison.OrdinalIgnoreCase)
 				|| string.Equals(name, "Keep-Alive", StringComparison.OrdinalIgnoreCase))
 				return;
-			if (string.Equals(name, "Content-Type", StringComparison.OrdinalIgnoreCase))
-				_context.Response.ContentType = value;
-			else
-				_context.Response.Headers.Add(name, value);
+			Response.Headers.Add(new[] { name, value });
 		}
 
 		public override void SendResponseFromMemory(byte[] data, int length)
@@ -123,23 +120,23 @@ namespace WebHost
 			_output.Write(buffer, 0, file.Read(buffer, 0, buffer.Length));
 		}
 
+		public override void SetEndOfSendNotification(EndOfSendNotification callback, object extraData)
+		{
+			Started = true;
+			base.SetEndOfSendNotification(callback, extraData);
+		}
+
+		// The runtime's error answers end with the final flush and no EndOfRequest.
 		public override void FlushResponse(bool finalFlush)
 		{
+			if (finalFlush)
+				EndOfRequest();
 		}
 
 		public override void EndOfRequest()
 		{
-			try
-			{
-				_context.Response.ContentLength64 = _output.Length;
-				_output.Position = 0;
-				_output.CopyTo(_context.Response.OutputStream);
-				_context.Response.Close();
-			}
-			catch (Exception ex)
-			{
-				Console.Error.WriteLine(ex.Message);
-			}
+			Response.Body = _output.ToArray();
+			Ended.Set();
 		}
 	}
 }

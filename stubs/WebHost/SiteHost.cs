@@ -1,13 +1,27 @@
-// Stands in for IIS: lives in the site's ASP.NET AppDomain, takes requests from HttpListener and hands each to HttpRuntime.
+// Stands in for IIS: lives in the site's ASP.NET AppDomain and hands each request that WebHost's listener takes to HttpRuntime.
 using System;
-using System.Net;
+using System.Reflection;
+using System.Threading;
 using System.Web;
 
 namespace WebHost
 {
 	public class SiteHost : MarshalByRefObject
 	{
-		private HttpListener _listener;
+		// Set by HttpRuntime.UnloadAppDomain: from then on the domain drops the requests it is given.
+		private static readonly FieldInfo DomainUnloading = typeof(HttpRuntime).GetField("domainUnloading", BindingFlags.NonPublic | BindingFlags.Static);
+		private readonly object _gate = new object();
+		private int _pending;
+
+		public SiteHost()
+		{
+			// While the domain ends, the requests it took finish here (at most 90 s, IIS's shutdown time limit).
+			AppDomain.CurrentDomain.DomainUnload += (s, e) =>
+			{
+				lock (_gate)
+					while (_pending > 0 && Monitor.Wait(_gate, TimeSpan.FromSeconds(90))) { }
+			};
+		}
 
 		public override object InitializeLifetimeService()
 		{
@@ -18,37 +32,27 @@ namespace WebHost
 		{
 		}
 
-		public void Start(string prefix)
+		/// <summary>The answer to one request, or null when this domain is ending and the next one must answer it.</summary>
+		public SiteResponse Process(SiteRequest request)
 		{
-			_listener = new HttpListener();
-			_listener.Prefixes.Add(prefix);
-			_listener.Start();
-			AppDomain.CurrentDomain.DomainUnload += (s, e) => _listener.Close();
-			_listener.BeginGetContext(OnContext, null);
-		}
-
-		private void OnContext(IAsyncResult result)
-		{
-			HttpListenerContext context;
+			lock (_gate)
+				_pending++;
 			try
 			{
-				context = _listener.EndGetContext(result);
+				var worker = new ListenerWorkerRequest(request);
+				HttpRuntime.ProcessRequest(worker);
+				if (!worker.Started && !worker.Ended.WaitOne(0) && (bool)DomainUnloading.GetValue(null))
+					return null;
+				worker.Ended.WaitOne();
+				return worker.Response;
 			}
-			catch (Exception)
+			finally
 			{
-				return;         // listener closed
-			}
-
-			_listener.BeginGetContext(OnContext, null);
-			try
-			{
-				HttpRuntime.ProcessRequest(new ListenerWorkerRequest(context));
-			}
-			catch (Exception ex)
-			{
-				Console.Error.WriteLine(ex);
-				context.Response.StatusCode = 500;
-				context.Response.Close();
+				lock (_gate)
+				{
+					_pending--;
+					Monitor.PulseAll(_gate);
+				}
 			}
 		}
 	}

@@ -176,7 +176,9 @@ namespace Draroro.Sage200.WebAPI.Setup.Tests
 
             Assert.Equal("built into Setup", installer.Package.Source);
             Assert.Equal(installer.PackageInfo.Display, SitePackage.Find(path, folder).Info.Display);
-            Assert.True(File.Exists(Path.Combine(SitePackage.FromFile(path).ExtractToTemp(), "DraroroWebAPI.sql")));
+            string staged = SitePackage.FromFile(path).ExtractToTemp();
+            Assert.True(File.Exists(Path.Combine(staged, "DraroroWebAPI.sql")));
+            Directory.Delete(staged, true);
         }
 
         [Fact]

@@ -184,14 +184,21 @@ namespace Draroro.Sage200.WebAPI.Models
         private static void Watch()
         {
             string hash;
-            do
+            try
             {
-                hash = Fingerprint(_sourceFolder).Hash;
-                Thread.Sleep(TimeSpan.FromSeconds(Settings.QuietSeconds));
-            }
-            while (hash != Fingerprint(_sourceFolder).Hash);
+                do
+                {
+                    hash = Fingerprint(_sourceFolder).Hash;
+                    Thread.Sleep(TimeSpan.FromSeconds(Settings.QuietSeconds));
+                }
+                while (hash != Fingerprint(_sourceFolder).Hash);
 
-            Check(false);
+                Check(false);
+            }
+            catch (IOException)
+            {
+                // A plugin file is being replaced: not quiet yet, the next tick checks again.
+            }
         }
 
         // Written when a refresh recycles the site, read by the start that follows.
