@@ -1,6 +1,7 @@
 // Stands in for Sage 200's analysis codes (Sage.Accounting.Common): codes with their values, and the mappings that put
 // a code in a slot of a class of business object (FriendlyClassName, e.g. "SOP Document"), stored in the company's
 // AnalysisCode, AnalysisCodeValue and AnalysisCodeMapping tables. Only what the add-on calls.
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Sage.Common.Data;
@@ -190,9 +191,21 @@ namespace Sage.Accounting.Common
     {
         public override PersistentObject Owner => Query.Owner ?? (Query.Owner = new AnalysisCodeMapping());
 
-        /// <summary>The mappings of one class of business object, in slot order; its 20 slots (AnalysisCode1..20, no code) are made on first use.</summary>
+        // Callers ask for a class's slots by its full type name too: each class has one set, under its friendly name.
+        private static readonly Dictionary<string, string> FriendlyClassNames = new Dictionary<string, string>
+        {
+            [typeof(SOP.SOPOrderReturn).FullName] = "SOP Document",
+            [typeof(SOP.SOPOrder).FullName] = "SOP Document",
+            [typeof(SOP.SOPReturn).FullName] = "SOP Document",
+            [typeof(Stock.StockItem).FullName] = "Stock Item",
+            [typeof(SalesLedger.Customer).FullName] = "Customer",
+            [typeof(PurchaseLedger.Supplier).FullName] = "Supplier",
+        };
+
+        /// <summary>The mappings of one class of business object (by either name), in slot order; its 20 slots (AnalysisCode1..20, no code) are made on first use.</summary>
         internal static AnalysisCodeMappingCollection For(string friendlyClassName)
         {
+            friendlyClassName = FriendlyClassNames.TryGetValue(friendlyClassName, out string friendly) ? friendly : friendlyClassName;
             var mappings = new AnalysisCodeMappingCollection();
             mappings.Query.Filters.Add(new Filter("FriendlyClassName", friendlyClassName));
             mappings.Query.Sorts.Add(new Sort("SlotIndex", true));

@@ -1191,9 +1191,12 @@ namespace Sage.Accounting.SOP
         public decimal Quantity { get; set; }
         public decimal OutstandingQuantity => _line.LineQuantity - _line.DespatchReceiptQuantity;
 
+        /// <summary>Brings the line's allocation to Quantity; more than is outstanding is refused.</summary>
         public void Post()
         {
             _line.Read();
+            if (Quantity > OutstandingQuantity)
+                throw new InvalidOperationException("Cannot allocate " + Quantity + " of " + _line.ItemCode + ": only " + OutstandingQuantity + " is outstanding on the line.");
             SOPAllocation.SetAllocated(_line, Quantity);
         }
     }

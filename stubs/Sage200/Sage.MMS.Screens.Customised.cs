@@ -431,7 +431,10 @@ namespace Sage.MMS.Stock
         }
     }
 
-    /// <summary>Sage's entry of counted values: the count sheet of a stock take with its explorer buttons.</summary>
+    /// <summary>
+    /// Sage's entry of counted values: the count sheet of a stock take (item, bin, and the actual quantity, typed in its
+    /// cell) with its explorer buttons; Save writes the quantities typed.
+    /// </summary>
     public class EnterStockTakeValuesForm : BaseForm
     {
         protected Sage.Common.Controls.ControlPanel btnEnterValuesExplorers = new Sage.Common.Controls.ControlPanel { Name = "btnEnterValuesExplorers", Dock = DockStyle.Top, Height = 34 };
@@ -439,7 +442,23 @@ namespace Sage.MMS.Stock
         public EnterStockTakeValuesForm()
         {
             Text = "Enter Stock Take Values";
+            Width = 460;
+            gridItemResults.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Item", DisplayMember = "BinItem.Item.Code", Width = 150 });
             gridItemResults.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Bin", DisplayMember = "BinItem.BinName", Width = 150 });
+            gridItemResults.Columns.Add(new Sage.ObjectStore.Controls.GridColumn { Caption = "Actual", DisplayMember = "ActualQuantityInStock", Width = 100, Control = new Sage.ObjectStore.Controls.NumberTextBox { Visible = false } });
+            gridItemResults.ValueChanged += (s, e, old) =>
+            {
+                if (decimal.TryParse((string)gridItemResults.Items[e.Item].SubItems[e.SubItem].Value, out decimal actual))
+                    ((Sage.Accounting.Stock.Views.StocktakeCountSheetView)gridItemResults.Items[e.Item].DataSource).ActualQuantityInStock = actual;
+                else
+                    e.Cancel = true;
+            };
+            EndSave += saved =>
+            {
+                if (saved && gridItemResults.DataSource is System.Collections.IEnumerable lines)
+                    foreach (Sage.Accounting.Stock.Views.StocktakeCountSheetView line in lines)
+                        line.Update();
+            };
             mainPanel.Controls.Add(gridItemResults);
             mainPanel.Controls.Add(btnEnterValuesExplorers);
             AddSaveButton();

@@ -1,5 +1,5 @@
 // Stands in for TaskSchedulerEditor's TaskEditDialog: the dialog that shows a registered task for review. It lists the
-// task's name, description, actions and triggers; on OK it registers the task again when asked to (RegisterTaskOnAccept).
+// task's name, description, actions and triggers, read-only; on OK it registers the task again when asked to (RegisterTaskOnAccept).
 using System.Linq;
 using System.Windows.Forms;
 
@@ -17,7 +17,7 @@ namespace Microsoft.Win32.TaskScheduler
             Text = task.Name;
             Width = 560;
             Height = 320;
-            details = new TextBox { Multiline = true, ReadOnly = !editable, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both };
+            details = new TextBox { Multiline = true, ReadOnly = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both };
             details.Text = string.Join("\r\n", new[] { task.Name, task.Definition.RegistrationInfo.Description }
                 .Concat(task.Definition.Actions.Select(a => a.ToString()))
                 .Concat(task.Definition.Triggers.Select(t => t.ToString())));

@@ -197,7 +197,7 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void ScheduleRegistersTheBagsConsoleTaskFindsItAgainAndMovesItWhenTheBagIsRenamed()
+        public void ScheduleRegistersTheBagsConsoleTaskFindsItAgainMovesItWhenTheBagIsRenamedAndDeleteRemovesIt()
         {
             using (var company = new Company())
             {
@@ -215,6 +215,8 @@ namespace Draroro.Sage200.Tests
                         shown.Add(dialog.Controls.OfType<TextBox>().Single().Text);
                         dialog.Close();
                     }
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                        box.DialogResult = DialogResult.Yes;
                 };
                 read.Start();
 
@@ -232,12 +234,23 @@ namespace Draroro.Sage200.Tests
                     Field<Control>(form, "nameTextBox").Text = "Weekly";
                     Handle(form, "ScheduleButton_Click");
                 }
-                read.Stop();
-                Environment.SetEnvironmentVariable("TASK_SCHEDULER_FOLDER", null);
-
                 Assert.Equal(new[] { "Weekly.xml" }, Directory.GetFiles(tasks).Select(Path.GetFileName));
                 Assert.Contains("Daily at 02:00", shown[2]);
                 Assert.Contains(typeof(JobBagFunction).FullName + " \"Weekly\"", shown[2]);
+
+                using (var list = new JobBagListForm())
+                {
+                    var bags = Field<Sage.ObjectStore.Controls.List>(list, "lstMain");
+                    GC.KeepAlive(bags.Handle);     // the list selects a row once it has its window, as on screen
+                    Handle(list, "btnNew_Click");
+                    bags.FocusedItem = bags.Items[0];
+                    Handle(list, "btnDelete_Click");
+                }
+                read.Stop();
+                Environment.SetEnvironmentVariable("TASK_SCHEDULER_FOLDER", null);
+
+                Assert.Empty(Directory.GetFiles(tasks));
+                Assert.Null(QUAVONEXJobBags.FetchByName("Weekly"));
             }
         }
 

@@ -381,16 +381,26 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void EnterStockTakeValues_SaveWithBatchesNotEntered_IsRefused()
+        public void EnterStockTakeValues_SaveWithBatchesNotEntered_IsRefusedAndTheCountTypedKept()
         {
             using (var company = new Company())
             {
                 TraceableStocktake(company);
-                Assert.StartsWith("The total stock count does not match", (string)Desktop(company, () =>
+                Assert.StartsWith("The total stock count does not match to actual 7 vs", (string)Desktop(company, () =>
                 {
                     using (var screen = CountSheet())
+                    {
+                        var grid = Find<Sage.ObjectStore.Controls.Grid>(screen, "gridItemResults");
+                        var actual = ((Sage.ObjectStore.Controls.GridColumn)grid.Columns[2]).Control;
+                        grid.EditCell(0, 2);
+                        actual.Text = "7";
+                        Raise(actual, "OnLeave", EventArgs.Empty);
                         Result(Answer(DialogResult.OK, () => screen.Save()));
+                    }
                 }));
+                var sheet = new Sage.Accounting.Stock.Views.StocktakeCountSheetViews();
+                sheet.Find();
+                Assert.Equal(7, sheet.First.ActualQuantityInStock);
             }
         }
 

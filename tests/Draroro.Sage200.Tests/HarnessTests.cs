@@ -80,7 +80,7 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void HierarchicalAnalysisCodes_SeedsLinkedCodesAndValues()
+        public void HierarchicalAnalysisCodes_SeedsLinkedCodesAndValuesInTheSlotsTheScreensRead()
         {
             using (var company = new Company())
             {
@@ -90,6 +90,12 @@ namespace Draroro.Sage200.Tests
                 Assert.Contains("Code 'ZZ Collection' (key 2): parent 'ZZ Range'", run.Item2);
                 Assert.Contains("value 'Spring' | description 'Coolest months' | parent value 'North'", run.Item2);
                 Assert.Contains("ZZ_HIERARCHY_HARNESS_OK", run.Item2);
+                // Seeded under the classes' type names, read by the add-on under Sage's names for them.
+                var application = new Sage.Accounting.Application();
+                application.Connect();
+                application.ActiveCompany = application.Companies.Single(c => c.Name == "Test");
+                foreach (var name in new[] { AnalysisCodeMappingFriendlyClassNameEnum.SOPDocument, AnalysisCodeMappingFriendlyClassNameEnum.StockItem })
+                    Assert.Equal(new[] { "ZZ Range", "ZZ Collection", "ZZ Family" }, new AnalysisCodes(name).Cast<Models.AnalysisCode>().Select(c => c.Name));
             }
         }
 

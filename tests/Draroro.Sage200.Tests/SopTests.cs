@@ -138,7 +138,7 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void ImportStockAllocations_AllocatesTheLinesOfTheFile()
+        public void ImportStockAllocations_AllocatesTheLinesOfTheFileAndListsTheLinesRefused()
         {
             using (var company = new Company())
             {
@@ -146,11 +146,11 @@ namespace Draroro.Sage200.Tests
                 var bolt = sales.Item("BOLT");
                 var order = sales.Order((bolt, 5, 0));
                 var file = Path.Combine(company.Folder, "allocations.csv");
-                File.WriteAllLines(file, new[] { "Order,Item,Quantity", order.DocumentNo + ",BOLT,3", order.DocumentNo + ",NUT,1" });
+                File.WriteAllLines(file, new[] { "Order,Item,Quantity", order.DocumentNo + ",BOLT,3", order.DocumentNo + ",NUT,1", order.DocumentNo + ",BOLT,8" });
 
                 var errors = new ImportStockAllocationsCoordinator(file).Process();
 
-                Assert.Equal(order.DocumentNo, errors.Single().Reference);
+                Assert.Equal(new[] { order.DocumentNo, order.DocumentNo }, errors.Select(e => e.Reference));
                 Assert.Equal(3, Line(order, "BOLT").AllocatedQuantity);
                 Assert.Equal(7, Free(bolt));
             }

@@ -40,6 +40,8 @@ namespace Draroro.Sage200
                 Delete();
                 Transaction.Commit();
             }
+
+            Forms.Automation.JobBagScheduledTask.Delete(this);
         }
         #endregion
     }

@@ -84,6 +84,28 @@ namespace Draroro.Sage200.Forms.Automation
 
         }
 
+        /// <summary>
+        /// Deletes the job bag's task from the company's automation folder, when there is one
+        /// </summary>
+        public static void Delete(QUAVONEXJobBag JobBag)
+        {
+            QUAVONEXSetting Setting = QUAVONEXSettings.Fetch();
+
+            if (string.IsNullOrEmpty(Setting.AutomationPath))
+            {
+                return;
+            }
+
+            var Folder = new TaskService(Setting.AutomationPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries)[0]).RootFolder.SubFolders
+                .FirstOrDefault(SubFolder => SubFolder.Name == RootFolderName)?.SubFolders
+                .FirstOrDefault(SubFolder => SubFolder.Name == Sage.Accounting.Application.StaticActiveCompanyName);
+
+            if ((Folder != null) && (Fetch(Folder, JobBag.Name) != null))
+            {
+                Folder.DeleteTask(JobBag.Name, false);
+            }
+        }
+
         public static string CommandLine(QUAVONEXSetting Setting, string Company, QUAVONEXJobBag JobBag)
         {
             return "cmd /c \"" + Setting.AutomationBinFolder + "\\Draroro.Sage200.Coordinator.exe\" " + Arguments(Setting, Company, JobBag);
