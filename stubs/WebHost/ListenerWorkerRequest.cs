@@ -11,7 +11,6 @@ namespace WebHost
 	internal class ListenerWorkerRequest : HttpWorkerRequest
 	{
 		private readonly SiteRequest _request;
-		private readonly byte[] _body;
 		private readonly MemoryStream _output = new MemoryStream();
 		public readonly SiteResponse Response = new SiteResponse();
 		public readonly ManualResetEvent Ended = new ManualResetEvent(false);
@@ -20,7 +19,6 @@ namespace WebHost
 		public ListenerWorkerRequest(SiteRequest request)
 		{
 			_request = request;
-			_body = request.Body;
 		}
 
 		public override string GetUriPath() { return _request.Url.AbsolutePath; }
@@ -68,9 +66,9 @@ namespace WebHost
 			return headers.ToArray();
 		}
 
-		public override byte[] GetPreloadedEntityBody() { return _body; }
-		public override int GetPreloadedEntityBodyLength() { return _body.Length; }
-		public override int GetTotalEntityBodyLength() { return _body.Length; }
+		public override byte[] GetPreloadedEntityBody() { return _request.Body; }
+		public override int GetPreloadedEntityBodyLength() { return _request.Body.Length; }
+		public override int GetTotalEntityBodyLength() { return _request.Body.Length; }
 		public override bool IsEntireEntityBodyIsPreloaded() { return true; }
 		public override int ReadEntityBody(byte[] buffer, int size) { return 0; }
 
