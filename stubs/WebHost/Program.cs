@@ -13,9 +13,8 @@ namespace WebHost
 	public static class Program
 	{
 		private static readonly object Gate = new object();
-		private static readonly object Start = new object();
+		private static readonly object Turn = new object();
 		private static SiteHost _host;
-		private static volatile SiteHost _answered;     // the domain that has answered a request
 		private static string _site, _path, _prefix;
 
 		public static int Main(string[] args)
@@ -42,19 +41,38 @@ namespace WebHost
 			listener.Prefixes.Add(_prefix);
 			listener.Start();
 			listener.BeginGetContext(OnContext, listener);
-			while (true)
+			Watch();
+			Thread.Sleep(Timeout.Infinite);
+			return 0;
+		}
+
+		// Pings the site. A domain that unloads aborts the threads that are in it: another thread takes over.
+		private static void Watch()
+		{
+			new Thread(() =>
 			{
-				var host = Host();
 				try
 				{
-					host.Ping();
+					while (true)
+					{
+						var host = Host();
+						try
+						{
+							lock (Turn)
+								host.Ping();
+						}
+						catch (AppDomainUnloadedException)
+						{
+							Ended(host);    // the site recycled (Web.config or bin changed): serve it from a new domain
+						}
+						Thread.Sleep(500);
+					}
 				}
-				catch (AppDomainUnloadedException)
+				catch (ThreadAbortException)
 				{
-					Ended(host);    // the site recycled (Web.config or bin changed): serve it from a new domain
+					Watch();
 				}
-				Thread.Sleep(500);
-			}
+			}) { IsBackground = true }.Start();
 		}
 
 		private static SiteHost Host()
@@ -77,9 +95,9 @@ namespace WebHost
 					_host = null;
 		}
 
-		// The site's current domain answers; one that is ending passes the request on to the next. A new domain answers its
-		// first request alone: Mono fails to load a type that two threads are the first to use at once in a domain, and the
-		// domain keeps that failure.
+		// The site's current domain answers; one that is ending passes the request on to the next. The site answers one
+		// request at a time: Mono fails to load a type that two threads are the first to use at once in a domain (each domain
+		// loads the site's assemblies anew), keeps that failure, and now and then stops in native code.
 		private static SiteResponse Send(SiteRequest request)
 		{
 			while (true)
@@ -88,15 +106,8 @@ namespace WebHost
 				try
 				{
 					SiteResponse response;
-					if (_answered == host)
+					lock (Turn)
 						response = host.Process(request);
-					else
-						lock (Start)
-						{
-							response = host.Process(request);
-							if (response != null)
-								_answered = host;
-						}
 					if (response != null)
 						return response;
 				}
@@ -121,9 +132,20 @@ namespace WebHost
 			}
 
 			listener.BeginGetContext(OnContext, listener);
+			Answer(context, null);
+		}
+
+		// A domain that unloads aborts the threads that are in it: another thread answers the same request.
+		private static void Answer(HttpListenerContext context, SiteRequest request)
+		{
 			try
 			{
-				Send(new SiteRequest(context.Request)).WriteTo(context.Response);
+				request = request ?? new SiteRequest(context.Request);
+				Send(request).WriteTo(context.Response);
+			}
+			catch (ThreadAbortException)
+			{
+				ThreadPool.QueueUserWorkItem(_ => Answer(context, request));
 			}
 			catch (Exception ex)
 			{

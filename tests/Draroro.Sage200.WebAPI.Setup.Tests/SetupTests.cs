@@ -15,18 +15,45 @@ using Xunit;
 
 namespace Draroro.Sage200.WebAPI.Setup.Tests
 {
-    public class SetupTests : IDisposable
+    public class SetupTests : IDisposable, IClassFixture<SetupTests.DataFolders>
     {
+        /// <summary>Setup's install record and logs, and the registry's HKLM: read at their first use only, so one folder
+        /// serves all the tests and is removed after them.</summary>
+        public class DataFolders : IDisposable
+        {
+            private readonly string _folder = Path.Combine(Path.GetTempPath(), "setup-tests-" + Guid.NewGuid().ToString("N"));
+
+            public DataFolders()
+            {
+                Environment.SetEnvironmentVariable("SETUP_DATA", Path.Combine(_folder, "setup"));
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(_folder, "registry"));
+            }
+
+            public void Dispose()
+            {
+                if (Directory.Exists(_folder))
+                    Directory.Delete(_folder, true);
+            }
+        }
+
+        private readonly List<string> _folders = new List<string>();     // the test's folders, removed whatever its result
+
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("IIS_CONFIG", null);
             Environment.SetEnvironmentVariable("SQLSERVER_DATA", null);
+            foreach (string folder in _folders.Where(Directory.Exists))
+                Directory.Delete(folder, true);
         }
 
-        private static string TempFolder()
+        private string TempFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "setup-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            return Removed(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "setup-tests-" + Guid.NewGuid().ToString("N"))).FullName);
+        }
+
+        private string Removed(string folder)
+        {
+            _folders.Add(folder);
             return folder;
         }
 
@@ -50,17 +77,14 @@ namespace Draroro.Sage200.WebAPI.Setup.Tests
 
         /// <summary>
         /// Installs the package built into Setup as the wizard does, on a server made in a temporary folder: the IIS and
-        /// SQL Server stand-ins (Sage200Configuration with the two add-ons), Sage 200's registry key and common settings,
-        /// Setup's own data folder.
+        /// SQL Server stand-ins (Sage200Configuration with the two add-ons), Sage 200's common settings, and its registry key
+        /// in the HKLM of DataFolders.
         /// </summary>
-        private static async Task<(Installer Installer, InstallRequest Request, InstallResult Result)> InstallAsync()
+        private async Task<(Installer Installer, InstallRequest Request, InstallResult Result)> InstallAsync()
         {
             string folder = TempFolder(), sql = Directory.CreateDirectory(Path.Combine(folder, "sql")).FullName;
             Environment.SetEnvironmentVariable("IIS_CONFIG", Path.Combine(folder, "applicationHost.json"));
             Environment.SetEnvironmentVariable("SQLSERVER_DATA", sql);
-            // These two are read at their first use only: Setup's install record and logs, and the registry's HKLM.
-            Environment.SetEnvironmentVariable("SETUP_DATA", Path.Combine(folder, "setup"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(folder, "registry"));
             string sage = Directory.CreateDirectory(Path.Combine(folder, "AppServices")).FullName;
             File.WriteAllText(Path.Combine(sage, SageServer.CommonSettingsFile),
                 "<configuration><appSettings><add key=\"ServiceBaseAddress\" value=\"http://127.0.0.1:10443/\" /><add key=\"ApplicationRoot\" value=\"/srv/sage\" /></appSettings></configuration>");
@@ -176,9 +200,8 @@ namespace Draroro.Sage200.WebAPI.Setup.Tests
 
             Assert.Equal("built into Setup", installer.Package.Source);
             Assert.Equal(installer.PackageInfo.Display, SitePackage.Find(path, folder).Info.Display);
-            string staged = SitePackage.FromFile(path).ExtractToTemp();
+            string staged = Removed(SitePackage.FromFile(path).ExtractToTemp());
             Assert.True(File.Exists(Path.Combine(staged, "DraroroWebAPI.sql")));
-            Directory.Delete(staged, true);
         }
 
         [Fact]
@@ -216,7 +239,7 @@ namespace Draroro.Sage200.WebAPI.Setup.Tests
             SitePackage package = SitePackage.Find(Path.Combine(folder, "Draroro.Sage200.WebAPI-2.zip"), folder);
 
             Assert.Equal("2.0-new (0123456)", package.Info.Display);
-            string staged = package.ExtractToTemp();
+            string staged = Removed(package.ExtractToTemp());
             Assert.True(File.Exists(Path.Combine(staged, "site", "Web.config")));
             Assert.True(File.Exists(Path.Combine(staged, "DraroroWebAPI.sql")));
             Assert.Throws<InvalidDataException>(() => SitePackage.FromFile(Path.Combine(folder, "Other.zip")));
