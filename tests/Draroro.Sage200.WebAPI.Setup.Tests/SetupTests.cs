@@ -31,6 +31,8 @@ namespace Draroro.Sage200.WebAPI.Setup.Tests
 
             public void Dispose()
             {
+                Environment.SetEnvironmentVariable("SETUP_DATA", null);
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", null);
                 if (Directory.Exists(_folder))
                     Directory.Delete(_folder, true);
             }
