@@ -33,7 +33,7 @@ namespace Draroro.Sage200
             if (settings.CreateTransferBinsOnTheFly && this.QUAVONEXStockTransfer.UseTransferLocation && this.TransferBinItemDbKey.IsNull)
             {
                 WarehouseItems locItems = new WarehouseItems();
-                locItems.Query.Filters.Add(new Filter("Parent", settings.TransferLocation));
+                locItems.Query.Filters.Add(new Filter("Parent", this.QUAVONEXStockTransfer.TransferLocation));
                 locItems.Query.Filters.Add(new Filter("StockItem", this.StockItem));
                 locItems.Find();
 
