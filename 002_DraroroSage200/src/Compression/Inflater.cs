@@ -407,8 +407,18 @@ internal sealed class Inflater
 
         internal void ReadBytes(byte[] Buffer, int Offset, int Count)
         {
-            int read = _stream.Read(Buffer, Offset, Count);
-            Position += read << 3;
+            while (Count > 0)
+            {
+                int read = _stream.Read(Buffer, Offset, Count);
+                if (read <= 0)
+                {
+                    throw new EndOfStreamException();
+                }
+
+                Position += read << 3;
+                Offset += read;
+                Count -= read;
+            }
         }
     }
 
@@ -443,7 +453,7 @@ internal sealed class Inflater
 
             if (Count >= Size)
             {
-                Array.Copy(Data, Offset, _buffer, 0, Size);
+                Array.Copy(Data, Offset + Count - Size, _buffer, 0, Size);
                 _position = 0;
                 return;
             }
