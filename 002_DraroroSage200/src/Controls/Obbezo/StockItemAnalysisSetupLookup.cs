@@ -33,7 +33,7 @@ namespace Draroro.Sage200.Controls.Obbezo
                 if (Sage.Accounting.Application.IsConnected)
                 {
                     ObbezoStockItemAnalysisCodeNamesViews pmSetups = new ObbezoStockItemAnalysisCodeNamesViews();
-                    pmSetups.Query.Filters.Add(new Filter("SystemInactive", true));
+                    pmSetups.Query.Filters.Add(new Filter("SystemInactive", false));
                     this.DataSource = pmSetups;
                 }
 
