@@ -202,10 +202,12 @@ namespace Draroro.Sage200.Coordinators.Addons
 
                 FoundAddon existing;
 
-                if (foundByGuid.TryGetValue(addon.Guid, out existing) && !Fresher(addon, existing))
+                var key = Identity(addon);
+
+                if (foundByGuid.TryGetValue(key, out existing) && !Fresher(addon, existing))
                     continue;
 
-                foundByGuid[addon.Guid] = addon;
+                foundByGuid[key] = addon;
 
             }
 
@@ -220,7 +222,7 @@ namespace Draroro.Sage200.Coordinators.Addons
                 FoundAddon match;
 
                 if (!foundByGuid.TryGetValue(
-                    addon.Guid, out match
+                    "GUID:" + addon.Guid, out match
                 ))
                     continue;
 
