@@ -56,7 +56,7 @@ namespace Draroro.Sage200.Assistant
         private static readonly Regex ValueIsSecret = new Regex(SecretPattern, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
         private static readonly Regex ValueHolds = new Regex(SecretValuePattern, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
-        private static readonly Regex EndsInDraroroPanel = new Regex(@"(panel|tabpage|control)\d*$", RegexOptions.CultureInvariant);
+        private static readonly Regex EndsInDraroroPanel = new Regex(@"(panel|tabpage|control)\d*$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
         // forms whose names look like a settings screen but are not one
         private static readonly HashSet<string> ExcludedForms = new HashSet<string>(StringComparer.Ordinal)
