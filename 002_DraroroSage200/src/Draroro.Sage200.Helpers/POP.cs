@@ -216,7 +216,7 @@ namespace Draroro.Sage200.Helpers
 
                                         if (item.StockUnitQuantity < item.StockUnitOutstandingQuantity)
                                         {
-                                            decimal AllocatedQuantity = Math.Min(item.StockUnitOutstandingQuantity, RemainingQuantity);
+                                            decimal AllocatedQuantity = Math.Min(item.StockUnitOutstandingQuantity - item.StockUnitQuantity, RemainingQuantity);
 
                                             if (AllocatedQuantity > 0)
                                             {
