@@ -68,17 +68,20 @@ namespace Draroro.Sage200.Customisations.SOP
         {
             try
             {
+                var saveWith = this._SaveWith;
+                this._SaveWith = null;
+
                 if (!success)
                     return;
 
-                if (!this._SaveWith.HasValue)
+                if (!saveWith.HasValue)
                     return;
 
                 var order = (this._Form.BoundObjects as System.Collections.ArrayList)[1] as SOPOrder;
 
                 Helpers.SOP.Acknowledge(order);
 
-                switch (this._SaveWith)
+                switch (saveWith)
                 {
                     case UtilityEnum.SopSaveAndDespatch:
                         Helpers.SOP.Despatch(order);
