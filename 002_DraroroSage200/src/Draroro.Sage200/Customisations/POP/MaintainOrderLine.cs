@@ -81,6 +81,7 @@ namespace Draroro.Sage200.Customisations.POP
             }
             finally
             {
+                ddlLandCostType.EnabledChanged -= DdlLandCostType_EnabledChanged;
                 ddlLandCostType.EnabledChanged += DdlLandCostType_EnabledChanged;
             }
 
@@ -98,6 +99,7 @@ namespace Draroro.Sage200.Customisations.POP
             }
             finally
             {
+                txtLandCosts.EnabledChanged -= TxtLandCosts_EnabledChanged;
                 txtLandCosts.EnabledChanged += TxtLandCosts_EnabledChanged;
             }
 
