@@ -218,7 +218,7 @@ namespace Draroro.Sage200.Forms
                     return true;
                 }, IntPtr.Zero);
 
-                string answer = (PreferYes ? new[] { "Yes", "OK", "Close", "Retry" } : new[] { "Close", "Retry", "OK" })
+                string answer = (PreferYes ? new[] { "Yes", "OK", "Close", "Retry" } : new[] { "Close", "Retry", "OK", "No" })
                     .FirstOrDefault(b => buttons.ContainsKey(b));
                 string text2 = string.Join(" ", texts);
                 Dialogs.Add(text2);
