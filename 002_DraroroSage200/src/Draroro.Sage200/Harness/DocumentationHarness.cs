@@ -453,6 +453,19 @@ namespace Draroro.Sage200.Harness
                 throw new ApplicationException("Customer '" + args[0] + "' or warehouse '" + args[1] + "' not found");
             }
 
+            foreach (var spec in args.Skip(2))
+            {
+                var code = spec.Split('=')[0];
+                var check = new StockItems();
+                check.Query.Filters.Add(new Filter("Code", code));
+                check.Find();
+
+                if (check.First == null)
+                {
+                    throw new ApplicationException("Stock item '" + code + "' not found");
+                }
+            }
+
             var order = new SOPOrder();
             order.Customer = customer;
             order.Warehouse = warehouse;
