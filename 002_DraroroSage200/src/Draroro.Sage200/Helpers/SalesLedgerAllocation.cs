@@ -77,6 +77,7 @@ namespace Draroro.Sage200.Helpers
                 catch(Exception ex)
                 {
                     Log.Info(ex.Message);
+                    throw;
                 }
        }
     }
