@@ -194,7 +194,7 @@ namespace Draroro.Sage200.Helpers
 
             foreach (Sage.Accounting.Stock.Views.BinItemWarehouseView Enty in BinItemWarehouseViews1)
             {
-                if (Enty.BinItem.Holding.FreeStockAvailable != 0 || WarehouseItem.Item.ProductGroup.CanItemLevelsGoNegative == true)
+                if (Enty.BinItem.Holding.FreeStockAvailable > 0 || WarehouseItem.Item.ProductGroup.CanItemLevelsGoNegative == true)
                 {
                     decimal WriteoffQuantity;
                     if (WarehouseItem.Item.ProductGroup.CanItemLevelsGoNegative == true)
@@ -463,6 +463,11 @@ namespace Draroro.Sage200.Helpers
             Application.AllowableWarnings.Delete(StockWriteOffMovementActivity, typeof(StockItemHoldingExceedsMaximumException));
             Application.AllowableWarnings.Delete(StockWriteOffMovementActivity, typeof(StockItemHoldingBelowMinimumLevelException));
             Application.AllowableWarnings.Delete(StockWriteOffMovementActivity, typeof(StockItemHoldingBelowReorderLevelException));
+
+            if (!Found)
+            {
+                throw new ApplicationException("Traceable Item " + TraceableBinItem.TraceableItem.IdentificationNo + " Not Found For Writeoff.");
+            }
         }
 
         public static void AmendInternalAllocation(WarehouseItem WarehouseItem, string InternalArea, decimal UnallocateQuantity, string Reference, string SecondReference)
