@@ -47,7 +47,7 @@ namespace Draroro.Sage200.Views
 	[PersistentObject(TableName = "ObbezoWABSOPDespatchReceipt")]
 	public class ObbezoSOPDespatchReceiptView : PersistentObject
 	{
-		public const string FIELD_SICONWABSOPDESPATCHRECEIPTID = "ObbezoWABSOPDespatchReceipt";
+		public const string FIELD_SICONWABSOPDESPATCHRECEIPTID = "ObbezoWABSOPDespatchReceiptID";
 		protected Field _ObbezoWABSOPDespatchReceiptID;
 
 		public const string FIELD_SOPDESPATCHRECEIPTID = "SOPDespatchReceiptID";
