@@ -171,7 +171,7 @@ namespace Draroro.Sage200.Coordinators.SOP
 									var required = orderLine.LineQuantity - orderLine.DespatchReceiptQuantity - quantity;
 									var needed = all - required;
 
-									if (needed > 0)
+									if (needed > 0 && obbezo != null)
 									{
 										var list = obbezoPreallocationViews.Select(v => v.ObbezoPreallocationID).ToList();
 										var result = obbezo.ReducePreallocations(list, needed);
