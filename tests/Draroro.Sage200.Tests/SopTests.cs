@@ -157,6 +157,22 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
+        public void ImportStockAllocations_TwoLinesOfTheItem_AllocateOnlyTheQuantityOfTheFile()
+        {
+            using (var company = new Company())
+            {
+                var sales = new Sales();
+                var bolt = sales.Item("BOLT");
+                var order = sales.Order((bolt, 5, 0), (bolt, 5, 0));
+                var file = Path.Combine(company.Folder, "allocations.csv");
+                File.WriteAllLines(file, new[] { "Order,Item,Quantity", order.DocumentNo + ",BOLT,4" });
+
+                Assert.Empty(new ImportStockAllocationsCoordinator(file).Process());
+                Assert.Equal(6, Free(bolt));
+            }
+        }
+
+        [Fact]
         public void DeleteLines_CancelsOrCutsTheLinesOfTheFile()
         {
             using (var company = new Company())

@@ -135,6 +135,7 @@ namespace Draroro.Sage200.Coordinators.SOP
 							//  Get the manual allocations
 
 							adjustment.PopulateManualAllocations();
+							var remainingQuantity = quantity;
 
 							foreach (AllocationManualLine line in adjustment.ManualLines)
 							{
@@ -142,8 +143,9 @@ namespace Draroro.Sage200.Coordinators.SOP
 								{
 									foreach (AllocationAdjustmentLine line1 in line.AllocationAdjustmentLines)
 									{
-										line1.Quantity = quantity;
+										line1.Quantity = remainingQuantity;
 										line1.Post();
+										remainingQuantity = 0;
 									}
 								}
 							}
