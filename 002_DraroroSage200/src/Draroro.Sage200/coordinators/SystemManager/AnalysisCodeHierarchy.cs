@@ -537,10 +537,10 @@ namespace Draroro.Sage200.Coordinators.SystemManager
         public static void Export(string Filename, IEnumerable<ExportRow> Rows) {
             using (StreamWriter writer = new StreamWriter(Filename, false, new System.Text.UTF8Encoding(true))) {
                 using (CsvHelper.CsvWriter csv = new CsvHelper.CsvWriter(writer, System.Globalization.CultureInfo.InvariantCulture, false)) {
-                    csv.WriteField("COMPANY.DIGEST");
-                    csv.WriteField("HEADER.TIMESTAMP");
-                    csv.WriteField("LINE.ID");
-                    csv.WriteField("LINE.TYPE");
+                    csv.WriteField("Value");
+                    csv.WriteField("Description");
+                    csv.WriteField("Linked Value");
+                    csv.WriteField("Is Default");
                     csv.NextRecord();
                     foreach (ExportRow row in Rows ?? new ExportRow[0]) {
                         csv.WriteField(row.Value ?? "");
