@@ -357,6 +357,11 @@ namespace Draroro.Sage200.Coordinators.SystemManager
                         }
                     }
                 }
+                else if (Context?.ParentCode != null)
+                {
+                    Errors.Add(new GenericError(where, $"'{value}' has no linked value. Rows for '{CodeName}' must include a value matching the '{parentName}' list."));
+                    continue;
+                }
                 if (defaultIdx >= 0)
                 {
                     string d = (defaultIdx < cols.Count ? cols[defaultIdx] : "").Trim().ToLowerInvariant();
