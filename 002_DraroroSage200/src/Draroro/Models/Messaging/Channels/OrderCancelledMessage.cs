@@ -85,6 +85,7 @@ namespace Draroro.Sage200.Models.Messaging.Channels
 			catch (Exception ex)
 			{
 				Log.Error(ex.Message);
+				throw;
 			}
 		}
 	}
