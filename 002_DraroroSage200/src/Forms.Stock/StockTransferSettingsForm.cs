@@ -115,7 +115,7 @@ namespace Draroro.Sage200.Forms.Stock
             // 
             buttonPanel.Controls.Add(buttonCancel);
             buttonPanel.Controls.Add(buttonOK);
-            buttonPanel.Location = new System.Drawing.Point(0, 139);
+            buttonPanel.Location = new System.Drawing.Point(0, 179);
             buttonPanel.Padding = new System.Windows.Forms.Padding(10, 12, 10, 12);
             buttonPanel.Size = new System.Drawing.Size(299, 50);
             // 
@@ -123,12 +123,12 @@ namespace Draroro.Sage200.Forms.Stock
             // 
             mainPanel.Controls.Add(group1);
             mainPanel.Padding = new System.Windows.Forms.Padding(10, 0, 10, 12);
-            mainPanel.Size = new System.Drawing.Size(299, 127);
+            mainPanel.Size = new System.Drawing.Size(299, 167);
             // 
             // panelContent
             // 
             panelContent.Location = new System.Drawing.Point(5, 35);
-            panelContent.Size = new System.Drawing.Size(299, 189);
+            panelContent.Size = new System.Drawing.Size(299, 229);
             // 
             // buttonOK
             // 
@@ -167,7 +167,7 @@ namespace Draroro.Sage200.Forms.Stock
             group1.IgnoreTextFormatting = false;
             group1.Location = new System.Drawing.Point(10, 0);
             group1.Name = "group1";
-            group1.Size = new System.Drawing.Size(279, 115);
+            group1.Size = new System.Drawing.Size(279, 155);
             group1.TabIndex = 0;
             group1.TabStop = false;
             // 
@@ -247,7 +247,7 @@ namespace Draroro.Sage200.Forms.Stock
             // 
             AutoScaleDimensions = new System.Drawing.SizeF(6F, 14F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
-            ClientSize = new System.Drawing.Size(309, 229);
+            ClientSize = new System.Drawing.Size(309, 269);
             Name = "StockTransferSettingsForm";
             Text = "Stock Transfer Settings";
             Load += StockTransferSettingsForm_Load;
