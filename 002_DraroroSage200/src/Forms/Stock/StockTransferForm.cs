@@ -171,10 +171,13 @@ namespace Draroro.Sage200.Forms.Stock
         public StockTransferForm(QUAVONEXStockTransfer StockTransfer, Boolean ReadOnly) : this(StockTransfer)
         {
             m_ReadOnly = ReadOnly;
-            this.availabilityExtender.IndicateDisabled();
-            this.edtTransferNumber.Enabled = false;
-            this.btnPost.Enabled = false;
-            this.btnValidate.Enabled = false;
+            if (m_ReadOnly)
+            {
+                this.availabilityExtender.IndicateDisabled();
+                this.edtTransferNumber.Enabled = false;
+                this.btnPost.Enabled = false;
+                this.btnValidate.Enabled = false;
+            }
         }
 
         private void btnCancel_Click(object sender, EventArgs e)
