@@ -73,7 +73,7 @@ namespace Draroro.Sage200 {
         }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [MetaDataField(DbType=DbType.Decimal, Precision=18, Scale=5, FormatScale=5, Minimum=-9999.99, Maximum=100.00, DefaultValue=0, FormatMask="-9999.99")]
+        [MetaDataField(DbType=DbType.Decimal, Precision=18, Scale=5, FormatScale=5, DefaultValue=0)]
         public virtual decimal UnitSellingPrice {
             get {
                 return _UnitSellingPrice.GetDecimal();
