@@ -165,12 +165,14 @@ namespace Draroro.Sage200.Controls
                     {
                         if (this.selectedAnalysisCodeValue == null)
                         {
+                            this.selectedAnalysisCodeValue = eventArgs.AnalysisCodeValue;
                             this.SendEvent(eventArgs);
                         }
                         else
                         {
-                            if (eventArgs.AnalysisCodeValue.AnalysisCodeDbKey != this.selectedAnalysisCodeValue.AnalysisCodeDbKey)
+                            if (eventArgs.AnalysisCodeValue.PrimaryKey.GetDbKey() != this.selectedAnalysisCodeValue.PrimaryKey.GetDbKey())
                             {
+                                this.selectedAnalysisCodeValue = eventArgs.AnalysisCodeValue;
                                 this.SendEvent(eventArgs);
                             }
                         }
