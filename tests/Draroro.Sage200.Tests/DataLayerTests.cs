@@ -173,7 +173,7 @@ namespace Draroro.Sage200.Tests
                 company.Sql("INSERT INTO BomRecord (BomRecordID, Reference) VALUES (1, 'KIT');"
                     + "INSERT INTO BOM (BomRecordID, ItemID) VALUES (1, 50);"
                     + "INSERT INTO BomItem (ItemID) VALUES (50), (60);"
-                    + "INSERT INTO BomComponentLine (BomComponentLineID, BomRecordID, StockCode, StockLink, Quantity, IsAlternative, DeletedFlag) VALUES (5, 1, 'SCREW', 60, 4, 0, 1), (6, 1, 'ALT', 60, 1, 1, 1);");
+                    + "INSERT INTO BomComponentLine (BomComponentLineID, BomRecordID, StockCode, StockLink, Quantity, IsAlternative, DeletedFlag) VALUES (5, 1, 'SCREW', 60, 4, 0, 0), (6, 1, 'ALT', 60, 1, 1, 0), (7, 1, 'GONE', 60, 1, 0, 1);");
 
                 BOMComponentLineViews views = new BOMComponentLineViews();
                 views.Find();
@@ -182,6 +182,7 @@ namespace Draroro.Sage200.Tests
                 Assert.Equal("KIT", views.First.BOMCode);
                 Assert.Equal("SCREW", views.First.Code);
                 Assert.Equal(50L, (long)views.First.BomItemID);
+                Assert.Equal(60L, (long)views.First.ComponentItemID);
             }
         }
 

@@ -14,7 +14,7 @@ namespace Draroro.Sage200.Views
 		public BOMComponentLineViews()
 		{
 			this.Query.Filters.Add(new Filter("BomComponentLine.IsAlternative", 0));
-			this.Query.Filters.Add(new Filter("BomComponentLine.DeletedFlag", 1));
+			this.Query.Filters.Add(new Filter("BomComponentLine.DeletedFlag", 0));
 		}
 
 		public virtual BOMComponentLineView this[int index]
@@ -89,7 +89,7 @@ namespace Draroro.Sage200.Views
 		[MetaDataFieldAttribute(TableName = "BomComponentLine", ColumnName = "Quantity", FieldPropertyName = "_Quantity", DbType = DbType.Decimal)]
 		public decimal Quantity { get { return _Quantity.GetDecimal(); } }
 
-		[MetaDataFieldAttribute(TableName = "Component", ColumnName = "ItemID", FieldPropertyName = "_ComponentItemID", DbType = DbType.Int64)]
+		[MetaDataFieldAttribute(TableName = "BomComponent", ColumnName = "ItemID", FieldPropertyName = "_ComponentItemID", DbType = DbType.Int64)]
 		public DbKey ComponentItemID { get { return _ComponentItemID.GetDbKey(); } }
 
 		[MetaDataFieldAttribute(TableName = "BOM", ColumnName = "ItemID", FieldPropertyName = "_BomItemID", DbType = DbType.Int64)]
