@@ -65,7 +65,7 @@ public class ThirdPartyLinkedLinesViews : Sage.Common.DataAccess.ViewCollection
 			{
 				base.Joins.Add(new Sage.ObjectStore.Join("SOPOrderReturnLine", "SOPOrderReturn", "SOPOrderReturnID", "SOPOrderReturnID"));
 				base.Joins.Add(new Sage.ObjectStore.Join("SOPOrderReturn", "CHZOrder", "SOPOrderReturnID", "SOPOrderReturnID"));
-				base.Joins.Add(new Sage.ObjectStore.Join("SOPOrderReturn", "CHZOrder3PL", "CHZOrderID", "CHZOrderID"));
+				base.Joins.Add(new Sage.ObjectStore.Join("CHZOrder", "CHZOrder3PL", "CHZOrderID", "CHZOrderID"));
 				base.Joins.Add(new Sage.ObjectStore.Join("CHZOrder3PL", "CHZOrderLine3PL", "CHZOrderID", "CHZOrderID"));
 				__joinsInitialised = true;
 			}
