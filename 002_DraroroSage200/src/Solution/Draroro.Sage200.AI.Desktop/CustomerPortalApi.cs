@@ -82,7 +82,7 @@ internal static class CustomerPortalApi
         try
         {
             SqlCommand command = new SqlCommand(
-                "SELECT T.Code FROM Modules M INNER JOIN ModuleType T ON " +
+                "SELECT M.Name FROM Modules M INNER JOIN ModuleType T ON " +
                 "T.LocalKey = M.ModuleTypeKey WHERE M.Name IN (" +
                 string.Join(", ", ModuleKeys.Keys.Select(
                     (title, index) => "@P" + index)) + ")");
