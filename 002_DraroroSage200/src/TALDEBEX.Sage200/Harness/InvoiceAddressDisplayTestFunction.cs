@@ -30,6 +30,7 @@ namespace Draroro.Sage200.Harness
         private int testCounter = 0;
         private Assembly assembly;
         private bool dialogCaptureUnavailable = false;
+        private bool viewCreditNotes = false;
 
         private static readonly string[] s_AddressBoxNames = new string[]
         {
@@ -57,6 +58,7 @@ namespace Draroro.Sage200.Harness
                 switch (Arguments[0].ToLower())
                 {
                     case "view":
+                        viewCreditNotes = GetBoolArgument(Arguments, "credit");
                         Run(() => TestInvoiceView(GetArgument(Arguments, 1), GetBoolArgument(Arguments, "net"), GetBoolArgument(Arguments, "in_memory_proxy")));
                         break;
                     case "list":
@@ -94,7 +96,7 @@ namespace Draroro.Sage200.Harness
             var texts = documentCsv.Split(new[] { ',' });
             foreach (var text in texts)
             {
-                var document = LoadInvoiceCredit(text.Trim(), useInMemoryProxy);
+                var document = LoadInvoiceCredit(text.Trim(), viewCreditNotes);
                 if (document == null)
                 {
                     TestFail((useInMemoryProxy ? "InMemory fake" : "Invoice/Credit") + " not found in Sage: " + text.Trim());
@@ -467,7 +469,7 @@ namespace Draroro.Sage200.Harness
                 if (fromInMemorySet.Contains((long)invoiceDbKey))
                 {
                     var invoice = new Sage.Accounting.SOP.SOPInvoiceCredit();
-                    invoice.Read(inMemoryDbKey);
+                    invoice.Read(invoiceDbKey);
                     var newExpected = invoice.SOPInvCredAddress?.PostalName;
                     if (!string.IsNullOrWhiteSpace(newExpected))
                     {
