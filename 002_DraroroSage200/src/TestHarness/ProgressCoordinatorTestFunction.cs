@@ -932,7 +932,7 @@ namespace Draroro.Sage200.Harness
 
                 if (useTemporaryNumber)
                 {
-                    Assert(allocationIdAfter != order.DocumentNo, $"Allocation id '{allocationIdAfter}' should not be the temporary document number");
+                    Assert(allocationIdAfter != order.TempDocumentNo, $"Allocation id '{allocationIdAfter}' should not be the temporary document number");
                     return;
                 }
 
