@@ -91,7 +91,7 @@ namespace Draroro.Sage200.Harness
 
             var vtype = typeof(SOPOrderReturn).FullName;
 
-            var vmapping = AnalysisCodeMappingFactory.Factory.Fetch(vtype, string.Format("{0}1", vslot));
+            var vmapping = AnalysisCodeMappingFactory.Factory.Fetch(vtype, string.Format("AnalysisCode{0}", vslot));
 
             if (vmapping == null)
                 throw new ApplicationException(string.Format(
