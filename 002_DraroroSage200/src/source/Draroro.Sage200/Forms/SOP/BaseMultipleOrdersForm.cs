@@ -46,7 +46,7 @@ namespace Draroro.Sage200.Forms.SOP
 
             buttonUnselect = (amendableTopGroupBox.Controls[amendableTopGroupBox.Controls.Add("Sage.Common.Controls.Button", "button_unselect")]).UnderlyingControl as Button;
             buttonUnselect.Text = "Unselect All";
-            buttonUnselect.Click += buttonUnselect_Click;
+            buttonUnselect.Click += buttonUncheckAll_Click;
 
             ((_w.UnderlyingControl as Form)).AcceptButton = buttonOK;
 
@@ -95,12 +95,30 @@ namespace Draroro.Sage200.Forms.SOP
             {
                 if (list != null)
                 {
-                    foreach (ListItem item in list.SelectedItems)
+                    foreach (ListItem item in list.Items)
                     {
                         item.Checked = true;
                     }
                 }
 
+            }
+            catch (Exception err)
+            {
+                Utils.Alert(err);
+            }
+        }
+
+        private void buttonUncheckAll_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                if (list != null)
+                {
+                    foreach (ListItem item in list.Items)
+                    {
+                        item.Checked = false;
+                    }
+                }
             }
             catch (Exception err)
             {
