@@ -59,6 +59,7 @@ namespace Draroro.Sage200.Customisations.Stock
                         {
                             StocktakeItems stockTakeItemsResults = new StocktakeItems();
                             stockTakeItemsResults.Query.Filters.Add(new Filter("BinItem.Details", form.Bin));
+                            stockTakeItemsResults.Query.Filters.Add(new Filter("StocktakeDbKey", st.Stocktake));
                             stockTakeItemsResults.Find();
                             StocktakeItem item = stockTakeItemsResults.First;
                             using (PersistentObjectTransaction txn = new PersistentObjectTransaction())
