@@ -381,7 +381,7 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
-        public void EnterStockTakeValues_SaveWithBatchesNotEntered_IsRefusedAndTheCountTypedKept()
+        public void EnterStockTakeValues_SaveWithBatchesNotEntered_IsRefusedAndNotSaved()
         {
             using (var company = new Company())
             {
@@ -400,7 +400,7 @@ namespace Draroro.Sage200.Tests
                 }));
                 var sheet = new Sage.Accounting.Stock.Views.StocktakeCountSheetViews();
                 sheet.Find();
-                Assert.Equal(7, sheet.First.ActualQuantityInStock);
+                Assert.Equal(0, sheet.First.ActualQuantityInStock);
             }
         }
 

@@ -118,6 +118,7 @@ namespace Draroro.Sage200.Customisations.Stock
                 }
                 catch (Exception ex)
                 {
+                    e.Cancel = ex is DataException;
                     Utils.Alert(ex);
                 }
             }
