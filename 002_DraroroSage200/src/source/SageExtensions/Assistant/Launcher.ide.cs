@@ -71,7 +71,7 @@ namespace Draroro.Sage200.Assistant
                 var Context = Resolve(ActiveCompany);
 
                 // Hand the record over only when there is one and a registered site or local file to take it
-                var AllowSite = !string.IsNullOrEmpty(RecordJson) && (Context.ContextSite != null || IsLocalUri(RecordJson));
+                var AllowSite = !string.IsNullOrEmpty(RecordJson) && (Context.ContextSite != null || IsLocalUri(Context.BaseUrl));
 
                 var OwnerForm = Owner as Form;
 
@@ -129,7 +129,7 @@ namespace Draroro.Sage200.Assistant
                     var SitePageUrl = Site.PageUrl(Company, Database, out Value);
                     if (!string.IsNullOrEmpty(SitePageUrl))
                     {
-                        return new LaunchContext(SitePageUrl, Database, Site);
+                        return new LaunchContext(SitePageUrl, Database, Site, Value);
                     }
                 }
                 catch (Exception e)
