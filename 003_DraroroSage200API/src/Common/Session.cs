@@ -150,7 +150,10 @@ namespace Draroro.Sage200.API.Common
 				c = Sage.MMS.SAA.Client.SAAClientAPI.CompaniesGetAll().Find(x => x.CompanyName == CompanyIdentifier);
 
 			if (c == null)
+			{
+				SAAClientAPI.Logoff();
 				throw new ApplicationException($"'{CompanyIdentifier}' is not a recognised Company Name or Number");
+			}
 
             SAAClientAPI.ConnectCompany(c.TenantID, c.CompanyNumber, source);
 
