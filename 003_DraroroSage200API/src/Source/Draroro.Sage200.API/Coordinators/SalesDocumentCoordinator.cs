@@ -655,7 +655,7 @@ namespace Draroro.Sage200.API.Coordinators
         private static List<SOPInvoiceCredit> GetInvoiceCredits(SOPOrderReturn document)
         {
             var invoiceCredits = new SOPInvoiceCredits();
-            invoiceCredits.Query.Filters.Add(new Filter("SOPOrderReturn", document.DocumentNo));
+            invoiceCredits.Query.Filters.Add(new Filter("SOPOrderReturn", document.SOPOrderReturn));
             invoiceCredits.Find();
 
             return invoiceCredits.Cast<SOPInvoiceCredit>().ToList();
