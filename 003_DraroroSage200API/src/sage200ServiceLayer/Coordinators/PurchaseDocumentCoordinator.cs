@@ -250,7 +250,7 @@ namespace Draroro.Sage200.API.Coordinators
 
             var linesToInvoice = (request.Lines != null && request.Lines.Count > 0)
                 ? request.Lines
-                : orderLines.Select(l => new InvoiceLine { ItemCode = l.ItemCode }); // match everything outstanding
+                : orderLines.Select(l => l.ItemCode).Distinct(StringComparer.OrdinalIgnoreCase).Select(c => new InvoiceLine { ItemCode = c }); // match everything outstanding
 
             foreach (var line in linesToInvoice)
             {
@@ -373,9 +373,9 @@ namespace Draroro.Sage200.API.Coordinators
 
             POPAuthorisationStatusEnum status = b.AuthorisationStatus;
             string auth = status.ToString();
-            if (auth.IndexOf("Pending Individual", StringComparison.OrdinalIgnoreCase) >= 0 ||
-                auth.IndexOf("Pending Customer Service", StringComparison.OrdinalIgnoreCase) >= 0 ||
-                auth.IndexOf("Pending Authorisation", StringComparison.OrdinalIgnoreCase) >= 0)
+            if (auth.IndexOf("PendingIndividual", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                auth.IndexOf("PendingCustomerService", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                auth.IndexOf("PendingAuthorisation", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 throw ApiException.Conflict("Document " + b.DocumentNo + " requires authorisation before it can be processed (current status: " + auth + ").");
             }
