@@ -15,6 +15,9 @@ namespace Draroro.XML
     /// </summary>
     public class Serialisation
     {
+        private static readonly Dictionary<Tuple<Type, string, string, string, bool>, XmlSerializer> _rootSerializers =
+            new Dictionary<Tuple<Type, string, string, string, bool>, XmlSerializer>();
+
         /// <summary>
         /// Converts an object instance to string based on the object's
         /// XML Serialization attributes.
@@ -213,7 +216,12 @@ namespace Draroro.XML
                 }
                 else
                 {
-                    serializer = new XmlSerializer(objectType, root);
+                    var key = Tuple.Create(objectType, root.ElementName, root.Namespace, root.DataType, root.IsNullable);
+                    lock (_rootSerializers)
+                    {
+                        if (!_rootSerializers.TryGetValue(key, out serializer))
+                            _rootSerializers[key] = serializer = new XmlSerializer(objectType, root);
+                    }
                 }
 
                 using (TextReader reader = new StringReader(objectData))
@@ -238,6 +246,9 @@ namespace Draroro.XML
         static Dictionary<HashSet<Type>, XmlSerializer> _overrideSerializerByType =
             new Dictionary<HashSet<Type>, XmlSerializer>(HashSet<Type>.CreateSetComparer());
 
+        static Dictionary<HashSet<Type>, XmlSerializer> _includeOnlySerializers =
+            new Dictionary<HashSet<Type>, XmlSerializer>(HashSet<Type>.CreateSetComparer());
+
         /// <summary>
         /// Creates an XmlSerializer that properly skips the <paramref name="typesWithPropertiesToIgnore"/>
         /// and also creates a global Root element with a default namespace.
@@ -247,7 +258,17 @@ namespace Draroro.XML
             var typesListWithUniquesOnly = new HashSet<Type>(typesWithPropertiesToIgnore); // hashset removes duplicates
 
             if (typesListWithUniquesOnly.Count == 0)
-                return new XmlSerializer(typeof(T), typesToInclude.ToArray());
+            {
+                var includeArray = typesToInclude.ToArray();
+                var includeKey = new HashSet<Type>(includeArray);
+                lock (_includeOnlySerializers)
+                {
+                    XmlSerializer includeSerializer;
+                    if (!_includeOnlySerializers.TryGetValue(includeKey, out includeSerializer))
+                        _includeOnlySerializers[includeKey] = includeSerializer = new XmlSerializer(typeof(T), includeArray);
+                    return includeSerializer;
+                }
+            }
 
             lock (_overrideSerializerByType)
             {
