@@ -182,7 +182,7 @@ namespace Draroro
                     }
                 }
 
-                UploadInSession(Settings, BaseUrl, draftId, attachment.Name, bytes);
+                UploadInSession(Settings, BaseUrl, draftId, attachment.Name, bytes, attachment.IsInline, attachment.ContentId);
             }
 
             // Send the draft
@@ -193,7 +193,7 @@ namespace Draroro
         }
 
         // Upload an attachment to a draft using an upload session, in fixed-size chunks.
-        private static void UploadInSession(MailerSettings Settings, string BaseUrl, string DraftId, string Name, byte[] Content)
+        private static void UploadInSession(MailerSettings Settings, string BaseUrl, string DraftId, string Name, byte[] Content, bool IsInline, string ContentId)
         {
             const int chunkSize = UploadChunkSize;
             int length = Content.Length;
@@ -202,7 +202,7 @@ namespace Draroro
             string uploadUrl;
             var sessionRequest = new GraphUploadSessionRequest
             {
-                AttachmentItem = new GraphAttachmentItem { AttachmentType = "file", Name = Name, Size = length }
+                AttachmentItem = new GraphAttachmentItem { AttachmentType = "file", Name = Name, Size = length, IsInline = IsInline, ContentId = ContentId }
             };
 
             using (var response = SendRequest(Settings, () => NewRequest(HttpMethod.Post,
@@ -420,6 +420,12 @@ namespace Draroro
 
         [DataMember(Name = "size")]
         public long Size { get; set; }
+
+        [DataMember(Name = "isInline", EmitDefaultValue = false)]
+        public bool IsInline { get; set; }
+
+        [DataMember(Name = "contentId", EmitDefaultValue = false)]
+        public string ContentId { get; set; }
     }
 
     [DataContract]
