@@ -52,8 +52,11 @@ namespace Draroro
 
 			using ( var message = new MailMessage() )
 			{
-				message.From = new MailAddress( settings.MailSender );
-				message.Sender = new MailAddress( settings.MailSender );
+				if ( settings != null )
+				{
+					message.From = new MailAddress( settings.MailSender );
+					message.Sender = new MailAddress( settings.MailSender );
+				}
 
 				// Recipients:
 				foreach ( var recipient in Email.Recipients )
