@@ -117,6 +117,11 @@ public static class SiteProbe
             return new SiteCheck(root, statusCode, (DateTime.UtcNow - started).TotalSeconds, null, null,
                 "Could not reach " + root + ": " + ex.Message);
         }
+        catch (JsonException ex)
+        {
+            return new SiteCheck(root, 200, (DateTime.UtcNow - started).TotalSeconds, null, null,
+                $"GET {root}v1/host/plugins answered 200 but not with JSON: {ex.Message}");
+        }
     }
 
     internal static HostStatus ParseStatus(string json)
