@@ -1,4 +1,4 @@
-// The namespaces MaintainAnalysisCodes (ma.2.cs) imports; nothing of them is left in the source.
+// The namespaces MaintainAnalysisCodes (MaintainAnalysisCodes.cs) imports; nothing of them is left in the source.
 namespace Draroro.Sage200.Constants.SystemManager { internal static class NamespaceMarker { } }
 namespace Draroro.Sage200.Customisations.BusinessCentral { internal static class NamespaceMarker { } }
 namespace Draroro.Sage200.Data_Access.PersistentObjects.Extensions { internal static class NamespaceMarker { } }
