@@ -174,8 +174,8 @@ namespace Draroro.Sage200.WebAPI.Models
 
             // Prefer the native API's own folder; falling back to the highest FileVersion keeps an
             // API-less root working.
-            var secured = _candidates.FirstOrDefault(c => c.Path.EndsWith("\\Sage200NativeAPI\\Bin", StringComparison.OrdinalIgnoreCase));
-            _selected = (secured ?? _candidates.OrderByDescending(c => ParseVersion(c.FileVersion)).First()).Path;
+            var nativeApi = _candidates.FirstOrDefault(c => c.Path.EndsWith("\\Sage200NativeAPI\\Bin", StringComparison.OrdinalIgnoreCase));
+            _selected = (nativeApi ?? _candidates.OrderByDescending(c => ParseVersion(c.FileVersion)).First()).Path;
         }
 
         private static string RootFromRegistry(out string source)
