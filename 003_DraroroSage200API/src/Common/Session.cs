@@ -35,7 +35,7 @@ namespace Draroro.Sage200.API.Common
 
         public static Session GetConnection(string CompanyIdentifier)
         {
-            Session sxn = null;
+            Session session = null;
 
             var sessionsForCo = sessions.GetOrAdd(CompanyIdentifier, new List<Session>());
 
@@ -66,16 +66,16 @@ namespace Draroro.Sage200.API.Common
                 }
 
                 // get active session if available
-                sxn = sessionsForCo.FirstOrDefault(c => c.Expires > DateTime.UtcNow);
+                session = sessionsForCo.FirstOrDefault(c => c.Expires > DateTime.UtcNow);
 
-                if (sxn == null)
+                if (session == null)
                 {
 
                     // or establish new session
 					try
 					{
-                        sxn = CreateSession(CompanyIdentifier);
-						sessionsForCo.Add(sxn);
+                        session = CreateSession(CompanyIdentifier);
+						sessionsForCo.Add(session);
 					}
 					catch(Exception ex)
 					{
@@ -83,17 +83,17 @@ namespace Draroro.Sage200.API.Common
                         while (inner.InnerException != null)
                             inner = inner.InnerException;
 
-                        if (sxn == null)
+                        if (session == null)
                             throw new ApplicationException("Unable to connect to Company [" + CompanyIdentifier + "]: " + inner.ToString());
 					}
 				}
 
-				SAAClientAPI.SetSessionContext(sxn.SessionID);
+				SAAClientAPI.SetSessionContext(session.SessionID);
 			}
 
             // regardless of cached / new session, use this one
-            ApplyLoggingContext(sxn);
-			return sxn;
+            ApplyLoggingContext(session);
+			return session;
 		}
 
 
@@ -122,9 +122,9 @@ namespace Draroro.Sage200.API.Common
             catch { }
         }
 
-        private static void EndSession(Session b)
+        private static void EndSession(Session session)
         {
-            var unused = SAAClientAPI.SetSessionContext(b.SessionID); 
+            var unused = SAAClientAPI.SetSessionContext(session.SessionID); 
             SAAClientAPI.DisconnectCompany();
             SAAClientAPI.Logoff();
         }
@@ -167,9 +167,7 @@ namespace Draroro.Sage200.API.Common
 
                 contexts.TryAdd(CompanyIdentifier, context);
 
-				string template1 = "Created Context for Company [{0}]";
-				string replaced = string.Format(template1, new[] { CompanyIdentifier });
-				Log.Info(replaced);
+				Log.Info(string.Format("Created Context for Company [{0}]", new[] { CompanyIdentifier }));
             }
 
             #endregion

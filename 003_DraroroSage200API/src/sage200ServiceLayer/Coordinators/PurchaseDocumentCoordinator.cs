@@ -41,24 +41,24 @@ namespace Draroro.Sage200.API.Coordinators
             return CreateDocument(request, true);
         }
 
-        private static string CreateDocument(PurchaseDocumentRequest b, bool isReturn)
+        private static string CreateDocument(PurchaseDocumentRequest request, bool isReturn)
         {
-            var supplier = ResolveSupplier(b);
+            var supplier = ResolveSupplier(request);
             POPLedger popLedger = POPLedger.CreateNew();
 
-            Warehouse header = string.IsNullOrWhiteSpace(b.Warehouse) ? new Warehouses().First : Resolve.Warehouse(b.Warehouse);
-            if (header == null) throw ApiException.BadRequest("No warehouse available.");
+            Warehouse warehouse = string.IsNullOrWhiteSpace(request.Warehouse) ? new Warehouses().First : Resolve.Warehouse(request.Warehouse);
+            if (warehouse == null) throw ApiException.BadRequest("No warehouse available.");
 
-            var resolvedLines = ResolveLines(b.Lines, header);
+            var resolvedLines = ResolveLines(request.Lines, warehouse);
 
             using (var tx = new PersistentObjectTransaction())
             {
                 POPOrderReturn document = isReturn ? (POPOrderReturn)new POPReturn() : new POPOrder();
                 document.Supplier = supplier;
-                document.Warehouse = header;
+                document.Warehouse = warehouse;
                 document.DocumentNo = TemporaryDocumentNumberManager.GetNextTemporaryDocumentNumber();
 
-                SetHeader(document, b.SupplierDocumentNo, b.DocumentDate, b.RequestedDeliveryDate, b.AnalysisCodes);
+                SetHeader(document, request.SupplierDocumentNo, request.DocumentDate, request.RequestedDeliveryDate, request.AnalysisCodes);
                 document.Update();
 
                 short sequence = 0;
@@ -103,18 +103,18 @@ namespace Draroro.Sage200.API.Coordinators
             }
         }
 
-        private static Supplier ResolveSupplier(PurchaseDocumentRequest b)
+        private static Supplier ResolveSupplier(PurchaseDocumentRequest request)
         {
             // Validate the payload before hitting the database so bad requests fail fast.
-            if (b == null) throw ApiException.BadRequest("A purchase document request is required.");
-            if (b.Lines == null || b.Lines.Count == 0) throw ApiException.BadRequest("At least one detail line is required.");
-            foreach (var line in b.Lines)
+            if (request == null) throw ApiException.BadRequest("A purchase document request is required.");
+            if (request.Lines == null || request.Lines.Count == 0) throw ApiException.BadRequest("At least one detail line is required.");
+            foreach (var line in request.Lines)
             {
                 if (string.IsNullOrWhiteSpace(line.ItemCode)) throw ApiException.BadRequest("Every detail line must carry an item code.");
                 if (line.Quantity <= 0) throw ApiException.BadRequest("Line quantity for item " + line.ItemCode + " must be positive.");
             }
 
-            var supplier = Resolve.Supplier(b.Supplier);
+            var supplier = Resolve.Supplier(request.Supplier);
             if (supplier.OnHold) throw ApiException.Conflict("Supplier " + supplier.Reference + " is on hold.");
             return supplier;
         }
@@ -185,13 +185,13 @@ namespace Draroro.Sage200.API.Coordinators
                 orderLines, l => l.LineQuantity - l.ReceiptReturnQuantity, "receive");
             if (restricted.Count == 0) throw ApiException.Conflict("Order " + order.DocumentNo + " has no outstanding quantity to receive.");
 
-            var restrictedMeta = restricted.Select(w => new OrderLineToReceive(0, w.ItemCode, w.Quantity)).ToList();
+            var toReceive = restricted.Select(w => new OrderLineToReceive(0, w.ItemCode, w.Quantity)).ToList();
 
             try
             {
                 Helpers.POP.ReceiveOrder(order,
                     request?.GRN ?? "",              // not the order number
-                    restrictedMeta,
+                    toReceive,
                     request?.Date ?? DateTime.Today,
                     true, false);
             }
@@ -218,13 +218,13 @@ namespace Draroro.Sage200.API.Coordinators
                 orderLines, l => l.LineQuantity - l.ReceiptReturnQuantity, "return");
             if (restricted.Count == 0) throw ApiException.Conflict("Return " + popReturn.DocumentNo + " has no outstanding quantity to return.");
 
-            var restrictedMeta = restricted.Select(w => new OrderLineToReturn(0, w.ItemCode, w.Quantity)).ToList();
+            var toReturn = restricted.Select(w => new OrderLineToReturn(0, w.ItemCode, w.Quantity)).ToList();
 
             try
             {
                 Helpers.POP.ReturnOrder(popReturn,
                     request?.GRN ?? "",              // not the return number
-                    restrictedMeta,
+                    toReturn,
                     request?.Date ?? DateTime.MinValue,
                     true);
             }
@@ -246,7 +246,7 @@ namespace Draroro.Sage200.API.Coordinators
             if (request == null || string.IsNullOrWhiteSpace(request.Reference)) throw ApiException.BadRequest("An invoice Reference is required.");
             EnsurePending(order);
             List<POPStandardItemLine> orderLines = LoadLines(order);
-            var meta = new List<OrderLineToInvoice>();
+            var toInvoice = new List<OrderLineToInvoice>();
 
             var linesToInvoice = (request.Lines != null && request.Lines.Count > 0)
                 ? request.Lines
@@ -266,14 +266,14 @@ namespace Draroro.Sage200.API.Coordinators
                         throw ApiException.Conflict("Order has no outstanding quantity on item " + line.ItemCode + " to invoice.");
                     continue;
                 }
-                meta.Add(new OrderLineToInvoice(0, line.ItemCode.Trim(), outstanding, line.UnitPrice));
+                toInvoice.Add(new OrderLineToInvoice(0, line.ItemCode.Trim(), outstanding, line.UnitPrice));
             }
-            if (meta.Count == 0) throw ApiException.Conflict("Order " + order.DocumentNo + " has nothing outstanding to invoice.");
+            if (toInvoice.Count == 0) throw ApiException.Conflict("Order " + order.DocumentNo + " has nothing outstanding to invoice.");
 
             try
             {
                 Helpers.POP.MatchInvoiceToOrder(order, request.Reference.Trim(),
-                    request.Date ?? DateTime.Today, meta);
+                    request.Date ?? DateTime.Today, toInvoice);
             }
             catch (ApplicationException ex)
             {
@@ -359,25 +359,24 @@ namespace Draroro.Sage200.API.Coordinators
             return new PostedEntry(entry, supplier.Reference);
         }
 
-        private static void EnsurePending(POPOrderReturn b)
+        private static void EnsurePending(POPOrderReturn document)
         {
-            if (b.DocumentStatus == DocumentStatusEnum.EnumDocumentStatusComplete)
-                throw ApiException.Conflict("Document " + b.DocumentNo + " is fully invoiced and cannot be changed.");
+            if (document.DocumentStatus == DocumentStatusEnum.EnumDocumentStatusComplete)
+                throw ApiException.Conflict("Document " + document.DocumentNo + " is fully invoiced and cannot be changed.");
         }
 
-        private static void EnsureNotOnPurchaseHold(POPOrder b)
+        private static void EnsureNotOnPurchaseHold(POPOrder order)
         {
             POPLedger popLedger = POPLedger.CreateNew();
             if (!popLedger.Setting.OrdersNeedAuthorisation) return;
             if (popLedger.Setting.AllowUnauthorisedOrderProcessing) return;
 
-            POPAuthorisationStatusEnum status = b.AuthorisationStatus;
-            string auth = status.ToString();
+            string auth = order.AuthorisationStatus.ToString();
             if (auth.IndexOf("PendingIndividual", StringComparison.OrdinalIgnoreCase) >= 0 ||
                 auth.IndexOf("PendingCustomerService", StringComparison.OrdinalIgnoreCase) >= 0 ||
                 auth.IndexOf("PendingAuthorisation", StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                throw ApiException.Conflict("Document " + b.DocumentNo + " requires authorisation before it can be processed (current status: " + auth + ").");
+                throw ApiException.Conflict("Document " + order.DocumentNo + " requires authorisation before it can be processed (current status: " + auth + ").");
             }
         }
 
@@ -435,14 +434,14 @@ namespace Draroro.Sage200.API.Coordinators
         private static LineQuantitiesResult Progress(string action, string documentNo,
             List<LineQuantity> restricted,
             List<POPStandardItemLine> before, List<POPStandardItemLine> after,
-            Func<POPStandardItemLine, decimal> remaining)
+            Func<POPStandardItemLine, decimal> quantityOf)
         {
             var result = new LineQuantitiesResult { DocumentNo = documentNo, Action = action };
             foreach (var line in after)
             {
                 POPStandardItemLine match = before.FirstOrDefault(p => p.POPOrderReturnLine.ToInt64(null) == line.POPOrderReturnLine.ToInt64(null));
-                decimal beforeQty = match == null ? 0 : remaining(match);
-                decimal afterQty = remaining(line);
+                decimal beforeQty = match == null ? 0 : quantityOf(match);
+                decimal afterQty = quantityOf(line);
                 var req = restricted.FirstOrDefault(w => string.Equals(w.ItemCode, line.ItemCode, StringComparison.OrdinalIgnoreCase));
                 result.Lines.Add(new LineQuantityResult
                 {

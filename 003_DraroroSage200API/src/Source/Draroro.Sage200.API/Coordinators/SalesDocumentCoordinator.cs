@@ -57,7 +57,7 @@ namespace Draroro.Sage200.API.Coordinators
 
                 WithWarnings(order, HeaderWarnings, () => order.Update());
 
-                AddLines(order, MergeLines(request.Lines, warehouse ?? order.Warehouse));
+                AddLines(order, ResolveLines(request.Lines, warehouse ?? order.Warehouse));
 
                 order.Lines.Find();
                 order.CalculateValues();
@@ -106,7 +106,7 @@ namespace Draroro.Sage200.API.Coordinators
 
                 WithWarnings(sopReturn, HeaderWarnings, () => sopReturn.Update());
 
-                AddLines(sopReturn, MergeLines(request.Lines, warehouse ?? sopReturn.Warehouse));
+                AddLines(sopReturn, ResolveLines(request.Lines, warehouse ?? sopReturn.Warehouse));
 
                 sopReturn.Lines.Find();
                 sopReturn.CalculateValues();
@@ -164,7 +164,7 @@ namespace Draroro.Sage200.API.Coordinators
         /// Resolves every line's item and, for stock items, its warehouse item (the line's own warehouse,
         /// or the document's warehouse when the line has none).
         /// </summary>
-        private static List<ResolvedLine> MergeLines(List<SalesDocumentLine> lines, Warehouse fallbackWarehouse)
+        private static List<ResolvedLine> ResolveLines(List<SalesDocumentLine> lines, Warehouse fallbackWarehouse)
         {
             var resolved = new List<ResolvedLine>();
             foreach (var line in lines)
@@ -558,18 +558,18 @@ namespace Draroro.Sage200.API.Coordinators
         {
             if (item == null) return null;
 
-            var updated = new List<string>();
+            var reasons = new List<string>();
 
             if (item.DocumentNoList != null && item.DocumentNoList.Count > 0)
-                updated.Add(string.Join(", ", item.DocumentNoList.Cast<object>().Select(o => o.ToString())));
+                reasons.Add(string.Join(", ", item.DocumentNoList.Cast<object>().Select(o => o.ToString())));
 
             if (item.UnpostedPayments)
-                updated.Add("trailing payment/loan advice required - set Ex20394Exception to warnSilentLog");
+                reasons.Add("trailing payment/loan advice required - set Ex20394Exception to warnSilentLog");
 
             if (!string.IsNullOrEmpty(item.NegativeSummaryTaxCode))
-                updated.Add($"negative amount received for tax code {item.NegativeSummaryTaxCode}");
+                reasons.Add($"negative amount received for tax code {item.NegativeSummaryTaxCode}");
 
-            return updated.Count > 0 ? string.Join("; ", updated) : "unknown reason";
+            return reasons.Count > 0 ? string.Join("; ", reasons) : "unknown reason";
         }
 
         private static InvoiceCreditSummary FormatInvoiceCredit(SOPInvoiceCredit posted)
