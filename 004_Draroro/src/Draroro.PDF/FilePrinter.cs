@@ -95,8 +95,7 @@ namespace Draroro.PDF
 
 		private void PrepareForPrintProcess()
 		{
-			var proc = AcrobatProcess;
-			if (ReferenceEquals(proc, null))
+			if (ReferenceEquals(AcrobatProcess, null))
 			{
 				AcrobatProcess = Process.Start(_acroBatPath);
 			}else if (AcrobatProcess.HasExited)
