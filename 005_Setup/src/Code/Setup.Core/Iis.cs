@@ -93,8 +93,8 @@ public static class Iis
         var parts = bindingInformation.Split(':');
         var port = parts.Length > 1 && int.TryParse(parts[^2], out var p) ? p : protocol == "https" ? 443 : 80;
         var host = parts.Length > 2 && parts[^1].Length > 0 ? parts[^1] : "localhost";
-        var customPort = protocol == "http" && port == 80 || protocol == "https" && port == 443;
-        return $"{protocol}://{host}{(customPort ? "" : $":{port}")}/";
+        var defaultPort = protocol == "http" && port == 80 || protocol == "https" && port == 443;
+        return $"{protocol}://{host}{(defaultPort ? "" : $":{port}")}/";
     }
 
     /// <summary>

@@ -94,7 +94,6 @@ public static class SiteProbe
         http.DefaultRequestHeaders.Add("X-Plugins-Key", refreshKey);
 
         var started = DateTime.UtcNow;
-        int? statusCode;
         string body;
         try
         {
@@ -113,8 +112,7 @@ public static class SiteProbe
         }
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)
         {
-            statusCode = null;
-            return new SiteCheck(root, statusCode, (DateTime.UtcNow - started).TotalSeconds, null, null,
+            return new SiteCheck(root, null, (DateTime.UtcNow - started).TotalSeconds, null, null,
                 "Could not reach " + root + ": " + ex.Message);
         }
         catch (JsonException ex)

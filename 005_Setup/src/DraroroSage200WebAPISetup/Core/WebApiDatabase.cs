@@ -120,8 +120,7 @@ public static partial class WebApiDatabase
         await using (var master = new SqlConnection(target.AdminConnectionString("master")))
         {
             await master.OpenAsync(cancellationToken);
-            object? db = await Scalar(master, "SELECT DB_ID(@db)", cancellationToken, ("@db", database));
-            bool exists = db is not DBNull and not null;
+            bool exists = await Scalar(master, "SELECT DB_ID(@db)", cancellationToken, ("@db", database)) is not DBNull and not null;
             if (!exists)
             {
                 await Execute(master, $"CREATE DATABASE [{database}]", cancellationToken);
