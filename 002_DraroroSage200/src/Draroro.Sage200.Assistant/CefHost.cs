@@ -63,7 +63,7 @@ internal sealed class CefView
                 logger.Warn(ma.egt(19907) + owner.name + ma.egt(19884));
                 return;
             }
-            bx.agu(new Draroro.Sage200.Assistant.HostMessage
+            HostClient.Send(new Draroro.Sage200.Assistant.HostMessage
             {
                 Type = ma.egt(19818),
                 ViewId = owner.viewId,
@@ -155,7 +155,7 @@ internal sealed class CefView
             {
                 return false;
             }
-            return bx.elq;
+            return HostClient.IsRunning;
         }
     }
 
@@ -169,7 +169,7 @@ internal sealed class CefView
         closed = false;
         if (viewId < 0)
         {
-            viewId = bx.ags(this);
+            viewId = HostClient.Register(this);
             if (viewId < 0)
             {
                 if (onGone != null)
@@ -212,7 +212,7 @@ internal sealed class CefView
         ready = false;
         url = address;
         navigating = true;
-        bx.agu(new Draroro.Sage200.Assistant.HostMessage
+        HostClient.Send(new Draroro.Sage200.Assistant.HostMessage
         {
             Type = ma.egt(18266),
             ViewId = viewId,
@@ -226,7 +226,7 @@ internal sealed class CefView
     {
         if (IsAlive)
         {
-            bx.agu(Draroro.Sage200.Assistant.HostMessage.Create(ma.egt(18218), viewId));
+            HostClient.Send(Draroro.Sage200.Assistant.HostMessage.Create(ma.egt(18218), viewId));
         }
     }
 
@@ -250,7 +250,7 @@ internal sealed class CefView
         FailPending();
         if (viewId >= 0)
         {
-            bx.agt(viewId);
+            HostClient.CloseView(viewId);
             viewId = -1;
         }
     }
@@ -292,7 +292,7 @@ internal sealed class CefView
         int id = next;
         System.Threading.Tasks.TaskCompletionSource<string> completion = new System.Threading.Tasks.TaskCompletionSource<string>();
         pending[id] = completion;
-        bx.agu(createMessage(id));
+        HostClient.Send(createMessage(id));
         return completion.Task;
     }
 
@@ -364,7 +364,7 @@ internal sealed class CefView
         {
             ready = true;
             string hello = site == null ? null : site.Hello();
-            bx.agu(new Draroro.Sage200.Assistant.HostMessage
+            HostClient.Send(new Draroro.Sage200.Assistant.HostMessage
             {
                 Type = ma.egt(16567),
                 ViewId = viewId,
@@ -375,7 +375,7 @@ internal sealed class CefView
         }
         if (message.Kind == ma.egt(16486))
         {
-            if (!cs.aob(message.Url))
+            if (!PageLinks.Open(message.Url))
             {
                 logger.Warn(ma.egt(16489));
             }
@@ -383,7 +383,7 @@ internal sealed class CefView
         }
         if (message.Kind == ma.egt(17119))
         {
-            if (!cs.aoc(message.Url))
+            if (!PageLinks.Download(message.Url))
             {
                 logger.Warn(ma.egt(17042));
             }
@@ -401,7 +401,7 @@ internal sealed class CefView
         {
             return;
         }
-        bx.agu(new Draroro.Sage200.Assistant.HostMessage
+        HostClient.Send(new Draroro.Sage200.Assistant.HostMessage
         {
             Type = ma.egt(16981),
             ViewId = viewId,
@@ -472,6 +472,6 @@ internal sealed class CefView
 
     internal static bool IsHostAvailable()
     {
-        return cn.amm() != null;
+        return HostProgram.Locate() != null;
     }
 }

@@ -11,7 +11,7 @@ using Draroro.Sage200.Assistant;
 /// HostMessage to its standard input as one JSON line and hands the lines it writes back
 /// to their views on the UI thread.
 /// </summary>
-internal static class bx
+internal static class HostClient
 {
     private static readonly ILogger logger = LoggingManager.GetLoggerForCurrentType();
     private static readonly Dictionary<int, CefView> views = new Dictionary<int, CefView>();
@@ -20,15 +20,15 @@ internal static class bx
     private static int lastViewId;
 
     /// <summary>The host is running.</summary>
-    internal static bool elq
+    internal static bool IsRunning
     {
         get { return host != null && !host.HasExited; }
     }
 
     /// <summary>Registers the view with the host, starting the host first if need be; -1 when it cannot start.</summary>
-    internal static int ags(CefView view)
+    internal static int Register(CefView view)
     {
-        if (!elq && !Start())
+        if (!IsRunning && !Start())
         {
             return -1;
         }
@@ -37,16 +37,16 @@ internal static class bx
     }
 
     /// <summary>Closes the view in the host.</summary>
-    internal static void agt(int viewId)
+    internal static void CloseView(int viewId)
     {
-        agu(HostMessage.Create(HostProtocol.CloseView, viewId));
+        Send(HostMessage.Create(HostProtocol.CloseView, viewId));
         views.Remove(viewId);
     }
 
     /// <summary>Sends the message to the host.</summary>
-    internal static void agu(HostMessage message)
+    internal static void Send(HostMessage message)
     {
-        if (!elq)
+        if (!IsRunning)
         {
             return;
         }
@@ -63,7 +63,7 @@ internal static class bx
 
     private static bool Start()
     {
-        string exe = cn.amm();
+        string exe = HostProgram.Locate();
         if (exe == null)
         {
             return false;
@@ -88,7 +88,7 @@ internal static class bx
             host.Exited += (sender, e) => ui.Post(delegate { foreach (CefView view in new List<CefView>(views.Values)) view.OnViewLost(); views.Clear(); }, null);
             host.Start();
             host.BeginOutputReadLine();
-            System.Windows.Forms.Application.ApplicationExit += delegate { agu(new HostMessage { Type = HostProtocol.Quit }); };
+            System.Windows.Forms.Application.ApplicationExit += delegate { Send(new HostMessage { Type = HostProtocol.Quit }); };
             return true;
         }
         catch (Exception ex)
@@ -119,23 +119,23 @@ internal static class bx
 }
 
 /// <summary>Where the Chromium host program is.</summary>
-internal static class cn
+internal static class HostProgram
 {
     internal const string HostExe = "ElneTia.Host.exe";
 
     /// <summary>The host program beside the add-on, or null when it is not installed.</summary>
-    internal static string amm()
+    internal static string Locate()
     {
-        string path = Path.Combine(Path.GetDirectoryName(typeof(cn).Assembly.Location), HostExe);
+        string path = Path.Combine(Path.GetDirectoryName(typeof(HostProgram).Assembly.Location), HostExe);
         return File.Exists(path) ? path : null;
     }
 }
 
 /// <summary>Links the page hands out of the view: web addresses only, opened by the user's browser.</summary>
-internal static class cs
+internal static class PageLinks
 {
     /// <summary>Opens the link; false when it is not a web address.</summary>
-    internal static bool aob(string url)
+    internal static bool Open(string url)
     {
         Uri uri;
         if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttps && uri.Scheme != Uri.UriSchemeHttp))
@@ -147,8 +147,8 @@ internal static class cs
     }
 
     /// <summary>Downloads from the link, through the browser.</summary>
-    internal static bool aoc(string url)
+    internal static bool Download(string url)
     {
-        return aob(url);
+        return Open(url);
     }
 }

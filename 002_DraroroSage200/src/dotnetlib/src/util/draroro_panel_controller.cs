@@ -39,13 +39,13 @@ internal static class DraroroPanelController
     private static Panel hostPanel;
     private static Splitter splitter;
     private static Label headerLabel;
-    private static bs session;
+    private static AgentSession session;
     private static string currentFormKey;
     private static string mainFormKey;
     private static Timer rebindTimer;
-    private static cg floatingWindow;
+    private static FloatingAgentWindow floatingWindow;
     private static Form currentForm;
-    private static bo currentInfo;
+    private static AttachInfo currentInfo;
     private static Color headerBackColor;
     private static Color headerForeColor;
 
@@ -53,12 +53,11 @@ internal static class DraroroPanelController
     internal static bool BrowserFailed;
     private static readonly Sage.Common.Logging.ILogger Logger = Sage.Common.Logging.LoggingManager.GetLoggerForCurrentType();
 
-    internal static cg FloatingWindow
+    internal static FloatingAgentWindow FloatingWindow
     {
         get
         {
-            var window = floatingWindow;
-            if (window != null && !floatingWindow.IsDisposed)
+            if (floatingWindow != null && !floatingWindow.IsDisposed)
             {
                 return floatingWindow;
             }
@@ -86,11 +85,11 @@ internal static class DraroroPanelController
     internal static Panel AgentPanel => agentPanel;
 
     /// <summary>The current agent session.</summary>
-    internal static bs Session => session;
+    internal static AgentSession Session => session;
 
     // Mounts the agent on a form that has Sage's object-search panel; returns
     // false when no surface can be added.
-    public static bool Attach(Form form, bo ctrlInfo)
+    public static bool Attach(Form form, AttachInfo ctrlInfo)
     {
         var control = FindSearchPanel(form);
         if (control == null)
@@ -99,7 +98,7 @@ internal static class DraroroPanelController
             return false;
         }
 
-        if (!bs.afd())
+        if (!AgentSession.IsHostAvailable())
         {
             return false;
         }
@@ -112,12 +111,12 @@ internal static class DraroroPanelController
         headerLabel.Text = "Draroro AI";
         currentForm = form;
         currentInfo = ctrlInfo;
-        currentFormKey = ctrlInfo.ela;
-        mainFormKey = ctrlInfo.elb;
+        currentFormKey = ctrlInfo.FormKey;
+        mainFormKey = ctrlInfo.Database;
         StartRebindTimer();
         if (session == null)
         {
-            session = new bs("ElneTiaChat", new Action(OnSessionClosed));
+            session = new AgentSession("ElneTiaChat", new Action(OnSessionClosed));
         }
 
         if (ReadMode() == ModeFloating)
@@ -135,15 +134,15 @@ internal static class DraroroPanelController
             splitter.Visible = true;
             ArrangeChildren(control);
             control.PerformLayout();
-            session.aee(hostPanel);
+            session.Attach(hostPanel);
             if (FloatingWindow != null)
             {
                 FloatingWindow.Hide();
             }
         }
 
-        session.aef(ctrlInfo.ekz, ctrlInfo.elc, ctrlInfo.elb);
-        session.aeg();
+        session.Navigate(ctrlInfo.PageUrl, ctrlInfo.Site, ctrlInfo.Database);
+        session.Focus();
         return true;
     }
 
@@ -151,8 +150,7 @@ internal static class DraroroPanelController
     // keeping the session.
     public static void Undock()
     {
-        var mode = ModeFloating;
-        SaveMode(mode);
+        SaveMode(ModeFloating);
         if (currentForm != null && currentInfo != null)
         {
             Attach(currentForm, currentInfo);
@@ -163,8 +161,7 @@ internal static class DraroroPanelController
     public static void DockAgent()
     {
         SaveFloatBounds();
-        var mode = ModeDocked;
-        SaveMode(mode);
+        SaveMode(ModeDocked);
         if (currentForm != null && currentInfo != null)
         {
             Attach(currentForm, currentInfo);
@@ -181,7 +178,7 @@ internal static class DraroroPanelController
         }
     }
 
-    internal static void OnFloatingClosed(cg window)
+    internal static void OnFloatingClosed(FloatingAgentWindow window)
     {
         if (!ReferenceEquals(floatingWindow, window))
         {
@@ -193,7 +190,7 @@ internal static class DraroroPanelController
         // as it is.
         if (session != null)
         {
-            session.aei();
+            session.Close();
         }
 
         session = null;
@@ -203,7 +200,7 @@ internal static class DraroroPanelController
     {
         if (FloatingWindow == null)
         {
-            floatingWindow = new cg(form, GetFloatingBounds(form), headerBackColor, headerForeColor, new Action(DockAgent), new Action(SaveFloatBounds));
+            floatingWindow = new FloatingAgentWindow(form, GetFloatingBounds(form), headerBackColor, headerForeColor, new Action(DockAgent), new Action(SaveFloatBounds));
             Logger.Info("Opening floating agent window.");
         }
 
@@ -212,12 +209,12 @@ internal static class DraroroPanelController
             floatingWindow.Show(form);
         }
 
-        session.aee(floatingWindow.els);
+        session.Attach(floatingWindow.HostPanel);
         floatingWindow.Activate();
     }
 
     // Remembered bounds win only while at least 100x60 of the window lies on
-    // some monitor (AC-6: monitors change).
+    // some monitor (monitors change).
     private static Rectangle GetFloatingBounds(Form form)
     {
         if (TryReadFloatBounds(out var saved))
@@ -264,7 +261,7 @@ internal static class DraroroPanelController
     {
         if (session != null)
         {
-            session.aeh(text);
+            session.Deliver(text);
         }
     }
 
@@ -324,13 +321,13 @@ internal static class DraroroPanelController
             if (!agentPanel.IsDisposed)
             {
                 var form = agentPanel.FindForm();
-                bp.zz(form, currentFormKey);
+                SagePanelSide.FallBackToBrowser(form, currentFormKey);
                 return;
             }
             break;
         }
 
-        bp.zz(null, currentFormKey);
+        SagePanelSide.FallBackToBrowser(null, currentFormKey);
     }
 
     private static void StartRebindTimer()
@@ -341,9 +338,7 @@ internal static class DraroroPanelController
         }
 
         rebindTimer = new Timer();
-        var timer = rebindTimer;
-        int interval = 2000;
-        timer.Interval = interval;
+        rebindTimer.Interval = 2000;
         rebindTimer.Tick += (object sender, EventArgs e) =>
         {
             if (BrowserFailed)
@@ -356,21 +351,21 @@ internal static class DraroroPanelController
                 return;
             }
 
-            if (session != null && session.elm)
+            if (session != null && session.IsNavigating)
             {
                 return;
             }
 
             try
             {
-                string mainForm = bp.zq();
+                string mainForm = SagePanelSide.ActiveDatabase();
                 if (mainForm == null || string.Equals(mainForm, mainFormKey, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
                 Logger.Info("Main Sage form changed; rebinding the open Draroro AI conversation.");
                 mainFormKey = mainForm;
-                bp.zp(agentPanel.FindForm());
+                SagePanelSide.Reopen(agentPanel.FindForm());
             }
             catch (Exception ex)
             {

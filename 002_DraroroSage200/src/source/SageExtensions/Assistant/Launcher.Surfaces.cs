@@ -51,7 +51,7 @@ namespace Draroro.Sage200.Assistant
     {
         internal static bool Open(Form SageForm, LaunchContext Context)
         {
-            return DraroroPanelController.Attach(SageForm, new bo { ekz = Context.SurfaceUrl, ela = SageForm.GetType().FullName, elb = Context.Database, elc = Context.ContextSite });
+            return DraroroPanelController.Attach(SageForm, new AttachInfo { PageUrl = Context.SurfaceUrl, FormKey = SageForm.GetType().FullName, Database = Context.Database, Site = Context.ContextSite });
         }
 
         internal static void SendRecord(string RecordJson) => DraroroPanelController.SendToSession(RecordJson);
@@ -63,7 +63,7 @@ namespace Draroro.Sage200.Assistant
     /// <summary>The assistant in a window of its own beside a modal dialog, one per dialog, closed with it</summary>
     internal static class DialogPanelHost
     {
-        static readonly Dictionary<Form, bs> Sessions = new Dictionary<Form, bs>();
+        static readonly Dictionary<Form, AgentSession> Sessions = new Dictionary<Form, AgentSession>();
 
         internal static bool Open(Form Dialog, LaunchContext Context)
         {
@@ -71,22 +71,22 @@ namespace Draroro.Sage200.Assistant
             var Width = Math.Min(Launcher.DockPanelOpenWidth, Area.Right - Dialog.Right);
             if (Width < Launcher.DialogPanelMinWidth) return false;
 
-            cg Window = null;
-            var Session = new bs("ElneTiaDialog", () => Window?.Close());
-            Window = new cg(Dialog, new Rectangle(Dialog.Right, Dialog.Top, Width, Dialog.Height), SystemColors.Control, SystemColors.ControlText, () => { }, () => { });
-            Window.FormClosed += (sender, e) => { Session.aei(); Sessions.Remove(Dialog); };
+            FloatingAgentWindow Window = null;
+            var Session = new AgentSession("ElneTiaDialog", () => Window?.Close());
+            Window = new FloatingAgentWindow(Dialog, new Rectangle(Dialog.Right, Dialog.Top, Width, Dialog.Height), SystemColors.Control, SystemColors.ControlText, () => { }, () => { });
+            Window.FormClosed += (sender, e) => { Session.Close(); Sessions.Remove(Dialog); };
             Dialog.FormClosed += (sender, e) => Window.Close();
             Sessions[Dialog] = Session;
             Window.Show(Dialog);
-            Session.aee(Window.els);
-            Session.aef(Context.SurfaceUrl, Context.ContextSite, Context.Database);
+            Session.Attach(Window.HostPanel);
+            Session.Navigate(Context.SurfaceUrl, Context.ContextSite, Context.Database);
             return true;
         }
 
         internal static void SendRecord(Form Dialog, string RecordJson)
         {
-            bs Session;
-            if (Sessions.TryGetValue(Dialog, out Session)) Session.aeh(RecordJson);
+            AgentSession Session;
+            if (Sessions.TryGetValue(Dialog, out Session)) Session.Deliver(RecordJson);
         }
     }
 }
