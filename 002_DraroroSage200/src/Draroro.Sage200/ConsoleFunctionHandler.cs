@@ -180,7 +180,7 @@ namespace Draroro.Sage200
             finally
             {
                 NLog.LogManager.Flush();
-                bool resultsEmail = false;
+                bool suppressResultsEmail = false;
                 if (Function != null)
                 {
                     try
@@ -196,7 +196,7 @@ namespace Draroro.Sage200
                             AlwaysSendEmail = true;
                         }
 
-                        resultsEmail = Function.SuppressResultsEmail;
+                        suppressResultsEmail = Function.SuppressResultsEmail;
                     }
                     catch (Exception ex)
                     {
@@ -207,7 +207,7 @@ namespace Draroro.Sage200
 
                 string functionName = Function == null ? "[Null Function]" : Function.DisplayName;
 
-                if (resultsEmail)
+                if (suppressResultsEmail)
                 {
                     if (File.Exists(logFilenames[1]) || AlwaysSendEmail)
                     {

@@ -22,19 +22,19 @@ namespace Draroro.Sage200
     {
         private const int uiPulseMs = 50;
         private const int reportMs = 50;
-        private readonly ProgressHelper h;
-        private readonly IProgress<ProgressInfo> p;
-        private readonly Stopwatch w1 = Stopwatch.StartNew();
-        private readonly Stopwatch w2 = Stopwatch.StartNew();
+        private readonly ProgressHelper indicator;
+        private readonly IProgress<ProgressInfo> reporter;
+        private readonly Stopwatch pumpWatch = Stopwatch.StartNew();
+        private readonly Stopwatch reportWatch = Stopwatch.StartNew();
         private string lastMessage;
         private int total;
         private int done;
 
         public ProgressScope(IProgress<ProgressInfo> progress)
         {
-            p = progress;
+            reporter = progress;
             if (progress == null)
-                h = new ProgressHelper();
+                indicator = new ProgressHelper();
         }
 
         public void Show(int Total, string Message)
@@ -42,55 +42,55 @@ namespace Draroro.Sage200
             total = Total;
             lastMessage = Message;
             done = 0;
-            h?.ShowProgressIndicator(Total, Message);
-            p?.Report(new ProgressInfo(Message, Total > 0 ? 0 : default(int?)));
+            indicator?.ShowProgressIndicator(Total, Message);
+            reporter?.Report(new ProgressInfo(Message, Total > 0 ? 0 : default(int?)));
         }
         public void Update(string Message)
         {
             lastMessage = Message;
-            h?.UpdateProgressIndicator(Message);
-            p?.Report(new ProgressInfo(Message, total > 0 ? (done * 100 / total) : default(int?)));
+            indicator?.UpdateProgressIndicator(Message);
+            reporter?.Report(new ProgressInfo(Message, total > 0 ? (done * 100 / total) : default(int?)));
         }
         public void Increment()
         {
             done++;
-            if (h != null)
-                h.IncrementProgressIndicator();
+            if (indicator != null)
+                indicator.IncrementProgressIndicator();
             else
             {
-                if (done != 1 && done != total && w2.ElapsedMilliseconds < reportMs)
+                if (done != 1 && done != total && reportWatch.ElapsedMilliseconds < reportMs)
                     return;
                 
-                w2.Restart();
+                reportWatch.Restart();
             }
-            p?.Report(new ProgressInfo($"{lastMessage} ({done} of {total})", total > 0 ? (done * 100 / total) : default(int?)));
+            reporter?.Report(new ProgressInfo($"{lastMessage} ({done} of {total})", total > 0 ? (done * 100 / total) : default(int?)));
         }
         public void Set(int Done, string Message)
         {
             lastMessage = Message;
-            if (h != null)
+            if (indicator != null)
             {
                 while (done < Done)
                 {
-                    h.IncrementProgressIndicator();
+                    indicator.IncrementProgressIndicator();
                     done++;
                 }
-                h.UpdateProgressIndicator(Message);
+                indicator.UpdateProgressIndicator(Message);
             }
             else
                 done = Done;
 
-            p?.Report(new ProgressInfo(Message, total > 0 ? (done * 100 / total) : default(int?)));
+            reporter?.Report(new ProgressInfo(Message, total > 0 ? (done * 100 / total) : default(int?)));
         }
 
         public void Pump()
         {
-            if (w1.ElapsedMilliseconds < uiPulseMs) return;
-            w1.Restart();
+            if (pumpWatch.ElapsedMilliseconds < uiPulseMs) return;
+            pumpWatch.Restart();
             if (System.Windows.Forms.Application.MessageLoop)
                 System.Windows.Forms.Application.DoEvents();
         }
 
-        public void Dispose() => h?.Dispose();
+        public void Dispose() => indicator?.Dispose();
     }
 }

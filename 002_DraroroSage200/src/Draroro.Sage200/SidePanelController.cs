@@ -166,8 +166,7 @@ namespace Draroro.Sage200
             Form.Resize += (s, e) =>
             {
                 int width = Form.Width;
-                int prefWidth = preferredWidth;
-                while (width < prefWidth)
+                while (width < preferredWidth)
                 {
                     if (sidePanel.Visible)
                         Form.Width = preferredWidth;

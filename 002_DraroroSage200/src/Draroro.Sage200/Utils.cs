@@ -313,11 +313,11 @@ namespace Draroro.Sage200
 
         public static Sage.Accounting.Common.NominalSpecification GetNominalSpecification(long NominalKey)
         {
-            var nominalCode = Sage.Accounting.NominalLedger.NominalCodesFactory.Factory.CreateNew();
-            nominalCode.Query.Filters.Add(new Sage.ObjectStore.Filter("NominalCodeID", NominalKey));
-            nominalCode.Find();
+            var nominalCodes = Sage.Accounting.NominalLedger.NominalCodesFactory.Factory.CreateNew();
+            nominalCodes.Query.Filters.Add(new Sage.ObjectStore.Filter("NominalCodeID", NominalKey));
+            nominalCodes.Find();
 
-            var item = nominalCode.First;
+            var item = nominalCodes.First;
             if (item != null)
             {
                 return item.NominalSpecification;

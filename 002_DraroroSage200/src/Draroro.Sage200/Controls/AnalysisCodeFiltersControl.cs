@@ -12,7 +12,7 @@ namespace Draroro.Sage200.Controls
 {
   public class AnalysisCodeFiltersControl : UserControl
   {
-    private PersistentObject vobj;
+    private PersistentObject entity;
     private string EntityType;
     private AnalysisCodeMappingFriendlyClassNameEnum AnalysisCodeClass;
     private AnalysisCodes Analysis;
@@ -73,17 +73,17 @@ namespace Draroro.Sage200.Controls
       string EntityType,
       AnalysisCodeMappingFriendlyClassNameEnum AnalysisCodeClass)
     {
-      this.vobj = Entity;
+      this.entity = Entity;
       this.EntityType = EntityType;
       this.AnalysisCodeClass = AnalysisCodeClass;
 
-      this.Analysis = new AnalysisCodes(AnalysisCodeClass, vobj.PrimaryKey.GetLong());
+      this.Analysis = new AnalysisCodes(AnalysisCodeClass, entity.PrimaryKey.GetLong());
       this.AnalysisCodeGrid.DataSource = Analysis;
     }
 
     public void Save()
     {
-      Analysis.Save(vobj.PrimaryKey.GetLong(), EntityType, AnalysisCodeClass);
+      Analysis.Save(entity.PrimaryKey.GetLong(), EntityType, AnalysisCodeClass);
     }
 
     private void AnalysisCodeGrid_ItemActivate(object sender, ListItemEventArgs e)
@@ -92,8 +92,7 @@ namespace Draroro.Sage200.Controls
       {
         if (e.Item >= 0)
         {
-          var SelectedItem = AnalysisCodeGrid.Items[e.Item].DataSource as AnalysisCode;
-          AnalysisCode item = SelectedItem;
+          AnalysisCode item = AnalysisCodeGrid.Items[e.Item].DataSource as AnalysisCode;
           AnalysisCodeValues values = item.Values;
           if (values != null && values.Count > 1)
           {

@@ -94,14 +94,14 @@ namespace Draroro.Sage200.Controls
 
         private void StockItemLookup_PopupItemSelected(object sender, PopupItemSelectedEventArgs e)
         {
-            StockItemLookupSelectedEventArgs args1 = new StockItemLookupSelectedEventArgs();
-            StockItem item1 = e.DataSource as Sage.Accounting.Stock.StockItem;
-            if (item1 != null)
+            StockItemLookupSelectedEventArgs args = new StockItemLookupSelectedEventArgs();
+            StockItem stockItem = e.DataSource as Sage.Accounting.Stock.StockItem;
+            if (stockItem != null)
             {
-                this.miStockItem = item1;
-                args1.StockItem = this.miStockItem;
+                this.miStockItem = stockItem;
+                args.StockItem = this.miStockItem;
             }
-            this.OnStockItemSelected(args1);
+            this.OnStockItemSelected(args);
         }
 
         private void OnStockItemSelected(StockItemLookupSelectedEventArgs e)
@@ -131,12 +131,12 @@ namespace Draroro.Sage200.Controls
         {
             get
             {
-                string text1 = "";
+                string text = "";
                 if (this.StockItem != null)
                 {
-                    text1 = this.StockItem.Code;
+                    text = this.StockItem.Code;
                 }
-                return text1;
+                return text;
             }
             set
             {

@@ -10,8 +10,7 @@ namespace Draroro.Sage200.Coordinators
 		{
 			try
 			{
-				String LogData = ("Starting Proving balances console application.");
-				Log.Info(LogData);
+				Log.Info("Starting Proving balances console application.");
 				Boolean ForceClear = false;
 				ClearDisconnectedLoginsCoordinator.ClearDisconnectedLogins(ForceClear);
 				List<String> ArrayLogData = Process();

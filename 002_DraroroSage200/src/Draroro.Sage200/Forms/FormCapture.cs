@@ -82,7 +82,7 @@ namespace Draroro.Sage200.Forms
 
         public static void Save(Form Form, string FileName)
         {
-            Point shape;
+            Point location;
             double opacity;
             int invisible;
             IntPtr hdc;
@@ -95,7 +95,7 @@ namespace Draroro.Sage200.Forms
 
             using (Bitmap image = new Bitmap(Form.Width, Form.Height))
             {
-                shape = Form.Location;
+                location = Form.Location;
                 opacity = Form.Opacity;
                 try
                 {
@@ -116,7 +116,7 @@ namespace Draroro.Sage200.Forms
                 finally
                 {
                     // restore before the final frame read, or that reads the off screen bounds
-                    Form.Location = shape;
+                    Form.Location = location;
                     SetWindowLong(Form.Handle, GWL_EXSTYLE, GetWindowLong(Form.Handle, GWL_EXSTYLE) & ~WS_EX_TRANSPARENT);
                     Form.Opacity = opacity;
                 }
@@ -156,11 +156,11 @@ namespace Draroro.Sage200.Forms
         {
             try
             {
-                RECT shape;
-                RECT invisible;
-                bool got = GetWindowRect(Form.Handle, out shape);
-                if (got && DwmGetWindowAttribute(Form.Handle, 9, out invisible, Marshal.SizeOf(typeof(RECT))) == 0)
-                    return Math.Max(0, invisible.Left - shape.Left);
+                RECT window;
+                RECT frame;
+                bool got = GetWindowRect(Form.Handle, out window);
+                if (got && DwmGetWindowAttribute(Form.Handle, 9, out frame, Marshal.SizeOf(typeof(RECT))) == 0)
+                    return Math.Max(0, frame.Left - window.Left);
             }
             catch (Exception) { }
             return 0;
@@ -195,7 +195,7 @@ namespace Draroro.Sage200.Forms
 
         static void AnswerDialogs()
         {
-            EnumThreadWindows((int)GetCurrentThreadId(), delegate (IntPtr dialog, IntPtr p)
+            EnumThreadWindows(GetCurrentThreadId(), delegate (IntPtr dialog, IntPtr p)
             {
                 // only standard dialog boxes, each one handled once
                 if (ClassName(dialog) != "#32770" || !handled.Add(dialog))
@@ -220,9 +220,9 @@ namespace Draroro.Sage200.Forms
 
                 string answer = (PreferYes ? new[] { "Yes", "OK", "Close", "Retry" } : new[] { "Close", "Retry", "OK", "No" })
                     .FirstOrDefault(b => buttons.ContainsKey(b));
-                string text2 = string.Join(" ", texts);
-                Dialogs.Add(text2);
-                Log.Info("Dialog [" + (answer ?? "0") + "] " + text2.Replace("\r", " ").Replace("\n", " "));
+                string dialogText = string.Join(" ", texts);
+                Dialogs.Add(dialogText);
+                Log.Info("Dialog [" + (answer ?? "0") + "] " + dialogText.Replace("\r", " ").Replace("\n", " "));
 
                 if (answer != null)
                     PostMessage(buttons[answer], BM_CLICK, IntPtr.Zero, IntPtr.Zero);

@@ -92,20 +92,20 @@ namespace Draroro.Sage200.Harness
 		private static void Process(string[] args, bool create)
 		{
 			var warehouse = WarehouseInternal(args[0]);
-			var reorder = args[1].ToLowerInvariant();
-			int n = reorder == "all" ? 2 : 3;
+			var selection = args[1].ToLowerInvariant();
+			int n = selection == "all" ? 2 : 3;
 			var levels = new decimal[3];
 			for (int i = 0; i < 3; i++) levels[i] = args.Length > n + i ? decimal.Parse(args[n + i], CultureInfo.InvariantCulture) : 0;
 			var processor = new CreateWarehouseItemsCoordinator(warehouse.Warehouse, levels[0], levels[1], levels[2]);
 			var stopwatch = Stopwatch.StartNew();
-			switch (reorder)
+			switch (selection)
 			{
 				case "all": processor.LoadAllItems(); break;
 				case "group": processor.LoadProductGroup(ProductGroupInternal(args[2])); break;
 				case "file": processor.LoadFile(args[2]); break;
 				default: throw new System.ApplicationException("Expected all, group or file");
 			}
-			Console.WriteLine($"{processor.Items.Count} items, {warehouse.Name}, {reorder}, {stopwatch.ElapsedMilliseconds}ms, {processor.Errors.Count} errors, {levels[0]:n3}/{levels[1]:n3}/{levels[2]:n3}");
+			Console.WriteLine($"{processor.Items.Count} items, {warehouse.Name}, {selection}, {stopwatch.ElapsedMilliseconds}ms, {processor.Errors.Count} errors, {levels[0]:n3}/{levels[1]:n3}/{levels[2]:n3}");
 			foreach (var item in processor.Items.Take(10)) Console.WriteLine($"  {item.Code} {item.StockItem} {Decimal(item.ReorderLevel)}/{Decimal(item.MinimumLevel)}/{Decimal(item.MaximumLevel)}");
 			if (processor.Items.Count > 10) Console.WriteLine($"  and {processor.Items.Count - 10} more");
 			foreach (var error in processor.Errors) Console.WriteLine("  " + error.Reference + ": " + error.Message);
@@ -147,10 +147,10 @@ namespace Draroro.Sage200.Harness
 			return items.Count;
 		}
 
-		private static void ShowItems(string warehouse, List<string> codes)
+		private static void ShowItems(string name, List<string> codes)
 		{
-			var warehouseName = WarehouseInternal(warehouse);
-			Console.WriteLine($"{warehouseName.Name}, number {warehouseName.Warehouse}, {CountItemsInternal(warehouseName)} items");
+			var warehouse = WarehouseInternal(name);
+			Console.WriteLine($"{warehouse.Name}, number {warehouse.Warehouse}, {CountItemsInternal(warehouse)} items");
 			foreach (var code in codes)
 			{
 				var stockItems = new StockItems();
@@ -158,7 +158,7 @@ namespace Draroro.Sage200.Harness
 				stockItems.Find();
 				if (stockItems.First == null) { Console.WriteLine($"  {code} isn't a stock item"); continue; }
 				var items = new WarehouseItems();
-				items.Query.Filters.Add(new Filter("Warehouse", warehouseName.Warehouse));
+				items.Query.Filters.Add(new Filter("Warehouse", warehouse.Warehouse));
 				items.Query.Filters.Add(new Filter("StockItem", stockItems.First.Item));
 				items.Find();
 				var item = items.First;

@@ -48,10 +48,10 @@ namespace Draroro.Sage200.Harness
         /// <param name="Arguments">The list of arguments being passed to the application</param>
         public override void Start(string[] Arguments)
         {
-            string lower = (Arguments != null && Arguments.Length > 0 ? Arguments[0].ToLowerInvariant() : "");
+            string command = (Arguments != null && Arguments.Length > 0 ? Arguments[0].ToLowerInvariant() : "");
             string[] tail = Arguments == null ? new string[0] : Arguments.Skip(1).ToArray();
 
-            switch (lower)
+            switch (command)
             {
                 case "documentation-form":
                     DocumentForm(tail);
@@ -112,7 +112,7 @@ namespace Draroro.Sage200.Harness
 
         #region Check result helpers
 
-        private void NotOK(bool condition, string message)
+        private void Check(bool condition, string message)
         {
             if (condition)
             {
@@ -598,7 +598,7 @@ namespace Draroro.Sage200.Harness
                         child = hit.GetChildAtPoint(hit.PointToClient(point), GetChildAtPointSkip.Invisible);
                     }
 
-                    NotOK(hit == checkBox, "Click on the check box reaches " + hit.GetType().Name + " '" + hit.Name + "'");
+                    Check(hit == checkBox, "Click on the check box reaches " + hit.GetType().Name + " '" + hit.Name + "'");
 
                     form.Close();
                 }
@@ -674,7 +674,7 @@ namespace Draroro.Sage200.Harness
                 "\"ITEM/003\",\"ORDER-003\"",
             });
 
-            Func<Form>[] stockTakeImports = new Func<Form>[]
+            Func<Form>[] multipleOrdersForms = new Func<Form>[]
             {
                 () => new CancelMultipleOrdersForm(),
                 () => new RecalculateMultipleOrdersForm(),
@@ -682,7 +682,7 @@ namespace Draroro.Sage200.Harness
                 () => new ClearAndRecalcuateOrderLinePricesForm(),
             };
 
-            foreach (var create in stockTakeImports)
+            foreach (var create in multipleOrdersForms)
             {
                 var answer = true;
                 string name = null;
@@ -697,7 +697,7 @@ namespace Draroro.Sage200.Harness
                     }
                 });
 
-                NotOK(
+                Check(
                     !answer && FormCapture.Dialogs.Count == 1,
                     $"{name} doesn't work with order numbers {FormCapture.Dialogs.FirstOrDefault()}");
             }
@@ -714,7 +714,7 @@ namespace Draroro.Sage200.Harness
                     }
                 });
 
-                NotOK(
+                Check(
                     !answer && FormCapture.Dialogs.Count == 1,
                     $"File containing part numbers instead of order numbers was accepted {FormCapture.Dialogs.FirstOrDefault()}");
             }
@@ -730,7 +730,7 @@ namespace Draroro.Sage200.Harness
 
                 FormCapture.Run(() => answer = (bool)InvokeMethod(null, typeof(SettingsForm), "CheckImportFile", path2, question));
 
-                NotOK(
+                Check(
                     !answer && FormCapture.Dialogs.Count == 1 && FormCapture.Dialogs[0].Contains("Correct order number(s)"),
                     $"Bad file format not detected {FormCapture.Dialogs.FirstOrDefault()}");
             }
@@ -761,9 +761,9 @@ namespace Draroro.Sage200.Harness
             var items = new StockItems();
             items.Find();
 
-            var items2 = Path.Combine(Path.GetTempPath(), "StockCreate.txt");
+            var itemsPath = Path.Combine(Path.GetTempPath(), "StockCreate.txt");
 
-            File.WriteAllLines(items2, new[]
+            File.WriteAllLines(itemsPath, new[]
             {
                 "\"ItemCode\"",
             }.Concat(items.Cast<StockItem>().Take(2).Select(i => $"\"{i.Code}\"")));
@@ -785,7 +785,7 @@ namespace Draroro.Sage200.Harness
                 f =>
                 {
                     GetPrivateField<RadioButton>(f, "_rbFromTextFile").Checked = true;
-                    SetText(f, "_tbFromTextFile", items2);
+                    SetText(f, "_tbFromTextFile", itemsPath);
 
                     var tbw = GetPrivateField<object>(f, "_tbwForTextFile");
                     tbw.GetType().GetProperty("SelectedWarehouse").SetValue(tbw, warehouse);
@@ -819,7 +819,7 @@ namespace Draroro.Sage200.Harness
                 }
             });
 
-            NotOK(
+            Check(
                 FormCapture.Dialogs.Count == 1,
                 $"{name} should show one message, showed: {string.Join(", ", FormCapture.Dialogs)}");
         }

@@ -173,15 +173,15 @@ namespace Draroro.Sage200.Harness
             var values = new string[s_AddressBoxNames.Length];
             for (int addressLineNumber = 0; addressLineNumber < s_AddressBoxNames.Length; addressLineNumber++)
             {
-                Control c1 = FindControl(form, s_AddressBoxNames[addressLineNumber]);
-                Control c2 = FindControl(form, "lbl" + char.ToUpperInvariant(s_AddressBoxNames[addressLineNumber][0]) + s_AddressBoxNames[addressLineNumber].Substring(1));
-                if (c2 != null && c2.Visible)
+                Control box = FindControl(form, s_AddressBoxNames[addressLineNumber]);
+                Control label = FindControl(form, "lbl" + char.ToUpperInvariant(s_AddressBoxNames[addressLineNumber][0]) + s_AddressBoxNames[addressLineNumber].Substring(1));
+                if (label != null && label.Visible)
                 {
-                    values[addressLineNumber] = c2.Text;
+                    values[addressLineNumber] = label.Text;
                 }
-                else if (c1 != null && c1.Visible)
+                else if (box != null && box.Visible)
                 {
-                    values[addressLineNumber] = c1.Text;
+                    values[addressLineNumber] = box.Text;
                 }
                 else
                 {
@@ -208,9 +208,9 @@ namespace Draroro.Sage200.Harness
 
         private HashSet<long> GetCreditDbKeys()
         {
-            var names = (HashSet<long>)assembly.GetType(InMemoryDataProxyTypeName, true).GetMethod("GetCreditDbKeys").Invoke(null, null);
-            Log.Info($"In-memory theme fake info :: keys: {names.Count}");
-            return names;
+            var keys = (HashSet<long>)assembly.GetType(InMemoryDataProxyTypeName, true).GetMethod("GetCreditDbKeys").Invoke(null, null);
+            Log.Info($"In-memory theme fake info :: keys: {keys.Count}");
+            return keys;
         }
 
         private void RunListForm(Action<Form, Sage.ObjectStore.Controls.List> body)
@@ -258,12 +258,12 @@ namespace Draroro.Sage200.Harness
         private bool ShowContent(Form form, Sage.ObjectStore.Controls.List list)
         {
             assembly.GetType(InMemoryDataProxyTypeName, true).GetMethod("SetCacheEnabled").Invoke(null, new object[] { false });
-            Point originalBounds = form.Location;
+            Point originalLocation = form.Location;
             form.Opacity = 0.01;
             form.Location = new Point(0, 0);
             form.Invalidate(true);
             bool loaded = SpinUntil(() => IsContentLoaded(list), 15);
-            form.Location = originalBounds;
+            form.Location = originalLocation;
             form.Opacity = 1;
             if (!loaded)
             {

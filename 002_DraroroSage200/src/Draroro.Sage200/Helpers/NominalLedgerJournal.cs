@@ -42,30 +42,30 @@ namespace Draroro.Sage200.Helpers
 
         public long Post()
         {
-            var njdtl = NominalManualJournalInstrumentFactory.Factory.CreateNew();
-            njdtl.InstrumentItemNarrative = InstrumentNo;
-            njdtl.BatchReference = InstrumentNo;
-            njdtl.InstrumentDate = InstrumentDate;
+            var journal = NominalManualJournalInstrumentFactory.Factory.CreateNew();
+            journal.InstrumentItemNarrative = InstrumentNo;
+            journal.BatchReference = InstrumentNo;
+            journal.InstrumentDate = InstrumentDate;
 
             foreach (var item in AnalysisItems)
             {
-                var nje = njdtl.CreateNewInstrumentItem();
-                nje.NominalSpecification = item.NominalSpecification;
+                var journalItem = journal.CreateNewInstrumentItem();
+                journalItem.NominalSpecification = item.NominalSpecification;
 
-                nje.TaxType = item.TaxType;
-                nje.TaxCode = item.TaxCode;
-                nje.Narrative = InstrumentNo;
+                journalItem.TaxType = item.TaxType;
+                journalItem.TaxCode = item.TaxCode;
+                journalItem.Narrative = InstrumentNo;
 
                 if (item.Value < 0)
-                    nje.CreditAmount = Math.Abs(item.Value);
+                    journalItem.CreditAmount = Math.Abs(item.Value);
                 else
-                    nje.DebitAmount = Math.Abs(item.Value);
+                    journalItem.DebitAmount = Math.Abs(item.Value);
             }
 
-            njdtl.Validate();
-            njdtl.Update();
+            journal.Validate();
+            journal.Update();
 
-            return njdtl.PostingReference.URN;
+            return journal.PostingReference.URN;
         }
     }
 

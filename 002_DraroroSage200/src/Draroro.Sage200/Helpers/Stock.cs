@@ -13,12 +13,12 @@ namespace Draroro.Sage200.Helpers
 {
     public class Stock
     {
-        public static void CreateStockItemWarehouseLocation(DbKey StockItemDbKey, DbKey WarehouseDbKey, decimal ReorderLevel, decimal MinimumLevel, decimal MaximimumLevel)
+        public static void CreateStockItemWarehouseLocation(DbKey StockItemDbKey, DbKey WarehouseDbKey, decimal ReorderLevel, decimal MinimumLevel, decimal MaximumLevel)
         {
-            AddStockItemToWarehouse(StockItemDbKey, WarehouseDbKey, ReorderLevel, MinimumLevel, MaximimumLevel);
+            AddStockItemToWarehouse(StockItemDbKey, WarehouseDbKey, ReorderLevel, MinimumLevel, MaximumLevel);
         }
 
-        public static bool AddStockItemToWarehouse(DbKey StockItemDbKey, DbKey WarehouseDbKey, decimal ReorderLevel, decimal MinimumLevel, decimal MaximimumLevel)
+        public static bool AddStockItemToWarehouse(DbKey StockItemDbKey, DbKey WarehouseDbKey, decimal ReorderLevel, decimal MinimumLevel, decimal MaximumLevel)
         {
             bool result = false;
             BinItem BinItem = null;
@@ -42,7 +42,7 @@ namespace Draroro.Sage200.Helpers
                 WarehouseItem.Item = StockItem;
                 WarehouseItem.ReorderLevel = ReorderLevel;
                 WarehouseItem.MinimumLevel = MinimumLevel;
-                WarehouseItem.MaximumLevel = MaximimumLevel;
+                WarehouseItem.MaximumLevel = MaximumLevel;
 
                 using (var trans = new PersistentObjectTransaction())
                 {
@@ -128,14 +128,14 @@ namespace Draroro.Sage200.Helpers
             Query.Filters.Add(new Filter("Warehouse2.DbKey", WarehouseItem.ItemDbKey));
             Query.Filters.Add(new Filter("Warehouse1.DbKey", WarehouseItem.WarehouseDbKey));
 
-            Sage.Accounting.Stock.Views.BinItemWarehouseViews Query1 = new Sage.Accounting.Stock.Views.BinItemWarehouseViews();
-            Query1.Find(Query);
+            Sage.Accounting.Stock.Views.BinItemWarehouseViews BinItemViews = new Sage.Accounting.Stock.Views.BinItemWarehouseViews();
+            BinItemViews.Find(Query);
 
-            Sage.Accounting.Stock.Views.BinItemWarehouseView Enty = Query1.First;
-            if (Enty != null)
+            Sage.Accounting.Stock.Views.BinItemWarehouseView Entry = BinItemViews.First;
+            if (Entry != null)
             {
                 StockDiscoveryGoodsInMovementActivity.StockItem = WarehouseItem.Item;
-                StockDiscoveryGoodsInMovementActivity.Location = Enty.BinItem;
+                StockDiscoveryGoodsInMovementActivity.Location = Entry.BinItem;
                 StockDiscoveryGoodsInMovementActivity.Quantity = Quantity;
                 StockDiscoveryGoodsInMovementActivity.CostPrice = CostPrice;
                 StockDiscoveryGoodsInMovementActivity.ActivityDate = Clock.Today;
@@ -192,9 +192,9 @@ namespace Draroro.Sage200.Helpers
 
             decimal Remain = Quantity;
 
-            foreach (Sage.Accounting.Stock.Views.BinItemWarehouseView Enty in BinItemWarehouseViews1)
+            foreach (Sage.Accounting.Stock.Views.BinItemWarehouseView Entry in BinItemWarehouseViews1)
             {
-                if (Enty.BinItem.Holding.FreeStockAvailable > 0 || WarehouseItem.Item.ProductGroup.CanItemLevelsGoNegative == true)
+                if (Entry.BinItem.Holding.FreeStockAvailable > 0 || WarehouseItem.Item.ProductGroup.CanItemLevelsGoNegative == true)
                 {
                     decimal WriteoffQuantity;
                     if (WarehouseItem.Item.ProductGroup.CanItemLevelsGoNegative == true)
@@ -203,9 +203,9 @@ namespace Draroro.Sage200.Helpers
                     }
                     else
                     {
-                        WriteoffQuantity = Math.Min(Enty.BinItem.Holding.FreeStockAvailable, Remain);
+                        WriteoffQuantity = Math.Min(Entry.BinItem.Holding.FreeStockAvailable, Remain);
                     }
-                    result = StockWriteOff(Enty.BinItem, WriteoffQuantity, Reference, SecondReference, WriteOffCategory, ActivityDate);
+                    result = StockWriteOff(Entry.BinItem, WriteoffQuantity, Reference, SecondReference, WriteOffCategory, ActivityDate);
 
                     Remain -= WriteoffQuantity;
 
@@ -277,14 +277,14 @@ namespace Draroro.Sage200.Helpers
             Query.Filters.Add(new Filter("Warehouse1.Name", WarehouseName));
             Query.Filters.Add(new Filter("BinItem.Name", BinName));
 
-            Sage.Accounting.Stock.Views.BinItemWarehouseViews Query1 = new Sage.Accounting.Stock.Views.BinItemWarehouseViews();
-            Query1.Find(Query);
+            Sage.Accounting.Stock.Views.BinItemWarehouseViews BinItemViews = new Sage.Accounting.Stock.Views.BinItemWarehouseViews();
+            BinItemViews.Find(Query);
 
-            Sage.Accounting.Stock.Views.BinItemWarehouseView Enty = Query1.First;
-            if (Enty != null)
+            Sage.Accounting.Stock.Views.BinItemWarehouseView Entry = BinItemViews.First;
+            if (Entry != null)
             {
                 StockDiscoveryGoodsInMovementActivity.StockItem = StockItem;
-                StockDiscoveryGoodsInMovementActivity.Location = Enty.BinItem;
+                StockDiscoveryGoodsInMovementActivity.Location = Entry.BinItem;
                 StockDiscoveryGoodsInMovementActivity.Quantity = Quantity;
                 StockDiscoveryGoodsInMovementActivity.CostPrice = StockItem.StandardCost;
                 StockDiscoveryGoodsInMovementActivity.ActivityDate = DateTime.Today;
@@ -305,12 +305,12 @@ namespace Draroro.Sage200.Helpers
             }
         }
 
-        public static void AddStock(Warehouse Warehouse, StockItem StockItem, string Reference, string SecondReferemce, decimal Quantity, decimal? CostPrice)
+        public static void AddStock(Warehouse Warehouse, StockItem StockItem, string Reference, string SecondReference, decimal Quantity, decimal? CostPrice)
         {
-            AddStock(Warehouse, StockItem, Reference, SecondReferemce, Quantity, CostPrice, default);
+            AddStock(Warehouse, StockItem, Reference, SecondReference, Quantity, CostPrice, default);
         }
 
-        public static decimal AddStock(Warehouse Warehouse, StockItem StockItem, string Reference, string SecondReferemce, decimal Quantity, decimal? CostPrice, DateTime ActivityDate)
+        public static decimal AddStock(Warehouse Warehouse, StockItem StockItem, string Reference, string SecondReference, decimal Quantity, decimal? CostPrice, DateTime ActivityDate)
         {
             WarehouseItems WarehouseItems = new WarehouseItems();
             WarehouseItems.Query.Filters.Add(new Filter("Warehouse", Warehouse));
@@ -323,30 +323,30 @@ namespace Draroro.Sage200.Helpers
                 WarehouseItem = StockItem.AddLocation("Default", Warehouse).WarehouseItem;
             }
 
-            return AddStock(WarehouseItem, Reference, SecondReferemce, Quantity, CostPrice, ActivityDate);
+            return AddStock(WarehouseItem, Reference, SecondReference, Quantity, CostPrice, ActivityDate);
         }
 
-        public static void AddStock(WarehouseItem WarehouseItem, string Reference, string SecondReferemce, decimal Quantity, decimal? CostPrice)
+        public static void AddStock(WarehouseItem WarehouseItem, string Reference, string SecondReference, decimal Quantity, decimal? CostPrice)
         {
-            AddStock(WarehouseItem.Bins.First, Reference, SecondReferemce, Quantity, CostPrice, default);
+            AddStock(WarehouseItem.Bins.First, Reference, SecondReference, Quantity, CostPrice, default);
         }
 
-        public static decimal AddStock(WarehouseItem WarehouseItem, string Reference, string SecondReferemce, decimal Quantity, decimal? CostPrice, DateTime ActivityDate)
+        public static decimal AddStock(WarehouseItem WarehouseItem, string Reference, string SecondReference, decimal Quantity, decimal? CostPrice, DateTime ActivityDate)
         {
-            return AddStock(WarehouseItem.Bins.First, Reference, SecondReferemce, Quantity, CostPrice, ActivityDate);
+            return AddStock(WarehouseItem.Bins.First, Reference, SecondReference, Quantity, CostPrice, ActivityDate);
         }
 
-        public static void AddStock(WarehouseItem WarehouseItem, string Reference, string SecondReferemce, decimal Quantity)
+        public static void AddStock(WarehouseItem WarehouseItem, string Reference, string SecondReference, decimal Quantity)
         {
-            AddStock(WarehouseItem.Bins.First, Reference, SecondReferemce, Quantity, null, default);
+            AddStock(WarehouseItem.Bins.First, Reference, SecondReference, Quantity, null, default);
         }
 
-        public static void AddStock(BinItem BinItem, string Reference, string SecondReferemce, decimal Quantity, decimal? CostPrice)
+        public static void AddStock(BinItem BinItem, string Reference, string SecondReference, decimal Quantity, decimal? CostPrice)
         {
-            AddStock(BinItem, Reference, SecondReferemce, Quantity, CostPrice, default);
+            AddStock(BinItem, Reference, SecondReference, Quantity, CostPrice, default);
         }
 
-        public static decimal AddStock(BinItem BinItem, string Reference, string SecondReferemce, decimal Quantity, decimal? CostPrice, DateTime ActivityDate)
+        public static decimal AddStock(BinItem BinItem, string Reference, string SecondReference, decimal Quantity, decimal? CostPrice, DateTime ActivityDate)
         {
             StockDiscoveryGoodsInMovementActivity StockDiscoveryGoodsInMovementActivity = new StockDiscoveryGoodsInMovementActivity();
             Application.AllowableWarnings.Add(StockDiscoveryGoodsInMovementActivity, typeof(StockItemHoldingExceedsMaximumException));
@@ -364,7 +364,7 @@ namespace Draroro.Sage200.Helpers
             StockDiscoveryGoodsInMovementActivity.Location = BinItem;
             StockDiscoveryGoodsInMovementActivity.CostPrice = CostPrice.GetValueOrDefault();
             StockDiscoveryGoodsInMovementActivity.Reference = Reference;
-            StockDiscoveryGoodsInMovementActivity.SecondReference = SecondReferemce;
+            StockDiscoveryGoodsInMovementActivity.SecondReference = SecondReference;
             if (ActivityDate != default)
             {
                 StockDiscoveryGoodsInMovementActivity.ActivityDate = ActivityDate;
@@ -380,7 +380,7 @@ namespace Draroro.Sage200.Helpers
             return StockDiscoveryGoodsInMovementActivity.CostPrice;
         }
 
-        public static void AddStockToTraceableItem(TraceableItem TraceableItem, string Reference, string SecondReferemce, decimal Quantity)
+        public static void AddStockToTraceableItem(TraceableItem TraceableItem, string Reference, string SecondReference, decimal Quantity)
         {
             StockDiscoveryGoodsInMovementActivity StockDiscoveryGoodsInMovementActivity = new StockDiscoveryGoodsInMovementActivity();
             Application.AllowableWarnings.Add(StockDiscoveryGoodsInMovementActivity, typeof(StockItemHoldingExceedsMaximumException));
@@ -390,7 +390,7 @@ namespace Draroro.Sage200.Helpers
             StockDiscoveryGoodsInMovementActivity.Quantity = Quantity;
             StockDiscoveryGoodsInMovementActivity.Location = TraceableItem.TraceableBinItems.First.BinItem;
             StockDiscoveryGoodsInMovementActivity.Reference = Reference;
-            StockDiscoveryGoodsInMovementActivity.SecondReference = SecondReferemce;
+            StockDiscoveryGoodsInMovementActivity.SecondReference = SecondReference;
             TraceableGoodsInAdjustment TraceableAdjustment = (TraceableGoodsInAdjustment)StockDiscoveryGoodsInMovementActivity.TraceableAdjustment;
 
             TraceableAdjustmentItem TraceableAdjustmentItem = (TraceableAdjustmentItem)TraceableAdjustment.AdjustmentItems.AddNew();
@@ -405,17 +405,17 @@ namespace Draroro.Sage200.Helpers
             Application.AllowableWarnings.Delete(StockDiscoveryGoodsInMovementActivity, typeof(StockItemHoldingBelowReorderLevelException));
         }
 
-        public static void DeductStockFromTraceableItem(TraceableBinItem TraceableBinItem, string Reference, string SecondReferemce, decimal Quantity)
+        public static void DeductStockFromTraceableItem(TraceableBinItem TraceableBinItem, string Reference, string SecondReference, decimal Quantity)
         {
             WriteOffCategories WriteOffCategories = new WriteOffCategories();
             WriteOffCategories.Query.Filters.Add(new Filter("Name", "Adjustments"));
             WriteOffCategories.Find();
             var WriteOffCategory = WriteOffCategories.First;
 
-            DeductStockFromTraceableItem(TraceableBinItem, Reference, SecondReferemce, Quantity, WriteOffCategory, null, null);
+            DeductStockFromTraceableItem(TraceableBinItem, Reference, SecondReference, Quantity, WriteOffCategory, null, null);
         }
 
-        public static void DeductStockFromTraceableItem(TraceableBinItem TraceableBinItem, string Reference, string SecondReferemce, decimal Quantity, WriteOffCategory WriteOffCategory, NominalCode IssuesNominalCode, NominalCode StockNominalCode)
+        public static void DeductStockFromTraceableItem(TraceableBinItem TraceableBinItem, string Reference, string SecondReference, decimal Quantity, WriteOffCategory WriteOffCategory, NominalCode IssuesNominalCode, NominalCode StockNominalCode)
         {
             StockWriteOffMovementActivity StockWriteOffMovementActivity = new StockWriteOffMovementActivity();
             Application.AllowableWarnings.Add(StockWriteOffMovementActivity, typeof(StockItemHoldingExceedsMaximumException));
@@ -425,7 +425,7 @@ namespace Draroro.Sage200.Helpers
             StockWriteOffMovementActivity.Location = TraceableBinItem.BinItem;
             StockWriteOffMovementActivity.Quantity = Quantity;
             StockWriteOffMovementActivity.Reference = Reference;
-            StockWriteOffMovementActivity.SecondReference = SecondReferemce;
+            StockWriteOffMovementActivity.SecondReference = SecondReference;
             StockWriteOffMovementActivity.ActivityDate = DateTime.Today;
             StockWriteOffMovementActivity.Recipient = WriteOffCategory;
 

@@ -240,7 +240,7 @@ namespace Draroro.Sage200.Models
                     result.Diagnostics.Add(file + ": failed to enumerate the types - " + ex.Message);
                     return;
                 }
-                bool isDraroro = String.Equals(Path.GetDirectoryName(File), Folder, StringComparison.OrdinalIgnoreCase);
+                bool inScannedFolder = String.Equals(Path.GetDirectoryName(File), Folder, StringComparison.OrdinalIgnoreCase);
                 foreach (Type type in types)
                 {
                     try
@@ -263,7 +263,7 @@ namespace Draroro.Sage200.Models
                         }
                         result.Functions.Add(new ConsoleFunctionInfo()
                         {
-                            AssemblyFile = isDraroro ? file : File,
+                            AssemblyFile = inScannedFolder ? file : File,
                             TypeFullName = type.FullName,
                             TypeName = type.Name
                         });

@@ -7,28 +7,28 @@ namespace Draroro.Sage200.Customisations.SOP
     internal class OrderReturnChangeDatesCompanionClass
     {
         private AmendableForm _Form;
-        private Sage.ObjectStore.Controls.DatePicker _ControlDatePicker1;
-        private Sage.ObjectStore.Controls.DatePicker _ControlDatePicker2;
+        private Sage.ObjectStore.Controls.DatePicker _OrderDatePicker;
+        private Sage.ObjectStore.Controls.DatePicker _DespatchDatePicker;
 
         internal OrderReturnChangeDatesCompanionClass(AmendableForm Form)
         {
             this._Form = Form;
 
-            this._ControlDatePicker1 = this._Form.FindControlByName("OrderDate").UnderlyingControl as Sage.ObjectStore.Controls.DatePicker;
-            this._ControlDatePicker2 = this._Form.FindControlByName("DespatchDate").UnderlyingControl as Sage.ObjectStore.Controls.DatePicker;
+            this._OrderDatePicker = this._Form.FindControlByName("OrderDate").UnderlyingControl as Sage.ObjectStore.Controls.DatePicker;
+            this._DespatchDatePicker = this._Form.FindControlByName("DespatchDate").UnderlyingControl as Sage.ObjectStore.Controls.DatePicker;
             
-            this._ControlDatePicker1.DateChanged += ControlDatePicker1_DateChanged;
-            this._ControlDatePicker2.DateChanged += ControlDatePicker2_DateChanged;
+            this._OrderDatePicker.DateChanged += OrderDatePicker_DateChanged;
+            this._DespatchDatePicker.DateChanged += DespatchDatePicker_DateChanged;
         }
 
-        private void ControlDatePicker1_DateChanged(object sender, EventArgs e)
+        private void OrderDatePicker_DateChanged(object sender, EventArgs e)
         {
-            ChangeDateValue("OrderDate", this._ControlDatePicker1.Date);
+            ChangeDateValue("OrderDate", this._OrderDatePicker.Date);
         }
 
-        private void ControlDatePicker2_DateChanged(object sender, EventArgs e)
+        private void DespatchDatePicker_DateChanged(object sender, EventArgs e)
         {
-            ChangeDateValue("DespatchDate", this._ControlDatePicker2.Date);
+            ChangeDateValue("DespatchDate", this._DespatchDatePicker.Date);
         }
 
         private void ChangeDateValue(string FieldName, DateTime Date)

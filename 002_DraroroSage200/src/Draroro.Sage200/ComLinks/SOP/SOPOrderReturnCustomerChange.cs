@@ -43,9 +43,8 @@ namespace Draroro.Sage200.Customisations.SOP
             try
             {
                 var wh = new Warehouse();
-                var personactive = this._Settings.SOPDefaultWarehouseDbKey;
 
-                wh.Read(personactive);
+                wh.Read(this._Settings.SOPDefaultWarehouseDbKey);
 
                 if (wh != null)
                 {

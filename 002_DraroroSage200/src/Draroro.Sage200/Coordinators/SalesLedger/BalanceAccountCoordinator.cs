@@ -89,21 +89,21 @@ namespace Draroro.Sage200.Coordinators.SalesLedger
               InstrumentNo = Options.PrefixSuffixReference;
             }
 
-            string InstrumentNo2 = null;
+            string SecondReferenceNo = null;
             if (this.Options.UseOriginalSecondReference)
             {
-              InstrumentNo2 = t.InstrumentNo;
+              SecondReferenceNo = t.InstrumentNo;
               if (!string.IsNullOrEmpty(Options.PrefixSuffixSecondReference))
               {
                 if (this.Options.PrefixSecondReference)
-                  InstrumentNo2 = Options.PrefixSuffixSecondReference + InstrumentNo2;
+                  SecondReferenceNo = Options.PrefixSuffixSecondReference + SecondReferenceNo;
                 else
-                  InstrumentNo2 = InstrumentNo2 + Options.PrefixSuffixSecondReference;
+                  SecondReferenceNo = SecondReferenceNo + Options.PrefixSuffixSecondReference;
               }
             }
             else
             {
-              InstrumentNo2 = Options.PrefixSuffixSecondReference;
+              SecondReferenceNo = Options.PrefixSuffixSecondReference;
             }
 
             DateTime InstrumentDate = t.PostedDate;
@@ -127,7 +127,7 @@ namespace Draroro.Sage200.Coordinators.SalesLedger
             Instrument.Trader = Options.Trader;
             Instrument.Bank = Options.Bank;
             Instrument.InstrumentNo = InstrumentNo;
-            Instrument.SecondReferenceNo = InstrumentNo2;
+            Instrument.SecondReferenceNo = SecondReferenceNo;
             Instrument.InstrumentDate = InstrumentDate;
             Instrument.Value = t.DocumentOutstandingValue;
 

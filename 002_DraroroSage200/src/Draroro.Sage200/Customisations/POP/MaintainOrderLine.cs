@@ -41,17 +41,17 @@ namespace Draroro.Sage200.Customisations.POP
 
         private void TxtLandCosts_Leave(object sender, EventArgs e)
         {
-            var pom = (_Form.BoundObjects as ArrayList)[0] as POPOrderReturnLine;
+            var line = (_Form.BoundObjects as ArrayList)[0] as POPOrderReturnLine;
             decimal total = 0;
             if (txtLandCosts.AsDecimal() != 0)
             {
                 switch (ddlLandCostType.SelectedIndex)
                 {
                     case 1:
-                        total = pom.LineTotalValue * (txtLandCosts.AsDecimal() / 100.0M);
+                        total = line.LineTotalValue * (txtLandCosts.AsDecimal() / 100.0M);
                         break;
                     case 2:
-                        total = txtLandCosts.AsDecimal() * pom.LineQuantity;
+                        total = txtLandCosts.AsDecimal() * line.LineQuantity;
                         break;
 
                 }
@@ -63,9 +63,9 @@ namespace Draroro.Sage200.Customisations.POP
         {
             if (!e.Cancel)
             {
-                var pom = (_Form.BoundObjects as ArrayList)[0] as POPOrderReturnLine;
-                if (pom.LandedCostsValue != txtLandCosts.AsDecimal())
-                    pom.LandedCostsValue = txtLandCosts.AsDecimal();
+                var line = (_Form.BoundObjects as ArrayList)[0] as POPOrderReturnLine;
+                if (line.LandedCostsValue != txtLandCosts.AsDecimal())
+                    line.LandedCostsValue = txtLandCosts.AsDecimal();
             }
         }
 

@@ -36,9 +36,9 @@ namespace Draroro.Sage200.Customisations.Stock
             AmendableForm form;
             Sage.ObjectStore.Controls.Grid grid;
             Sage.Common.Controls.Button traceableItemsButton;
-            internal EnterTraceableStockTakeItems(AmendableForm a)
+            internal EnterTraceableStockTakeItems(AmendableForm Form)
             {
-                form = a;
+                form = Form;
                 grid = form.FindControlByName("gridItemResults").UnderlyingControl as Sage.ObjectStore.Controls.Grid;
                 AmendableControl explorers = form.FindControlByName("btnEnterValuesExplorers");
                 traceableItemsButton = explorers.Controls[explorers.Controls.Add("Button", "buttonTraceableItems")].UnderlyingControl as Sage.Common.Controls.Button;
@@ -130,8 +130,7 @@ namespace Draroro.Sage200.Customisations.Stock
                     int index = e.Item;
                     if (index >= 0)
                     {
-                        StocktakeCountSheetView item = grid.Items[e.Item].DataSource as StocktakeCountSheetView;
-                        StocktakeCountSheetView itemView = item as StocktakeCountSheetView;
+                        StocktakeCountSheetView itemView = grid.Items[e.Item].DataSource as StocktakeCountSheetView;
                         if (itemView != null)
                         {
                             if (itemView.BinItem.Item.ProductGroup.TraceableType != TraceableTypeEnum.TraceableTypeNone)
@@ -155,8 +154,7 @@ namespace Draroro.Sage200.Customisations.Stock
             {
                 try
                 {
-                    StocktakeCountSheetView item = grid.FocusedItem.DataSource as StocktakeCountSheetView;
-                    StocktakeCountSheetView itemView = item as StocktakeCountSheetView;
+                    StocktakeCountSheetView itemView = grid.FocusedItem.DataSource as StocktakeCountSheetView;
                     if (itemView != null)
                     {
                         using (Forms.StockTakeTracebleItemsForm sttForm = new Forms.StockTakeTracebleItemsForm(itemView))

@@ -33,9 +33,9 @@ namespace Draroro.Sage200.Customisations.Stock
         AmendableForm form;
         Sage.ObjectStore.Controls.Grid grid;
         Sage.Common.Controls.Button addItemBinButton;
-        internal AddStockTakeItemBin(AmendableForm a)
+        internal AddStockTakeItemBin(AmendableForm Form)
         {
-            form = a;
+            form = Form;
             int num = form.FindControlByName("btnEnterValuesExplorers").Controls.Add("Button", "buttonAddItemBin");
             addItemBinButton = form.FindControlByName("btnEnterValuesExplorers").Controls[num].UnderlyingControl as Sage.Common.Controls.Button;
             addItemBinButton.AutoSize = true;

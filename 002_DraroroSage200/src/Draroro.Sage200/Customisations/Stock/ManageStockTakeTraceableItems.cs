@@ -37,12 +37,12 @@ namespace Draroro.Sage200.Customisations.Stock
             {
                 try
                 {
-                    QUAVONEXStockTakeTraceItems itemsForUpate;
+                    QUAVONEXStockTakeTraceItems itemsForUpdate;
                     Sage.ObjectStore.Filter sFilter;
                     List<QUAVONEXStockTakeTraceItem> items = new List<QUAVONEXStockTakeTraceItem>();
-                    itemsForUpate = new QUAVONEXStockTakeTraceItems();
+                    itemsForUpdate = new QUAVONEXStockTakeTraceItems();
                     sFilter = new Sage.ObjectStore.Filter("StocktakeCountSheetItem", null);
-                    itemsForUpate.Query.Filters.Add(sFilter);
+                    itemsForUpdate.Query.Filters.Add(sFilter);
                     var list = form.FindControlByName("StocktakesList").UnderlyingControl as Sage.ObjectStore.Controls.List;
                     if (list.FocusedItem != null)
                     {
@@ -61,8 +61,8 @@ namespace Draroro.Sage200.Customisations.Stock
                                 {
                                     ct.ThrowIfCancellationRequested();
                                     sFilter.Value = csItem.StocktakeCountShtItem;
-                                    itemsForUpate.Find();
-                                    foreach (QUAVONEXStockTakeTraceItem item in itemsForUpate)
+                                    itemsForUpdate.Find();
+                                    foreach (QUAVONEXStockTakeTraceItem item in itemsForUpdate)
                                     {
                                         if (item.Posted == DateTime.MinValue)
                                         {
@@ -101,14 +101,14 @@ namespace Draroro.Sage200.Customisations.Stock
                                                     }
                                                     else
                                                     {
-                                                        var stockItem = new TraceableItem();
-                                                        stockItem.Read(item.TraceableItemDbKey);
+                                                        var traceableItem = new TraceableItem();
+                                                        traceableItem.Read(item.TraceableItemDbKey);
 
-                                                        if (stockItem.FreeStockAvailable < item.Actual)
+                                                        if (traceableItem.FreeStockAvailable < item.Actual)
                                                         {
-                                                            Helpers.Stock.AddStockToTraceableItem(stockItem, "QUAVONEX - Stocktake", st.StocktakeName, item.Actual - stockItem.FreeStockAvailable);
+                                                            Helpers.Stock.AddStockToTraceableItem(traceableItem, "QUAVONEX - Stocktake", st.StocktakeName, item.Actual - traceableItem.FreeStockAvailable);
                                                         }
-                                                        else if (stockItem.FreeStockAvailable > item.Actual)
+                                                        else if (traceableItem.FreeStockAvailable > item.Actual)
                                                         {
                                                             Warehouse w = new Warehouse();
                                                             w.Read(item.StocktakeCountSheetItem.Stocktake.Warehouse.Warehouse);
@@ -116,17 +116,17 @@ namespace Draroro.Sage200.Customisations.Stock
                                                             WarehouseItems wItems;
                                                             wItems = new WarehouseItems();
                                                             wItems.Query.Filters.Add(new Filter("WarehouseDbKey", w.Warehouse));
-                                                            wItems.Query.Filters.Add(new Filter("StockItemDbKey", stockItem.StockItemDbKey));
+                                                            wItems.Query.Filters.Add(new Filter("StockItemDbKey", traceableItem.StockItemDbKey));
                                                             wItems.Find();
                                                             var warehouseItem = wItems.First;
 
                                                             TraceableBinItems tbis = new TraceableBinItems();
 
-                                                            tbis.Query.Filters.Add(new Filter("TraceableItemDbKey", stockItem.TraceableItem));
+                                                            tbis.Query.Filters.Add(new Filter("TraceableItemDbKey", traceableItem.TraceableItem));
                                                             tbis.Query.Filters.Add(new Filter("WarehouseItemDbKey", warehouseItem.WarehouseItem));
                                                             tbis.Find();
 
-                                                            Helpers.Stock.DeductStockFromTraceableItem(tbis.First, "QUAVONEX - Stocktake", st.StocktakeName, Math.Abs(item.Actual - stockItem.FreeStockAvailable));
+                                                            Helpers.Stock.DeductStockFromTraceableItem(tbis.First, "QUAVONEX - Stocktake", st.StocktakeName, Math.Abs(item.Actual - traceableItem.FreeStockAvailable));
 
                                                         }
                                                     }

@@ -22,9 +22,9 @@ namespace Draroro.Sage200.Customisations.Stock
         AmendableForm form;
         QUAVONEXSetting settings;
         Sage.ObjectStore.Controls.CheckBox defaultWarehouseCheckBox;
-        internal WarehouseDefaultPurchaseWarehouse(AmendableForm a)
+        internal WarehouseDefaultPurchaseWarehouse(AmendableForm Form)
         {
-            form = a;
+            form = Form;
             settings = QUAVONEXSettings.Fetch();
             AmendableControl container = form.FindControlByName("DetailsPanel");
             defaultWarehouseCheckBox = container.Controls[container.Controls.Add("ChkPOPDefaultWarehouse", "Sage.ObjectStore.Controls.CheckBox")].UnderlyingControl as Sage.ObjectStore.Controls.CheckBox;

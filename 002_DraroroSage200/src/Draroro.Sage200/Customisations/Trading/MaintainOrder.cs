@@ -43,15 +43,14 @@ namespace Draroro.Sage200.Customisations.Trading
         {
             try
             {
-                Sage.Accounting.Stock.Warehouse _AllocationWarehouse = new Sage.Accounting.Stock.Warehouse();
-                Sage.Accounting.Stock.Warehouse Warehouse = _AllocationWarehouse;
-                Warehouse.Read(setting.POPDefaultWarehouseDbKey);
+                Sage.Accounting.Stock.Warehouse warehouse = new Sage.Accounting.Stock.Warehouse();
+                warehouse.Read(setting.POPDefaultWarehouseDbKey);
 
-                if (_AllocationWarehouse != null)
+                if (warehouse != null)
                 {
                     (form.FindControlByName("ddlWarehouse").UnderlyingControl as WarehousesLookup).Warehouse =
-                        _AllocationWarehouse;
-                    ((form.BoundObjects as ArrayList)[1] as POPOrderReturn).Warehouse = _AllocationWarehouse;
+                        warehouse;
+                    ((form.BoundObjects as ArrayList)[1] as POPOrderReturn).Warehouse = warehouse;
                 }
             }
             catch (Exception ex)

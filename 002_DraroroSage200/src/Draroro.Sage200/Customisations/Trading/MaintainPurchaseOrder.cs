@@ -15,24 +15,24 @@ namespace Draroro.Sage200.Customisations.Trading
         private ContainerSplitButton btnSplitSave;
         private UtilityEnum? utility;
         private Sage.Common.Controls.Button btnSave;
-        private System.Reflection.MethodInfo mi;
+        private System.Reflection.MethodInfo onButtonClick;
        
 
         internal MaintainPurchaseOrder(AmendableForm Form)
         {
             form = Form;
-            Sage.Common.Controls.AvailabilityExtender _Save = null;
+            Sage.Common.Controls.AvailabilityExtender saveAvailabilityExtender = null;
             foreach (System.Collections.DictionaryEntry kvp in form.GetAvailabilityExtenders())
             {
                 if (kvp.Key.ToString() == "btnSave")
                 {
-                    _Save = kvp.Value as Sage.Common.Controls.AvailabilityExtender;
+                    saveAvailabilityExtender = kvp.Value as Sage.Common.Controls.AvailabilityExtender;
                     break;
                 }
             }
 
             btnSave = form.FindControlByName("btnSave").UnderlyingControl as Sage.Common.Controls.Button;
-            mi = typeof(Sage.Common.Controls.Button).GetMethod("OnButtonClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            onButtonClick = typeof(Sage.Common.Controls.Button).GetMethod("OnButtonClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
 
 
@@ -59,8 +59,8 @@ namespace Draroro.Sage200.Customisations.Trading
             btnSplitSave.Text = "Save and Print";
             btnSaveContainerControl.Controls.Add(btnSplitSave);
             btnSplitSave.Location = new System.Drawing.Point(0, 11);
-            _Save.SetDetermineAvailability(btnSplitSave, true);
-            Extensions.Reindicate(_Save);
+            saveAvailabilityExtender.SetDetermineAvailability(btnSplitSave, true);
+            Extensions.Reindicate(saveAvailabilityExtender);
 
             form.EndSave += Form_EndSave;
 
@@ -106,7 +106,7 @@ namespace Draroro.Sage200.Customisations.Trading
                     utility = UtilityEnum.PopSaveReceiveAndMatchInvoice;
                     break;
             }
-            mi.Invoke(this.btnSave, new object[] { EventArgs.Empty });
+            onButtonClick.Invoke(this.btnSave, new object[] { EventArgs.Empty });
         }
 
 

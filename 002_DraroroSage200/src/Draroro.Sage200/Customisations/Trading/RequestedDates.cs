@@ -28,8 +28,7 @@ namespace Draroro.Sage200.Customisations.Trading
         {
             try
             {
-                POPOrderReturn pom = (_Form.BoundObjects as ArrayList)[1] as POPOrderReturn;
-                for (POPOrderReturn order = pom; order != null; order = null)
+                for (POPOrderReturn order = (_Form.BoundObjects as ArrayList)[1] as POPOrderReturn; order != null; order = null)
                 {
                     if (order.RequestedDeliveryDate != dtpReqDelDate.Date && !order.Lines.IsEmpty && MessageBox.Show("Do you want to change the lines requested delivery date as well?", "Question", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                     {

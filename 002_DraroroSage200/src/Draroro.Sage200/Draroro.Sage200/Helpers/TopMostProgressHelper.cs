@@ -25,8 +25,7 @@ namespace Draroro.Sage200.Helpers
         public new void Dispose()
         {
             // this progress indicator may have been used/disposed elsewhere, ensure it is not disposed
-            Form prgrIn = progressIndicator;
-            if (prgrIn != null)
+            if (progressIndicator != null)
             {
                 if (!progressIndicator.IsDisposed)
                 {

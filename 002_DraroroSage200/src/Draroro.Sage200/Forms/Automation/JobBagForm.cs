@@ -418,7 +418,7 @@ namespace Draroro.Sage200.Forms.Automation
         {
             InitializeComponent();
             Sage.ObjectStore.Controls.ListColumn nameColumn = itemsList.AddTextColumn("Name", "FunctionName", true);
-            Sage.ObjectStore.Controls.ListColumn descriptionColumn = itemsList.AddTextColumn("Parameters", "Parameters", true);
+            Sage.ObjectStore.Controls.ListColumn parametersColumn = itemsList.AddTextColumn("Parameters", "Parameters", true);
             Sage.ObjectStore.Controls.ListColumn enabledColumn = itemsList.AddTextColumn("Enabled", "Enabled");
             Sage.ObjectStore.Controls.ListColumn sequenceColumn = itemsList.AddTextColumn("Seq.", "Sequence");
             itemsList.AllowSort = false;
@@ -757,15 +757,15 @@ namespace Draroro.Sage200.Forms.Automation
             string exe, arguments, binFolder;
             try
             {
-                QUAVONEXSetting sensSettings = QUAVONEXSettings.Fetch();
-                if (string.IsNullOrEmpty(sensSettings.AutomationPath))
+                QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
+                if (string.IsNullOrEmpty(settings.AutomationPath))
                     throw new DataException("The path to the Automation Framework hasn't been set yet. Please check the settings screen.");
 
-                binFolder = sensSettings.AutomationBinFolder;
-                exe = JobBagScheduledTask.Executable(sensSettings);
+                binFolder = settings.AutomationBinFolder;
+                exe = JobBagScheduledTask.Executable(settings);
                 if (!System.IO.File.Exists(exe))
                     throw new DataException("The Automation Framework's .NET executable could not be found. ('" + exe + "' is missing.)");
-                arguments = JobBagScheduledTask.Arguments(sensSettings, Sage.Accounting.Application.StaticActiveCompanyName, jobBag, itemSequence);
+                arguments = JobBagScheduledTask.Arguments(settings, Sage.Accounting.Application.StaticActiveCompanyName, jobBag, itemSequence);
             }
             catch (Exception ex)
             {
@@ -885,9 +885,8 @@ namespace Draroro.Sage200.Forms.Automation
 
         private static string Capitalise(string Level)
         {
-            int len = Level.Length;
             // Already empty? Leave it alone.
-            if (len == 0)
+            if (Level.Length == 0)
                 return Level;
 
             char capital = char.ToUpperInvariant(Level[0]);

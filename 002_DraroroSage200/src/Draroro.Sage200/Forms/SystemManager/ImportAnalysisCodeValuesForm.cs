@@ -33,12 +33,12 @@ namespace Draroro.Sage200.Forms.SystemManager
         private Sage.Common.Controls.Button importButton;
         private Sage.Common.Controls.Button cancelButton;
         private Sage.Common.Controls.GroupBox settingsGroupBox;
-        private Sage.Common.Controls.Label istLabel;
-        private Sage.ObjectStore.Controls.MaskedTextBox istTextBox;
+        private Sage.Common.Controls.Label fileNameLabel;
+        private Sage.ObjectStore.Controls.MaskedTextBox fileNameTextBox;
         private Sage.Common.Controls.Button browseButton;
         private Sage.Common.Controls.RadioButton replaceRadio;
         private Sage.Common.Controls.RadioButton mergeRadio;
-        private Sage.Common.Controls.CheckBox relationshipDiscomentCheckbox;
+        private Sage.Common.Controls.CheckBox createMissingCodesCheckBox;
         private Sage.Common.Controls.Label parentCodeLabel;
         private SaveFileDialog downloadFileDialog;
 
@@ -57,7 +57,7 @@ namespace Draroro.Sage200.Forms.SystemManager
             context = Context;
 
             Text = "Import " + Code.Name;
-            relationshipDiscomentCheckbox.Visible = false;
+            createMissingCodesCheckBox.Visible = false;
 
             switch (context)
             {
@@ -75,11 +75,11 @@ namespace Draroro.Sage200.Forms.SystemManager
 
         protected override void SetBusy(bool busy)
         {
-            istTextBox.Enabled = !busy;
+            fileNameTextBox.Enabled = !busy;
             browseButton.Enabled = !busy;
             replaceRadio.Enabled = !busy;
             mergeRadio.Enabled = !busy;
-            relationshipDiscomentCheckbox.Enabled = !busy;
+            createMissingCodesCheckBox.Enabled = !busy;
             downloadCsvTemplateButton.Enabled = !busy;
             importButton.Enabled = !busy;
             cancelButton.Enabled = !busy;
@@ -91,8 +91,8 @@ namespace Draroro.Sage200.Forms.SystemManager
 
             try
             {
-                if (string.IsNullOrEmpty(istTextBox.Text))
-                    throw new DataException(Resources.ExceptionNoIstFileSelected);
+                if (string.IsNullOrEmpty(fileNameTextBox.Text))
+                    throw new DataException(Resources.ExceptionNoFileSelected);
 
                 if (code != null)
                 {
@@ -102,7 +102,7 @@ namespace Draroro.Sage200.Forms.SystemManager
 
                 if (mergeRadio.Checked && MessageBox.Show(this, Resources.QuestionForceCreationRetroactively, Resources.MessageBoxImportAnalysisCodes, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) != DialogResult.Yes) return;
 
-                var coordinator = new ImportAnalysisCodeValuesCoordinator(istTextBox.Text, mergeRadio.Checked, relationshipDiscomentCheckbox.Checked);
+                var coordinator = new ImportAnalysisCodeValuesCoordinator(fileNameTextBox.Text, mergeRadio.Checked, createMissingCodesCheckBox.Checked);
                 await coordinator.RunAsync(Runner);
 
                 var errors = coordinator.Errors;
@@ -128,7 +128,7 @@ namespace Draroro.Sage200.Forms.SystemManager
         private void ProcessValueRows()
         {
             var errors = new List<GenericError>();
-            var result = ParseValueRows(istTextBox.Text, code.Name, context, errors);
+            var result = ParseValueRows(fileNameTextBox.Text, code.Name, context, errors);
             if (errors.Count > 0)
             {
                 MessageBox.Show(string.Format(Resources.ExceptionInvalidValuesFileContent, errors.Count), Resources.MessageBoxImportAnalysisCodes, MessageBoxButtons.OK,
@@ -198,7 +198,7 @@ namespace Draroro.Sage200.Forms.SystemManager
 
                 if (browser.ShowDialog() == CommonFileDialogResult.Ok)
                 {
-                    istTextBox.Text = browser.FileName;
+                    fileNameTextBox.Text = browser.FileName;
                 }
             }
         }
@@ -220,12 +220,12 @@ namespace Draroro.Sage200.Forms.SystemManager
             importButton = new Sage.Common.Controls.Button();
             cancelButton = new Sage.Common.Controls.Button();
             settingsGroupBox = new Sage.Common.Controls.GroupBox();
-            istLabel = new Sage.Common.Controls.Label();
-            istTextBox = new Sage.ObjectStore.Controls.MaskedTextBox();
+            fileNameLabel = new Sage.Common.Controls.Label();
+            fileNameTextBox = new Sage.ObjectStore.Controls.MaskedTextBox();
             browseButton = new Sage.Common.Controls.Button();
             replaceRadio = new Sage.Common.Controls.RadioButton();
             mergeRadio = new Sage.Common.Controls.RadioButton();
-            relationshipDiscomentCheckbox = new Sage.Common.Controls.CheckBox();
+            createMissingCodesCheckBox = new Sage.Common.Controls.CheckBox();
             parentCodeLabel = new Sage.Common.Controls.Label();
             downloadFileDialog = new SaveFileDialog();
             ((System.ComponentModel.ISupportInitialize)(buttonPanel)).BeginInit();
@@ -298,12 +298,12 @@ namespace Draroro.Sage200.Forms.SystemManager
             // 
             // settingsGroupBox
             // 
-            settingsGroupBox.Controls.Add(istLabel);
-            settingsGroupBox.Controls.Add(istTextBox);
+            settingsGroupBox.Controls.Add(fileNameLabel);
+            settingsGroupBox.Controls.Add(fileNameTextBox);
             settingsGroupBox.Controls.Add(browseButton);
             settingsGroupBox.Controls.Add(replaceRadio);
             settingsGroupBox.Controls.Add(mergeRadio);
-            settingsGroupBox.Controls.Add(relationshipDiscomentCheckbox);
+            settingsGroupBox.Controls.Add(createMissingCodesCheckBox);
             settingsGroupBox.Controls.Add(parentCodeLabel);
             settingsGroupBox.Dock = System.Windows.Forms.DockStyle.Fill;
             settingsGroupBox.FlatStyle = System.Windows.Forms.FlatStyle.System;
@@ -316,26 +316,26 @@ namespace Draroro.Sage200.Forms.SystemManager
             settingsGroupBox.TabStop = false;
             settingsGroupBox.Text = ".ist file";
             // 
-            // istLabel
+            // fileNameLabel
             // 
-            istLabel.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            istLabel.IgnoreTextFormatting = false;
-            istLabel.Location = new System.Drawing.Point(32, 31);
-            istLabel.Name = "istLabel";
-            istLabel.Size = new System.Drawing.Size(56, 14);
-            istLabel.TabIndex = 0;
-            istLabel.Text = "Values File";
-            istLabel.ToolTip = "";
+            fileNameLabel.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            fileNameLabel.IgnoreTextFormatting = false;
+            fileNameLabel.Location = new System.Drawing.Point(32, 31);
+            fileNameLabel.Name = "istLabel";
+            fileNameLabel.Size = new System.Drawing.Size(56, 14);
+            fileNameLabel.TabIndex = 0;
+            fileNameLabel.Text = "Values File";
+            fileNameLabel.ToolTip = "";
             // 
-            // istTextBox
+            // fileNameTextBox
             // 
-            istTextBox.BackColor = System.Drawing.SystemColors.Window;
-            istTextBox.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            istTextBox.ForeColor = System.Drawing.SystemColors.WindowText;
-            istTextBox.Location = new System.Drawing.Point(96, 28);
-            istTextBox.Name = "istTextBox";
-            istTextBox.Size = new System.Drawing.Size(376, 20);
-            istTextBox.TabIndex = 1;
+            fileNameTextBox.BackColor = System.Drawing.SystemColors.Window;
+            fileNameTextBox.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            fileNameTextBox.ForeColor = System.Drawing.SystemColors.WindowText;
+            fileNameTextBox.Location = new System.Drawing.Point(96, 28);
+            fileNameTextBox.Name = "istTextBox";
+            fileNameTextBox.Size = new System.Drawing.Size(376, 20);
+            fileNameTextBox.TabIndex = 1;
             // 
             // browseButton
             // 
@@ -376,17 +376,17 @@ namespace Draroro.Sage200.Forms.SystemManager
             mergeRadio.UseVisualStyleBackColor = true;
             mergeRadio.Value = null;
             // 
-            // relationshipDiscomentCheckbox
+            // createMissingCodesCheckBox
             // 
-            relationshipDiscomentCheckbox.AutoSize = true;
-            relationshipDiscomentCheckbox.FlatStyle = System.Windows.Forms.FlatStyle.System;
-            relationshipDiscomentCheckbox.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            relationshipDiscomentCheckbox.Location = new System.Drawing.Point(96, 103);
-            relationshipDiscomentCheckbox.Name = "relationshipDiscomentCheckbox";
-            relationshipDiscomentCheckbox.Size = new System.Drawing.Size(189, 19);
-            relationshipDiscomentCheckbox.TabIndex = 5;
-            relationshipDiscomentCheckbox.Text = "Discomment document relationships";
-            relationshipDiscomentCheckbox.UseVisualStyleBackColor = true;
+            createMissingCodesCheckBox.AutoSize = true;
+            createMissingCodesCheckBox.FlatStyle = System.Windows.Forms.FlatStyle.System;
+            createMissingCodesCheckBox.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            createMissingCodesCheckBox.Location = new System.Drawing.Point(96, 103);
+            createMissingCodesCheckBox.Name = "relationshipDiscomentCheckbox";
+            createMissingCodesCheckBox.Size = new System.Drawing.Size(189, 19);
+            createMissingCodesCheckBox.TabIndex = 5;
+            createMissingCodesCheckBox.Text = "Discomment document relationships";
+            createMissingCodesCheckBox.UseVisualStyleBackColor = true;
             // 
             // parentCodeLabel
             // 

@@ -3,7 +3,7 @@ namespace Draroro.Sage200.Common.Extensions
     /// <summary>The strings of the analysis code values import screen.</summary>
     internal static class Resources
     {
-        internal const string ExceptionNoIstFileSelected = "Please select the file of values to import.";
+        internal const string ExceptionNoFileSelected = "Please select the file of values to import.";
         internal const string ExceptionInvalidValuesFileContent = "The values file has {0} error(s) and was not imported.";
         internal const string FormTitleImportAnalysisCodeValues = "Import Analysis Code Values";
         internal const string FormTitleImportErrors = "Import Errors";

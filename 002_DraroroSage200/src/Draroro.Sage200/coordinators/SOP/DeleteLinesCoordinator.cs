@@ -85,9 +85,9 @@ namespace Draroro.Sage200.Coordinators.SOP
 				var stockLineQuery = new SOPStandardItemLines();
 				stockLineQuery.Query.Filters.Add(new Filter("LineType", LineTypeEnum.Product));
 				stockLineQuery.Query.Filters.Add(new Filter("StockItemType", StockItemTypeEnum.Normal));
-				var despatchReceiptFilter = new Filter("SOPOrderReturn", null);
+				var orderFilter = new Filter("SOPOrderReturn", null);
 				var stockCodeFilter = new Filter("ItemCode", null);
-				stockLineQuery.Query.Filters.Add(despatchReceiptFilter);
+				stockLineQuery.Query.Filters.Add(orderFilter);
 				stockLineQuery.Query.Filters.Add(stockCodeFilter);
 
 				using (var progress = CreateScope())
@@ -108,16 +108,16 @@ namespace Draroro.Sage200.Coordinators.SOP
 						try
 						{
 							//  Populate the import request from the CSV file
-							string orderNumberFrom = null;
+							string quantityText = null;
 							decimal quantity = 0;
 
-							var itemId = request[csv.HeaderRecord[1]];
+							var stockCode = request[csv.HeaderRecord[1]];
 							if (csv.HeaderRecord.Length == 3)
 							{
-								orderNumberFrom = request[csv.HeaderRecord[2]];
-								if (!decimal.TryParse(orderNumberFrom, out quantity))
+								quantityText = request[csv.HeaderRecord[2]];
+								if (!decimal.TryParse(quantityText, out quantity))
 								{
-									throw new ApplicationException($"Could not decimal '{orderNumberFrom}' to $'{itemId}'.");
+									throw new ApplicationException($"Could not decimal '{quantityText}' to $'{stockCode}'.");
 								}
 							}
 							//  Find the order requested
@@ -128,13 +128,13 @@ namespace Draroro.Sage200.Coordinators.SOP
 							{
 								throw new ApplicationException("Order has not been found");
 							}
-							despatchReceiptFilter.Value = order.SOPOrderReturn;
-							stockCodeFilter.Value = itemId;
+							orderFilter.Value = order.SOPOrderReturn;
+							stockCodeFilter.Value = stockCode;
 							stockLineQuery.Find();
 							var orderLine = stockLineQuery.First;
 							if (orderLine == null)
 							{
-								throw new ApplicationException($"{itemId} is not a valid stock code for this order");
+								throw new ApplicationException($"{stockCode} is not a valid stock code for this order");
 							}
 
 							//  Update the header status if required
@@ -146,7 +146,7 @@ namespace Draroro.Sage200.Coordinators.SOP
 							}
 
 
-							if (orderNumberFrom == null)
+							if (quantityText == null)
 							{
 								quantity = orderLine.LineQuantity - orderLine.DespatchReceiptQuantity;
 							}

@@ -67,9 +67,9 @@ namespace Draroro.Sage200.Coordinators.SOP
 				var stockLineQuery = new SOPStandardItemLines();
 				stockLineQuery.Query.Filters.Add(new Filter("LineType", LineTypeEnum.Product));
 				stockLineQuery.Query.Filters.Add(new Filter("StockItemType", StockItemTypeEnum.Normal));
-				var despatchReceiptFilter = new Filter("SOPOrderReturn", null);
+				var orderFilter = new Filter("SOPOrderReturn", null);
 				var stockCodeFilter = new Filter("ItemCode", null);
-				stockLineQuery.Query.Filters.Add(despatchReceiptFilter);
+				stockLineQuery.Query.Filters.Add(orderFilter);
 				stockLineQuery.Query.Filters.Add(stockCodeFilter);
 
 				using (var progress = CreateScope())
@@ -91,7 +91,7 @@ namespace Draroro.Sage200.Coordinators.SOP
 						{
 							//  Populate the import request from the CSV file
 
-							var itemId = request[csv.HeaderRecord[1]];
+							var stockCode = request[csv.HeaderRecord[1]];
 							var quantityText = request[csv.HeaderRecord[2]];
 
 							//  Find the order requested
@@ -102,16 +102,16 @@ namespace Draroro.Sage200.Coordinators.SOP
 							{
 								throw new ApplicationException("Order has not been found");
 							}
-							despatchReceiptFilter.Value = order.SOPOrderReturn;
-							stockCodeFilter.Value = itemId;
+							orderFilter.Value = order.SOPOrderReturn;
+							stockCodeFilter.Value = stockCode;
 							stockLineQuery.Find();
 							if (stockLineQuery.First == null)
 							{
-								throw new ApplicationException($"{itemId} is not a valid stock code for this order");
+								throw new ApplicationException($"{stockCode} is not a valid stock code for this order");
 							}
 							if (!decimal.TryParse(quantityText, out decimal quantity))
 							{
-								throw new ApplicationException($"Could not parse '{quantityText}' to assign to '{itemId}'");
+								throw new ApplicationException($"Could not parse '{quantityText}' to assign to '{stockCode}'");
 							}
 
 							//  Update the header status if required
@@ -139,12 +139,12 @@ namespace Draroro.Sage200.Coordinators.SOP
 
 							foreach (AllocationManualLine line in adjustment.ManualLines)
 							{
-								if (line.ItemCode == itemId)
+								if (line.ItemCode == stockCode)
 								{
-									foreach (AllocationAdjustmentLine line1 in line.AllocationAdjustmentLines)
+									foreach (AllocationAdjustmentLine adjustmentLine in line.AllocationAdjustmentLines)
 									{
-										line1.Quantity = remainingQuantity;
-										line1.Post();
+										adjustmentLine.Quantity = remainingQuantity;
+										adjustmentLine.Post();
 										remainingQuantity = 0;
 									}
 								}

@@ -136,7 +136,7 @@ namespace Draroro.Sage200.Customisations.Shared {
       }
 
       Where = "control tree walk";
-      foreach (Control control in Child(Root)) {
+      foreach (Control control in Descendants(Root)) {
         aceic = control as AnalysisCodeEntityInputControl;
         if (aceic != null) {
           return aceic;
@@ -153,7 +153,7 @@ namespace Draroro.Sage200.Customisations.Shared {
 
     /// <summary> Every control beneath Root, breadth first, including TabPages that are not
     ///           held in their TabControl's Controls; at most 5000 controls. </summary>
-    static IEnumerable<Control> Child(Control Root) {
+    static IEnumerable<Control> Descendants(Control Root) {
       Queue<Control> Pending = new Queue<Control>();
       if (Root != null) {
         Pending.Enqueue(Root);
@@ -186,7 +186,7 @@ namespace Draroro.Sage200.Customisations.Shared {
     static string Trace(Control Root) {
       List<string> Notes = new List<string>();
       int Count = 0;
-      foreach (Control Control in Child(Root)) {
+      foreach (Control Control in Descendants(Root)) {
         Count++;
 
         string TypeName = Control.GetType().Name;
@@ -219,7 +219,7 @@ namespace Draroro.Sage200.Customisations.Shared {
       }
 
       EventHandler selected = (s, e) => TryAttach(Underlying);
-      foreach (Control control in Child(Underlying)) {
+      foreach (Control control in Descendants(Underlying)) {
         System.Windows.Forms.TabControl tabs = control as System.Windows.Forms.TabControl;
         if (tabs != null) {
           tabs.ControlAdded += added;
@@ -251,16 +251,15 @@ namespace Draroro.Sage200.Customisations.Shared {
 
     /// <summary> Runs <see cref="Attach"/>, posted to the control's message queue once it
     ///           has a handle, directly before that. </summary>
-    void TryAttach(Control a) {
+    void TryAttach(Control control) {
       try {
-        bool b = Attached;
-        while (!b) {
-          if (a == null || a.IsDisposed) {
+        while (!Attached) {
+          if (control == null || control.IsDisposed) {
             break;
           }
 
-          if (a.IsHandleCreated) {
-            a.BeginInvoke(new Action(() => {
+          if (control.IsHandleCreated) {
+            control.BeginInvoke(new Action(() => {
               if (!Attached) {
                 Attach();
               }
@@ -312,12 +311,12 @@ namespace Draroro.Sage200.Customisations.Shared {
     }
 
     /// <summary> The value text of a row, or empty if it has none or it cannot be read. </summary>
-    static string ValueOf(AnalysisCodeEntityInput a) {
+    static string ValueOf(AnalysisCodeEntityInput row) {
       try {
-        AnalysisCodeValue value = a.AnalysisCodeValue;
+        AnalysisCodeValue value = row.AnalysisCodeValue;
         return value == null ? "" : value.Value ?? "";
       } catch (Exception ex) {
-        Log.Error("HierarchicalAnalysisCodes: reading value for '" + AnalysisCodeHierarchy.CodeName(a.AnalysisCodeMapping) + "' - " + ex.Message);
+        Log.Error("HierarchicalAnalysisCodes: reading value for '" + AnalysisCodeHierarchy.CodeName(row.AnalysisCodeMapping) + "' - " + ex.Message);
         return "";
       }
     }
@@ -350,18 +349,18 @@ namespace Draroro.Sage200.Customisations.Shared {
     }
 
     /// <summary> Restricts the value column of one expanded sub-editor. </summary>
-    void OnBeforeShowControl(object a, BeforeShowControlEventArgs b) {
+    void OnBeforeShowControl(object sender, BeforeShowControlEventArgs e) {
       try {
-        if (b.SubItem == null || b.SubItem.Index != this.valueColumnIndex) {
+        if (e.SubItem == null || e.SubItem.Index != this.valueColumnIndex) {
           return;
         }
 
-        AnalysisCodeEntityInput Input = b.SubItem.ListItem.DataSource as AnalysisCodeEntityInput;
+        AnalysisCodeEntityInput Input = e.SubItem.ListItem.DataSource as AnalysisCodeEntityInput;
         string Name = (Input == null ? "(invalid row)" : AnalysisCodeHierarchy.CodeName(Input.AnalysisCodeMapping));
 
-        AnalysisCodeValueLookup valueLookup = (b.Control as AnalysisCodeValueLookup);
+        AnalysisCodeValueLookup valueLookup = (e.Control as AnalysisCodeValueLookup);
         if (valueLookup == null) {
-          Log.Info("HierarchicalAnalysisCodes: value editor for '" + Name + "' is " + (b.Control == null ? "(null)" : b.Control.GetType().FullName) + ", not an AnalysisCodeValueLookup");
+          Log.Info("HierarchicalAnalysisCodes: value editor for '" + Name + "' is " + (e.Control == null ? "(null)" : e.Control.GetType().FullName) + ", not an AnalysisCodeValueLookup");
           return;
         }
 
@@ -445,40 +444,40 @@ namespace Draroro.Sage200.Customisations.Shared {
 
     /// <summary> Marks one cell as in error, with error colours and the message as its
     ///           tooltip, or clears an earlier mark when there is no message. </summary>
-    static void MarkCell(Sage.Common.Controls.ListSubItem a, string b) {
-      if (string.IsNullOrEmpty(b)) {
-        if (a.IsValid && a.BackColor != SageControlColour.ErrorBackColour) {
+    static void MarkCell(Sage.Common.Controls.ListSubItem cell, string message) {
+      if (string.IsNullOrEmpty(message)) {
+        if (cell.IsValid && cell.BackColor != SageControlColour.ErrorBackColour) {
           return;
         }
 
-        a.IsValid = true;
-        if (a.BackColor == SageControlColour.ErrorBackColour) {
-          a.BackColor = Color.Transparent;
+        cell.IsValid = true;
+        if (cell.BackColor == SageControlColour.ErrorBackColour) {
+          cell.BackColor = Color.Transparent;
         }
 
-        if (a.ForeColor == SageControlColour.ErrorForeColour) {
-          a.ForeColor = Color.Transparent;
+        if (cell.ForeColor == SageControlColour.ErrorForeColour) {
+          cell.ForeColor = Color.Transparent;
         }
 
-        a.TempSelectedBackColor = Color.Transparent;
-        a.ToolTip = string.Empty;
+        cell.TempSelectedBackColor = Color.Transparent;
+        cell.ToolTip = string.Empty;
         return;
       }
 
-      a.IsValid = false;
-      a.BackColor = SageControlColour.ErrorBackColour;
-      a.ForeColor = SageControlColour.ErrorForeColour;
-      if (a.Selected) {
-        a.TempSelectedBackColor = a.BackColor;
+      cell.IsValid = false;
+      cell.BackColor = SageControlColour.ErrorBackColour;
+      cell.ForeColor = SageControlColour.ErrorForeColour;
+      if (cell.Selected) {
+        cell.TempSelectedBackColor = cell.BackColor;
       }
 
-      a.ToolTip = b;
+      cell.ToolTip = message;
     }
 
     /// <summary> Blocks save while the hierarchy is broken. </summary>
-    void OnBeginSave(object a, System.ComponentModel.CancelEventArgs b) {
+    void OnBeginSave(object sender, System.ComponentModel.CancelEventArgs e) {
       try {
-        if (b.Cancel) {
+        if (e.Cancel) {
           return;
         }
 
@@ -488,7 +487,7 @@ namespace Draroro.Sage200.Customisations.Shared {
         }
       } catch (Exception Ex) {
         Utils.Alert(Ex);
-        b.Cancel = true;
+        e.Cancel = true;
       }
     }
 
