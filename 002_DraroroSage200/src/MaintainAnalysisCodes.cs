@@ -151,8 +151,7 @@ namespace Draroro.Sage200.Customisations.SystemManager
 		{
 			try
 			{
-				Form form = (((AmendableControl)amendableForm).UnderlyingControl as Form);
-				hostForm = form;
+				hostForm = (((AmendableControl)amendableForm).UnderlyingControl as Form);
 				maintainControl = FindControl(hostForm, ma.egt(127372));
 				if (maintainControl == null)
 				{
@@ -266,11 +265,10 @@ namespace Draroro.Sage200.Customisations.SystemManager
 			{
 				return;
 			}
-			AnalysisCodeHierarchy loadedHierarchy = AnalysisCodeHierarchy.Load();
-			hierarchy = loadedHierarchy;
+			hierarchy = AnalysisCodeHierarchy.Load();
 			Rectangle workingArea = Screen.FromControl(hostForm).WorkingArea;
 			int maxWidth = workingArea.Width;
-			hostForm.Width = Math.Min(hostForm.Width + 440, maxWidth);
+			hostForm.Width = Math.Min(hostForm.Width + ExtraWidth, maxWidth);
 			linkedCodeComboBox = CreateComboBox();
 			linkedCodeColumn = AddColumn(codesGrid, ma.egt(127965), 1, 170, linkedCodeComboBox, ma.egt(127976));
 			descriptionTextBox = new MaskedTextBox();

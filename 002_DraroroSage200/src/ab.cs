@@ -133,8 +133,7 @@ internal static partial class JsonWrapper
 
         public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
         {
-            var token = reader.TokenType;
-            if (token == JsonToken.Null)
+            if (reader.TokenType == JsonToken.Null)
             {
                 if (objectType == typeof(DateTime?)) return null;
                 return default(DateTime);

@@ -35,8 +35,7 @@ internal sealed class HttpResult
 
     public IEnumerable<string> GetHeaders(string name)
     {
-        var headerName = name;
-        return Headers.Where(header => string.Equals(header.Key, headerName, StringComparison.OrdinalIgnoreCase)).Select(header => header.Value);
+        return Headers.Where(header => string.Equals(header.Key, name, StringComparison.OrdinalIgnoreCase)).Select(header => header.Value);
     }
 
     public string Describe()

@@ -93,8 +93,8 @@ namespace Draroro.Sage200.Controls
             {
                 this.ClearControl(control1);
             }
-            string text1 = Control.GetType().Name;
-            switch (text1)
+            string typeName = Control.GetType().Name;
+            switch (typeName)
             {
                 case "TextBox":
                     ((TextBox)Control).Clear();
@@ -117,8 +117,7 @@ namespace Draroro.Sage200.Controls
 
         public virtual bool BeforeSave()
         {
-            bool flag1 = false;
-            return flag1;
+            return false;
         }
 
         public virtual void Save(object Object)

@@ -37,11 +37,11 @@ namespace Draroro.Sage200.Controls
 
         public TabPage Add(System.Type TabPageType, bool Readonly)
         {
-            int num1 = this.mpTabControl.Controls.Add("TabPage", (TabPageType.Name.ToString() + "TabPage"));
-            AmendableControl control2 = this.mpTabControl.Controls[num1];
-            int num2 = control2.Controls.Add(TabPageType.FullName, TabPageType.Name.ToString());
-            TabPage page1 = control2.Controls[num2].UnderlyingControl as TabPage;
-            control2.Text = page1.Title;
+            int tabIndex = this.mpTabControl.Controls.Add("TabPage", (TabPageType.Name.ToString() + "TabPage"));
+            AmendableControl tab = this.mpTabControl.Controls[tabIndex];
+            int pageIndex = tab.Controls.Add(TabPageType.FullName, TabPageType.Name.ToString());
+            TabPage page1 = tab.Controls[pageIndex].UnderlyingControl as TabPage;
+            tab.Text = page1.Title;
             page1.Readonly = Readonly;
             page1.Dock = DockStyle.Fill;
             page1.Margin = new Padding(5);
@@ -85,8 +85,8 @@ namespace Draroro.Sage200.Controls
             {
                 this.SetDetermineAvailability(control1, Value);
             }
-            string text1 = Control.GetType().Name;
-            switch (text1)
+            string typeName = Control.GetType().Name;
+            switch (typeName)
             {
                 case "Grid":
                 case "List":

@@ -26,7 +26,7 @@ namespace Draroro.Sage200.Coordinators.Addons
     public sealed class AddonUpdateCoordinator
     {
 
-        private readonly IWin32Window dyx;
+        private readonly IWin32Window ownerWindow;
 
         public Action<string> Status { get; set; } = m => { };
 
@@ -39,14 +39,14 @@ namespace Draroro.Sage200.Coordinators.Addons
         public AddonUpdateCoordinator(IWin32Window owner)
         {
 
-            dyx = owner;
+            ownerWindow = owner;
 
         }
 
         public void Logon()
         {
 
-            SrvcAcc.Logon(dyx);
+            SrvcAcc.Logon(ownerWindow);
             App.Authenticated = true;
 
         }
@@ -62,7 +62,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             AddOn ds;
 
-            if (!SrvcAcc.AddOnGetList(dyx, out ds) || ds == null)
+            if (!SrvcAcc.AddOnGetList(ownerWindow, out ds) || ds == null)
                 throw new DataException("Could not get the installed add-on list.");
 
             var output = new List<InstalledAddon>();
@@ -112,7 +112,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             XmlDocument doc;
 
-            if (!SrvcAcc.AddOnGetManifest(dyx, addOnId, out doc) || doc == null)
+            if (!SrvcAcc.AddOnGetManifest(ownerWindow, addOnId, out doc) || doc == null)
                 return null;
 
             return SchemaTools.DeserializeManifest(doc);
@@ -333,7 +333,7 @@ namespace Draroro.Sage200.Coordinators.Addons
             Status("Installing " + candidate.Name + " " + candidate.FoundVersion + "...");
             Pump();
 
-            if (SrvcAcc.AddOnInstall(dyx, task, data, (RequirementConflicts)null,
+            if (SrvcAcc.AddOnInstall(ownerWindow, task, data, (RequirementConflicts)null,
                 (FileNameConflicts)null, (FeatureConflicts)null, null, candidate.ComponentName,
                 candidate.AddOnHash))
                 throw new DataException(
@@ -346,11 +346,11 @@ namespace Draroro.Sage200.Coordinators.Addons
                 {
 
                     AsyncTaskStatus result;
-                    SrvcAcc.AddOnGetProgressStatus(dyx, task, out result);
+                    SrvcAcc.AddOnGetProgressStatus(ownerWindow, task, out result);
                     return result;
 
                 },
-                () => SrvcAcc.AddOnDeleteAsyncTask(dyx, task),
+                () => SrvcAcc.AddOnDeleteAsyncTask(ownerWindow, task),
                 text => InstallFailure(candidate, text)
             );
 
@@ -365,7 +365,7 @@ namespace Draroro.Sage200.Coordinators.Addons
             FileNameConflicts files;
             FeatureConflicts features;
 
-            if (SrvcAcc.AddOnUninstallationConflicts(dyx, addon.Id, out requirements,
+            if (SrvcAcc.AddOnUninstallationConflicts(ownerWindow, addon.Id, out requirements,
                 out files, out features))
                 throw new DataException(
                     "The uninstallation conflicts could not be retrieved for " + addon.Name + "."
@@ -394,7 +394,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             var task = Guid.NewGuid();
 
-            if (SrvcAcc.AddOnUninstall(dyx, task, addon.Id, conflicts.Requirements,
+            if (SrvcAcc.AddOnUninstall(ownerWindow, task, addon.Id, conflicts.Requirements,
                 conflicts.Files, conflicts.Features))
                 throw new DataException("Could not queue the uninstall of '" + addon.Name + "'");
 
@@ -403,11 +403,11 @@ namespace Draroro.Sage200.Coordinators.Addons
                 {
 
                     AsyncTaskStatus result;
-                    SrvcAcc.AddOnGetProgressStatus(dyx, task, out result);
+                    SrvcAcc.AddOnGetProgressStatus(ownerWindow, task, out result);
                     return result;
 
                 },
-                () => SrvcAcc.AddOnDeleteAsyncTask(dyx, task),
+                () => SrvcAcc.AddOnDeleteAsyncTask(ownerWindow, task),
                 text => UninstallFailure(addon, text)
             );
 
@@ -420,7 +420,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             Company ds;
 
-            if (!SrvcAcc.CompanyGetList(dyx, out ds) || ds == null)
+            if (!SrvcAcc.CompanyGetList(ownerWindow, out ds) || ds == null)
                 throw new DataException("Could not get the company list.");
 
             var output = new List<AdminCompany>();
@@ -480,7 +480,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             var task = Guid.NewGuid();
 
-            if (SrvcAcc.CompanyDBStartUpdate(dyx, task, company.Server, company.Database))
+            if (SrvcAcc.CompanyDBStartUpdate(ownerWindow, task, company.Server, company.Database))
                 throw new DataException(
                     "Another task may be running, so the database seed could not be queued for " + company.Name
                 );
@@ -490,11 +490,11 @@ namespace Draroro.Sage200.Coordinators.Addons
                 {
 
                     AsyncTaskStatus result;
-                    SrvcAcc.GetAsyncTaskStatus(dyx, company.Server, task, out result);
+                    SrvcAcc.GetAsyncTaskStatus(ownerWindow, company.Server, task, out result);
                     return result;
 
                 },
-                () => SrvcAcc.DeleteAsyncTask(dyx, company.Server, task),
+                () => SrvcAcc.DeleteAsyncTask(ownerWindow, company.Server, task),
                 text => "Seeding " + company.Name + " failed: " + text
             );
 
@@ -503,7 +503,7 @@ namespace Draroro.Sage200.Coordinators.Addons
 
             var companyTask = Guid.NewGuid();
 
-            if (SrvcAcc.CompanyStartUpdate(dyx, companyTask, company.Server, company.Database, company.Id))
+            if (SrvcAcc.CompanyStartUpdate(ownerWindow, companyTask, company.Server, company.Database, company.Id))
                 throw new DataException(
                     "Another task may be running, so the update could not be queued for " + company.Name
                 );
@@ -513,11 +513,11 @@ namespace Draroro.Sage200.Coordinators.Addons
                 {
 
                     AsyncTaskStatus result;
-                    SrvcAcc.GetAsyncTaskStatus(dyx, company.Server, companyTask, out result);
+                    SrvcAcc.GetAsyncTaskStatus(ownerWindow, company.Server, companyTask, out result);
                     return result;
 
                 },
-                () => SrvcAcc.DeleteAsyncTask(dyx, company.Server, companyTask),
+                () => SrvcAcc.DeleteAsyncTask(ownerWindow, company.Server, companyTask),
                 text => "Updating " + company.Name + " failed: " + text
             );
 
@@ -819,9 +819,9 @@ namespace Draroro.Sage200.Coordinators.Addons
             if (guid == null)
                 guid = "";
 
-            var name = guid.Trim();
+            var trimmed = guid.Trim();
 
-            if (name.Length > 0)
+            if (trimmed.Length > 0)
                 return "GUID:" + candidate.Guid;
 
             return "NAME:" + (candidate.Manifest?.Name ?? "").Trim();

@@ -65,7 +65,7 @@ namespace Draroro.Sage200.Assistant
         };
 
         // captions that say nothing about the screen they head
-        private static readonly HashSet<string> DuplicateSections = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        private static readonly HashSet<string> UninformativeCaptions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             "", "Panel", "UserControl", "TabPage", "GroupBox", "CheckedListBox", "ListBox"
         };
@@ -77,7 +77,7 @@ namespace Draroro.Sage200.Assistant
             "HistoryList"
         };
 
-        private static readonly Dictionary<string, string> SouvenirForAssembly = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        private static readonly Dictionary<string, string> AddOnForAssembly = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { "Draroro.Sage200.Eventing", Carriers },
             { "Draroro.Sage200.Secure", Archiving },
@@ -375,7 +375,7 @@ namespace Draroro.Sage200.Assistant
                 if (Control is Sage.Common.Controls.List)
                 {
                     string title = TitleFor(Control, Path, true);
-                    Add(Path, Control, plainForm && title == "Rates" ? "Carrier rates" : title, SettingsSnapshot.Counted(SettingsSnapshot.StockCount(Control)));
+                    Add(Path, Control, plainForm && title == "Rates" ? "Carrier rates" : title, SettingsSnapshot.Counted(SettingsSnapshot.RowCount(Control)));
                     return;
                 }
 
@@ -521,11 +521,11 @@ namespace Draroro.Sage200.Assistant
                 string value = null;
                 bool typed = !IsMasked(Control);
                 string[] order = new string[] { "SelectedItem", "SelectedValue", "SelectedText", "Text" };
-                Type caption = Control.GetType();
+                Type type = Control.GetType();
                 for (int i = 0; i < order.Length; i++)
                 {
                     string name = order[i];
-                    PropertyInfo found = (from p in caption.GetProperties(BindingFlags.Instance | BindingFlags.Public)
+                    PropertyInfo found = (from p in type.GetProperties(BindingFlags.Instance | BindingFlags.Public)
                         where p.Name == name && p.GetIndexParameters().Length == 0
                         orderby SettingsSnapshot.Depth(p.DeclaringType) descending
                         select p).FirstOrDefault();
@@ -644,7 +644,7 @@ namespace Draroro.Sage200.Assistant
         public static bool IsDraroroForm(Form Form)
         {
             string source = Form.GetType().Assembly.GetName().Name;
-            if (SouvenirForAssembly.ContainsKey(source))
+            if (AddOnForAssembly.ContainsKey(source))
             {
                 return true;
             }
@@ -682,8 +682,8 @@ namespace Draroro.Sage200.Assistant
                     return Archiving;
                 }
             }
-            string file;
-            return SouvenirForAssembly.TryGetValue(Form.GetType().Assembly.GetName().Name, out file) ? file : null;
+            string addOnName;
+            return AddOnForAssembly.TryGetValue(Form.GetType().Assembly.GetName().Name, out addOnName) ? addOnName : null;
         }
 
         public static bool IsSecret(string Text)
@@ -773,13 +773,13 @@ namespace Draroro.Sage200.Assistant
                 {
                     count++;
                     string label = text(item, "label") ?? string.Empty;
-                    string caption = text(item, "value");
+                    string value = text(item, "value");
                     string state = text(item, "state");
                     if (label.Trim().Length == 0 || label.Length > MaxLabelLength)
                     {
                         problems.Add("an item label is blank or longer than " + MaxLabelLength.ToString() + ": '" + label + "'");
                     }
-                    if (caption == null || caption.Length > MaxValueLength)
+                    if (value == null || value.Length > MaxValueLength)
                     {
                         problems.Add("the value for '" + label + "' is blank or longer than " + MaxValueLength.ToString());
                     }
@@ -791,7 +791,7 @@ namespace Draroro.Sage200.Assistant
                     {
                         problems.Add("the label '" + label + "' looks like a stored password, token or licence key");
                     }
-                    if (IsSecretValue(caption))
+                    if (IsSecretValue(value))
                     {
                         problems.Add("the value of '" + label + "' looks like a stored password, token or licence key");
                     }
@@ -813,13 +813,13 @@ namespace Draroro.Sage200.Assistant
             SettingsSnapshot snapshot = new SettingsSnapshot();
             snapshot.AddOn = AddOnFor(Form) ?? string.Empty;
 
-            bool bench = IsSettings(Form);
+            bool settingsScreen = IsSettings(Form);
 
-            Walker walker = new Walker(snapshot, !bench);
+            Walker walker = new Walker(snapshot, !settingsScreen);
             walker.WalkChildren(Form, new SectionPath(null, true, null));
 
-            snapshot.Screen = Shorten(bench ? TitledScreen(Form, snapshot.AddOn, walker.FirstPanel) : LeadingContent(Form), MaxScreenLength);
-            if (!bench)
+            snapshot.Screen = Shorten(settingsScreen ? TitledScreen(Form, snapshot.AddOn, walker.FirstPanel) : LeadingContent(Form), MaxScreenLength);
+            if (!settingsScreen)
             {
                 snapshot.FormClass = Form.GetType().FullName;
             }
@@ -866,11 +866,11 @@ namespace Draroro.Sage200.Assistant
             return above == null ? null : Clean(above.Text);
         }
 
-        private static string BoundFieldName(Control a)
+        private static string BoundFieldName(Control Control)
         {
             try
             {
-                foreach (object o in a.DataBindings)
+                foreach (object o in Control.DataBindings)
                 {
                     BindingMemberInfo info = ((Binding)o).BindingMemberInfo;
                     string field = info.BindingField;
@@ -887,13 +887,13 @@ namespace Draroro.Sage200.Assistant
             return null;
         }
 
-        internal static string TitleFromName(string a)
+        internal static string TitleFromName(string Name)
         {
-            if (string.IsNullOrEmpty(a))
+            if (string.IsNullOrEmpty(Name))
             {
                 return null;
             }
-            string key = a;
+            string key = Name;
             bool changed = true;
             while (changed)
             {
@@ -991,7 +991,7 @@ namespace Draroro.Sage200.Assistant
                 }
                 return title;
             }
-            if (DuplicateSections.Contains(title))
+            if (UninformativeCaptions.Contains(title))
             {
                 title = (AssemblyAddOn(Form, AddOn) + " - " + (title.Length == 0 ? "Settings" : title)).Trim();
             }
@@ -1017,10 +1017,10 @@ namespace Draroro.Sage200.Assistant
         private static string AssemblyAddOn(Form Form, string AddOn)
         {
             string source = Form.GetType().Assembly.GetName().Name;
-            string file;
-            if (SouvenirForAssembly.TryGetValue(source, out file))
+            string addOnName;
+            if (AddOnForAssembly.TryGetValue(source, out addOnName))
             {
-                return file;
+                return addOnName;
             }
             string last = source.Substring(source.LastIndexOf('.') + 1);
             if (last.Length != 0)
@@ -1097,7 +1097,7 @@ namespace Draroro.Sage200.Assistant
             return rank;
         }
 
-        private static int StockCount(Control Control)
+        private static int RowCount(Control Control)
         {
             PropertyInfo itemsProperty = Control.GetType().GetProperty("Items", BindingFlags.Instance | BindingFlags.Public);
             object items = itemsProperty == null ? null : itemsProperty.GetValue(Control, null);

@@ -68,21 +68,21 @@ namespace Draroro.Sage200.Harness
             deliveryAddresses.Query.Filters.Add(new Filter(CashAcctInvoiceAddress.FIELD_SOPORDERRETURNDBKEY, order.SOPOrderReturn));
             deliveryAddresses.Find();
             CashAcctInvoiceAddress deliveryAddress = deliveryAddresses.First;
-            string[] deliveryhAddressLines;
+            string[] deliveryAddressLines;
             // When available: take delivery address
             if (deliveryAddress != null)
             {
-                deliveryhAddressLines = ToLines(
+                deliveryAddressLines = ToLines(
                     deliveryAddress.PostalName, deliveryAddress.AddressLine1, deliveryAddress.AddressLine2, deliveryAddress.AddressLine3,
                     deliveryAddress.AddressLine4, deliveryAddress.City, deliveryAddress.County, deliveryAddress.PostCode, deliveryAddress.Country);
                 // Log
-                Log.Info("delivery address: " + ToLineString(deliveryhAddressLines));
+                Log.Info("delivery address: " + ToLineString(deliveryAddressLines));
             }
             // Otherwise take address of account main address
             else
             {
                 Customer customer = order.Customer;
-                deliveryhAddressLines = ToLines(customer.Name,
+                deliveryAddressLines = ToLines(customer.Name,
                     customer.MainAddress.AddressLine1,
                     customer.MainAddress.AddressLine2,
                     customer.MainAddress.AddressLine3,
@@ -92,7 +92,7 @@ namespace Draroro.Sage200.Harness
                     customer.MainAddress.PostCode,
                     customer.MainAddress.Country);
                 // Log
-                Log.Info("customer address: " + ToLineString(deliveryhAddressLines));
+                Log.Info("customer address: " + ToLineString(deliveryAddressLines));
             }
 
             // Condition: Despatch order?
@@ -139,12 +139,12 @@ namespace Draroro.Sage200.Harness
                 Log.Info("invoice address: " + ToLineString(invoiceAddressLines));
 
                 // Check whether delivery address and invoice address match.
-                for (int line = 0; line < deliveryhAddressLines.Length; line++)
+                for (int line = 0; line < deliveryAddressLines.Length; line++)
                 {
                     // Perform assert.
-                    Assert(string.Equals(deliveryhAddressLines[line], invoiceAddressLines[line]),
+                    Assert(string.Equals(deliveryAddressLines[line], invoiceAddressLines[line]),
                         string.Format("invalid invoice addresss: line: {0}, actual: {1}, expected: {2}",
-                            line, invoiceAddressLines[line], deliveryhAddressLines[line]));
+                            line, invoiceAddressLines[line], deliveryAddressLines[line]));
                 }
             }
 

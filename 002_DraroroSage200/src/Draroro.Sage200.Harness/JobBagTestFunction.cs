@@ -419,7 +419,7 @@ namespace Draroro.Sage200.Harness
         {
             // Run inside STA
             System.Exception failure = null;
-            Thread form = new Thread(() =>
+            Thread thread = new Thread(() =>
             {
                 // Catch any error
                 try
@@ -474,10 +474,10 @@ namespace Draroro.Sage200.Harness
                 }
             });
             // Client side
-            form.SetApartmentState(ApartmentState.STA);
+            thread.SetApartmentState(ApartmentState.STA);
             // Run thread
-            form.Start();
-            form.Join();
+            thread.Start();
+            thread.Join();
 
             // Condition: error raised
             if (failure != null)

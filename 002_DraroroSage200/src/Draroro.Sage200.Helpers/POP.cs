@@ -374,7 +374,7 @@ namespace Draroro.Sage200.Helpers
             foreach (Sage.Accounting.TradeLedger.TaxAnalysisItem item in items)
             {
                 remainderAmount += item.TaxAmount;
-                if ((preferredItem == null) || (Math.Abs((decimal)item.TaxAmount) > Math.Abs(preferredItem.TaxAmount)))
+                if ((preferredItem == null) || (Math.Abs(item.TaxAmount) > Math.Abs(preferredItem.TaxAmount)))
                 {
                     preferredItem = item;
                 }
@@ -384,7 +384,7 @@ namespace Draroro.Sage200.Helpers
             {
                 return;
             }
-            if (Math.Abs((decimal)diff) > ((0.05M * items.Count)))
+            if (Math.Abs(diff) > ((0.05M * items.Count)))
             {
                 return;
             }
@@ -432,7 +432,7 @@ namespace Draroro.Sage200.Helpers
             }
         }
 
-        public static Sage.Common.Data.DbKey CreateOrder(Supplier Supplier, string DocumentNo, string SupplierDocumentNo, DateTime DocumentDate, DateTime ExpectedDeliveryDate, List<PurchaseOrderLine> Lines, List<string> AnlysisCodeValues)
+        public static Sage.Common.Data.DbKey CreateOrder(Supplier Supplier, string DocumentNo, string SupplierDocumentNo, DateTime DocumentDate, DateTime ExpectedDeliveryDate, List<PurchaseOrderLine> Lines, List<string> AnalysisCodeValues)
         {
             var settings = Sage.Accounting.POP.POPLedger.CreateNew();
             var order = new POPOrderReturn()
@@ -468,7 +468,7 @@ namespace Draroro.Sage200.Helpers
             order.Update();
 
             int analysisCodeIndex = 1;
-            foreach(string analysisCodeValue in AnlysisCodeValues)
+            foreach(string analysisCodeValue in AnalysisCodeValues)
             {
                 if (!string.IsNullOrEmpty(analysisCodeValue))
                 {

@@ -55,7 +55,7 @@ namespace Draroro.Sage200.Harness
 				{
 					case "show":
 						foreach (var documentNo in args)
-							Show(Gather(ReadOrderFromItemDocNo(documentNo)));
+							Show(Gather(ReadOrderByDocumentNo(documentNo)));
 						break;
 
 					case "recalc":
@@ -95,7 +95,7 @@ namespace Draroro.Sage200.Harness
 			}
 		}
 
-		private static SOPOrderItem ReadOrderItemByDocItemNo(string documentNo)
+		private static SOPOrderItem ReadOrderItemByDocumentNo(string documentNo)
 		{
 			var items = new SOPOrderItems();
 			items.Query.Filters.Add(new Filter("DocumentNo", documentNo));
@@ -108,9 +108,9 @@ namespace Draroro.Sage200.Harness
 			return item;
 		}
 
-		private static SOPOrder ReadOrderFromItemDocNo(string documentNo)
+		private static SOPOrder ReadOrderByDocumentNo(string documentNo)
 		{
-			var item  = ReadOrderItemByDocItemNo(documentNo);
+			var item  = ReadOrderItemByDocumentNo(documentNo);
 			var order = new SOPOrder();
 			order.Read(item.SOPOrderReturn);
 			return order;
@@ -251,7 +251,7 @@ T:  {3} -> {4}, Disc {5}",
 			var saveInfo = new Dictionary<string, OrderInfo>();
 			foreach (var documentNo in DocumentNos)
 			{
-				var savedOrder = ReadOrderFromItemDocNo(documentNo);
+				var savedOrder = ReadOrderByDocumentNo(documentNo);
 				saveInfo[documentNo] = Gather(savedOrder);
 				savedOrder.Dispose();
 			}
@@ -265,7 +265,7 @@ T:  {3} -> {4}, Disc {5}",
 						checker.Checked = OverwritePrices;
 						foreach (var documentNo in DocumentNos)
 						{
-							var item = ReadOrderItemByDocItemNo(documentNo);
+							var item = ReadOrderItemByDocumentNo(documentNo);
 							var order = new SOPOrder();
 							order.Read(item.SOPOrderReturn);
 							try
@@ -296,7 +296,7 @@ T:  {3} -> {4}, Disc {5}",
 					continue;
 				}
 
-				var order      = ReadOrderFromItemDocNo(documentNo);
+				var order      = ReadOrderByDocumentNo(documentNo);
 				var actualInfo = Gather(order);
 				order.Dispose();
 

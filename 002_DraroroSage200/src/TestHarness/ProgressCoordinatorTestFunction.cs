@@ -97,13 +97,13 @@ namespace Draroro.Sage200.Harness
         {
             Log.Info("*** PROGRESS trivial");
 
-            var coordinatorMS = new TestProgressCoordinator(250);
+            var trivialCoordinator = new TestProgressCoordinator(250);
 
-            coordinatorMS.Run();
+            trivialCoordinator.Run();
 
-            Assert(coordinatorMS.iCount == 250, $"Counted to {coordinatorMS.iCount} correctly");
-            Assert(coordinatorMS.AsyncProgress == null, "progress reporter was null");
-            Assert(coordinatorMS.Errors.Count == 0, $"errors {coordinatorMS.Errors.Count}");
+            Assert(trivialCoordinator.iCount == 250, $"Counted to {trivialCoordinator.iCount} correctly");
+            Assert(trivialCoordinator.AsyncProgress == null, "progress reporter was null");
+            Assert(trivialCoordinator.Errors.Count == 0, $"errors {trivialCoordinator.Errors.Count}");
 
             Log.Info("*** PROGRESS in background");
 
@@ -763,10 +763,10 @@ namespace Draroro.Sage200.Harness
             }
         }
 
-        private static void TraceAllocateLogOrder(string tag, SOPOrder customOrder)
+        private static void TraceAllocateLogOrder(string tag, SOPOrder order)
         {
-            customOrder.Read();
-            Log.Info($"{tag}...s.order No {customOrder.DocumentNo} #{customOrder.DocumentStatus} '{GetStringField(customOrder, "OrderAllocationPacks")}'/'{GetStringField(customOrder, "TotalInvoice")}'/'{GetStringField(customOrder, "CreditHoldStatus")}'/'{GetStringField(customOrder, "DocumentTag")}'/{customOrder.DocumentPrintStatus}/'{GetStringField(customOrder, "TempDocumentNo")}'");
+            order.Read();
+            Log.Info($"{tag}...s.order No {order.DocumentNo} #{order.DocumentStatus} '{GetStringField(order, "OrderAllocationPacks")}'/'{GetStringField(order, "TotalInvoice")}'/'{GetStringField(order, "CreditHoldStatus")}'/'{GetStringField(order, "DocumentTag")}'/{order.DocumentPrintStatus}/'{GetStringField(order, "TempDocumentNo")}'");
         }
 
         private static string GetStringField(PersistentObject objectInstance, string fieldName)
@@ -799,8 +799,7 @@ namespace Draroro.Sage200.Harness
             var sopledger = SOPLedgerFactory.Factory.Fetch();
             var order = new SOPOrder();
             order.Customer = customer;
-            var name = "New order " + order.DocumentNo + " : " + order.TempDocumentNo;
-            Log.Info(name);
+            Log.Info("New order " + order.DocumentNo + " : " + order.TempDocumentNo);
 
             if (useTemporaryNumber)
             {
@@ -1090,16 +1089,16 @@ namespace Draroro.Sage200.Harness
 
         private static void UnAllocateOrder(SOPOrder order)
         {
-            var despatcher = new SOPAllocationAdjustment();
+            var allocationAdjustment = new SOPAllocationAdjustment();
             try
             {
-                despatcher.OrderNumberFrom = order.DocumentNo;
-                despatcher.OrderNumberTo = order.DocumentNo;
+                allocationAdjustment.OrderNumberFrom = order.DocumentNo;
+                allocationAdjustment.OrderNumberTo = order.DocumentNo;
 
-                despatcher.PopulateManualOrders();
-                despatcher.PopulateManualAllocations();
+                allocationAdjustment.PopulateManualOrders();
+                allocationAdjustment.PopulateManualAllocations();
 
-                foreach (AllocationManualLine manualLine in despatcher.ManualLines)
+                foreach (AllocationManualLine manualLine in allocationAdjustment.ManualLines)
                 {
                     foreach (SOPAllocationAdjustmentLine adjustmentLine in manualLine.AllocationAdjustmentLines)
                     {
@@ -1113,9 +1112,9 @@ namespace Draroro.Sage200.Harness
             }
             finally
             {
-                if (despatcher.LockingCoordinator != null)
-                    despatcher.LockingCoordinator.Clear();
-                despatcher.Dispose();
+                if (allocationAdjustment.LockingCoordinator != null)
+                    allocationAdjustment.LockingCoordinator.Clear();
+                allocationAdjustment.Dispose();
             }
         }
 

@@ -103,9 +103,9 @@ namespace Draroro.Sage200.Views
 			Sage.Common.Data.DbKey WarehouseDbKey,
 			string PrinterType)
 		{
-			string DefaultLabelPrinter = null;
+			string DefaultPrinter = null;
 
-			if(string.IsNullOrEmpty(DefaultLabelPrinter))
+			if(string.IsNullOrEmpty(DefaultPrinter))
 			{
 				ObbezoBespokeTypeViews views = new ObbezoBespokeTypeViews();
 				views.Query.Filters.Add(new Sage.ObjectStore.Filter(ObbezoBespokeTypeView.FIELD_TYPEKEY, "PRINTERS"));
@@ -116,11 +116,11 @@ namespace Draroro.Sage200.Views
 
 				if (view != null)
 				{
-					DefaultLabelPrinter = view.SpareText1;
+					DefaultPrinter = view.SpareText1;
 				}
 			}
 
-			return DefaultLabelPrinter;
+			return DefaultPrinter;
 		}
 
 		/// <summary>

@@ -114,7 +114,7 @@ namespace Draroro.Sage200.Forms
 		/// <summary>
 		/// Parse the license information and refresh the UI/Form.
 		/// </summary>
-		private void RefreshModulesDisplay(bool surpressWarnings)
+		private void RefreshModulesDisplay(bool suppressWarnings)
 		{
 			try
 			{
@@ -139,7 +139,7 @@ namespace Draroro.Sage200.Forms
 			}
 			catch (Exception ex)
 			{
-				if (!surpressWarnings)
+				if (!suppressWarnings)
 					Utils.Alert(ex);
 
 			}
@@ -150,7 +150,7 @@ namespace Draroro.Sage200.Forms
 		/// </summary>
 		/// <param name="sender">The object invoking this function.</param>
 		/// <param name="e">A class of event arguments.</param>
-		private void btcredentials(object sender, EventArgs e)
+		private void ButtonAutomation_Click(object sender, EventArgs e)
 		{
 			try
 			{
@@ -394,14 +394,14 @@ namespace Draroro.Sage200.Forms
 		/// <summary>
 		/// Disable the controls while an operation is running.
 		/// </summary>
-		/// <param name="enabled">True while an operation is running.</param>
-		private void ChangeOperationState(bool enabled)
+		/// <param name="running">True while an operation is running.</param>
+		private void ChangeOperationState(bool running)
 		{
-			Panel.Enabled = !enabled;
+			Panel.Enabled = !running;
 
-			GroupBox2.Enabled = !enabled;
-			ButtonClose.Enabled = !enabled;
-			btConfig.Enabled = !enabled;
+			GroupBox2.Enabled = !running;
+			ButtonClose.Enabled = !running;
+			btConfig.Enabled = !running;
 
 
 		}
@@ -418,7 +418,7 @@ namespace Draroro.Sage200.Forms
 				if (ofdUploadFile.ShowDialog() != DialogResult.OK)
 					return;
 
-				if (!GetCount(ofdUploadFile.FileName, "The file contains {0} despatch line(s)."))
+				if (!ConfirmLineCount(ofdUploadFile.FileName, "The file contains {0} despatch line(s)."))
 					return;
 
 				var coordinator = new DespatchOrdersCoordinator(ofdUploadFile.FileName);
@@ -631,7 +631,7 @@ namespace Draroro.Sage200.Forms
 				if (ofdUploadFile.ShowDialog() != DialogResult.OK)
 					return;
 
-				if (!GetCount(ofdUploadFile.FileName, "The file contains {0} reverse transaction line(s)."))
+				if (!ConfirmLineCount(ofdUploadFile.FileName, "The file contains {0} reverse transaction line(s)."))
 					return;
 
 				var coordinator = new Draroro.Sage200.Coordinators.SalesLedger.ReverseTransactionsCoordinator(ofdUploadFile.FileName);
@@ -668,7 +668,7 @@ namespace Draroro.Sage200.Forms
 				if (ofdUploadFile.ShowDialog() != DialogResult.OK)
 					return;
 
-				if (!GetCount(ofdUploadFile.FileName, "The file contains {0} reverse transaction line(s)."))
+				if (!ConfirmLineCount(ofdUploadFile.FileName, "The file contains {0} reverse transaction line(s)."))
 					return;
 
 				var coordinator = new Draroro.Sage200.Coordinators.PurchaseLedger.ReverseTransactionsCoordinator(ofdUploadFile.FileName);
@@ -693,7 +693,7 @@ namespace Draroro.Sage200.Forms
 			}
 		}
 
-		private static bool GetCount(string path, string text)
+		private static bool ConfirmLineCount(string path, string text)
 		{
 			var lines = File.ReadAllLines(path);
 			int lineCount = lines.Count(l => !string.IsNullOrWhiteSpace(l));
@@ -1279,7 +1279,7 @@ namespace Draroro.Sage200.Forms
 			this.ButtonAutomation.Text = "Automation";
 			this.ButtonAutomation.ToolTipText = "Automation job bags";
 			this.ButtonAutomation.UseVisualStyleBackColor = true;
-			this.ButtonAutomation.Click += new System.EventHandler(this.btcredentials);
+			this.ButtonAutomation.Click += new System.EventHandler(this.ButtonAutomation_Click);
 			// 
 			// ButtonDiscoverAddons
 			// 

@@ -26,13 +26,13 @@ namespace Draroro.Sage200
         {
             QUAVONEXSetting settings = QUAVONEXSettings.Fetch();
 
-            QUAVONEXStockTransferItems S = new QUAVONEXStockTransferItems();
-            S.Query.Filters.Add(new Filter("QUAVONEXStockTransfer", this));
-            S.Find();
+            QUAVONEXStockTransferItems items = new QUAVONEXStockTransferItems();
+            items.Query.Filters.Add(new Filter("QUAVONEXStockTransfer", this));
+            items.Find();
 
             List<QUAVONEXStockTransferItem> TransferItemsToRemove = new List<QUAVONEXStockTransferItem>();
 
-            foreach (QUAVONEXStockTransferItem I in S)
+            foreach (QUAVONEXStockTransferItem I in items)
             {
                 if (I.StockItemDbKey.IsNull)
                 {
@@ -71,35 +71,35 @@ namespace Draroro.Sage200
         {
             using (PersistentObjectTransaction transaction = new PersistentObjectTransaction())
             {
-                QUAVONEXStockTransferItems S = new QUAVONEXStockTransferItems();
-                S.Query.Filters.Add(new Filter("QUAVONEXStockTransfer", this));
+                QUAVONEXStockTransferItems items = new QUAVONEXStockTransferItems();
+                items.Query.Filters.Add(new Filter("QUAVONEXStockTransfer", this));
 
-                S.Find();
+                items.Find();
 
-                using (ProgressScope Progripper = new ProgressScope(AsyncProgress))
+                using (ProgressScope progress = new ProgressScope(AsyncProgress))
                 {
-                    Progripper.Show(S.Count, "Transferring Stock");
-                    foreach (QUAVONEXStockTransferItem I in S)
+                    progress.Show(items.Count, "Transferring Stock");
+                    foreach (QUAVONEXStockTransferItem I in items)
                     {
-                        Progripper.Increment();
+                        progress.Increment();
                         I.Transfer();
                     }
                 }
 
-                if (this.TransferStatus == 0)
+                if (this.TransferStatus == (int)StockTransferStatusEnum.Created)
                 {
                     if (this.UseTransferLocation)
                     {
-                        this.TransferStatus = 1;
+                        this.TransferStatus = (int)StockTransferStatusEnum.Transit;
                     }
                     else
                     {
-                        this.TransferStatus = 2;
+                        this.TransferStatus = (int)StockTransferStatusEnum.Complete;
                     }
                 }
-                else if (this.TransferStatus == 1)
+                else if (this.TransferStatus == (int)StockTransferStatusEnum.Transit)
                 {
-                    this.TransferStatus = 2;
+                    this.TransferStatus = (int)StockTransferStatusEnum.Complete;
                 }
 
                 base.Update();

@@ -16,7 +16,7 @@ namespace Draroro.Sage200
         public ReportExporter(string ReportFilename, string ExportFilename, List<KeyValuePair<string, object>> Criterions)
         {
             ReportingEngine re = new ReportingEngine();
-            IReportingEngineSite engine6 = re.CreateInstance(this);
+            IReportingEngineSite engineSite = re.CreateInstance(this);
 
             IExportService exportService = Site.GetService(ServiceIdentifiers.Export) as IExportService;
             exportService.Load(ReportFilename);

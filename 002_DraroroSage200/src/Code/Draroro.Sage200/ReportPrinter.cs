@@ -33,21 +33,21 @@ namespace Draroro.Sage200
             ExportService = this.reportingEngineSite.GetService(ServiceIdentifiers.Export) as IExportService;
 
             List<string> reportPaths = ReportHelper.GetReportPaths(ReportHelper.GetFileType(ReportFileName));
-            string text = null;
+            string reportFile = null;
 
-            foreach (string text3 in reportPaths)
+            foreach (string folder in reportPaths)
             {
-                string text4 = Path.Combine(text3, ReportFileName);
-                if (File.Exists(text4))
+                string candidate = Path.Combine(folder, ReportFileName);
+                if (File.Exists(candidate))
                 {
-                    text = text4;
+                    reportFile = candidate;
                     break;
                 }
             }
 
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(reportFile))
             {
-                ExportService.Load(text);
+                ExportService.Load(reportFile);
                 this.AddCriteria(Criteria);
                 return;
             }
@@ -57,7 +57,7 @@ namespace Draroro.Sage200
 
         public static string GetReportFileNameFromKey(string keyName)
         {
-            string text = string.Empty;
+            string fileName = string.Empty;
             if (keyName != null)
             {
 
@@ -66,11 +66,11 @@ namespace Draroro.Sage200
                     ReportKey reportKey = Sage.Accounting.Reporting.ReportKeysFactory.Factory.CreateNew()[keyName.Substring(1)];
                     if (reportKey != null)
                     {
-                        text = reportKey.FileName;
+                        fileName = reportKey.FileName;
                     }
                 }
             }
-            return text;
+            return fileName;
         }
 
         public static bool ReportIsKey(string requestedReport)

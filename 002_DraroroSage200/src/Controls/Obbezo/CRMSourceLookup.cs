@@ -12,7 +12,7 @@ namespace Draroro.Sage200.Controls.Obbezo
 
     public class CRMSourceLookup : PopupListTextBox
     {
-        ObbezoCRMSourceView idSource;
+        ObbezoCRMSourceView selectedSource;
         public event CRMSourceSelectedEventHandler CRMSourceSelected;
         private System.ComponentModel.IContainer components;
 
@@ -38,8 +38,8 @@ namespace Draroro.Sage200.Controls.Obbezo
 
         public ObbezoCRMSourceView SelectedCRMSource
         {
-            get { return idSource; }
-            set { idSource = value; this.SelectedDataSource = value; }
+            get { return selectedSource; }
+            set { selectedSource = value; this.SelectedDataSource = value; }
         }
 
         protected void ItemSelected(object sender, Sage.Common.Controls.PopupItemSelectedEventArgs e)
@@ -48,8 +48,7 @@ namespace Draroro.Sage200.Controls.Obbezo
             ObbezoCRMSourceView source = e.DataSource as ObbezoCRMSourceView;
             if (source != null)
             {
-                ObbezoCRMSourceView newSource = (ObbezoCRMSourceView)e.DataSource;
-                SelectedCRMSource = newSource;
+                SelectedCRMSource = (ObbezoCRMSourceView)e.DataSource;
             }
             eventArgs.SelectedSource = this.SelectedCRMSource;
             if (this.CRMSourceSelected != null)

@@ -17,7 +17,7 @@ namespace Draroro.Sage200.Controls.Obbezo
 
     public class StockItemAnalysisSetupLookup : PopupListTextBox
     {
-        ObbezoStockItemAnalysisCodeNamesView idAnalysisCodeSetup;
+        ObbezoStockItemAnalysisCodeNamesView selectedSetup;
         public event StockItemAnalysisSetupLookupEventHandler StockItemAnalysisSetupSelected;
         private System.ComponentModel.IContainer components;
 
@@ -32,9 +32,9 @@ namespace Draroro.Sage200.Controls.Obbezo
                 base.Columns.Add(column);
                 if (Sage.Accounting.Application.IsConnected)
                 {
-                    ObbezoStockItemAnalysisCodeNamesViews pmSetups = new ObbezoStockItemAnalysisCodeNamesViews();
-                    pmSetups.Query.Filters.Add(new Filter("SystemInactive", false));
-                    this.DataSource = pmSetups;
+                    ObbezoStockItemAnalysisCodeNamesViews setups = new ObbezoStockItemAnalysisCodeNamesViews();
+                    setups.Query.Filters.Add(new Filter("SystemInactive", false));
+                    this.DataSource = setups;
                 }
 
                 base.PopupItemSelected += new Sage.Common.Controls.PopupItemSelectedEventHandler(this.ItemSelected);
@@ -43,18 +43,17 @@ namespace Draroro.Sage200.Controls.Obbezo
 
         public ObbezoStockItemAnalysisCodeNamesView SelectedStockItemAnalysisSetup
         {
-            get { return idAnalysisCodeSetup; }
-            set { idAnalysisCodeSetup = value; this.SelectedDataSource = value; }
+            get { return selectedSetup; }
+            set { selectedSetup = value; this.SelectedDataSource = value; }
         }
 
         protected void ItemSelected(object sender, Sage.Common.Controls.PopupItemSelectedEventArgs e)
         {
             StockItemAnalysisSetupLookupEventArgs eventArgs = new StockItemAnalysisSetupLookupEventArgs();
-            ObbezoStockItemAnalysisCodeNamesView pmSetup = e.DataSource as ObbezoStockItemAnalysisCodeNamesView;
-            if (pmSetup != null)
+            ObbezoStockItemAnalysisCodeNamesView setup = e.DataSource as ObbezoStockItemAnalysisCodeNamesView;
+            if (setup != null)
             {
-                ObbezoStockItemAnalysisCodeNamesView newSetup = (ObbezoStockItemAnalysisCodeNamesView)e.DataSource;
-                SelectedStockItemAnalysisSetup = newSetup;
+                SelectedStockItemAnalysisSetup = (ObbezoStockItemAnalysisCodeNamesView)e.DataSource;
             }
             eventArgs.SelectedStockItemAnalysisSetup = this.SelectedStockItemAnalysisSetup;
             if (this.StockItemAnalysisSetupSelected != null)

@@ -30,27 +30,27 @@ namespace Draroro.Sage200
         public static void CreateEntry(Object Module, Object Entity, Object Key, string Message)
         {
             var ModuleName = "";
-            long k = 0;
+            long entityKey = 0;
             if (Module != null)
             {
                 ModuleName = Module.ToString();
             }
             if (Key != null)
             {
-                long.TryParse(Key.ToString(), out k);
+                long.TryParse(Key.ToString(), out entityKey);
             }
 
             if (Entity != null)
             {
-                var l = new QUAVONEXEntityLog()
+                var entry = new QUAVONEXEntityLog()
                 {
                     CreatedDateTime = Sage.Common.Clock.Now,
                     Module = ModuleName,
                     Entity = Entity.ToString(),
-                    EntityKey = k,
+                    EntityKey = entityKey,
                     Message = Message
                 };
-                l.Update();
+                entry.Update();
             }
 
 

@@ -46,13 +46,13 @@ namespace Draroro.Sage200.Coordinators.Addons
         /// </summary>
         public static string RegenerateWarning()
         {
-            var This = InstalledThisSession;
-            if (This.Count == 0)
+            var installed = InstalledThisSession;
+            if (installed.Count == 0)
             {
                 return null;
             }
 
-            return $"This installed {string.Join(", ", This)}. Other add-ons depend on that code - regenerate the Draroro Code codeter dictionary so any new triggers apply.";
+            return $"This installed {string.Join(", ", installed)}. Other add-ons depend on that code - regenerate the Draroro Code codeter dictionary so any new triggers apply.";
         }
     }
 }

@@ -302,11 +302,11 @@ namespace Draroro.Sage200.Forms.Stock
             QUAVONEXStockTransferItem curr = grdTransferItems.FocusedItem.DataSource as QUAVONEXStockTransferItem;
 
             //set the default bin
-            Filter bItemFilter = new Filter("Warehouse", null);
+            Filter warehouseFilter = new Filter("Warehouse", null);
             WarehouseItems warehouseItems = new WarehouseItems();
             warehouseItems.Query.Filters.Add(new Filter("StockItem", s));
-            warehouseItems.Query.Filters.Add(bItemFilter);
-            bItemFilter.Value = srcTransferWarehouse.Warehouse;
+            warehouseItems.Query.Filters.Add(warehouseFilter);
+            warehouseFilter.Value = srcTransferWarehouse.Warehouse;
             warehouseItems.Find();
             WarehouseItem warehouseItem = warehouseItems.First;
 
@@ -333,7 +333,7 @@ namespace Draroro.Sage200.Forms.Stock
             }
             
             //set the default bin
-            bItemFilter.Value = toTransferWarehouse.Warehouse;
+            warehouseFilter.Value = toTransferWarehouse.Warehouse;
 
             warehouseItems.Find();
             warehouseItem = warehouseItems.First;

@@ -53,36 +53,35 @@ namespace Draroro.Sage200.Forms
       CancellationToken ct)
     {
       string[] directories = Directory.GetDirectories(loggingRoot, "*", SearchOption.AllDirectories);
-      int num1 = 0;
-      string[] strArray1 = directories;
+      int scanned = 0;
       using (ProgressScope progressScope = new ProgressScope(progress))
       {
-        progressScope.Show(strArray1.Length, "Scanning log directories…");
-        foreach (string str1 in directories)
+        progressScope.Show(directories.Length, "Scanning log directories…");
+        foreach (string directory in directories)
         {
-          string fileName = Path.GetFileName(str1);
+          string fileName = Path.GetFileName(directory);
           ct.ThrowIfCancellationRequested();
-          progressScope.Set(num1, str1 + " …");
+          progressScope.Set(scanned, directory + " …");
           progressScope.Pump();
-          ++num1;
+          ++scanned;
           if (fileName.Length == 8)
           {
             DateTime result;
             if (DateTime.TryParseExact(fileName, "yyyyMMdd", (IFormatProvider) CultureInfo.CurrentCulture, DateTimeStyles.None, out result) && result < before)
-              Directory.Delete(str1, true);
+              Directory.Delete(directory, true);
           }
           else if (fileName == "Legacy")
           {
-            foreach (string str2 in Directory.GetFiles(str1, "*"))
+            foreach (string file in Directory.GetFiles(directory, "*"))
             {
               DateTime result;
-              if (DateTime.TryParseExact(Path.GetFileNameWithoutExtension(str2), "yyyy-MM-dd", (IFormatProvider) CultureInfo.CurrentCulture, DateTimeStyles.None, out result) && result < before)
-                File.Delete(str2);
+              if (DateTime.TryParseExact(Path.GetFileNameWithoutExtension(file), "yyyy-MM-dd", (IFormatProvider) CultureInfo.CurrentCulture, DateTimeStyles.None, out result) && result < before)
+                File.Delete(file);
             }
           }
         }
       }
-      return num1;
+      return scanned;
     }
 
     private async void btnOk_Click(object sender, EventArgs e)

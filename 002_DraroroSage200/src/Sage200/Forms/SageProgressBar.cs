@@ -24,7 +24,7 @@ namespace Draroro.Sage200.Forms
     {
       this.SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
       this.animationTimer = new Timer();
-      this.animationTimer.Interval = 30;
+      this.animationTimer.Interval = TimerInterval;
       this.animationTimer.Tick += new EventHandler(this.AnimationTimer_Tick);
     }
 
@@ -33,10 +33,10 @@ namespace Draroro.Sage200.Forms
       get => this.currentValue;
       set
       {
-        int num = Math.Max(0, Math.Min(100, value));
-        if (num == this.currentValue)
+        int clamped = Math.Max(0, Math.Min(100, value));
+        if (clamped == this.currentValue)
           return;
-        this.currentValue = num;
+        this.currentValue = clamped;
         this.Redraw();
       }
     }
@@ -57,9 +57,8 @@ namespace Draroro.Sage200.Forms
 
     private void AnimationTimer_Tick(object sender, EventArgs e)
     {
-      int slotWidth = AnimationStep;
       int max = Math.Max(AnimationStep + TimerInterval, this.TrackWidth + 50);
-      this.animationOffset = (this.animationOffset + slotWidth) % max;
+      this.animationOffset = (this.animationOffset + AnimationStep) % max;
       this.Redraw();
     }
 
@@ -77,34 +76,34 @@ namespace Draroro.Sage200.Forms
     {
       Graphics graphics = e.Graphics;
       graphics.Clear(SageTrough);
-      int slotWidth = this.TrackWidth;
-      int num = this.Height - 4;
-      if (slotWidth <= 0 || num <= 0)
+      int trackWidth = this.TrackWidth;
+      int barHeight = this.Height - 4;
+      if (trackWidth <= 0 || barHeight <= 0)
         return;
       using (SolidBrush brush = new SolidBrush(SageChunk))
       {
         if (this.indeterminate)
-          this.DrawMarquee(e.Graphics, (Brush) brush, slotWidth, num);
+          this.DrawMarquee(e.Graphics, (Brush) brush, trackWidth, barHeight);
         else
-          this.DrawChunks(e.Graphics, (Brush) brush, slotWidth * this.currentValue / 100, num, 0);
+          this.DrawChunks(e.Graphics, (Brush) brush, trackWidth * this.currentValue / 100, barHeight, 0);
       }
     }
 
     private void DrawChunks(Graphics g, Brush brush, int fillWidth, int barHeight, int slotOffset)
     {
-      for (int x = slotOffset; x + 8 <= fillWidth; x += 10)
-        g.FillRectangle(brush, 2 + x, 2, 8, barHeight);
+      for (int x = slotOffset; x + ChunkWidth <= fillWidth; x += ChunkPitch)
+        g.FillRectangle(brush, BarInset + x, BarInset, ChunkWidth, barHeight);
     }
 
-    private void DrawMarquee(Graphics g, Brush brush, int slotWidth, int barHeight)
+    private void DrawMarquee(Graphics g, Brush brush, int trackWidth, int barHeight)
     {
-      for (int index = 0; index < 5; ++index)
+      for (int index = 0; index < MarqueeChunks; ++index)
       {
-        int baseOffset = this.animationOffset - 50 + index * 10;
+        int baseOffset = this.animationOffset - 50 + index * ChunkPitch;
         int x1 = Math.Max(0, baseOffset);
-        int x2 = Math.Min(slotWidth, baseOffset + 8);
+        int x2 = Math.Min(trackWidth, baseOffset + ChunkWidth);
         if (x2 > x1)
-          g.FillRectangle(brush, 2 + x1, 2, x2 - x1, barHeight);
+          g.FillRectangle(brush, BarInset + x1, BarInset, x2 - x1, barHeight);
       }
     }
 

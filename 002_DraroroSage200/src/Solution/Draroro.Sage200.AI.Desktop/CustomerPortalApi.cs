@@ -40,7 +40,7 @@ internal static class CustomerPortalApi
     /// <summary>
     /// When set, used as the portal host instead of the configured one.
     /// </summary>
-    internal static string Test
+    internal static string HostOverride
     {
         get { return hostOverride; }
         set { hostOverride = value; }
@@ -99,9 +99,9 @@ internal static class CustomerPortalApi
                 keys.Add(ModuleKeys[(string)row[0]]);
             }
         }
-        catch (Exception cc)
+        catch (Exception ex)
         {
-            Log.Warn("EQcrR4rn0eHhJCrwDi" + cc.Message);
+            Log.Warn("EQcrR4rn0eHhJCrwDi" + ex.Message);
         }
 
         string slug = string.Join(", ", keys.Distinct());
@@ -115,15 +115,15 @@ internal static class CustomerPortalApi
     }
 
     /// <summary>
-    /// The Test override, else an https (or loopback http) address from the
+    /// The HostOverride, else an https (or loopback http) address from the
     /// HowToSite value under the current user's registry key, else the
     /// default portal.
     /// </summary>
     private static string Host()
     {
-        if (!string.IsNullOrEmpty(Test))
+        if (!string.IsNullOrEmpty(HostOverride))
         {
-            return Test.TrimEnd('/');
+            return HostOverride.TrimEnd('/');
         }
 
         try

@@ -30,7 +30,7 @@ internal static class DesktopButtonInjection
 
     private const int AttemptLimit = 2;
     private const int AttemptIntervalMs = 250;
-    private const int StopAfterOneEarlyRetriesMs = 2400;
+    private const int MaxRetryAttempts = 2400;
 
     private static readonly ILogger Log = LoggingManager.GetLoggerForCurrentType();
     private static readonly object SyncRoot = new object();
@@ -87,12 +87,12 @@ internal static class DesktopButtonInjection
         try
         {
             bool found = TryInstall();
-            if (!found && ++attempts < StopAfterOneEarlyRetriesMs)
+            if (!found && ++attempts < MaxRetryAttempts)
             {
                 return;
             }
 
-            if (attempts >= StopAfterOneEarlyRetriesMs)
+            if (attempts >= MaxRetryAttempts)
             {
                 Log.Warn("DWkZg5QjsGrLWj0hXJ");
             }
@@ -151,14 +151,14 @@ internal static class DesktopButtonInjection
                 return;
             }
 
-            var forms = desktop.Controls.Find(HeaderKey, true);
-            if (forms.Length == 0)
+            var headers = desktop.Controls.Find(HeaderKey, true);
+            if (headers.Length == 0)
             {
                 Log.Warn("R4bMDKrKtGKkWR2q9d");
                 return;
             }
 
-            var header = forms[0];
+            var header = headers[0];
             if (header.Controls.ContainsKey(ButtonName))
             {
                 return;

@@ -36,8 +36,7 @@ namespace Draroro.Sage200.Coordinators
                 try
                 {
                     Email email = XML.Serialisation.XmlDeserializeFromString<Email>(emailQueue.EmailObject);
-                    for (string to = string.Join(";", email.Recipients); to != null; to = null)
-                        email.Recipients = to.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    email.Recipients = string.Join(";", email.Recipients).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     mailer.Send(email);
                     Log.Info(string.Format("Email sent: \"{0}\" to {1}", email.Subject, string.Join(";", email.Recipients)));
                 }

@@ -324,7 +324,7 @@ namespace Draroro.Sage200.Harness
             if (vorder == null)
                 throw new ApplicationException("Sales order " + No + " was not found.");
 
-            return (SOPOrder)vorder;
+            return vorder;
         }
 
         /// <summary>Returns the argument at the wanted position, or null when it is not present.</summary>

@@ -47,12 +47,12 @@ namespace Draroro.Sage200.Forms.SOP
                     throw new DataException("Please select a completion date");
                 if (this.datePicker.Date >= DateTime.Today.AddMonths(-6))
                     throw new DataException("You cannot complete outstanding sales orders in open countract financial year");
-                int num = CompleteOutstandingOrdersCoordinator.FetchOrders(this.datePicker.Date).Count;
-                if (num == 0)
+                int orderCount = CompleteOutstandingOrdersCoordinator.FetchOrders(this.datePicker.Date).Count;
+                if (orderCount == 0)
                 {
-                    int num2 = (int)MessageBox.Show(string.Format("No eligible orders found for {0}", (object)this.datePicker.Date), "Confirm", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    MessageBox.Show(string.Format("No eligible orders found for {0}", (object)this.datePicker.Date), "Confirm", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
-                else if (MessageBox.Show(string.Format("{0} orders were found for completion in {1}, OK to complete", (object)num, (object)this.datePicker.Date), "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
+                else if (MessageBox.Show(string.Format("{0} orders were found for completion in {1}, OK to complete", (object)orderCount, (object)this.datePicker.Date), "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                 {
                     CompleteOutstandingOrdersCoordinator coordinator = new CompleteOutstandingOrdersCoordinator(this.datePicker.Date);
                     await coordinator.RunAsync(this.Runner);
@@ -64,7 +64,7 @@ namespace Draroro.Sage200.Forms.SOP
                     }
                     else
                     {
-                        int num3 = (int)MessageBox.Show("Upgrade completed successfully!", "Confirm", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        MessageBox.Show("Upgrade completed successfully!", "Confirm", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                     this.DialogResult = DialogResult.OK;
                     coordinator = (CompleteOutstandingOrdersCoordinator)null;

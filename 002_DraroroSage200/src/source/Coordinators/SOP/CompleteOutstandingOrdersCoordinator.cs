@@ -19,7 +19,7 @@ namespace Draroro.Sage200.Coordinators.SOP
     {
         #region Variables
 
-        private DateTime sdate;
+        private DateTime cutoffDate;
 
         #endregion Variables
 
@@ -27,7 +27,7 @@ namespace Draroro.Sage200.Coordinators.SOP
 
         public CompleteOutstandingOrdersCoordinator(DateTime Date)
         {
-            sdate = Date;
+            cutoffDate = Date;
         }
 
         #endregion Constructor
@@ -63,9 +63,9 @@ namespace Draroro.Sage200.Coordinators.SOP
             base.Errors = _errors;
             Int32 OrderCount = 0;
 
-            SOPOrders _orders = FetchOrders(sdate);
+            SOPOrders _orders = FetchOrders(cutoffDate);
 
-            Log.Info(string.Format("{0} orders found which required date should be before <{1}>", _orders.Count, sdate.ToShortDateString()));
+            Log.Info(string.Format("{0} orders found which required date should be before <{1}>", _orders.Count, cutoffDate.ToShortDateString()));
 
             // Create summary.
             using (ProgressScope scope = base.CreateScope())
@@ -87,9 +87,9 @@ namespace Draroro.Sage200.Coordinators.SOP
                     {
                         if (_order.DocumentNo == "SYSTEM")
                         {
-                            SOPOrder Syetem = new SOPOrder();
-                            Syetem.Read(_order.SOPOrderReturn);
-                            Syetem.Cancel();
+                            SOPOrder OrderToCancel = new SOPOrder();
+                            OrderToCancel.Read(_order.SOPOrderReturn);
+                            OrderToCancel.Cancel();
                         }
                         else
                         {
@@ -256,9 +256,9 @@ namespace Draroro.Sage200.Coordinators.SOP
                             if (_order.Lines.Count == 0)
                             {
                                 // We are here because the entire order was cancelled.
-                                SOPOrder Syetem = new SOPOrder();
-                                Syetem.Read(_order.SOPOrderReturn);
-                                Syetem.Cancel();
+                                SOPOrder OrderToCancel = new SOPOrder();
+                                OrderToCancel.Read(_order.SOPOrderReturn);
+                                OrderToCancel.Cancel();
 
                                 _order.Read();
                             }

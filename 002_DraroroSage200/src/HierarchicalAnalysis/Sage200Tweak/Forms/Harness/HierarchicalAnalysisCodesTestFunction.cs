@@ -713,8 +713,8 @@ namespace Draroro.Sage200.Harness
                     Assert(custom.LinkedCodeColumnIndex == 1, $"codes grid has a linked code column at index 1 (got {custom.LinkedCodeColumnIndex})");
                     Assert(custom.DescriptionColumnIndex == 1, $"values grid has a description column at index 1 (got {custom.DescriptionColumnIndex})");
                     Assert(custom.LinkedValueColumnIndex == 2, $"values grid has a linked value column at index 2 (got {custom.LinkedValueColumnIndex})");
-                    int valuesColumns = codes.Items.Count > 0 ? codes.Items[0].SubItems.Count : -1;
-                    Assert(valuesColumns == codes.Columns.Count, $"the codes grid's rows support every column the HierarchicalAnalysisCodes attach expects ({valuesColumns} of {codes.Columns.Count})");
+                    int rowCells = codes.Items.Count > 0 ? codes.Items[0].SubItems.Count : -1;
+                    Assert(rowCells == codes.Columns.Count, $"the codes grid's rows support every column the HierarchicalAnalysisCodes attach expects ({rowCells} of {codes.Columns.Count})");
 
                     string linkText = custom.TestLinkedCodeText("ZZ Collection");
                     Assert(linkText == "ZZ Range", $"the linked code column shows the linked code's name 'ZZ Range' (got '{linkText}')");
@@ -729,9 +729,9 @@ namespace Draroro.Sage200.Harness
                     Log.Info($"Linked-value caption: '{custom.LinkedValueCaption.Trim()}'");
                     Assert(custom.LinkedValueCaption.Contains("ZZ Range"), "the linked-value caption names the linked code");
 
-                    string imageUri = custom.TestValueCells("Spring");
-                    Log.Info($"Value cells for 'Spring': {imageUri}");
-                    Assert(imageUri != null && imageUri.Contains("Coolest months") && imageUri.Contains("North"),
+                    string springCells = custom.TestValueCells("Spring");
+                    Log.Info($"Value cells for 'Spring': {springCells}");
+                    Assert(springCells != null && springCells.Contains("Coolest months") && springCells.Contains("North"),
                         "the value cells show the spring value's row");
 
                     string pushed = custom.TestSetCodeParent("ZZ Family", "ZZ Family");

@@ -77,9 +77,9 @@ namespace Draroro.Sage200.Forms.Automation
                 Task = Folder.RegisterTaskDefinition(JobBag.Name, Definition);
             }
 
-            using (var dgl = new Microsoft.Win32.TaskScheduler.TaskEditDialog(Task, true, true))
+            using (var dialog = new Microsoft.Win32.TaskScheduler.TaskEditDialog(Task, true, true))
             {
-                dgl.ShowDialog();
+                dialog.ShowDialog();
             }
 
         }
@@ -139,8 +139,7 @@ namespace Draroro.Sage200.Forms.Automation
 
         private static void ApplyDetails(TaskDefinition TaskDefinition, QUAVONEXSetting Setting, string Company, QUAVONEXJobBag JobBag)
         {
-            var regInfo = TaskDefinition.RegistrationInfo;
-            regInfo.Description = JobBag.Name;
+            TaskDefinition.RegistrationInfo.Description = JobBag.Name;
 
             TaskDefinition.Actions.Clear();
 

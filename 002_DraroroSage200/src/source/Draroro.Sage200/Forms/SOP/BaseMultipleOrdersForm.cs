@@ -31,9 +31,9 @@ namespace Draroro.Sage200.Forms.SOP
         {
             InitializeComponent();
 
-            var _w = new AmendableForm(this);
-            var amendableTopGroupBox = _w.FindControlByName("topGroupBox");
-            var amendableSelectPanel = _w.FindControlByName("selectPanel");
+            var amendableForm = new AmendableForm(this);
+            var amendableTopGroupBox = amendableForm.FindControlByName("topGroupBox");
+            var amendableSelectPanel = amendableForm.FindControlByName("selectPanel");
             // override BaseSelectForm.GetSelectPanelBottom
 
             buttonOK = (amendableTopGroupBox.Controls[amendableTopGroupBox.Controls.Add("Sage.Common.Controls.Button", "button_select")]).UnderlyingControl as Button;
@@ -48,7 +48,7 @@ namespace Draroro.Sage200.Forms.SOP
             buttonUnselect.Text = "Unselect All";
             buttonUnselect.Click += buttonUncheckAll_Click;
 
-            ((_w.UnderlyingControl as Form)).AcceptButton = buttonOK;
+            ((amendableForm.UnderlyingControl as Form)).AcceptButton = buttonOK;
 
             coordinator.ShowCompleted = false;
 
@@ -234,7 +234,7 @@ namespace Draroro.Sage200.Forms.SOP
                 if (errors.Count > 0)
                 {
                     MessageBox.Show("Some Invoice Orders was not processed as expected. A list of Invoice Orders will be presented to you in the next window. Please kindly make a note and/or export the result for troubleshooting.", "Some Orders were not processed", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    using (var zg = new GenericErrorListForm(errors)) { zg.ShowDialog(); }
+                    using (var errorListForm = new GenericErrorListForm(errors)) { errorListForm.ShowDialog(); }
                 }
                 else
                 {
