@@ -68,13 +68,13 @@ internal static class ma
         { 25801, "using System;\r\n\r\npublic class Script : Draroro.Sage200.Compiler.IScriptType\r\n{\r\n    public string RunScript()\r\n    {\r\n" },
         { 25724, "\r\n    }\r\n}\r\n" },
 
-        // ag.cs
+        // HttpResult.cs
         { 25613, " " },
         { 25630, " -> " },
         { 25793, "timed out" },
         { 25889, "failed: " },
 
-        // ab.cs
+        // JsonWrapper.cs
         { 25990, "The response is empty or is not valid JSON." },
         { 26024, "R" },
         { 26383, "u" },
@@ -147,7 +147,7 @@ internal static class ma
         { 72423, "JobBagItemForm" },
         { 72432, "Job Bag Item" },
 
-        // ma.2.cs (MaintainAnalysisCodes): the Maintain Analysis Codes screen's controls and members
+        // MaintainAnalysisCodes.cs: the Maintain Analysis Codes screen's controls and members
         { 127372, "maintainAnalysisCodesControl" },
         { 127343, "valuesButtonPanel" },
         { 127357, "deleteValueButton" },
