@@ -59,7 +59,8 @@ namespace WebHost
 						try
 						{
 							lock (Turn)
-								host.Ping();
+								if (host == _host)
+									host.Ping();
 						}
 						catch (AppDomainUnloadedException)
 						{
@@ -82,6 +83,7 @@ namespace WebHost
 				if (_host == null)
 				{
 					_host = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), _path, _site);
+					_host.Ending = new Ending(_host);
 					Console.WriteLine("Serving " + _site + " on " + _prefix);
 				}
 				return _host;
@@ -93,6 +95,29 @@ namespace WebHost
 			lock (Gate)
 				if (_host == host)
 					_host = null;
+		}
+
+		// Called by a site's domain as it ends: from then on no request or ping enters it (Mono stops in native code when a
+		// call enters a domain that is being freed).
+		public sealed class Ending : MarshalByRefObject
+		{
+			private readonly SiteHost _host;
+
+			public Ending(SiteHost host)
+			{
+				_host = host;
+			}
+
+			public override object InitializeLifetimeService()
+			{
+				return null;
+			}
+
+			public void Run()
+			{
+				lock (Turn)
+					Ended(_host);
+			}
 		}
 
 		// The site's current domain answers; one that is ending passes the request on to the next. The site answers one
@@ -107,7 +132,7 @@ namespace WebHost
 				{
 					SiteResponse response;
 					lock (Turn)
-						response = host.Process(request);
+						response = host == _host ? host.Process(request) : null;
 					if (response != null)
 						return response;
 				}

@@ -13,6 +13,9 @@ namespace WebHost
 		private readonly object _gate = new object();
 		private int _pending;
 
+		/// <summary>WebHost's, told when this domain ends.</summary>
+		public Program.Ending Ending { get; set; }
+
 		public SiteHost()
 		{
 			// While the domain ends, the requests it took finish here (at most 90 s, IIS's shutdown time limit).
@@ -20,6 +23,7 @@ namespace WebHost
 			{
 				lock (_gate)
 					while (_pending > 0 && Monitor.Wait(_gate, TimeSpan.FromSeconds(90))) { }
+				Ending?.Run();
 			};
 		}
 
