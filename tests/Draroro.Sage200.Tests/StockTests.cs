@@ -80,6 +80,11 @@ namespace Draroro.Sage200.Tests
                 Helpers.Stock.TransferStock(DateTime.Today, "TR1", "", holding.Bins.First, to, 4, null);
                 Assert.Equal(3, Level(item, "North"));
                 Assert.Equal(4, Level(item, "South"));
+
+                new InternalArea { Name = "Workshop" }.Update();
+                holding = item.Warehouses.Cast<WarehouseItem>().Single(w => w.Warehouse.Name == "North");
+                Assert.Throws<ApplicationException>(() => Helpers.Stock.InternalAllocation(holding, "Workshop", 5, "IA1", ""));
+                Assert.Equal(0, item.Warehouses.Cast<WarehouseItem>().Sum(w => w.QuantityAllocatedStock));
             }
         }
 

@@ -509,6 +509,13 @@ namespace Draroro.Sage200.Helpers
 
         public static void InternalAllocation(WarehouseItem WarehouseItem, string InternalArea, decimal Quantity, string Reference, string SecondReference)
         {
+            decimal TotalInStock = ((WarehouseItem.ConfirmedQtyInStock + WarehouseItem.UnconfirmedQtyInStock) - (WarehouseItem.QuantityAllocatedBOM + WarehouseItem.QuantityAllocatedSOP + WarehouseItem.QuantityAllocatedStock + WarehouseItem.QuantityReserved));
+
+            if (Quantity > TotalInStock)
+            {
+                throw new ApplicationException("Insufficient Free Stock For " + WarehouseItem.Item.Code + " " + WarehouseItem.Warehouse.Name + " Location");
+            }
+
             InternalAreas InternalAreas = new InternalAreas();
             InternalAreas.Query.Filters.Add(new Filter("Name", InternalArea));
             InternalAreas.Find();
