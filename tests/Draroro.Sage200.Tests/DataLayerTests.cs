@@ -187,6 +187,26 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
+        public void Kit_component_usage_view_names_the_kit_that_uses_the_component()
+        {
+            using (Company company = new Company())
+            {
+                new ObbezoKitTemplateViews().Find();
+                new ObbezoKitComponentUsageViews().Find();
+                company.Sql("INSERT INTO StockItem (ItemID, Code) VALUES (50, 'KIT'), (60, 'SCREW');"
+                    + "INSERT INTO ObbezoKitTemplate (ObbezoKitTemplateID, ItemID) VALUES (1, 50);"
+                    + "INSERT INTO ObbezoKitTemplateLine (ObbezoKitTemplateID, ItemID) VALUES (1, 60);");
+
+                ObbezoKitComponentUsageViews views = new ObbezoKitComponentUsageViews();
+                views.Find();
+
+                Assert.Equal("SCREW", views.First.ComponentCode);
+                Assert.Equal("KIT", views.First.KitCode);
+                Assert.Equal(50L, (long)views.First.KitItemID);
+            }
+        }
+
+        [Fact]
         public void Linked_transaction_types_are_checked_once()
         {
             using (Company company = new Company())

@@ -15,9 +15,9 @@ namespace Draroro.Sage200.Views {
 		/// </summary>
 		public ObbezoKitComponentUsageViews() {
 			// Joins
-			Joins.Add(new Join("ObbezoKitTemplateLine", "StockItem", "ItemID", "ItemID"));
+			Joins.Add(new Join("ObbezoKitTemplateLine", "ObbezoKitTemplate", "ObbezoKitTemplateID", "ObbezoKitTemplateID"));
 			Joins.Add(new Join("ObbezoKitTemplateLine", "StockItem", "ItemID", "ItemID") { RightTableAlias = "Component" });
-			Joins.Add(new Join("StockItem", "StockItem", "ItemID", "ItemID") { RightTableAlias = "Kit" });
+			Joins.Add(new Join("ObbezoKitTemplate", "StockItem", "ItemID", "ItemID") { RightTableAlias = "Kit" });
 		}
 
 		#endregion
