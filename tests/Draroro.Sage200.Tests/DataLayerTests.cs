@@ -207,6 +207,24 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
+        public void Boxes_view_reads_the_despatch_receipt_of_each_box()
+        {
+            using (Company company = new Company())
+            {
+                new ObbezoBoxDespatchReceiptViews().Find();
+                new ObbezoBoxesViews().Find();
+                company.Sql("INSERT INTO ObbezoWABBox (ObbezoWABBoxID, IdentificationNo) VALUES (1, 'BOX1');"
+                    + "INSERT INTO ObbezoWABBoxDespatchReceipt (ObbezoWABBoxDespatchReceiptID, ObbezoWABBoxID, SOPDespatchReceiptID) VALUES (7, 1, 900);");
+
+                ObbezoBoxesViews views = new ObbezoBoxesViews();
+                views.Find();
+
+                Assert.Equal("BOX1", views.First.IdentificationNo);
+                Assert.Equal(900L, (long)views.First.SOPDespatchReceiptID);
+            }
+        }
+
+        [Fact]
         public void Linked_transaction_types_are_checked_once()
         {
             using (Company company = new Company())

@@ -62,7 +62,7 @@ namespace Draroro.Sage200.Views
                 {
                     base.Joins.Add(new Join(
                         TableNames.ObbezoWABBox,
-                        ObbezoBoxesView.FIELD_HEIGHT,
+                        TableNames.ObbezoBoxDespatchReceipt,
                         ObbezoBoxesView.FIELD_SICONWABBOXID,
                         ObbezoBoxesView.FIELD_SICONWABBOXID)
                     {

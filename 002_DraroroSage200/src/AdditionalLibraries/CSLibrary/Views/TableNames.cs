@@ -9,6 +9,7 @@ namespace Draroro.Sage200.Views
         public const string ObbezoBoxMailingCarrier = "ObbezoWABBoxMailingCarrier";
         public const string ObbezoBoxCourier = "ObbezoWABBoxCourier";
         public const string ObbezoBoxDespatchNote = "ObbezoWABBoxDespatchNote";
+        public const string ObbezoBoxDespatchReceipt = "ObbezoWABBoxDespatchReceipt";
         public const string ObbezoBoxDistance = "ObbezoWABBoxDistance";
         public const string ObbezoBoxStockCarrier = "ObbezoWABBoxStockCarrier";
         public const string ObbezoBoxesNoTransport = "ObbezoWABBoxesNoTransport";
