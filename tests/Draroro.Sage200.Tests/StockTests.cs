@@ -195,7 +195,10 @@ namespace Draroro.Sage200.Tests
                 // The screen's own handlers, behind its licence check
                 form.Controls.Find("textBoxFileLocation", true)[0].Text = file;
                 Handle(form, "Load");
-                Assert.Equal(1, ((Sage.ObjectStore.Controls.List)form.Controls.Find("listItems", true)[0]).Items.Count);
+                var list = (Sage.ObjectStore.Controls.List)form.Controls.Find("listItems", true)[0];
+                Assert.Equal(1, list.Items.Count);
+                var cells = ((System.Windows.Forms.ListViewItem)list.Items[0]).SubItems;
+                Assert.Equal(new[] { "WASHER", "A-01" }, new[] { cells[0].Text, cells[4].Text });
                 var answered = Answering(() => Handle(form, "Add"));
 
                 Assert.Contains("All the Stock Transfer Bins were added successfully.", answered);

@@ -24,11 +24,11 @@ namespace Draroro.Sage200.Forms.Stock
 		{
 			InitializeComponent();
 			/* Create the columns to be shown on the list. */
-			_ = listItems.AddTextColumn(Labels.StockCode, Labels.StockCode);
+			_ = listItems.AddTextColumn(Labels.StockCode, Labels.Stock_Code);
 			_ = listItems.AddTextColumn(Labels.BinName, Labels.Bin_Name);
 			_ = listItems.AddTextColumn(Labels.WarehouseCode, Labels.Warehouse_Code);
-			_ = listItems.AddNumericColumn(Labels.BinFrom, Labels.BinFrom);
-			_ = listItems.AddNumericColumn(Labels.BinTo, Labels.BinTo);
+			_ = listItems.AddNumericColumn(Labels.BinFrom, Labels.Bin_From);
+			_ = listItems.AddNumericColumn(Labels.BinTo, Labels.Bin_To);
 			_ = listItems.AddTextColumn(Labels.Status, Labels.Status, true);
 		}
 
@@ -463,12 +463,15 @@ namespace Draroro.Sage200.Forms.Stock
 
 		/* Grid headings. */
 		public const string StockCode = "Stock Code";
+		public const string Stock_Code = "Code";
 		public const string BinName = "From Bin Name";
 		public const string Bin_Name = "BinName";
 		public const string WarehouseCode = "Warehouse Code";
 		public const string Warehouse_Code = "WarehouseCode";
 		public const string BinFrom = "From Bin";
+		public const string Bin_From = "OldBin";
 		public const string BinTo = "To Bin";
+		public const string Bin_To = "NewBin";
 		public const string Status = "Status";
 
 		/* Messages. */
