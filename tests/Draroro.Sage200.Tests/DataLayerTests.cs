@@ -187,6 +187,44 @@ namespace Draroro.Sage200.Tests
         }
 
         [Fact]
+        public void Kit_component_usage_view_names_the_kit_that_uses_the_component()
+        {
+            using (Company company = new Company())
+            {
+                new ObbezoKitTemplateViews().Find();
+                new ObbezoKitComponentUsageViews().Find();
+                company.Sql("INSERT INTO StockItem (ItemID, Code) VALUES (50, 'KIT'), (60, 'SCREW');"
+                    + "INSERT INTO ObbezoKitTemplate (ObbezoKitTemplateID, ItemID) VALUES (1, 50);"
+                    + "INSERT INTO ObbezoKitTemplateLine (ObbezoKitTemplateID, ItemID) VALUES (1, 60);");
+
+                ObbezoKitComponentUsageViews views = new ObbezoKitComponentUsageViews();
+                views.Find();
+
+                Assert.Equal("SCREW", views.First.ComponentCode);
+                Assert.Equal("KIT", views.First.KitCode);
+                Assert.Equal(50L, (long)views.First.KitItemID);
+            }
+        }
+
+        [Fact]
+        public void Boxes_view_reads_the_despatch_receipt_of_each_box()
+        {
+            using (Company company = new Company())
+            {
+                new ObbezoBoxDespatchReceiptViews().Find();
+                new ObbezoBoxesViews().Find();
+                company.Sql("INSERT INTO ObbezoWABBox (ObbezoWABBoxID, IdentificationNo) VALUES (1, 'BOX1');"
+                    + "INSERT INTO ObbezoWABBoxDespatchReceipt (ObbezoWABBoxDespatchReceiptID, ObbezoWABBoxID, SOPDespatchReceiptID) VALUES (7, 1, 900);");
+
+                ObbezoBoxesViews views = new ObbezoBoxesViews();
+                views.Find();
+
+                Assert.Equal("BOX1", views.First.IdentificationNo);
+                Assert.Equal(900L, (long)views.First.SOPDespatchReceiptID);
+            }
+        }
+
+        [Fact]
         public void Linked_transaction_types_are_checked_once()
         {
             using (Company company = new Company())
