@@ -191,7 +191,6 @@ namespace Draroro.Sage200.Tests
         {
             using (Company company = new Company())
             {
-                new ObbezoKitTemplateViews().Find();
                 new ObbezoKitComponentUsageViews().Find();
                 company.Sql("INSERT INTO StockItem (ItemID, Code) VALUES (50, 'KIT'), (60, 'SCREW');"
                     + "INSERT INTO ObbezoKitTemplate (ObbezoKitTemplateID, ItemID) VALUES (1, 50);"
